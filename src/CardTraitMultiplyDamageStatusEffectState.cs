@@ -1,0 +1,40 @@
+using LansaLix;
+using LansaLix.Logging;
+using UnityEngine;
+
+public sealed class CardTraitMultiplyDamageStatusEffectState : CardTraitState
+{
+	public override int OnApplyingDamage(ApplyingDamageParameters damageParams)
+	{
+		StatusEffectStackData[] paramStatusEffects = GetParamStatusEffects();
+		int num = damageParams.damage;
+		float paramFloat = GetParamFloat();
+		CharacterState targetCharacter = damageParams.targetCharacter;
+		CardState damageSourceCard = damageParams.damageSourceCard;
+		// An empty list only logs, and damage passes unchanged.
+		if (paramStatusEffects.Length == 0)
+		{
+			Log.Warning(LogGroups.Gameplay, "CardTraitMultiplyDamageStatusEffectState does not have any status effects for card -" + GetCard().GetTitle());
+		}
+		// Only card-sourced damage is scaled, at most once even if several listed statuses are
+		// present. The result is floored, so 5 × 1.5 gives 7.
+		if (damageSourceCard != null)
+		{
+			StatusEffectStackData[] array = paramStatusEffects;
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (targetCharacter.HasStatusEffect(array[i].statusId))
+				{
+					num = Mathf.FloorToInt((float)num * paramFloat);
+					break;
+				}
+			}
+		}
+		return num;
+	}
+
+	public override bool HasMultiWordDesc()
+	{
+		return true;
+	}
+}

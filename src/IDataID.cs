@@ -1,0 +1,7 @@
+/// <summary>
+/// A single string id accessor.
+/// </summary>
+public interface IDataID
+{
+	string GetID();
+}

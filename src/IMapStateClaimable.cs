@@ -1,0 +1,7 @@
+/// <summary>
+/// A read-only claimed flag for map state.
+/// </summary>
+public interface IMapStateClaimable
+{
+	bool Claimed { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Returns a bool for each card added to the hand.
+/// </summary>
+public interface IOnCardAddedToHandRelicEffect : IRelicEffect
+{
+	bool OnCardAdded(CardAddedToHandRelicEffectParams relicEffectParams);
+}

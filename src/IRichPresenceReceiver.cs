@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Receives rich presence updates.
+/// </summary>
+public interface IRichPresenceReceiver
+{
+    void UpdatePresence(RichPresenceManager.RichPresenceData data);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Room modifier that changes buff amounts.
+/// </summary>
+public interface IRoomStateBuffModifier : IRoomStateModifier
+{
+    int GetModifiedBuff();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Room hook told when its room becomes selected or deselected.
+/// </summary>
+public interface IRoomStateRoomSelectedModifier
+{
+    void RoomSelectionChanged(bool roomSelected, CardManager cardManager);
+}

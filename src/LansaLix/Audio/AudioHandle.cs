@@ -1,0 +1,8 @@
+namespace LansaLix.Audio
+{
+    public struct AudioHandle
+    {
+        public int Handle;
+        public static int INVALID_HANDLE = -1;
+    }
+}

@@ -1,0 +1,206 @@
+using System.Collections.Generic;
+using System.Linq;
+using DG.Tweening;
+using LansaLix;
+using UnityEngine;
+
+public class MapPresenceTrainController : MonoBehaviour
+{
+	[SerializeField]
+	private MapPath mapPath;
+
+	[SerializeField]
+	private Transform trainContainer;
+
+	[SerializeField]
+	private MapPresenceTrain trainPrefab;
+
+	private PubSubManager pubsubManager;
+
+	private SaveManager saveManager;
+
+	private ObjectPoolPrefabs<MapPresenceTrain> trainPool;
+
+	private Dictionary<int, MapPresenceTrain> battleTrains = new Dictionary<int, MapPresenceTrain>();
+
+	private Dictionary<string, MapPresenceTrain> trainsByUser = new Dictionary<string, MapPresenceTrain>();
+
+	protected void Start()
+	{
+		trainPool = new ObjectPoolPrefabs<MapPresenceTrain>(trainPrefab, trainContainer, 1u, 5u);
+	}
+
+	protected void OnDestroy()
+	{
+		if (trainPool != null)
+		{
+			foreach (MapPresenceTrain train in trainPool.toList)
+			{
+				ReleaseTrain(train);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Mark-and-sweep each frame: every train is marked stale, players still present clear the mark
+	/// in MoveUser, and trains left marked lose their user.
+	/// </summary>
+	protected void Update()
+	{
+		if (!(pubsubManager == null) && !(saveManager == null))
+		{
+			foreach (KeyValuePair<string, MapPresenceTrain> item in trainsByUser)
+			{
+				item.Value.Stale = true;
+			}
+			foreach (PresenceLeaderboard.PlayerPresence value in pubsubManager.PresenceLeaderboard.GetPlayerPresences().Values)
+			{
+				// The local player and players whose last event is GameOver or Leave get no train.
+				if (value.Visible && !value.Presence.IsCurrentPlayer && value.Presence.Event != PubSubPresence.PresenceEvent.GameOver && value.Presence.Event != PubSubPresence.PresenceEvent.Leave)
+				{
+					TrainUser trainUser = new TrainUser
+					{
+						Name = value.Presence.GetPlayerName(saveManager.GetPreferencesManager().StreamerModeEnabled),
+						ShowMultiplayerHighlight = AppManager.PlatformServices.ShouldHighlightPlayerInMultiplayer(value.Presence.PlayerId)
+					};
+					MoveUser(trainUser, value.MapSectionPosition);
+				}
+			}
+			// Walks backwards by index because RemoveUser removes entries from trainsByUser during
+			// the loop.
+			for (int num = trainsByUser.Count - 1; num >= 0; num--)
+			{
+				KeyValuePair<string, MapPresenceTrain> keyValuePair = trainsByUser.ElementAt(num);
+				if (keyValuePair.Value.Stale)
+				{
+					RemoveUser(keyValuePair.Key);
+				}
+			}
+		}
+	}
+
+	public void Initialize(PubSubManager pubsubManager, SaveManager saveManager)
+	{
+		this.pubsubManager = pubsubManager;
+		this.saveManager = saveManager;
+	}
+
+	private void MoveUser(TrainUser trainUser, MapPath.SectionPos targetPos)
+	{
+		if (trainsByUser.TryGetValue(trainUser.Name, out var value))
+		{
+			if (!targetPos.Equals(value.sectionPos))
+			{
+				// A player leaving a shared battle train gets its own train at the same spot, so
+				// the others stay put.
+				MapPresenceTrain trainToMove = SplitBattleTrainIfNeeded(value, trainUser);
+				trainToMove.MoveToPosition(targetPos, delegate
+				{
+					// Runs only on arrival; a player reaching a battle that already has a train
+					// joins it and its moving train is emptied and faded out.
+					MergeBattleTrainIfNeeded(trainToMove, trainUser);
+				});
+			}
+			value.Stale = false;
+		}
+		else
+		{
+			MapPresenceTrain value2;
+			MapPresenceTrain mapPresenceTrain;
+			// A new player at a battle with an existing train joins it instead of spawning a
+			// second train.
+			if (targetPos.atBattle && battleTrains.TryGetValue(targetPos.section, out value2))
+			{
+				mapPresenceTrain = value2;
+			}
+			else
+			{
+				mapPresenceTrain = trainPool.Retrieve();
+				mapPresenceTrain.SetMapPath(mapPath);
+				mapPresenceTrain.AppearAt(targetPos);
+			}
+			AddUserToTrain(trainUser, mapPresenceTrain);
+		}
+	}
+
+	private MapPresenceTrain SplitBattleTrainIfNeeded(MapPresenceTrain prevTrain, TrainUser trainUser)
+	{
+		if (prevTrain.HasUsersBesides(trainUser))
+		{
+			MapPresenceTrain mapPresenceTrain = trainPool.Retrieve();
+			mapPresenceTrain.SetMapPath(mapPath);
+			mapPresenceTrain.AppearAt(prevTrain.sectionPos);
+			AddUserToTrain(trainUser, mapPresenceTrain);
+			return mapPresenceTrain;
+		}
+		// The whole train moves away, so it must no longer be the train for its old battle.
+		RemoveFromBattleTrains(prevTrain);
+		return prevTrain;
+	}
+
+	private void MergeBattleTrainIfNeeded(MapPresenceTrain train, TrainUser trainUser)
+	{
+		if (train.sectionPos.atBattle)
+		{
+			if (battleTrains.TryGetValue(train.sectionPos.section, out var value))
+			{
+				AddUserToTrain(trainUser, value);
+			}
+			else
+			{
+				battleTrains.Add(train.sectionPos.section, train);
+			}
+		}
+	}
+
+	private void AddUserToTrain(TrainUser trainUser, MapPresenceTrain train)
+	{
+		// Removes the user from any earlier train first; otherwise Dictionary.Add would throw on
+		// the repeated name.
+		RemoveUser(trainUser.Name);
+		train.AddUser(trainUser);
+		trainsByUser.Add(trainUser.Name, train);
+	}
+
+	private void RemoveUser(string name)
+	{
+		if (trainsByUser.TryGetValue(name, out var value))
+		{
+			trainsByUser.Remove(name);
+			value.RemoveUser(name, ReleaseTrain);
+		}
+	}
+
+	private void ReleaseTrain(MapPresenceTrain train)
+	{
+		// Copied to a list before removing, since a dictionary cannot be changed while it is
+		// enumerated.
+		foreach (KeyValuePair<string, MapPresenceTrain> item in trainsByUser.Where((KeyValuePair<string, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
+		{
+			trainsByUser.Remove(item.Key);
+		}
+		RemoveFromBattleTrains(train);
+		train.KillTweens();
+		trainPool.Release(train);
+	}
+
+	private void RemoveFromBattleTrains(MapPresenceTrain train)
+	{
+		foreach (KeyValuePair<int, MapPresenceTrain> item in battleTrains.Where((KeyValuePair<int, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
+		{
+			battleTrains.Remove(item.Key);
+		}
+	}
+
+	public MapPresenceTrain GetUserTrain(string playerName)
+	{
+		foreach (KeyValuePair<string, MapPresenceTrain> entry in trainsByUser)
+		{
+			if (entry.Key == playerName)
+			{
+				return entry.Value;
+			}
+		}
+		return null;
+	}
+}

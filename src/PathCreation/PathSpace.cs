@@ -1,0 +1,12 @@
+namespace PathCreation
+{
+    /// <summary>
+    /// Plane or space the path is built in.
+    /// </summary>
+    public enum PathSpace
+    {
+        xyz,
+        xy,
+        xz
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares ICardUpgradeRelicEffect but adds no members of its own.
+/// </summary>
+public sealed class RelicEffectCardUpgrade : RelicEffectBase, ICardUpgradeRelicEffect, IRelicEffect
+{
+}

@@ -1,0 +1,17 @@
+/// <summary>
+/// Adds the integer parameter to the number of extra characters allowed per floor.
+/// </summary>
+public sealed class RelicEffectChangeFloorCapacity : RelicEffectBase, IBalanceEditingRelicEffect
+{
+    public MutableRules.Type Type { get { return MutableRules.Type.Additive; } }
+    public MutableRules.Condition Condition { get { return MutableRules.Condition.AdditionalCharactersPerFloor; }}
+    public float Value { get; private set; }
+
+    public override void Initialize(RelicState relicState, RelicData relicData, RelicEffectData relicEffectData)
+    {
+        base.Initialize(relicState, relicData, relicEffectData);
+         
+        // An integer parameter stored as float to fit the shared Value contract.
+        Value = relicEffectData.GetParamInt();
+    }
+}

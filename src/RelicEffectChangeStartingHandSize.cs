@@ -1,0 +1,20 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Adds the integer parameter to the starting hand size; negative values shrink it.
+/// </summary>
+public sealed class RelicEffectChangeStartingHandSize : RelicEffectBase, IBalanceEditingRelicEffect
+{
+    public MutableRules.Type Type { get { return MutableRules.Type.Additive; } }
+    public MutableRules.Condition Condition { get { return MutableRules.Condition.ChangeStartingHandSize; }}
+    public float Value { get; private set; }
+
+    public override void Initialize(RelicState relicState, RelicData relicData, RelicEffectData relicEffectData)
+    {
+        base.Initialize(relicState, relicData, relicEffectData);
+         
+        // An integer parameter stored as float to fit the shared Value contract.
+        Value = relicEffectData.GetParamInt();
+    }
+}

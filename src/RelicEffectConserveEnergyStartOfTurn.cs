@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members, so only the base class defaults apply.
+/// </summary>
+public sealed class RelicEffectConserveEnergyStartOfTurn : RelicEffectBase
+{
+}

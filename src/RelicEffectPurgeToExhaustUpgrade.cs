@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no behaviour beyond RelicEffectBase.
+/// </summary>
+public class RelicEffectPurgeToExhaustUpgrade : RelicEffectBase
+{
+}

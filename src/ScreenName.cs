@@ -1,0 +1,43 @@
+/// <summary>
+/// Values are explicit and skip some numbers; give a new screen an unused value.
+/// </summary>
+public enum ScreenName
+{
+    NONE = 0,
+    Game = 1,
+    Map = 2,
+    Deck = 3,
+    RelicChoice = 4,
+    Unlock = 5,
+    Draft = 6,
+    Reward = 7,
+    Cheat = 8,
+    GameOver = 9,
+    RankedGameOver = 10,
+    ChampionUpgrade = 11,
+    Merchant = 12,
+    ClassSelection = 13,
+    Hud = 14,
+    MainMenu = 15,
+    RunOpening = 16,
+    Minimap = 17,
+    Settings = 18,
+    Dialog = 19,
+    ModSettings = 20,
+    StoryEvent = 22,
+    Loading = 23,
+    BattleIntro = 24,
+    Compendium = 25,
+    ChallengeDetails = 27,
+    ChallengeOverview = 28,
+    FeedbackEntry = 29,
+    KeyMapping = 30,
+    RunSummary = 31,
+    UnitSynthesis = 32,
+    Credits = 33,
+    IntroFmv = 34,
+    RunHistory = 35,
+    IntroLogos = 36,
+    SafeZoneAdjust = 37,
+    SafeZoneIntro = 38
+}

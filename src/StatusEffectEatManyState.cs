@@ -1,0 +1,4 @@
+public sealed class StatusEffectEatManyState : StatusEffectState
+{
+    public const string StatusId = "eatmany";
+}

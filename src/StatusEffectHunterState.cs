@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public sealed class StatusEffectHunterState : StatusEffectState
+{
+    public const string StatusId = "hunter";
+}

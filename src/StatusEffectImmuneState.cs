@@ -1,0 +1,4 @@
+public sealed class StatusEffectImmuneState : StatusEffectState
+{
+    public const string StatusId = "immune";
+}

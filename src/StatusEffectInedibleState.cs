@@ -1,0 +1,3 @@
+public sealed class StatusEffectInedibleState : StatusEffectState {
+		public const string StatusId = "inedible";
+	}

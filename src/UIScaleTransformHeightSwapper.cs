@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Resizes the vertical axis only, keeping the current anchors, to the height for the active scale
+/// mode.
+/// </summary>
+public class UIScaleTransformHeightSwapper : UIScaleSwapper
+{
+    [SerializeField] private int defaultHeight;
+    [SerializeField] private int largeHeight;
+    
+    public override void SetUIScaleMode(PreferencesManager.UIScaleMode uiScaleMode)
+    {
+        (transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, uiScaleMode == PreferencesManager.UIScaleMode.Large ? largeHeight : defaultHeight);
+    }
+}
