@@ -3,7 +3,6 @@ using DG.Tweening;
 using JsonFx.Json;
 using LansaLix;
 using LansaLix.Analytics;
-using LansaLix.API.Cloud;
 using LansaLix.Logging;
 using UnityEngine;
 

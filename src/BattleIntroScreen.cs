@@ -126,7 +126,7 @@ public sealed class BattleIntroScreen : UIScreen
         LoadingScreen.AddTask(
             new PreloadAdditiveScreen(
                 ScreenName.Minimap,
-                onScreenReady: () =>
+                doneCallback: () =>
                 {
                     loadingDone = true;
                     TryInitialize();
@@ -324,8 +324,8 @@ public sealed class BattleIntroScreen : UIScreen
                     HandleFightButton();
                 }
                 break;
-            case InputManager.Controls.Score:
-            case InputManager.Controls.TurnClock:
+            case InputManager.Controls.Settings:
+            case InputManager.Controls.Escape:
             case InputManager.Controls.Cheat:
                 screenManager.HandleCommonInputs(triggeredMappingID);
                 // Shared inputs return at once so they never reach the toggle or fight button.
@@ -405,7 +405,7 @@ public sealed class BattleIntroScreen : UIScreen
                         targetRectTransform = enemyRelicContainer.transform.GetChild(0).GetComponent<RectTransform>(),
                         shape = CutoutOverlay.Shape.Rectangle
                     },
-                    optional: false));
+                    continueIfBaseScreenChanges: false));
 
             // The message is marked seen as soon as the dialog coroutine starts, not when it
             // closes.

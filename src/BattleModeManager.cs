@@ -6,9 +6,7 @@ using UnityEngine;
 using LansaLix;
 using LansaLix.Audio;
 using LansaLix.Loading;
-using LansaLix.Localization;
 using LansaLix.Analytics;
-using Brimstone;
 using LansaLix.Logging;
 using LansaLix.Networking;
 
@@ -158,7 +156,7 @@ public class BattleModeManager : MonoBehaviour, IProvider, IClient
             if (_saveManager.GetGameSequence() != SaveData.GameSequence.GameOver)
             {
                 LoadingScreen.AddTask(new LoadEndGame(_gameStateManager, 
-                                                      _pubsubManager.PresenceLeaderboard.PlayerRank == 1 ? GameStateManager.EndGameReason.HellRushWinner : GameStateManager.EndGameReason.None));
+                                                      _pubsubManager.PresenceLeaderboard.PlayerRank == 1 ? GameStateManager.EndGameReason.BattleModeLastAlive : GameStateManager.EndGameReason.None));
             }
             else if (_pubsubManager.PresenceLeaderboard.PlayerRank == 1)
             {
@@ -219,7 +217,7 @@ public class BattleModeManager : MonoBehaviour, IProvider, IClient
         }
         else
         {
-            d = _saveManager.GetBalanceData().GetBattleModeDuration(index: BattleModeLevelIndex);
+            d = _saveManager.GetBalanceData().GetBattleModeDuration(battleIndex: BattleModeLevelIndex);
             d *= _battleModeTimerScalar;
         }
         _battleModeLevelEndTime = HadesNetworkCaller.GetUtcNowWithSkew().AddSeconds(d);

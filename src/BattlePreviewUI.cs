@@ -1,5 +1,4 @@
 using LansaLix;
-using LansaLix.FullScreenCapture;
 using UnityEngine;
 using UnityEngine.UI;
 

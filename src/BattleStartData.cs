@@ -38,7 +38,7 @@ public class BattleStartData
         battleWarmup = (int)balanceData.GetBattleModeDuration();
         this.shareCode = shareCode;
         // Only one DLC value is stored: Hellforged when that mode is on, otherwise Base.
-        this.enabledDlc = hellforgedMode ? LansaLix.DLC.Hellforged : LansaLix.DLC.Base;
+        this.enabledDlc = hellforgedMode ? LansaLix.DLC.Hellforged : LansaLix.DLC.None;
     }
 
     #endregion

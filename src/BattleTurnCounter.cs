@@ -1,4 +1,4 @@
-using System; using StringKeys; using TMPro; using Tooling; using UI.Common;
+using System; using TMPro;
 using UnityEngine;
 
 public sealed class BattleTurnCounter : MonoBehaviour

@@ -51,7 +51,7 @@ public class BossDetailsUI : MonoBehaviour, IDataView<ScenarioData>
             if (scenario.GetHeroBlessingData().Length > 0)
             {
                 RelicState tooltipState = new RelicState(scenario.GetHeroBlessingData()[0]);
-                TooltipGenerator.GetRelicTooltips(tooltipProvider.tooltips, tooltipState, StatusEffectManager.Instance, optionalFlags: TooltipGenerator.OptionalFlags.TitleLink | TooltipGenerator.OptionalFlags.BodyColoring);
+                TooltipGenerator.GetRelicTooltips(tooltipProvider.tooltips, tooltipState, StatusEffectManager.Instance, StatusEffectManager.Instance.GetRelicManager(), TooltipGenerator.OptionalFlags.MainItem | TooltipGenerator.OptionalFlags.ShowIcon);
             }
             else
             {

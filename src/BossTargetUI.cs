@@ -1,6 +1,3 @@
-using StringKeys;
-using Tooling;
-using UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

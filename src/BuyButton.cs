@@ -64,7 +64,7 @@ public class BuyButton : MonoBehaviour, IGameUISubComponent
 		set
 		{
 			// Unaffordable hides the button rather than just disabling it.
-			GameObjectUtil.OrNull(button)?.SetState(value ? GameUISelectableButton.State.Normal : GameUISelectableButton.State.Hidden, false);
+			GameObjectUtil.OrNull(button)?.SetState(value ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
 		}
 	}
 

@@ -45,7 +45,7 @@ public class CapacityChangeHighlighter : MonoBehaviour
 	{
 		// Shown only when the sizes with and without transients differ. Example: 3 with transients
 		// and 4 without gives Show(4, increased: true).
-		int backingCapacity = cardState.GetSize(withTransients: true);
+		int backingCapacity = cardState.GetSize(ignoreTempUpgrade: false);
 		int capacity = cardState.GetSize();
 		if (backingCapacity != capacity)
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using LansaLix;
-using LansaLix.Ares;
 using UnityEngine;
 #if UNITY_EDITOR
 using UnityEditor;
@@ -336,7 +335,7 @@ public sealed class CardAnimator : MonoBehaviour, IClient
             animTrail = CardTrailManager.TrailType.Discard;
         }
 
-        CardTrailManager.TrailLocation trailLocation = parameters.NewCardCreated() ? CardTrailManager.TrailLocation.AddToHandLocation : CardTrailManager.TrailLocation.PlayPileLocation; // Somewhat hacky way of determining if the Card Animation is for Adding to hand
+        CardTrailManager.TrailLocation trailLocation = parameters.NewCardCreated() ? CardTrailManager.TrailLocation.Hand : CardTrailManager.TrailLocation.HUD; // Somewhat hacky way of determining if the Card Animation is for Adding to hand
 
         CardTrail cardTrailFX = gameVfxManager.CardTrailManager.AttachTrail(cardUI.transform, animTrail, trailLocation);
 
@@ -396,7 +395,7 @@ public sealed class CardAnimator : MonoBehaviour, IClient
             {
                 spawnEffectSequence.InsertCallback(storedEffectDelay + cardFXToPlay.GetShakeDelay(), () =>
                 {
-                    gameVfxManager.CardTrailManager.ReleaseTrail(cardTrailFX, forceImmediate: true); // Ensures that card remains attached to tween while animating below (screen shake), and releases properly
+                    gameVfxManager.CardTrailManager.ReleaseTrail(cardTrailFX, forceStop: true); // Ensures that card remains attached to tween while animating below (screen shake), and releases properly
                     screenManager.ShakeCamera(cardFXToPlay.GetShakeParams());
                 });
             }
@@ -694,7 +693,7 @@ public sealed class CardAnimator : MonoBehaviour, IClient
         // Sets up upgrade previews so we can see in Screen space prior to applying to gamestate
         CardData cardData = saveManager.GetAllGameData().FindCardData(animationInfo.cardStateBefore.GetCardDataID());
         CardUI.StateParams uiParams = new CardUI.StateParams() { uiState = CardUI.CardUIState.Screen, cardStats = cardStatistics };
-        CardState cardStateAfterUpgrade = CardManager.GetUpgradedCardState(cardData, animationInfo.cardStateBefore, null, uiParams, relicManager, saveManager, saveManager.GetAllGameData());
+        CardState cardStateAfterUpgrade = CardManager.GetUpgradedCardState(cardData, animationInfo.cardStateBefore, (CardUpgradeState)null, uiParams, relicManager, saveManager, saveManager.GetAllGameData());
         CardUpgradeState cardUpgradeCopy = new CardUpgradeState();
         cardUpgradeCopy.Setup(animationInfo.cardUpgrade); // Imperative to pass a COPY and not the original CardUpgradeState, due to applying it to the gameState OR BELOW. Clean up CardState here to make code not explode later
         CardAnimator.CardUpgradeAnimationInfo recentInfo = new CardUpgradeAnimationInfo(cardStateAfterUpgrade, cardUpgradeCopy, animationInfo.sourcePile, animationInfo.targetPile, animationInfo.cardUpgradedIndex, animationInfo.totalCardsUpgraded);

@@ -1,5 +1,4 @@
 using LansaLix;
-using SteamCore;
 using System;
 using UnityEngine;
 
@@ -77,7 +76,7 @@ public class CardChoiceItem : MonoBehaviour, IDataView<CardData>, IDataView<Card
         
         if(cardState != null)
         {
-            this.cardUI.SetUIState(enable ? CardUI.CardUIState.Screen : CardUI.CardUIState.Disabled);
+            this.cardUI.SetUIState(enable ? CardUI.CardUIState.Screen : CardUI.CardUIState.Locked);
             // Modifiers are applied on every call, including to a state given through
             // Set(CardState).
             relicManager.ApplyCardStateModifiers(cardState);

@@ -5,8 +5,6 @@ using LansaLix;
 using LansaLix.Analytics;
 using LansaLix.Loading;
 using LansaLix.Logging;
-using LansaLix.SyncQuests;
-using LansaLix.UILayoutGroups;
 using UnityEngine;
 
 /// <summary>

@@ -21,7 +21,7 @@ public class CardEffectAddStatusEffect : CardEffectBase {
         }
         StatusEffectStackData statusEffectStackData = paramStatusEffects[0];
         if (paramStatusEffects.Length > 1) {
-            var rngId = isTest ? RngId.TestRngId : RngId.CombatStatusEffect;
+            var rngId = isTest ? RngId.BattleTest : RngId.Battle;
             statusEffectStackData = paramStatusEffects.RandomElement(rngId);
         }
         // The shared data is copied before its count is scaled, so the card definition is not
@@ -87,7 +87,7 @@ public class CardEffectAddStatusEffect : CardEffectBase {
         // does not skip the next one.
         for (int i = cardEffectParams.targets.Count - 1; i >= 0; i--) {
             CharacterState target = cardEffectParams.targets[i];
-            var rngId = cardEffectParams.saveManager.PreviewMode ? RngId.TestRngId : RngId.CombatStatusEffect;
+            var rngId = cardEffectParams.saveManager.PreviewMode ? RngId.BattleTest : RngId.Battle;
             if (chance == 0 || RandomManager.Range(0, 100, rngId) < chance) {
                 int stacks = statusEffectStack.count;
                 target.AddStatusEffect(statusEffectStack.statusId, stacks, options);

@@ -11,7 +11,7 @@ public sealed class CardEffectAddTempCardUpgradeToUnits : CardEffectBase, ICardE
     public override IEnumerator ApplyEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams) {
         foreach (CharacterState target in cardEffectParams.targets) {
             var upgradeState = new CardUpgradeState();
-            upgradeState.Setup(cardEffectState.GetParamCardUpgradeData(), isTemp: false);
+            upgradeState.Setup(cardEffectState.GetParamCardUpgradeData(), skipPersistentData: false);
             
             // Upgrades for unit synthesis skip the played card's traits, so traits cannot change
             // them.

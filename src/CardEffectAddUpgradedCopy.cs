@@ -22,7 +22,7 @@ public class CardEffectAddUpgradedCopy : CardEffectBase {
                 upgradingInfo.copyModifiersFromCard = cardEffectParams.selfTarget.GetSpawnerCard();
             }
         }
-        cardEffectParams.cardManager.AddCard(cardData, cardPile, 1, 1, false, playImmediateFX: false, upgradingInfo);
+        cardEffectParams.cardManager.AddCard(cardData, cardPile, 1, 1, false, permanent: false, upgradingInfo);
         yield break;
     }
 }

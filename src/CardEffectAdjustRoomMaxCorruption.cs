@@ -30,7 +30,7 @@ public sealed class CardEffectAdjustRoomMaxCorruption : CardEffectBase
         // cannot scroll away mid-effect.
         roomUI.DisableScrolling();
 
-        yield return roomUI.SetSelectedRoom(cardEffectParams.selectedRoom, animate: false);
+        yield return roomUI.SetSelectedRoom(cardEffectParams.selectedRoom, fromPlayerInput: false);
 
         // Current corruption is passed unchanged; only the maximum moves, by the card's int
         // parameter, which may be negative.

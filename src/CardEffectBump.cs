@@ -95,7 +95,7 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectStatuslessToolti
                 // Check for and remove rooted status.
                 if (target.HasStatusEffect("rooted"))
                 {
-                    target.RemoveStatusEffect("rooted", ignoreIfStunned: false, 1, true, cardEffectParams.sourceRelic);
+                    target.RemoveStatusEffect("rooted", removeAtEndOfTurn: false, 1, true, cardEffectParams.sourceRelic);
                     ascendAttemptCharacters.Add(target);
                     continue;
                 }
@@ -181,8 +181,8 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectStatuslessToolti
 
             if (!target.IsOuterTrainBoss())
             {
-                spawnPoint.GetRoomOwner()?.UpdateSpawnPointPositions(teamType, skipAutoAscension: true);
-                newSpawnPoint.GetRoomOwner()?.UpdateSpawnPointPositions(teamType, skipAutoAscension: true);
+                spawnPoint.GetRoomOwner()?.UpdateSpawnPointPositions(teamType, resetPositions: false);
+                newSpawnPoint.GetRoomOwner()?.UpdateSpawnPointPositions(teamType, resetPositions: false);
             }
         }
 
@@ -202,7 +202,7 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectStatuslessToolti
             if (target.HasStatusEffect("relentless"))
             {
                 // Auto-scroll camera to the boss, get stuff front and centerish
-                yield return roomManager.GetRoomUI().SetSelectedRoom(newSpawnPoint.GetRoomOwner().GetRoomIndex(), animate: false);
+                yield return roomManager.GetRoomUI().SetSelectedRoom(newSpawnPoint.GetRoomOwner().GetRoomIndex(), fromPlayerInput: false);
             }
 
             if (!target.IsOuterTrainBoss())

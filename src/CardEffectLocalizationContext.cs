@@ -1,4 +1,3 @@
-using LansaLix.Loc;
 
 /// <summary>
 /// Adapts a card effect to the parameter-context interface by binding the optional relic, save and

@@ -18,7 +18,7 @@ public sealed class CardEffectMultiplyAllPositiveStatusEffects : CardEffectBase
             foreach (var statusEffect in statusEffects)
             {
                 // this only supports buffs
-                if (statusEffect.State.GetDisplayCategory() == StatusEffectState.DisplayCategory.Positive)
+                if (statusEffect.State.GetDisplayCategory() == StatusEffectData.DisplayCategory.Positive)
                 {
                     string effectId = statusEffect.State.GetStatusId();
                     int multiple = cardEffectState.GetParamInt();

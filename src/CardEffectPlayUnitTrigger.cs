@@ -13,7 +13,7 @@ public sealed class CardEffectPlayUnitTrigger : CardEffectBase
             // Unit triggers are only queued here; they run at the end through RunTriggerQueue,
             // after any card triggers below.
             combatManager.QueueTrigger(target, trigger, true, true, null, 1);
-            CardTriggerType? cardTrigger = trigger.GetAssociatedCardTrigger();
+            CardTriggerType? cardTrigger = CardTriggerTypeMethods.GetAssociatedCardTrigger(trigger);
             // The spawner card's trigger fires only when the unit trigger has a card counterpart
             // and that card has it. The notification is shown only in that case.
             if (target.GetSpawnerCard() != null && cardTrigger.HasValue &&

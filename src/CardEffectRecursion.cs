@@ -44,19 +44,19 @@ public sealed class CardEffectRecursion : CardEffectBase, ICardTargetingCardEffe
         switch (cardEffectState.GetTargetMode())
         {
             case TargetMode.DrawPile:
-                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.TypeDrawPileSubtype : CardStatistics.TrackedValueType.TypeDrawPile;
+                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.SubtypeInDrawPile : CardStatistics.TrackedValueType.TypeInDrawPile;
                 break;
 
             case TargetMode.Discard:
-                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.TypeDiscardSubtype : CardStatistics.TrackedValueType.TypeDiscard;
+                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.SubtypeInDiscardPile : CardStatistics.TrackedValueType.TypeInDiscardPile;
                 break;
 
             case TargetMode.Exhaust:
-                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.TypeExhaustSubtype : CardStatistics.TrackedValueType.TypeExhaust;
+                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.SubtypeInExhaustPile : CardStatistics.TrackedValueType.TypeInExhaustPile;
                 break;
 
             case TargetMode.Eaten:
-                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.TypeEatenSubtype : CardStatistics.TrackedValueType.TypeEaten;
+                trackedValueType = hasCharacterSubtype ? CardStatistics.TrackedValueType.SubtypeInEatenPile : CardStatistics.TrackedValueType.TypeInEatenPile;
                 break;
         }
         var statData = new CardStatistics.StatValueData()

@@ -43,7 +43,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase
 	public override IEnumerator ApplyEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams)
 	{
 		SaveManager saveManager = cardEffectParams.saveManager;
-		SpawnMode spawnMode = ((cardEffectParams.dropLocation != null) ? SpawnMode.SelectedSlot : SpawnMode.Back);
+		SpawnMode spawnMode = ((cardEffectParams.dropLocation != null) ? SpawnMode.SelectedSlot : SpawnMode.BackSlot);
 		RoomState room = cardEffectParams.GetSelectedRoom();
 		int spawnIndex = 0;
 		if (spawnMode == SpawnMode.SelectedSlot)
@@ -93,7 +93,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase
 		for (int spawnPointIndex = spawnIndex; spawnPointIndex < spawnIndex + numSpawns && spawnPointIndex < saveManager.GetNumSpawnPointsPerFloor(); spawnPointIndex++)
 		{
 			SpawnPoint spawnPoint = null;
-			if (spawnMode != SpawnMode.Back)
+			if (spawnMode != SpawnMode.BackSlot)
 			{
 				spawnPoint = room.GetMonsterPoint(spawnPointIndex);
 				if (spawnPoint == null)
@@ -149,7 +149,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase
 			{
 				CardUpgradeState cardUpgradeState = new CardUpgradeState();
 				cardUpgradeState.Setup(paramCardUpgradeData);
-				yield return newMonster.ApplyCardUpgrade(cardUpgradeState, instantUpgrade: false);
+				yield return newMonster.ApplyCardUpgrade(cardUpgradeState, fromSpawn: false);
 				// The upgrade goes onto the spawner card only outside preview, and only as a
 				// temporary modifier.
 				if (spawnerCard != null && !saveManager.PreviewMode)

@@ -28,7 +28,7 @@ public sealed class CardEffectTransferAllStatusEffects : CardEffectAddStatusEffe
 		{
 			int statusEffectStacks = character.GetStatusEffectStacks(statusEffectStack.statusId);
 			totalStatusStacks += statusEffectStacks;
-			character.RemoveStatusEffect(statusEffectStack.statusId, bypassTenacity: false, statusEffectStacks, nonstackAccumulation: true, cardEffectParams.sourceRelic);
+			character.RemoveStatusEffect(statusEffectStack.statusId, removeAtEndOfTurn: false, statusEffectStacks, showNotification: true, cardEffectParams.sourceRelic);
 		}
 		// Even split with the remainder going to target 0. For example, 7 stacks over 3 targets
 		// gives 2, 2 and 3.

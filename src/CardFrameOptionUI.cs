@@ -34,7 +34,7 @@ public class CardFrameOptionUI : MonoBehaviour, IDataView<MasteryFrameType, Meta
         lockedRoot.SetActive(locked);
         cardFrameUI.gameObject.SetActive(!locked);
 
-        button.SetState(locked ? GameUISelectableButton.State.Disabled : GameUISelectableButton.State.Selectable, false);
+        button.SetState(locked ? GameUISelectableButton.State.Disabled : GameUISelectableButton.State.Enabled, false);
         unlockInstructionsLabel.SetTextSafe(criteria != null ? criteria.GetUnlockInstructions() : null);
         if(locked)
         {
@@ -69,7 +69,7 @@ public class CardFrameOptionUI : MonoBehaviour, IDataView<MasteryFrameType, Meta
         {
             // Toggling interactable off and on forces the button to refresh its look after the
             // state change.
-            button.SetState(locked ? GameUISelectableButton.State.Disabled : GameUISelectableButton.State.Selectable, false);
+            button.SetState(locked ? GameUISelectableButton.State.Disabled : GameUISelectableButton.State.Enabled, false);
             button.interactable = false;
             button.interactable = true;
         }

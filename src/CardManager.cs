@@ -7,7 +7,6 @@ using LansaLix;
 using LansaLix.Logging;
 using LansaLix.Loading;
 using LansaLix.Audio;
-using LansaLix.Accounts;
 using DG.Tweening;
 
 
@@ -1968,7 +1967,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
 
     public float GetHandCardVfxDuration(HandUI.HandVFX vfxType)
     {
-        if (vfxType == HandUI.HandVFX.Frozen)
+        if (vfxType == HandUI.HandVFX.Freeze)
         {
             return allGameData.GetBalanceData().GetAnimationTimingData().cardFrozenAnimationDuration;
         }

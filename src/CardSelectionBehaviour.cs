@@ -1408,7 +1408,7 @@ public sealed class CardSelectionBehaviour
                     // With the mouse, spawner cards keep the default spline colour even when
                     // valid. Only the placement slot highlights.
                     targetingColor = isSpawnerCard && !controllerActive ? colorSelectionDefault : colorSelectionValid;
-                    cardEdgeHighlight = isSpawnerCard ? CardUI.EdgeHighlight.Default : CardUI.EdgeHighlight.Selected;
+                    cardEdgeHighlight = isSpawnerCard ? CardUI.EdgeHighlight.Castable : CardUI.EdgeHighlight.Selected;
                 }       
             }
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Linq;
 using LansaLix;
 using LansaLix.Audio;
-using LansaLix.Localization;
 using LansaLix.Logging;
 using UnityEngine;
 
@@ -119,12 +118,12 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
 
     public CardState() { }
 
-    public CardState(CardData cardData, RelicManager setRelicManager, SaveManager saveManager, bool setupStartingUpgrades = true)
+    public CardState(CardData cardData, RelicManager setRelicManager = null, SaveManager saveManager = null, bool setupStartingUpgrades = true)
     {
         Setup(cardData, setRelicManager, saveManager, setupStartingUpgrades);
     }
 
-    public void Setup(CardData setCardData, RelicManager setRelicManager, SaveManager saveManager, bool setupStartingUpgrades = true)
+    public void Setup(CardData setCardData, RelicManager setRelicManager = null, SaveManager saveManager = null, bool setupStartingUpgrades = true)
     {
         Log.Verbose(LogGroups.Gameplay, "Running CardState.Setup for " + setCardData.GetAssetKey());
 
@@ -543,12 +542,12 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
 
         foreach (var trigger in triggers)
         {
-            if (ignoreOnCastTrigger && GetCardType() == CardType.Action && trigger.GetTrigger() == CardTriggerType.OnCast)
+            if (ignoreOnCastTrigger && GetCardType() == CardType.Spell && trigger.GetTrigger() == CardTriggerType.OnCast)
                 continue;
 
             if (trigger.GetDescriptionKey().HasTranslation())
             {
-                trigger.GetTrigger().GetLocalizedName(out string triggerName);
+                CardTriggerTypeMethods.GetLocalizedName(trigger.GetTrigger(), out string triggerName);
                 stringBuilder.AppendFormat("TextFormat_Colon".Localize(), triggerName, trigger.GetDescriptionKey().Localize(new CardEffectLocalizationContext(trigger)));
                 stringBuilder.Append(Environment.NewLine);
             }
@@ -1964,7 +1963,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
         foreach (CardTriggerEffectData triggerData in triggerUpgrades)
         {
             string triggerName = string.Empty;
-            triggerData.GetTrigger().GetLocalizedName(out triggerName);
+            CardTriggerTypeMethods.GetLocalizedName(triggerData.GetTrigger(), out triggerName);
 
             string descriptionKey = triggerData.GetDescriptionKey();
 
@@ -1972,7 +1971,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
 
             // On-cast triggers of action cards are skipped here. SetupOnCastTriggerUpgradeText
             // prints them without a trigger name.
-            if (GetCardType() != CardType.Action || triggerData.GetTrigger() != CardTriggerType.OnCast )
+            if (GetCardType() != CardType.Spell || triggerData.GetTrigger() != CardTriggerType.OnCast )
             {
                 AppendTriggerTextAsUpgrade(triggerName, description, areTempModifiers, useUpgradeHighlightTextTags, highlightEntireUpgrade);
                 stringBuilder.Append(Environment.NewLine);
@@ -1987,7 +1986,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
             var descriptionKey = trigger.GetDescriptionKey();
             string description = descriptionKey.HasTranslation() ? descriptionKey.Localize(new CardEffectLocalizationContext(trigger, relicManager)) : "NO DESCRIPTION PROVIDED";
 
-            if (GetCardType() == CardType.Action && trigger.GetTrigger() == CardTriggerType.OnCast)
+            if (GetCardType() == CardType.Spell && trigger.GetTrigger() == CardTriggerType.OnCast)
             {
                 AppendTextAsUpgrade(description, false, useUpgradeHighlightTextTags);
                 stringBuilder.Append(Environment.NewLine);

@@ -1,4 +1,3 @@
-using Legacy.Shared.CardDataSchema;
 using LansaLix.Logging;
 using System;
 using System.Text.RegularExpressions;
@@ -204,7 +203,7 @@ public static class CardTextReplacements
 				CardEffectData cardEffectData = effect as CardEffectData;
 				// Gold rewards are shown after the save's gold adjustment, so the text matches
 				// what is actually granted.
-				if ( saveManager != null && cardEffectData != null && cardEffectData.GetEffectStateName() == CardEffectRewardGold.NAME)
+				if ( saveManager != null && cardEffectData != null && cardEffectData.GetEffectStateName() == nameof(CardEffectRewardGold))
 				{
 					power = saveManager.GetAdjustedGoldAmount( power.Value, true );
 				}

@@ -217,7 +217,7 @@ public sealed class CardTooltipContainer : TooltipContainer
         {
             // Immediate auto triggers have their effects explained directly. Other trigger
             // upgrades get a trigger tooltip built from a temporary state with no parent.
-            if (cardTriggerUpgradeData.GetTrigger() == CardTriggerEffectData.Trigger.AutoTriggerImmediate)
+            if (cardTriggerUpgradeData.GetTrigger() == CardTriggerType.OnCast)
             {
                 foreach (CardEffectData cardEffect in cardTriggerUpgradeData.GetCardEffects())
                 {
@@ -318,7 +318,7 @@ public sealed class CardTooltipContainer : TooltipContainer
         // A zero team type means the effect targets no team, so no room-wide tip is shown. Only
         // automatic and random-in-room targeting count as hitting the whole room.
         return targetTeam != 0 && (
-            targetMode == TargetMode.Auto || 
+            targetMode == TargetMode.Room || 
             targetMode == TargetMode.RandomInRoom
             );
     }
@@ -753,7 +753,7 @@ public sealed class CardTooltipContainer : TooltipContainer
         {
             // On a Trap, the immediate auto trigger gets no tooltip. Every trigger on other card
             // types, and non-immediate triggers on Traps, still get one.
-            if (cardState.GetCardType() != CardType.Trap || trigger.GetTrigger() != CardTriggerEffectData.Trigger.AutoTriggerImmediate)
+            if (cardState.GetCardType() != CardType.Spell || trigger.GetTrigger() != CardTriggerType.OnCast)
             {
                 AddTooltipsCardTrigger(trigger);
             }

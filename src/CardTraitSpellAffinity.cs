@@ -10,7 +10,7 @@ public sealed class CardTraitSpellAffinity : CardTraitState
 	{
 		foreach (CardState card in cardManager.GetHand())
 		{
-			if (card.GetCardType() != CardType.SPELL)
+			if (card.GetCardType() != CardType.Spell)
 			{
 				selectionError = CardSelectionBehaviour.SelectionError.SpellAffinity;
 				return false;

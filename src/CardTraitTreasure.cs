@@ -8,7 +8,7 @@ public sealed class CardTraitTreasure : CardTraitState
 	{
 		var card = discardCardParams.discardCard;
 		// Only spell cards trigger; any other card type logs a warning and does nothing.
-		if (card.GetCardType() != CardType.SPELL)
+		if (card.GetCardType() != CardType.Spell)
 		{
 			LansaLix.Logging.Log.Warning(LansaLix.Logging.LogGroups.Gameplay,
 					$"Preventing triggering of {nameof(CardTraitTreasure)} on '{card.GetTitle()}', this trait is supported for spell cards only.");

@@ -1151,7 +1151,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		// The disabled tint and reason show only on upgrade and spell-merge selection screens.
 		// Elsewhere the tint is cleared.
-		bool flag = disabledReason != CardState.UpgradeDisabledReason.None && (currentUIState == CardUIState.ScreenUpgrade || currentUIState == CardUIState.SpellMergeSelection);
+		bool flag = disabledReason != CardState.UpgradeDisabledReason.NONE && (currentUIState == CardUIState.ScreenUpgrade || currentUIState == CardUIState.SpellMergeSelection);
 		cardFrontTinter.Toggle(flag);
 		filteredReasonLabel.enabled = false;
 		if (flag)

@@ -215,7 +215,7 @@ public sealed class CardUpgradeMaskData : ScriptableObject
             passesFilter &= !hasUnitSynthesisUpgrade;
         }
 
-        if (cardTargetMode != CardTargetMode.None)
+        if (cardTargetMode != CardTargetMode.All)
         {
             // The card's mode must be one of the flags set here; None means no restriction.
             passesFilter &= cardTargetMode.HasFlag(card.GetCardTargetMode());
@@ -230,7 +230,7 @@ public sealed class CardUpgradeMaskData : ScriptableObject
         // the card's own direct effects.
         foreach (CardTriggerEffectData cardTriggerEffect in card.GetCardTriggers())
         {
-            if (cardTriggerEffect.GetTrigger() != CardTrigger.OnPlayedSuccessfully)
+            if (cardTriggerEffect.GetTrigger() != CardTriggerType.OnCast)
             {
                 continue;
             }

@@ -342,7 +342,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
         // Debug and cheat inputs still reach the common handler even though this screen otherwise
         // consumes all input.
         if (triggeredMappingID == InputManager.Controls.Cheat
-            || triggeredMappingID == InputManager.Controls.DebugClearError || triggeredMappingID == InputManager.Controls.SendDebugError)
+            || triggeredMappingID == InputManager.Controls.Settings || triggeredMappingID == InputManager.Controls.Feedback)
         {
             screenManager.HandleCommonInputs(triggeredMappingID);
         }
@@ -401,7 +401,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
             // An in-progress daily whose DLC set differs from this challenge's is about to be
             // replaced, so the player must confirm first. Sets are compared, so order and
             // duplicates don't matter.
-            if (saveManager.GetRunType() == RunType.Daily && saveManager.GetGameSequence() != GameSequence.None)
+            if (saveManager.GetRunType() == RunType.Daily && saveManager.GetGameSequence() != SaveData.GameSequence.Initial)
             {
                 var challengeDlcs = new HashSet<DLC>(challengeData.GetStartingConditions().EnabledDlcs);
                 var saveDlcs = new HashSet<DLC>(saveManager.GetStartingConditions().EnabledDlcs);

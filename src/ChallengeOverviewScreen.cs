@@ -93,8 +93,8 @@ public class ChallengeOverviewScreen : UIScreen
         }
 
         if (triggeredMappingID == InputManager.Controls.Cheat
-            || triggeredMappingID == InputManager.Controls.ChangeCharacter
-            || triggeredMappingID == InputManager.Controls.Mods)
+            || triggeredMappingID == InputManager.Controls.Settings
+            || triggeredMappingID == InputManager.Controls.Escape)
         {
             screenManager.HandleCommonInputs(triggeredMappingID);
         }

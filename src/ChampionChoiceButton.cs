@@ -29,7 +29,7 @@ public class ChampionChoiceButton : MonoBehaviour
         if (locked)
             button.SetState(LansaLix.GameUISelectableButton.State.Locked);
         else
-            button.SetState(activated ? LansaLix.GameUISelectableButton.State.Selected : LansaLix.GameUISelectableButton.State.Normal);        
+            button.SetState(activated ? LansaLix.GameUISelectableButton.State.Activated : LansaLix.GameUISelectableButton.State.Enabled);        
         
         iconColorSwapper.SetAlternativeColor(activated && !locked);
         

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LansaLix;
-using LansaLix.Lettering;
 using TMPro;
 using UnityEngine;
 

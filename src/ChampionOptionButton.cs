@@ -39,7 +39,7 @@ public class ChampionOptionButton : MonoBehaviour
 
     public void SetSelected(bool selected)
     {
-        button.SetState((selected ? GameUISelectableButton.State.DeepActivated : GameUISelectableButton.State.Selectable), false);
+        button.SetState((selected ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled), false);
         highlight.enabled = selected;
     }
 

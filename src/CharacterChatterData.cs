@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LansaLix;
-using LansaLix.Loc;
 
 [CreateAssetMenu (fileName = "CharacterChatterData", menuName = "Hades/CharacterChatter", order = 2111)]
 public class CharacterChatterData : ScriptableObject

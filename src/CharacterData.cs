@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Malee;
 using LansaLix;
-using LansaLix.Loc;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Serialization;
@@ -55,7 +54,7 @@ public sealed class CharacterData : GameData, IAssetKey, ISpriteQueryable, IAddr
 												private bool						attackTeleportsToDefender           = true;
 	[SerializeField, Tooltip("When dying, this character slides backwards.")]
 												private bool						deathSlidesBackwards                = true;
-	[SerializeField]                            private CharacterDeathVFX.Type		deathType                           = CharacterDeathVFX.Type.NORMAL;
+	[SerializeField]                            private CharacterDeathVFX.Type		deathType                           = CharacterDeathVFX.Type.Normal;
 	[SerializeField]                            private RuntimeAnimatorController	animationController                  = null;
 	[SerializeField]							private List<CharacterTriggerData>	triggers                            = new List<CharacterTriggerData>();
 	[SerializeField]                            private List<string>				subtypeKeys                         = new List<string>();

@@ -1040,7 +1040,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       this.combatManager.characterDamageSignal?.Dispatch(damageToApply, damageParams);
       // Only default-type spell damage that visibly deals more than 0 marks the unit as damaged by
       // the last action.
-      if (damageParams.damageSourceCard != null && damageParams.damageSourceCard.GetCardType() == CardData.CardType.Spell && damageParams.damageType == Damage.Type.Default && visualDamage > 0)
+      if (damageParams.damageSourceCard != null && damageParams.damageSourceCard.GetCardType() == CardType.Spell && damageParams.damageType == Damage.Type.Default && visualDamage > 0)
         this.SetWasDamagedByLastAction(true);
       if (!this.PreviewMode)
       {
@@ -1067,7 +1067,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
           this.combatManager.GetSaveManager().IncrementRunStat(RunStat.StatType.DamageDone, damageToApply);
           if ((UnityEngine.Object) damageParams.attacker != (UnityEngine.Object) null)
             this.combatManager.GetSaveManager().SetRunStat(RunStat.StatType.MaxUnitDamageDone, damageToApply);
-          else if (damageParams.damageSourceCard != null && damageParams.damageSourceCard.GetCardType() == CardData.CardType.Spell)
+          else if (damageParams.damageSourceCard != null && damageParams.damageSourceCard.GetCardType() == CardType.Spell)
             this.combatManager.GetSaveManager().SetRunStat(RunStat.StatType.MaxSpellDamageDone, damageToApply);
         }
       }
@@ -1114,7 +1114,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
 
   public void ShowNotification(
     string message,
-    PopupNotificationUI.Source source,
+    PopupNotificationUI.Source source = PopupNotificationUI.Source.General,
     RelicState sourceRelicState = null)
   {
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);

@@ -3,9 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using LansaLix.Logging;
-using Statuses;
-using Maps;
-using Localization;
 
 /// <summary>
 /// Serialized description of a unit ability: one trigger event plus the effects it runs and its

@@ -2,10 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Labyrinth;
 using LansaLix;
 using LansaLix.Logging;
-using Statuses;
 
 /// <summary>
 /// Runtime copy of a CharacterTriggerData, made per character. Setup must run before use. It fills

@@ -163,7 +163,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
     float _facingDir;
     bool _isPyreHeart;
     CharacterState _characterState;
-    CharacterState.DestroyedState destroyedState = CharacterState.DestroyedState.NotDestoyed;
+    CharacterState.DestroyedState destroyedState = CharacterState.DestroyedState.None;
     bool allowDestroyedAccess;
 
     LansaLix.CharacterUIMeshBase _characterMesh;
@@ -669,7 +669,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
                 PopupNotificationUI.NotificationData notificationData = new PopupNotificationUI.NotificationData
                 {
                     text = damage.ToString(),
-                    colorType = (doingDamage ? ColorDisplayData.ColorType.LightningLevel3 : ColorDisplayData.ColorType.RedLevel1),
+                    colorType = (doingDamage ? ColorDisplayData.ColorType.Negative : ColorDisplayData.ColorType.Positive),
                     outerTrainBoss = charState.IsOuterTrainBoss(),
                     source = PopupNotificationUI.Source.DamageHeal,
                     sprite = relicState?.GetIcon()

@@ -41,7 +41,7 @@ public class ChoiceRewardPreview : PreviewTooltip
         {
             // The tooltip appears only if at least one reward is more than Generic; generic-only
             // choices still populate items but stay hidden.
-            if (rewardInfo.previewType != StoryChoiceData.PreviewType.Generic)
+            if (rewardInfo.previewType != StoryChoiceData.PreviewType.None)
             {
                 shouldShowTooltip = true;
             }

@@ -78,7 +78,7 @@ public class ClassInfoButtonUI : MonoBehaviour, IDataView<ClassData>, IDataViewB
 
     public void SetChosen(bool chosen)
     {
-        button.SetState(chosen ? GameUISelectableButton.State.Filled : GameUISelectableButton.State.Default);
+        button.SetState(chosen ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
         AdjustTextColor(chosen);
     }
 

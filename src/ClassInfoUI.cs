@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Rewired;
 using LansaLix;
 using TMPro;
 using UnityEngine;

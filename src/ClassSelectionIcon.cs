@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Rewired;
 using LansaLix;
 using UnityEngine;
 using UnityEngine.UI;
@@ -97,7 +96,7 @@ public class ClassSelectionIcon : MonoBehaviour, IDataView<ClassSelectionUI.Clas
 		{
 			// Uses the cached field, so the Button property must have been read first, as it is in
 			// Set.
-			this._button.SetState(activated ? GameUISelectableButton.State.Highlighted : GameUISelectableButton.State.Enabled, false);
+			this._button.SetState(activated ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled, false);
 		}
 	}
 

@@ -493,7 +493,7 @@ public sealed class ClassSelectionScreen : UIScreen
 
     private void StartRun()
     {
-        RunType runType = mutatorOptionsUI.HasCustomizedRun() ? RunType.SpEdited : RunType.RegularNewRun;
+        RunType runType = mutatorOptionsUI.HasCustomizedRun() ? RunType.Custom : RunType.Class;
         // The first-time tutorial flag is passed as promote until the player has seen that
         // scenario.
         this.gameStateManager.StartRun(runType, startingConditions: GetStartingConditions(),

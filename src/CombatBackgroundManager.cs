@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Logging;
-using LansaLix.StateMachines;
 using UnityEngine;
 
 /// <summary>

@@ -2919,7 +2919,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         // triggers could land in the real queue or damage could be applied for real.
         temporaryTriggerQueueEnabled = enable;
         saveManager.PreviewMode = enable;
-        roomManager.SetPreviewState(enable ? CharacterState.CombatPreviewState.Temporary : CharacterState.CombatPreviewState.Off);
+        roomManager.SetPreviewState(enable ? CharacterState.CombatPreviewState.Calculating : CharacterState.CombatPreviewState.Off);
         characters.ForEach(character => character.TemporaryPreviewsEnabled = enable);
 
         // Card previews refresh visuals through UpdateCardPlayPreviewVisuals instead, so the
@@ -3617,7 +3617,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         }
 
         int numCharactersInRoom = roomState.GetNumCharacters(teamType);
-        result = (numCharactersInRoom != 0) ? CheatManager.CheatTestResult.HasWarning : CheatManager.CheatTestResult.Pass;
+        result = (numCharactersInRoom != 0) ? CheatManager.CheatTestResult.Fail : CheatManager.CheatTestResult.Pass;
     }
 
     public IEnumerator Cheat_SetCorruption(int? corruption, int? corruptionMax, int roomIndex)
@@ -3731,7 +3731,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         if (!ignoreGameSpeed)
         {
             // Duplicate cues are ignored only at 2x speed or faster, unless the caller forces it.
-            shouldIgnore = saveManager.GetActiveGameSpeed() >= GameSpeed.TwoX;
+            shouldIgnore = saveManager.GetActiveGameSpeed() >= SaveManager.GameSpeed.Fast;
         }
 
         if (!shouldIgnore)

@@ -25,7 +25,7 @@ public class CompendiumRelicUI : RelicTooltipProvider, IDataView<CollectableReli
 
 	public override float tooltipSidePivot => 1f;
 
-	protected override TooltipGenerator.OptionalFlags tooltipFlags => TooltipGenerator.OptionalFlags.NeverPersistElse | TooltipGenerator.OptionalFlags.PersistCounter;
+	protected override TooltipGenerator.OptionalFlags tooltipFlags => TooltipGenerator.OptionalFlags.MainItem | TooltipGenerator.OptionalFlags.Lore;
 
 	public CollectableRelicData collectableRelicData { get; private set; }
 

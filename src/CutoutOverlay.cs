@@ -3,7 +3,6 @@ using DG.Tweening;
 using LansaLix;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 /// <summary>

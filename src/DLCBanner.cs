@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class DLCBanner : MonoBehaviour, IClient
 {
     [SerializeField]
-    private DLC dlc = DLC.ForbiddenRelics;
+    private DLC dlc = DLC.Hellforged;
 
     [SerializeField]
     private GameUISelectableButton button = null;

@@ -1641,7 +1641,7 @@ public sealed class DeckScreen : UIScreen
     base.OnInputModeChanged(newDeviceID, previousDeviceID);
     // The confirm button is visible only for navigation devices. Pointer users confirm another
     // way.
-    this.confirmButton.OrNull<GameUISelectableButton>()?.SetState(CoreInput.DeviceUsesNavigation(newDeviceID) ? GameUISelectableButton.State.Neutral : GameUISelectableButton.State.Invisible, false);
+    this.confirmButton.OrNull<GameUISelectableButton>()?.SetState(CoreInput.DeviceUsesNavigation(newDeviceID) ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
   }
 
   private void AnalyticsTrackPurge(CardState cardState)

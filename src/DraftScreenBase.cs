@@ -165,7 +165,7 @@ public abstract class DraftScreenBase : UIScreen
 		}
 		// The layout starts 50 units per large-UI scale step above rest (150 * scale / 3) and
 		// eases down over the spread delay plus the spread duration.
-		GameObjectUtil.SetLocalPosition(((Component)itemLayout).transform, float.NaN, originalLayoutY + 150f * PreferencesManager.Instance.GetLargeUIScale() / 3f);
+		GameObjectUtil.SetLocalPosition(((Component)itemLayout).transform, float.NaN, originalLayoutY + 150f * (int)PreferencesManager.Instance.GetUIScaleMode() / 3f);
 		((Component)itemLayout).transform.DOLocalMoveY(originalLayoutY, num2 + timing.draftCardSpreadDelay).SetEase(Ease.OutSine);
 		yield return CoreUtil.WaitForSecondsOrBreak(timing.draftCardSpreadDelay);
 		if (draftItems.Count > 1)

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Enhancers;
 
 /// <summary>
 /// Card-upgrade reward data, with its rarity, optional class link and unlock level.

@@ -239,7 +239,7 @@ public sealed class GameScreen : UIScreen, ICharacterNotifications, IProvider
             {
                 roomUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID);
 
-                if (InputManager.Inst.currentInputModeUsesNavigation && !handUI.GetSelectionBehaviour().IsCardSelected() && handUI.CurrentState == HandUI.State.Idle)
+                if (InputManager.Inst.currentInputModeUsesNavigation && !handUI.GetSelectionBehaviour().IsCardSelected() && handUI.CurrentState == HandUI.HandState.Battle)
                 {
                     bool towerOrHudTooltipSelected = handUI.GetSelectionBehaviour().IsNavigatingTower() || handUI.GetSelectionBehaviour().IsViewingRoomTooltips();
                     bool handSelected = handUI.GetSelectionBehaviour().IsNavigatingHandTopRow();
@@ -285,8 +285,8 @@ public sealed class GameScreen : UIScreen, ICharacterNotifications, IProvider
 
         // Cheat, pause and room map go to the screen manager whatever the combat state is.
         if (triggeredMappingID == InputManager.Controls.Cheat ||
-            triggeredMappingID == InputManager.Controls.Pause ||
-            triggeredMappingID == InputManager.Controls.RoomMap)
+            triggeredMappingID == InputManager.Controls.Settings ||
+            triggeredMappingID == InputManager.Controls.Minimap)
         {
             screenManager.HandleCommonInputs(triggeredMappingID);
         }

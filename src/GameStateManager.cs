@@ -121,7 +121,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
 
     }
 
-    public void StartNewRun(RunType runType, string sharecode, Action onRunLoaded = null, bool autoConfirm = false)
+    public void StartNewRun(RunType runType, string sharecode = "", Action onRunLoaded = null, bool autoConfirm = false)
     {
         battleModeManager.ResetBattleMode(1);
 
@@ -192,7 +192,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
         StartGame(runType, sharecode);
     }
     
-    public void ContinueRun(RunType runType, string sharecode, Action onRunLoaded = null)
+    public void ContinueRun(RunType runType, string sharecode = "", Action onRunLoaded = null)
     {
         if (!saveManager.HasRun(runType, sharecode))
         {
@@ -307,7 +307,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
         }
 
         // If player abandons run and restarts in very quick succession, run end can call before run start, we need to cover that case.
-        if(saveManager.GetGameSequence() == SaveData.GameSequence.Minimap)
+        if(saveManager.GetGameSequence() == SaveData.GameSequence.Initial)
         {
             Debug.LogWarning("Aborting EndGame because we just restarted the run.");
             return;
@@ -544,7 +544,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
 
                 // A Minimap sequence is a run just set up in memory, so it goes to the map without
                 // loading from disk.
-                if (saveManager.GetGameSequence() != SaveData.GameSequence.Minimap)
+                if (saveManager.GetGameSequence() != SaveData.GameSequence.Initial)
                 {
                     saveManager.StartLoad(runType, sharecode, (bool success) =>
                     {
@@ -940,7 +940,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
 
     private void TryToHandleDeeplink()
     {
-        if(AppManager.DeepLinkData.LinkType != DeepLinkData.DeepLinkType.None )
+        if(AppManager.DeepLinkData.LinkType != DeepLinkData.DeepLinkType.Invalid )
         {
             // Deep links wait in AppManager until the main menu has shown once, no token request
             // or loading task is running, and the user save is loaded; they are checked again
@@ -1237,7 +1237,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
     {
         // Goes to the main menu only when no full screen is showing, so a cancel or error over an
         // open screen leaves the player there.
-        if (screenManager.GetTopFullScreen() == ScreenName.None)
+        if (screenManager.GetTopFullScreen() == ScreenName.NONE)
         {
             screenManager.ShowScreen(ScreenName.MainMenu);
         }

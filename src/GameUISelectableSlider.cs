@@ -2,7 +2,6 @@ using UnityEngine;
 using LansaLix;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LansaLix.Ares;
 using TMPro;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix;
-using LansaLix.SyncCollections;
 using UnityEngine;
 using UnityEngine.UI;
 

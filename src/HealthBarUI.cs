@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using LansaLix;
-using LansaLix.Localization;
 using LansaLix.Logging;
 
 /// <summary>

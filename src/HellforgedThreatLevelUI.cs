@@ -13,20 +13,20 @@ public class HellforgedThreatLevelUI : MonoBehaviour
     TooltipProviderComponent tooltipProvider;
 
     [Space()]
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string tooltipTitleFormatKey;
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string tooltipBodyKey;
 
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string threatNoneKey;
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string threatLowKey;
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string threatModerateKey;
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string threatWarningKey;
-    [SerializeField, LocalizedTextKey(isTerm: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string threatDangerKey;
 
     public void Initialize(SaveManager saveManager)

@@ -1044,12 +1044,12 @@ public sealed class HeroManager : MonoBehaviour, ICharacterManager, IClient, IPr
     {
         // During hero movement phases, a boss that is not yet relentless fires no ascension
         // triggers.
-        if (charState.IsOuterTrainBoss() && (combatManager.GetCombatPhase().IsHeroMovement() && charState.GetBossState().GetCurrentAttackPhase() != BossState.AttackPhase.Relentless))
+        if (charState.IsOuterTrainBoss() && (combatManager.GetCombatPhase() == CombatManager.Phase.HeroTurn && charState.GetBossState().GetCurrentAttackPhase() != BossState.AttackPhase.Relentless))
         {
             yield break;
         }
 
-        CharacterTriggerData.Trigger trigger = attempt ? (direction == CardEffectBump.BumpDirection.Up ? CharacterTriggerData.Trigger.PostAscensionAttempted : CharacterTriggerData.Trigger.PostDescensionAttempted) : (direction == CardEffectBump.BumpDirection.Up ? CharacterTriggerData.Trigger.PostAscension : CharacterTriggerData.Trigger.PostDescension);
+        CharacterTriggerData.Trigger trigger = attempt ? (direction == CardEffectBump.BumpDirection.Up ? CharacterTriggerData.Trigger.PostAttemptedAscension : CharacterTriggerData.Trigger.PostAttemptedDescension) : (direction == CardEffectBump.BumpDirection.Up ? CharacterTriggerData.Trigger.PostAscension : CharacterTriggerData.Trigger.PostDescension);
         combatManager.QueueTrigger(charState, trigger);
         yield return combatManager.RunTriggerQueue();
     }

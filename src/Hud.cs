@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Loading;
-using LansaLix.Ares;
-using LansaLix.Loading.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using DG.Tweening;
@@ -11,9 +9,6 @@ using System.Linq;
 using UnityEngine.UI;
 using Audio = LansaLix.Audio;
 using TMPro;
-using Coffee.UIParticleExtensions;
-using Lansalix.NWN;
-using Debug = LansaLix.Debug;
 using Random = System.Random;
 
 #if !STEAMWORKS_DISABLED
@@ -421,7 +416,7 @@ public sealed class Hud : UIScreen, IRelicNotifications
         RefreshSettingsButton();
         settingsButtonResizer?.ApplyAlternativeDimensions(!gameplayHudRoot.activeSelf, 0f);
 
-        if (multiplayerHudRoot.gameObject.activeSelf && saveManager.GetGameSequence() != SaveData.GameSequence.None)
+        if (multiplayerHudRoot.gameObject.activeSelf && saveManager.GetGameSequence() != SaveData.GameSequence.Initial)
         {
             livePresenceUI.Initalize(pubsubManager, saveManager, preferencesManager, battleModeManager, screenManager, gameStateManager);
         }

@@ -1,19 +1,10 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using LansaLix;
 using System.Collections.Generic;
 using System;
 using UnityEngine.SceneManagement;
-using MonsterTrain;
-using LansaLix.Math;
-using LansaLix.GameInput.Mapping;
-using LansaLix.GameInput;
 using LansaLix.Loading;
-using LansaLix.GameApp;
-using LansaLix.LifecycleLogging;
-using LansaLix.TrainImplementation;
-using LansaLix.Dependencies;
 
 /// <summary>
 /// Central input hub: registers as a dependency provider, builds built-in and user key mappings,

@@ -66,13 +66,13 @@ public sealed class IntroFmvScreen : UIScreen
         {
             screenManager.ShowScreen(ScreenName.SafeZoneIntro);
         }
-        else if(AppManager.DeepLinkData.LinkType != DeepLinkData.DeepLinkType.None)
+        else if(AppManager.DeepLinkData.LinkType != DeepLinkData.DeepLinkType.Invalid)
         {   // Main menu should handle this link
             screenManager.ShowScreen(ScreenName.MainMenu);
         }
         else
         {
-            if(preferencesManager.VideoBackend == GameConstants.VideoPlayerBackend.AVPro)
+            if(preferencesManager.VideoBackend == PreferencesManager.VideoPlaybackBackend.AVProVideo)
             {
                 _videoPlayer = gameObject.AddComponent<VideoPlayerAVPro>();
             }

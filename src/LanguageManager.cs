@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using I2.Loc;
 using LansaLix;
-using LansaLix.Loc;
 using UnityEngine;
 
 /// <summary>

@@ -33,7 +33,7 @@ public class LeaderboardRunSummaryButton : GameUISelectable, ITooltipProvider
     {
         // The hint is shown and hidden together with the button state so it never advertises a
         // disabled action.
-        infoButton.SetState(enabled ? GameUISelectableButton.State.normal : GameUISelectableButton.State.disabled);
+        infoButton.SetState(enabled ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled);
         infoButtonHint.SetActive(enabled);
     }
 }

@@ -78,7 +78,7 @@ public class LeaderboardUI : MonoBehaviour
 		this.screenManager = screenManager;
 		// The yesterday flag only applies to daily challenges. For other types it keeps its
 		// previous value.
-		if (this.challengeType == RunType.DailyChallenge)
+		if (this.challengeType == RunType.Daily)
 		{
 			this.viewingYesterdaysChallenge = viewingYesterdaysChallenge;
 		}
@@ -145,7 +145,7 @@ public class LeaderboardUI : MonoBehaviour
 	{
 		if (allEntriesButton != null)
 		{
-			allEntriesButton.SetState(SelectedTab == TabType.Global ? GameUISelectableButton.State.highlighted : GameUISelectableButton.State.normal);
+			allEntriesButton.SetState(SelectedTab == TabType.Global ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
 		}
 
 		if (friendsOnlyButton != null)
@@ -153,7 +153,7 @@ public class LeaderboardUI : MonoBehaviour
 			// Friends stays visible but cannot be clicked on platforms without friend support. The
 			// label is greyed to match.
 			friendsOnlyButton.interactable = platformServices.SupportsFeature(PlatformFeature.Friends);
-			friendsOnlyButton.SetState(SelectedTab == TabType.Friends ? GameUISelectableButton.State.highlighted : GameUISelectableButton.State.normal);
+			friendsOnlyButton.SetState(SelectedTab == TabType.Friends ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
 		}
 
 		if (friendsOnlyButtonLabel != null)

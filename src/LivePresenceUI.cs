@@ -218,7 +218,7 @@ public sealed class LivePresenceUI : MonoBehaviour
     private void HandlePlayerJoined(string uuid)
     {
         // No join sound plays in single runs.
-        if (saveManager != null && saveManager.GetRunType() != SaveRunType.SingleRun)
+        if (saveManager != null && saveManager.GetRunType() != RunType.Class)
         {
             SoundManager.PlaySfxSignal.Dispatch("UI_MultiplayerJoin");
         }

@@ -1,7 +1,6 @@
 using I2.Loc;
 using JetBrains.Annotations;
 using LansaLix;
-using LansaLix.Loc;
 using LansaLix.Logging;
 using UnityEngine;
 

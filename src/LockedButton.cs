@@ -1,5 +1,4 @@
 using LansaLix;
-using LansaLix.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

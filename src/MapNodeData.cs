@@ -38,13 +38,13 @@ public abstract class MapNodeData : GameData
     DLC requiredDlc;
 
     [Space]
-    [SerializeField, LocalizedTextKey(includeDetailedDescriptionKeys: false)]
+    [SerializeField, LocalizedTextKey(false)]
     string tooltipTitleKey;
 
     /// <summary>
     /// Protected so subclasses can build their own tooltip body from the same key.
     /// </summary>
-    [SerializeField, LocalizedTextKey(includeDetailedDescriptionKeys: false)]
+    [SerializeField, LocalizedTextKey(false)]
     protected string tooltipBodyKey;
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using LansaLix;
-using LansaLix.AppManager;
+using static LansaLix.AppManager;
 using LansaLix.Audio;
 using LansaLix.Loading;
 using LansaLix.Logging;
@@ -222,7 +222,7 @@ public sealed class MapScreen : UIScreen
 			targetSaveManager.SetCurrentBranch(branch);
 			SetUpAtCurrentDistance();
 		});
-		cheatScreen.AddCheat("Event Manipulation", "MapScreen", cheatScreen.OpenEventDialog, forceDevMode: false);
+		cheatScreen.AddCheat("Event Manipulation", "MapScreen", cheatScreen.OpenEventDialog, closeCheatScreenOnTrigger: false);
 	}
 
 	private IEnumerator ScrollCoroutine()
@@ -334,7 +334,7 @@ public sealed class MapScreen : UIScreen
 		InitializeSections();
 		if (!spectatorMode && saveManager.GetVictorySectionState() == SaveManager.VictorySectionState.Victory)
 		{
-			saveManager.SetGameSequence(SaveData.GameSequence.LeavingBattle, autoSave: true);
+			saveManager.SetGameSequence(SaveData.GameSequence.LeavingBattle, writeToFile: true);
 		}
 		mapPath.Initialize(sections);
 		SetUpAtCurrentDistance();
@@ -367,7 +367,7 @@ public sealed class MapScreen : UIScreen
 		// at a time before the sequence proceeds.
 		if (CurrentSection != 0 || (!TryShowWelcomeMessage() && !TryShowRunOpeningInfo() && !TryShowMutators() && !TryShowPactShardsFirstPlayed()))
 		{
-			if (gameSequence == SaveData.GameSequence.None)
+			if (gameSequence == SaveData.GameSequence.Initial)
 			{
 				SetUpBranchChoice();
 			}
@@ -401,7 +401,7 @@ public sealed class MapScreen : UIScreen
 
 	private MapPath.TravelState GetTravelStateForGameSequence(SaveData.GameSequence gameSequence)
 	{
-		if (gameSequence == SaveData.GameSequence.None || gameSequence == SaveData.GameSequence.LeavingBattle)
+		if (gameSequence == SaveData.GameSequence.Initial || gameSequence == SaveData.GameSequence.LeavingBattle)
 		{
 			return MapPath.TravelState.Entering;
 		}
@@ -494,7 +494,7 @@ public sealed class MapScreen : UIScreen
 	private void TransitionOutOfBattle()
 	{
 		playerTrain.SetPosition(new MapPath.SectionPos(CurrentSection, MapPath.TravelState.Entering, CurrentBranch, 0.5f));
-		GetActiveSectionUI()?.ToggleBranchChoiceUI(visible: false);
+		GetActiveSectionUI()?.ToggleBranchChoiceUI(enable: false);
 		// Focus starts on the previous section and then animates to the current one, so the player
 		// sees the scroll from the finished battle.
 		FocusOnSection(CurrentSection - 1);
@@ -523,7 +523,7 @@ public sealed class MapScreen : UIScreen
 		if (numBranchesAtDistance > 1 && saveManager.GetVictorySectionState() == SaveManager.VictorySectionState.NotReached)
 		{
 			allowManualScrolling = true;
-			GetActiveSectionUI().ToggleBranchChoiceUI(visible: true);
+			GetActiveSectionUI().ToggleBranchChoiceUI(enable: true);
 			ChooseBranch(relicManager.GetAutoselectTrainPathSelection(numBranchesAtDistance));
 		}
 		else
@@ -538,7 +538,7 @@ public sealed class MapScreen : UIScreen
 		allowManualScrolling = false;
 		SaveManager.VictorySectionState victorySectionState = saveManager.GetVictorySectionState();
 		// Once the victory section is reached, the train hovers instead of visiting a node.
-		MapPath.TravelState travelState = ((victorySectionState == SaveManager.VictorySectionState.NotReached) ? MapPath.TravelState.Visiting : MapPath.TravelState.Hover);
+		MapPath.TravelState travelState = ((victorySectionState == SaveManager.VictorySectionState.NotReached) ? MapPath.TravelState.Visiting : MapPath.TravelState.Leaving);
 		MapTrain.RouteModification routeModification = MapTrain.RouteModification.None;
 		float startDelay = 0f;
 		if (victorySectionState == SaveManager.VictorySectionState.PreHellforgedBoss)
@@ -684,7 +684,7 @@ public sealed class MapScreen : UIScreen
 			screenManager.ShowScreen(ScreenName.Reward, delegate(IScreen screen)
 			{
 				string text = (saveManager.IsMultiplayerRun() ? "ScreenReward_MutatorTitle" : "ScreenChallengeDetails_Mutators");
-				(screen as RewardScreen).ShowDisplayableRewards(rewards, GrantableRewardData.Source.None, text, showOverlay: true, null, "bottomButton", playVoiceOver: true);
+				(screen as RewardScreen).ShowDisplayableRewards(rewards, GrantableRewardData.Source.None, text, showMultipleRewardsAtOnce: true, null, "bottomButton", collectOnEscape: true);
 			});
 			saveManager.NeedToShowOffMutators = false;
 			screenManager.OnScreenCompleted(ScreenName.Reward, delegate
@@ -736,7 +736,7 @@ public sealed class MapScreen : UIScreen
 		mapTransitionTween?.Kill();
 		mapTransitionTween = DOVirtual.DelayedCall(victoryAnimationDelay, delegate
 		{
-			gameStateManager.EndGame(saveManager.IsBattleMode() ? GameStateManager.EndGameReason.BattleMode : GameStateManager.EndGameReason.RunVictory);
+			gameStateManager.EndGame(saveManager.IsBattleMode() ? GameStateManager.EndGameReason.BattleModeVictory : GameStateManager.EndGameReason.None);
 		});
 	}
 
@@ -977,7 +977,7 @@ public sealed class MapScreen : UIScreen
 				return true;
 			}
 		}
-		if (triggeredMappingID == InputManager.Controls.Cheat || triggeredMappingID == InputManager.Controls.DevConsole || triggeredMappingID == InputManager.Controls.Screenshot)
+		if (triggeredMappingID == InputManager.Controls.Cheat || triggeredMappingID == InputManager.Controls.Feedback)
 		{
 			screenManager.HandleCommonInputs(triggeredMappingID);
 		}
@@ -1013,7 +1013,7 @@ public sealed class MapScreen : UIScreen
 		// TransitionIntoSection changes the sequence, so a second pick is ignored.
 		if (branchIndex != BranchSelection.NoBranch && saveManager.GetGameSequence() == SaveData.GameSequence.LeavingBattle)
 		{
-			GetActiveSectionUI().ToggleBranchChoiceUI(visible: false);
+			GetActiveSectionUI().ToggleBranchChoiceUI(enable: false);
 			sections[CurrentSection].AnalyticsTrackMapChoice(branchIndex);
 			saveManager.SetCurrentBranch((int)branchIndex);
 			TransitionIntoSection();
@@ -1098,7 +1098,7 @@ public sealed class MapScreen : UIScreen
 		distance = Mathf.Clamp(distance, 0, sections.Count - 1);
 		if (distance != saveManager.GetCurrentDistance())
 		{
-			saveManager.SetGameSequence(SaveData.GameSequence.LeavingBattle, autoSave: true);
+			saveManager.SetGameSequence(SaveData.GameSequence.LeavingBattle, writeToFile: true);
 			saveManager.GetRunState().SetDistance(distance);
 			saveManager.GenerateRewardsForCurrentDistance();
 			Log.Debug(LogGroups.Gameplay, $"Now at node distance: {distance}");

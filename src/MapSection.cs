@@ -450,11 +450,11 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
 					// Once the destination is reached, branch nodes show whether they lie on the
 					// branch the player took. The highlight only matters while the branch is still
 					// being chosen.
-					branchState = currentBranch == branch ? MapNodeUI.BranchState.Current : MapNodeUI.BranchState.NotCurrent;
+					branchState = currentBranch == branch ? MapNodeUI.BranchState.Chosen : MapNodeUI.BranchState.Unchosen;
 				}
 				else if (highlightedBranch != MapScreen.BranchSelection.NoBranch)
 				{
-					branchState = highlightedBranch == branch ? MapNodeUI.BranchState.Highlighted : MapNodeUI.BranchState.NotHighlighted;
+					branchState = highlightedBranch == branch ? MapNodeUI.BranchState.Highlighted : MapNodeUI.BranchState.Unhighlighted;
 				}
 				else
 				{

@@ -62,7 +62,7 @@ public sealed class DailyUnlockedMasteryCriteria : UnlockedMasteryCriteriaBase
     public override void UpdateStatus(RunAggregateData runAggregateData, System.DateTime challengeStartTime = default(System.DateTime))
     {
         // A default start time means no challenge date was given, so the run is not counted.
-        if (IsUnlocked() || runAggregateData.GetRunTypeEnum() != RunType.DailyChallenge || challengeStartTime == default(System.DateTime))
+        if (IsUnlocked() || runAggregateData.GetRunTypeEnum() != RunType.Daily || challengeStartTime == default(System.DateTime))
         {
             return;
         }

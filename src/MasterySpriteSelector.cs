@@ -1,5 +1,4 @@
 using System;
-using ExtendedScriptableObject;
 using RotaryHeart.Lib.SerializableDictionary;
 using Malee;
 using UnityEngine;

@@ -242,7 +242,7 @@ public sealed class MerchantScreen : UIScreen
         {
             GrantableRewardData rewardData = goods[i].RewardData;
             // Locked goods stay listed but cannot be interacted with.
-            if (rewardData.IsContentUnlocked(saveManager, ignoreMutatorRequirement: false))
+            if (rewardData.IsContentUnlocked(saveManager, skipClassUnlockedCheck: false))
             {
                 rewardData.MarkDiscoveredWhenVisible(saveManager.GetMetagameSave());
             }
@@ -516,14 +516,14 @@ public sealed class MerchantScreen : UIScreen
                 // switch below picks which field is written.
                 AnalyticsTrackBuy(goodState, grantResult, goldCost, currency, saveManager);
             },
-            cancellationCallback: () =>
+            interactionCompleteCallback: () =>
             {
                 // Re-enables the character that TryPurchase disabled.
                 character.enabled = true;
             },
             source: GrantableRewardData.Source.Merchant,
-            rewardPrice: goodState.Cost,
-            isPrepaid: prepaid);
+            cost: goodState.Cost,
+            prepaid: prepaid);
     }
 
     public void HandleGoldChanged(SaveManager.GoldChangedSignalData data)
@@ -680,7 +680,7 @@ public sealed class MerchantScreen : UIScreen
     {
         if (inputManager.currentInputModeUsesNavigation && AllowUINavigation())
         {
-            inputManager.SelectGameUIComponent(GetUIToSelectWhenInteractable(), mouseHoverWithoutNavigation: true, ignoreEvenIfAlreadySelected: false);
+            inputManager.SelectGameUIComponent(GetUIToSelectWhenInteractable(), allowClearingSelection: true, reselect: false);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ink.Runtime;
 using UnityEngine;
 using LansaLix;
-using LansaLix.Loc;
 using LansaLix.Logging;
 
 /// <summary>
@@ -777,7 +776,7 @@ public sealed class MetagameSaveData
 
     public bool IsDlcToggledOn(DLC dlc)
     {
-        if (dlc == DLC.Base) return true;
+        if (dlc == DLC.None) return true;
         // Base is always on. Any other add-on needs to be both installed and enabled by the
         // player.
         return AppManager.PlatformServices.IsDlcInstalled(dlc) && enabledDLCs.Contains(dlc);

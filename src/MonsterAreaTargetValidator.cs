@@ -99,7 +99,7 @@ public sealed class MonsterAreaTargetValidator : TargetValidator
 		Boolean isSpawnerCard = this.IsSpawnerCard();
 		// Non-spawner cards pass size 0 to the capacity check, but they still fail the final test
 		// because isSpawnerCard is false.
-		Int32 cardSize = isSpawnerCard ? this.GetActiveCard().GetSize(overrideCardSize: false) : 0;
+		Int32 cardSize = isSpawnerCard ? this.GetActiveCard().GetSize(ignoreTempUpgrade: false) : 0;
 		Boolean canSpawnMonster = monsterManager.GetCanSpawnMonster(selectedRoom.GetRoomIndex(), spawnPoint, cardSize);
 		Boolean isMonsterPoint = selectedRoom.IsMonsterPoint(spawnPoint);
 

@@ -4,7 +4,6 @@ using LansaLix.Logging;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TweakData;
 using UnityEngine;
 
 public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider, IClient
@@ -253,7 +252,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 		Int32 numRooms = roomManager.GetNumRooms();
 		for (Int32 roomIndex = 0; roomIndex < numRooms; ++roomIndex)
 		{
-			roomManager.GetRoom(roomIndex).AddCharactersToList(outCharacters, Team.Type.Monsters, includeDead: false);
+			roomManager.GetRoom(roomIndex).AddCharactersToList(outCharacters, Team.Type.Monsters, allowDead: false);
 		}
 	}
 
@@ -268,7 +267,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 		RoomState room = roomManager.GetRoom(roomIndex);
 		if (room != null)
 		{
-			room.AddCharactersToList(outCharacters, Team.Type.Monsters, includeDead: false);
+			room.AddCharactersToList(outCharacters, Team.Type.Monsters, allowDead: false);
 		}
 	}
 
@@ -663,7 +662,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 		CardStatistics cardStatistics = cardManager.GetCardStatistics();
 		cardStatistics.OnCharacterAdded(newMonsterState);
 		// autoRemove lets the death signal detach itself once it has fired.
-		newMonsterState.AddDeathSignal(cardStatistics.OnCharacterDeath, autoRemove: true);
+		newMonsterState.AddDeathSignal(cardStatistics.OnCharacterDeath, addOnce: true);
 
 		yield return newMonsterState.OnSpawnCovenantEffects(spawnerCard);
 		yield return newMonsterState.OnSpawn(spawnerCard);
@@ -731,7 +730,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 			characterData.LogCharacterArtMissingError();
 		}
 
-		return assetLoadingManager.Instantiate(monsterPrefab, transform: null, activateWhileInactive: false);
+		return assetLoadingManager.Instantiate(monsterPrefab, parent: null, instantiateInWorldSpace: false);
 	}
 
 	public IEnumerator PostRoomCombat(Int32 roomIndex, BalanceData.TimingData timingData)

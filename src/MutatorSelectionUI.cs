@@ -86,7 +86,7 @@ public class MutatorSelectionUI : MonoBehaviour
     /// </summary>
     public void GenerateRandomMutators()
     {
-        List<MutatorState> mutatorStates = MutatorData.GetRandomMutators(allGameData.GetAllMutatorData(), saveManager, allowDuplicates: true);
+        List<MutatorState> mutatorStates = MutatorData.GetRandomMutators(allGameData.GetAllMutatorData(), saveManager, excludeMutatorsDisabledInDailyChallenges: true);
 
         // editingMutatorIndex is expected to be -1 here, so every SetCurrentMutator call appends.
         // An open slot index would instead overwrite that one slot each time.

@@ -148,8 +148,8 @@ public class PaginationControls : MonoBehaviour
             else
             {
                 button.SetState(enable
-                    ? GameUISelectableButton.State.NORMAL
-                    : GameUISelectableButton.State.DISABLED);
+                    ? GameUISelectableButton.State.Enabled
+                    : GameUISelectableButton.State.Disabled);
             }
         }
     }

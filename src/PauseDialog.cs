@@ -132,7 +132,7 @@ public class PauseDialog : ScreenDialog
 		{
 			// Outside battle mode with no run in progress there is nothing to abandon, so the
 			// button just leaves to the main menu.
-			if (!saveManager.IsBattleMode() && saveManager.GetGameSequence() == SaveData.GameSequence.NoRun)
+			if (!saveManager.IsBattleMode() && saveManager.GetGameSequence() == SaveData.GameSequence.Initial)
 			{
 				ReturnToMainMenu();
 			}

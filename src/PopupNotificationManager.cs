@@ -4,6 +4,7 @@ using UnityEngine;
 
 public sealed class PopupNotificationManager : MonoBehaviour, IProvider, IClient 
 {
+    public interface NotificationAnchor { }
     [SerializeField] private PopupNotificationUI notificationPrefab;
     [SerializeField, Range(0f, 1f)] private float timeBetweenNotifications;
     private ObjectPool<PopupNotificationUI> notificationsPool; 

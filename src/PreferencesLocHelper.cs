@@ -22,6 +22,11 @@ public static class PreferencesLocHelper
         return "ScreenSettings_UIScaleOption_" + uiScaleMode.ToString();
     }
 
+    public static string GetLocKey(this GraphicsSettingsManager.FullscreenOptions fullscreenOption)
+    {
+        return "ScreenSettings_FullscreenOption_" + fullscreenOption.ToString();
+    }
+
     /// <summary>
     /// Returns the first member whose name appears anywhere in the label, in declaration order, and
     /// Unset when none matches.

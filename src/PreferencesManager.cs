@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using LansaLix;
 using LansaLix.Loading;
 using LansaLix.Logging;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 using UnityEngine;
 using Log = LansaLix.Logging.Log;
 

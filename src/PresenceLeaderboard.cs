@@ -111,7 +111,7 @@ public class PresenceLeaderboard
                 presence.Score = Mathf.Max(presence.Score, existingPresence.Score);
 
                 // Keep the last given formal event when the new one is the default event
-                presence.Event = presence.Event == PubSubPresence.PresenceEvent.Default
+                presence.Event = presence.Event == PubSubPresence.PresenceEvent.None
                     ? existingPresence.Event
                     : presence.Event;
 

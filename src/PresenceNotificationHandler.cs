@@ -127,7 +127,7 @@ public class PresenceNotificationHandler : MonoBehaviour, IClient
                 notification.transform.SetAsFirstSibling();
                 // The sound manager is passed only outside solo runs, so solo runs show the notice
                 // silently.
-                notification.Show(presence, balanceData.GetAnimationTimingData(), ReleaseNotification, saveManager, saveManager.GetRunType() != RunType.Solo ? soundManager : null);
+                notification.Show(presence, balanceData.GetAnimationTimingData(), ReleaseNotification, saveManager, saveManager.GetRunType() != RunType.Class ? soundManager : null);
                 notificationCount++;
                 // Each new notice replays the container resize tween.
                 TweenTransform();

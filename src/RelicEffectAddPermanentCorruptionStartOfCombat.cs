@@ -44,7 +44,7 @@ public sealed class RelicEffectAddPermanentCorruptionStartOfCombat : RelicEffect
             // Scrolling stays off while the room is forced into view. It is turned back on only
             // after the trigger delay.
             roomUI.DisableScrolling();
-            yield return roomUI.SetSelectedRoom(roomState.GetRoomIndex(), animate: false);
+            yield return roomUI.SetSelectedRoom(roomState.GetRoomIndex(), fromPlayerInput: false);
             
             int existingPermAmount = roomState.GetPermanentCorruption();
             roomState.SetPermanentCorruption(existingPermAmount + this.addPermanentAmount);

@@ -29,7 +29,7 @@ public class RelicEffectAddPostBattleReward : RelicEffectBase
 
         relicEffectParams.rewards.AddRange(grantableRewards);
 
-        base.NotifyRelicTriggered(relicEffectParams.relicManager, null);
+        base.NotifyRelicTriggered(relicEffectParams.relicManager);
     }
 
 }

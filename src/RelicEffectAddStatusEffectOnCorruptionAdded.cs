@@ -29,7 +29,7 @@ public sealed class RelicEffectAddStatusEffectOnCorruptionAdded : RelicEffectBas
     public IEnumerator ApplyCorruptionAddedEffect(CorruptionRelicEffectParams relicEffectParams)
     {        
         targets.Clear();
-        TargetHelper.CollectTargets(targetGatheringData : new TargetHelper.CollectTargetsData
+        TargetHelper.CollectTargets(data : new TargetHelper.CollectTargetsData
                                     {
                                         targetMode = targetMode,
                                         targetModeStatusEffectsFilter = new List<string>(),

@@ -35,7 +35,7 @@ public sealed class RelicEffectAddStatusOnUnitMoved : RelicEffectBase, ICharacte
         }
 
         // Floor changes made during the hero movement phase do not count.
-        if (relicEffectParams.combatManager.GetCombatPhase().IsHeroMovement())
+        if (relicEffectParams.combatManager.GetCombatPhase() == CombatManager.Phase.HeroTurn)
         {
             return false;
         }

@@ -1,4 +1,3 @@
-using PerkHooks;
 
 
 /// <summary>

@@ -40,7 +40,7 @@ public sealed class RelicEffectGoldOnTrigger : RelicEffectBase, ICharacterAction
                 }
             }
             // Death is special because we test this effect before we process the character's death
-            if (trigger == CharacterTriggerData.Trigger.Death && relicEffectParams.characterState.IsAlive)
+            if (trigger == CharacterTriggerData.Trigger.OnDeath && relicEffectParams.characterState.IsAlive)
             {
                 return false;
             }

@@ -24,7 +24,7 @@ public sealed class RelicEffectModifyCharacterMaxHealth : RelicEffectBase, IStar
 		trigger = relicEffectData.GetParamTrigger();
 		// Only these triggers are expected; StartOfCombat and OnUnscaledSpawn have no branch in
 		// OnCharacterAdded beyond the death hook.
-		if (trigger != CharacterTriggerData.Trigger.OnSpawn && trigger != CharacterTriggerData.Trigger.OnSpawnNotFromCard && trigger != CharacterTriggerData.Trigger.StartOfCombat && trigger != CharacterTriggerData.Trigger.OnUnscaledSpawn)
+		if (trigger != CharacterTriggerData.Trigger.OnSpawn && trigger != CharacterTriggerData.Trigger.OnSpawnNotFromCard && trigger != CharacterTriggerData.Trigger.PreCombat && trigger != CharacterTriggerData.Trigger.OnUnscaledSpawn)
 		{
 			LansaLix.Logging.Log.Warning(LansaLix.Logging.LogGroups.Gameplay, $"Relic effect {GetType()} configured with a trigger event ({trigger}) that is not supported!");
 		}
@@ -68,7 +68,7 @@ public sealed class RelicEffectModifyCharacterMaxHealth : RelicEffectBase, IStar
 				yield return TimingYieldIfNonCovenant(TimingContext.PostFire, saveManager);
 			}
 		}
-		else if (trigger == CharacterTriggerData.Trigger.StartOfCombat && character.GetTeamType() != sourceTeam)
+		else if (trigger == CharacterTriggerData.Trigger.PreCombat && character.GetTeamType() != sourceTeam)
 		{
 			character.AddDeathSignal(OnEnemyDeath);
 		}

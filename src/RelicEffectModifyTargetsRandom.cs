@@ -10,8 +10,8 @@ public sealed class RelicEffectModifyTargetsRandom : RelicEffectBase, IOnCardAdd
     /// </summary>
     private static readonly Dictionary<TargetMode, TargetMode> targetModeRemapping = new Dictionary<TargetMode, TargetMode>()
     {
-        { TargetMode.AllMonsters, TargetMode.RandomMonster },
-        { TargetMode.RandomMonsters, TargetMode.RandomMonster },
+        { TargetMode.Room, TargetMode.RandomInRoom },
+        { TargetMode.RandomInRoom, TargetMode.RandomInRoom },
     };
 
     public bool OnCardAdded(CardAddedToHandRelicEffectParams relicEffectParams)

@@ -1042,7 +1042,7 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 		{
 			foreach ( var effect in relic.GetEffects() )
 			{
-				if ( effect is IAddAttackRelicEffect relicEffect  && ( relicEffect.CanApplyInPreviewMode || !saveManager.PreviewMode ) )
+				if ( effect is IAddAttackRelicEffect relicEffect  && ( effect.CanApplyInPreviewMode || !saveManager.PreviewMode ) )
 				{
 					additionalAttack += relicEffect.GetAdditionalAttack( character );
 				}
@@ -1228,7 +1228,7 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 			{
 				if ( effect is IOnBossDefeatedRelicEffect relicEffect )
 				{
-					if ( relicEffect.CanApplyInPreviewMode || !saveManager.PreviewMode )
+					if ( effect.CanApplyInPreviewMode || !saveManager.PreviewMode )
 					{
 						relicEffect.OnBossDefeated( characterRelicEffectParams );
 					}

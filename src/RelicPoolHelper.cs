@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Logging;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Static filters that decide which relics a run may offer, by linked class, unlock level,

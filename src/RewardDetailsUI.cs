@@ -264,7 +264,7 @@ public sealed class RewardDetailsUI : MonoBehaviour, IDataView<GrantableRewardDa
 		cardUI.SetCardVisibleAndInteractable(true, null);
 		cardUI.ApplyStateToUI(new CardUI.StateParams
 		{
-			uiState = locked ? CardUI.CardUIState.RewardsLocked : CardUI.CardUIState.Rewards,
+			uiState = locked ? CardUI.CardUIState.Locked : CardUI.CardUIState.Screen,
 			cardState = cardState,
 			masteryType = saveManager?.GetMastery(cardState) ?? CardUI.MasteryType.None,
 			saveManager = saveManager,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DepInjection;
 using LansaLix;
 using LansaLix.Audio;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using LansaLix;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Shows the monster capacity of a room, refreshing the indicator only when the capacity info

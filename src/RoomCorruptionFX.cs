@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Audio;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Drives room corruption visuals from the animator and plays the particles and sound cues

@@ -559,7 +559,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         {
             if (!roomUnits[i].IsOuterTrainBoss())
             {
-                yield return roomUnits[i].Sacrifice();
+                yield return roomUnits[i].Sacrifice(null);
             }
         }
     }

@@ -26,7 +26,7 @@ public class RoomStateDamageCostModifier : RoomStateCostModifierBase
             {
                 foreach (CardTriggerEffectData cardTriggerEffectData in cardUpgrade.GetCardTriggerUpgrades())
                 {
-                    if (cardTriggerEffectData.GetTrigger() == CardTriggerTime.OnPlay)
+                    if (cardTriggerEffectData.GetTrigger() == CardTriggerType.OnCast)
                     {
                         foreach (CardEffectData cardEffectData in cardTriggerEffectData.GetCardEffects())
                         {

@@ -7,7 +7,6 @@ using LansaLix.Loading;
 using LansaLix.Logging;
 using UnityEngine;
 using UnityEngine.Serialization;
-using VFXGraphAssets;
 
 public sealed class RoomUI : MonoBehaviour, IProvider, IClient
 {
@@ -509,7 +508,7 @@ public sealed class RoomUI : MonoBehaviour, IProvider, IClient
         if (prevSelectedRoom != selectedRoom)
         {
             saveManager.SelectedRoomFromUserInput = fromPlayerInput;
-            SendSelectionNotifications(prevSelectedRoom, selectedRoom, fromPlayerInput ? RoomState.SelectionMode.FromInput : RoomState.SelectionMode.Normal);
+            SendSelectionNotifications(prevSelectedRoom, selectedRoom, fromPlayerInput ? RoomState.SelectionMode.Player : RoomState.SelectionMode.Normal);
             
             prevSelectedRoom = selectedRoom;
 

@@ -1,7 +1,6 @@
 using LansaLix;
 using LansaLix.Loading;
 using DG.Tweening;
-using LibCommon;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

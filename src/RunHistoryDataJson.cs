@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using LansaLix;
 using LansaLix.Logging;
 using LansaLix.Loading;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 using UnityEngine;
 using Log = LansaLix.Logging.Log;
 

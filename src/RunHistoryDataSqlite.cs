@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 using RunHistory;
 using LansaLix;
 using LansaLix.Logging;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 using Log = LansaLix.Logging.Log;
 
 /// <summary>

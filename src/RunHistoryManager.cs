@@ -4,7 +4,7 @@ using LansaLix;
 using LansaLix.Logging;
 using LansaLix.Loading;
 using LansaLix.Networking;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 using UnityEngine;
 using Log = LansaLix.Logging.Log;
 
@@ -249,7 +249,7 @@ public sealed class RunHistoryManager : MonoBehaviour, IProvider, IClient
     {
         // Local reads are used only once migration has cached the online history; before that the
         // service is the source.
-        if (HasData() && GetMigrationState() >= RunHistoryMigrationHelper.MigrationState.LocalDatabaseCached)
+        if (HasData() && GetMigrationState() >= RunHistoryMigrationHelper.MigrationState.HaveAllMinimal)
         {
             // Delayed a frame so onSuccess is always asynchronous, as it would be for a network
             // reply.

@@ -63,8 +63,8 @@ public class RunHistoryScreen : UIScreen
 		switch (triggeredMappingID)
 		{
 			case InputManager.Controls.Cheat:
-			case InputManager.Controls.Background:
-			case InputManager.Controls.Hand:
+			case InputManager.Controls.Settings:
+			case InputManager.Controls.Escape:
 				screenManager.HandleCommonInputs(triggeredMappingID);
 				break;
 		}

@@ -1,4 +1,4 @@
-using HadesNetworkCaller;
+using static HadesNetworkCaller;
 using LansaLix;
 using LansaLix.Networking;
 using System;
@@ -231,7 +231,7 @@ public class RunHistoryUI : MonoBehaviour
         SetFetchingGameRuns(true);
 
         // Don't allow jumping multiple pages to a page we have not fetched yet
-        if(saveManager.RunHistoryManager.HasData() && saveManager.RunHistoryManager.GetMigrationState() < MigrationState.MigrationStep.Complete && page > (paginationControls.GetCurrentPage() + 1))
+        if(saveManager.RunHistoryManager.HasData() && saveManager.RunHistoryManager.GetMigrationState() < RunHistoryMigrationHelper.MigrationState.MigrationDone && page > (paginationControls.GetCurrentPage() + 1))
         {
             page = paginationControls.GetCurrentPage() + 1;
         }
@@ -298,7 +298,7 @@ public class RunHistoryUI : MonoBehaviour
 
         // Pagination is set before the spinner is cleared, so it reappears already showing the new
         // page numbers.
-        paginationControls.OrNull()?.SetPage(runDatas.GetCurrentPage(), runDatas.GetTotalPageCount());
+        paginationControls.OrNull()?.SetPage(runDatas.GetCurrentPage(), runDatas.GetTotalPageCount(), PaginationControls.NO_PAGE);
         SetFetchingGameRuns(false);
 
         if (runDatas != null && rowsRoot != null)
@@ -313,8 +313,8 @@ public class RunHistoryUI : MonoBehaviour
     {
         // Wires controller navigation from the sort dropdown down to the first row and from the
         // last visible row to pagination. This expects currentRows to have at least one entry.
-        sortDropdown.SetExplicitVerticalNavigation(null, currentRows[0]?.Button);
-        paginationControls.GetButtons().SetExplicitRowNavigation(currentRows.FindLast(r => r.gameObject.activeInHierarchy)?.Button, null);
+        SelectableUtil.SetExplicitVerticalNavigation(sortDropdown, null, currentRows[0]?.Button);
+        SelectableUtil.SetExplicitRowNavigation(paginationControls.GetButtons(), currentRows.FindLast(r => r.gameObject.activeInHierarchy)?.Button, null);
         InputManager.Inst.ReselectSelectedUI();
     }
 

@@ -43,7 +43,7 @@ public class RunOpeningScreen : UIScreen
 
         open = true;
 
-        overlay.Set();
+        overlay.Set(true);
         contentCanvasGroup.alpha = 1;
         contentCanvasGroup.interactable = true;
 

@@ -269,7 +269,7 @@ public sealed class RunState
     }
 
 
-    public List<MerchantData> MerchantsAtDistance(int distance, int branch, int index)
+    public List<MerchantData> MerchantsAtDistance(int distance, int branch, int index = -1)
     {
         return GetMapNodesAtDistanceOfType<MerchantData>(distance, branch, index);
     }

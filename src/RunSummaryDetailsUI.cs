@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix;
-using LansaLix.Ftue;
 using LansaLix.Logging;
 using TMPro;
 using UnityEngine;
@@ -207,7 +206,7 @@ public sealed class RunSummaryDetailsUI : MonoBehaviour
 
         // Share and matchmaker runs count as daily challenges here, so they get the view button
         // instead of the generate buttons.
-        bool isDailyChallenge = data.GetRunTypeEnum() == RunType.DailyChallenge || data.GetRunTypeEnum() == RunType.Share || data.GetRunTypeEnum() == RunType.Matchmaker;
+        bool isDailyChallenge = data.GetRunTypeEnum() == RunType.Daily || data.GetRunTypeEnum() == RunType.Share || data.GetRunTypeEnum() == RunType.Matchmaker;
         bool hasMutators = !data.GetMutatorIDs().IsNullOrEmpty();
 
         bool showChallengeButtons = isDailyChallenge || hasMutators || spChallenge != null;
@@ -241,7 +240,7 @@ public sealed class RunSummaryDetailsUI : MonoBehaviour
                 sharecodeLabel.SetTextSafe(spChallenge.GetName());
             }
         }
-        else if (data.GetRunTypeEnum() == RunType.DailyChallenge)
+        else if (data.GetRunTypeEnum() == RunType.Daily)
         {
             runTypeLabel.SetTextSafe(dailyChallengeKey.Localize());
         }

@@ -85,7 +85,7 @@ public sealed class RunSummaryScreen : UIScreen
 
         // Cheat and the Galaxy range are passed to the common handler but not consumed, so the
         // button checks below still run for them.
-        if (triggeredMappingID == InputManager.Controls.Cheat || triggeredMappingID >= InputManager.Controls.GalaxyPressed && triggeredMappingID <= InputManager.Controls.GalaxyReleased)
+        if (triggeredMappingID == InputManager.Controls.Cheat || triggeredMappingID >= InputManager.Controls.Settings && triggeredMappingID <= InputManager.Controls.Escape)
         {
             screenManager.HandleCommonInputs(triggeredMappingID);
         }
@@ -332,7 +332,7 @@ public sealed class RunSummaryScreen : UIScreen
         bool hasCrossPlayPrivilege = false;
         if (PreferencesManager.Instance.CrossNetworkPlayEnabled)
         {
-            System.Threading.Tasks.Task<PermissionCheckResult> checkCrossPlayTask = AppManager.PlatformServices.IsCrossPlayAllowed();
+            System.Threading.Tasks.Task<PermissionCheckResult> checkCrossPlayTask = AppManager.PlatformServices.IsCrossPlayAllowed(false);
             // Polled each frame until the task finishes; the coroutine runs on a global object so
             // it keeps going after this screen closes.
             yield return new WaitUntil(() => checkCrossPlayTask.IsCompleted);

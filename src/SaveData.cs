@@ -785,13 +785,13 @@ public sealed class SaveData : BaseSaveData
             case ScenarioDifficulty.Normal:
             // Difficulties not listed here are scored as Normal.
             default:
-                scoreEvent = isStreaking ? ScoreEvent.NormalBattleWinWithStreak : ScoreEvent.NormalBattleWinWithoutStreak;
+                scoreEvent = isStreaking ? ScoreEvent.NormalBattleWithDamage : ScoreEvent.NormalBattleNoDamage;
                 break;
             case ScenarioDifficulty.Hard:
-                scoreEvent = isStreaking ? ScoreEvent.HardBattleWinWithStreak : ScoreEvent.HardBattleWinWithoutStreak;
+                scoreEvent = isStreaking ? ScoreEvent.HardBattleWithDamage : ScoreEvent.HardBattleNoDamage;
                 break;
             case ScenarioDifficulty.Boss:
-                scoreEvent = isStreaking ? ScoreEvent.BossBattleWinWithStreak : ScoreEvent.BossBattleWinWithoutStreak;
+                scoreEvent = isStreaking ? ScoreEvent.BossBattleWithDamage : ScoreEvent.BossBattleNoDamage;
                 break;
         }
 

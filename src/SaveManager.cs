@@ -3,7 +3,7 @@ using LansaLix;
 using LansaLix.Analytics;
 using LansaLix.Logging;
 using LansaLix.Networking;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -302,7 +302,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
         return "save-" + "shareCode" + "-" + sharecode;
     }
 
-    public static void LogFileIOError(Exception ex, string saveErrorTextKey)
+    public static void LogFileIOError(Exception ex, string saveErrorTextKey = FileIOErrorLocKey)
     {
         if (AppManager.PlatformServices.IsSuppressingFileIOErrors())
         {
@@ -322,7 +322,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
 
     private static string GetMetagameSaveProductionPath(string filename)
     {
-        SaveDir saveDirProduction = SaveDir.GetProductionSaveDir();
+        ISaveDir saveDirProduction = SaveDir.GetProductionSaveDir();
         string productionPath = saveDirProduction.GetMetagameSaveDirectory();
         return Path.Combine(productionPath, filename + ".json");
     }
@@ -822,7 +822,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
                     Cheats.MonsterGodMode = !Cheats.MonsterGodMode;
                 } );
 
-            cheatScreen.AddCheat( "Win Run", "SaveManager", Cheat_WinRun, endsBattle: true );
+            cheatScreen.AddCheat( "Win Run", "SaveManager", Cheat_WinRun, closeCheatScreenOnTrigger: true );
             cheatScreen.AddCheat("Unlock All Card Frames", "SaveManager", () =>
             {
                 foreach (MasteryFrameType frameType in Enum.GetValues(typeof(MasteryFrameType)))
@@ -2280,7 +2280,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
     {
         int bareAttackDamage = allGameData.GetBalanceData().GetTowerAttackDamage();
         
-        return relicManager == null ? bareAttackDamage : relicManager.ApplyTowerDamageDealtModifiedRelicEffects(bareAttackDamage, notifyRelicTriggers );
+        return relicManager == null ? bareAttackDamage : relicManager.ApplyTowerDamageDealtModifiedRelicEffects(bareAttackDamage, notifyRelicTriggers, null );
     }
 
     public int GetDisplayedPyreNumAttacks()
@@ -2927,7 +2927,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
         for ( int i = excludedItems.Count - 1; i >= 0; --i )
         {
             var item = excludedItems[i];
-            if ( item.RewardData is EnhancerRewardData enhancer && enhancer.GetRarity() == MutatorRarity.Common )
+            if ( item.RewardData is EnhancerRewardData enhancer && enhancer.GetRarity() == CollectableRarity.Common )
             {
                 excludedItems.RemoveAt( i );
             }

@@ -1,4 +1,3 @@
-using DesignData;
 using LansaLix;
 using LansaLix.Logging;
 using TMPro;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using HadesConstants;
-using HadesGameplay;
 using I2.Loc;
 
 /// <summary>

@@ -993,7 +993,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
     public bool HandleCommonInputs(InputManager.Controls triggeredMappingID)
     {
         // Open settings from anywhere
-        if (triggeredMappingID == InputManager.Controls.Pause ||
+        if (triggeredMappingID == InputManager.Controls.Settings ||
             triggeredMappingID == InputManager.Controls.Cancel)
         {
             ToggleScreenActive(ScreenName.Settings);

@@ -114,8 +114,8 @@ public sealed class SettingsScreen : UIScreen
 		{
 			case InputManager.Controls.Close:
 			case InputManager.Controls.Cancel:
-			case InputManager.Controls.NavigateLeft:
-			case InputManager.Controls.NavigateRight:
+			case InputManager.Controls.Escape:
+			case InputManager.Controls.Settings:
 			{
 				CloseDialog();
 				return true;

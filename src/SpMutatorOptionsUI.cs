@@ -108,8 +108,8 @@ public class SpMutatorOptionsUI : MonoBehaviour
 		}
 		else
 		{
-            mutatorsButton.SetState(mutatorsUnlocked ? GameUISelectableButton.State.Selectable : GameUISelectableButton.State.Disabled, false);
-            spChallengesButton.SetState(challengesUnlocked ? GameUISelectableButton.State.Selectable : GameUISelectableButton.State.Disabled, false);
+            mutatorsButton.SetState(mutatorsUnlocked ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
+            spChallengesButton.SetState(challengesUnlocked ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
         }
 	}
 

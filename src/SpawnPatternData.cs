@@ -219,7 +219,7 @@ public sealed class SpawnPatternData
 
             var groupData = GetGroup(i);
 
-            var characterList = groupData.GetCharacters(saveManager.GetCovenants());
+            var characterList = groupData.GetCharacters(saveManager.GetCovenants(), null);
 
             if (groupData.HasBossCharacter())
             {

@@ -3,7 +3,6 @@ using System.Linq;
 using LansaLix;
 using UnityEngine;
 using UnityEngine.UI;
-using LocalizedTextKey = LocalizedTextKeyAttribute;
 
 ///<summary>
 ///Handles logic for UI elements that sort stats
@@ -150,7 +149,7 @@ public class StatsSortOptionsUI : MonoBehaviour
     }
 
     private void SetButtonActivated(GameUISelectableButton button, bool activated) {
-        button.SetState(activated ? GameUISelectableButton.State.Pressed : GameUISelectableButton.State.Idle);
+        button.SetState(activated ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
     }
 
     /// <summary>

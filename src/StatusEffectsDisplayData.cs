@@ -248,7 +248,7 @@ public sealed class StatusEffectsDisplayData : ScriptableObject
     {
         // Room modifiers always use the Neutral background; a null modifier or icon falls back to
         // the default room icon.
-        IconBgData bgData = GetIconBgData(StatusEffectData.DisplayCategory.Neutral);
+        IconBgData bgData = GetIconBgData(StatusEffectData.DisplayCategory.Persistent);
         return new IconDisplayData
         {
             iconSprite = roomStateModifier?.GetIcon() ?? defaultRoomModifierIcon,

@@ -11,7 +11,7 @@ using UnityEngine;
 public sealed class SubtypeData
 {
     [SerializeField]
-    [LocalizedTextKey(isTooltip: true)]
+    [LocalizedTextKey(true)]
     private string _subtype;
     [SerializeField]
     private bool _isChampion;

@@ -636,7 +636,7 @@ public sealed class SynthesisScreen : UIScreen
                 good.Crystals, 
                 Currency, 
                 saveManager);
-        }, source: GrantableRewardData.Source.Merchant, goldSpent: good.Crystals, prepaid: prepaid);
+        }, source: GrantableRewardData.Source.Merchant, cost: good.Crystals, prepaid: prepaid);
     }
 
     public override void NewProviderAvailable(IProvider newProvider)
@@ -668,7 +668,7 @@ public sealed class SynthesisScreen : UIScreen
         if (inputManager.currentInputModeUsesNavigation && AllowUINavigation()) 
         {
             // refresh in case highlight status has changed
-            inputManager.SelectGameUIComponent(GetUIToSelectWhenInteractable(), bypassIgnore: true);
+            inputManager.SelectGameUIComponent(GetUIToSelectWhenInteractable(), reselect: true);
         }
     }
 }

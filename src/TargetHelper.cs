@@ -207,7 +207,7 @@ public static class TargetHelper
     /// Appends matching characters to targets without clearing it first. If this is the first
     /// effect of a played card, the result is also stored as lastTargetedCharacters.
     /// </summary>
-    public static void CollectTargets(CollectTargetsData data, ref List<CharacterState> targets)
+    public static void CollectTargets(in CollectTargetsData data, ref List<CharacterState> targets)
     {
         TargetMode targetMode = data.targetMode;
         List<string> targetModeStatusEffectsFilter = data.targetModeStatusEffectsFilter;
@@ -440,7 +440,7 @@ public static class TargetHelper
                 {
                     // Tests draw from a separate RNG stream so they do not advance the gameplay
                     // sequence.
-                    RngId currentRNGId = isTesting ? RngId.TestGeneral : RngId.Gameplay;
+                    RngId currentRNGId = isTesting ? RngId.BattleTest : RngId.Battle;
                     if (allTargets.Count > 0)
                     {
                         targets.Add(allTargets[RandomManager.Range(0, allTargets.Count, currentRNGId)]);

@@ -102,8 +102,8 @@ public sealed class TooltipDesigner : ScriptableObject
 
     private static readonly Dictionary<StatusEffectData.DisplayCategory, TooltipDesignType> StatusCategoryToTooltipDesign = new Dictionary<StatusEffectData.DisplayCategory, TooltipDesignType>()
     {
-        { StatusEffectData.DisplayCategory.Benefit, TooltipDesignType.Positive },
-        { StatusEffectData.DisplayCategory.Detriment, TooltipDesignType.Negative },
+        { StatusEffectData.DisplayCategory.Positive, TooltipDesignType.Positive },
+        { StatusEffectData.DisplayCategory.Negative, TooltipDesignType.Negative },
         { StatusEffectData.DisplayCategory.Persistent, TooltipDesignType.Persistent }
     };
 

@@ -1,5 +1,4 @@
 using LansaLix;
-using LansaLix.Loc;
 using LansaLix.Logging;
 using System.Collections.Generic;
 using UnityEngine;
@@ -460,7 +459,7 @@ public static class TooltipGenerator
         int statusMagnitude = statusEffectData != null ? statusEffectData.GetParamInt() : 0;
         if (relicManager != null)
         {
-            statusMagnitude += relicManager.GetModifiedStatusMagnitudePerStack(statusId);
+            statusMagnitude += relicManager.GetModifiedStatusMagnitudePerStack(statusId, Team.Type.None);
         }
         var statusTooltipLocKey = StatusEffectManager.GetLocalizedCardTooltipTextKey(statusId);
         if (!LocalizationExtensions.HasTranslation(statusTooltipLocKey))  // Supports status effect used by both telefrag (if attacked) and heaven's bend (if thorns count reached)

@@ -449,7 +449,7 @@ public sealed class TooltipUI : MonoBehaviour
 
     public void InitCharacterAbility(CardEffectState cardEffectState, StatusEffectManager statusEffectManager)
     {
-        CardEffect cardEffect = cardEffectState.GetCardEffect();
+        ICardEffect cardEffect = cardEffectState.GetCardEffect();
         // Only heal effects get a tooltip; any other effect leaves the panel unchanged.
         if (cardEffect is CardEffectHeal)
         {

@@ -35,7 +35,7 @@ public class UnlockNotificationHandler : MonoBehaviour, IClient
     private void ShowContent(string content)
     {
         // The sound plays only in runs that are not Normal runs.
-        if (saveManager != null && saveManager.GetRunType() != SaveData.RunType.Normal)
+        if (saveManager != null && saveManager.GetRunType() != RunType.Class)
         {
             SoundManager.PlaySfxSignal.Dispatch("UI_MultiplayerNotif");
         }

@@ -243,8 +243,8 @@ public class UnlockScreen : UIScreen
 
                 break;
             case InputManager.Controls.Cheat:
-            case InputManager.Controls.DisplayDeckViewer:
-            case InputManager.Controls.DisplayPlayerHud:
+            case InputManager.Controls.Deck:
+            case InputManager.Controls.AccessHud:
                 screenManager.HandleCommonInputs(triggeredMappingID);
                 break;
         }
@@ -550,7 +550,7 @@ public class UnlockScreen : UIScreen
             classData = classData,
             prevLevel = newLevel - 1,
             nextLevel = newLevel,
-            bypassDlcCheck = classData.GetRequiredDlc() != DLCType.None
+            bypassDlcCheck = classData.GetRequiredDlc() != DLC.None
         });
 
         foreach (var card in cards)
@@ -565,7 +565,7 @@ public class UnlockScreen : UIScreen
             classData = classData,
             prevLevel = newLevel - 1,
             nextLevel = newLevel,
-            bypassDlcCheck = classData.GetRequiredDlc() != DLCType.None
+            bypassDlcCheck = classData.GetRequiredDlc() != DLC.None
         });
 
         foreach (var relic in relics)
@@ -624,7 +624,7 @@ public class UnlockScreen : UIScreen
                     headerIcon = classData.GetIconLarge(),
                     unlockedFeatureData = new UnlockDetailsUI.Data()
                     {
-                        sprite = classData.GetChampionIcon(),
+                        sprite = classData.GetChampionIcon(0),
                         title = classData.GetTitle(),
                         description = classData.GetDescription(),
                         useCroppedImage = true

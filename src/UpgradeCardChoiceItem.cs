@@ -50,7 +50,7 @@ public sealed class UpgradeCardChoiceItem : CardChoiceItem, IDataView<ChampionUp
         this.cardUI.ApplyStateToUI(
             data.postCardState, null, null, null, null, data.saveManager, 
             data.saveManager.GetMastery(data.preCardState), true, null, null);
-        this.cardUI.UpdateTextContent(data.postCardState);
+        this.cardUI.UpdateTextContent(data.postCardState, null);
 
         // Set always re-shows the label, since HideLabel may have hidden it on an earlier use.
         _upgradeNameLabel.gameObject.SetActive(true);

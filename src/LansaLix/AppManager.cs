@@ -408,7 +408,7 @@ namespace LansaLix
             // The active run type is switched to FastRun when none is set, so a save path exists
             // to attach.
             RunType runType = _saveManager.GetRunType();
-            if (runType == RunType.None) runType = RunType.FastRun;
+            if (runType == RunType.None) runType = RunType.Class;
             _saveManager.SetActiveRunType(runType);
 
             string savePath = _saveManager.ActiveSavePath;
@@ -500,7 +500,7 @@ namespace LansaLix
         /// Logs only during the first 5 distinct frames in which it is called; the count only ever
         /// grows, so after that it stays silent.
         /// </summary>
-        public static void LogManagerUpdate(Type type, string msg)
+        public static void LogManagerUpdate(Type type, string msg = "")
         {
             if(traceFrame != Time.frameCount)
             {

@@ -4,12 +4,6 @@ using System;
 
 namespace LansaLix
 {
-    public interface IAnchorController
-    {
-        IPlayerController playerController { get; }
-        ICameraController cameraController { get;  }
-    }
-
     public abstract class BaseAnchor : MonoBehaviour, IAnchorController, IClient
     {
 

@@ -533,7 +533,7 @@ namespace LansaLix
 
         public bool AddMouseAxisMapping(MappingID id, MouseAxis axis, InputGesture gesture)
         {
-            if (((int)axis).INRANGE((int)MouseAxis.PositionX, (int)MouseAxis.PositionX)) {
+            if (((int)axis).INRANGE((int)MouseAxis.MouseXY, (int)MouseAxis.Last)) {
                 var mapping = new CoreInputControlMapping(id, InputDeviceType.Mouse, InputType.Axis, gesture, axis);
                 AddCtrlMapping(id, mapping);
                 return true;

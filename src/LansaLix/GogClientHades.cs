@@ -406,6 +406,25 @@ public sealed class GogClientHades : MonoBehaviour, global::IProvider, IAchievem
         return null;
     }
 
+    public void GetAuthSessionTicket(Action<string> onSuccess, Action<string> onFailure = null)
+    {
+        // GOG has no session auth ticket either
+        onFailure?.Invoke("GOG has no session auth ticket");
+    }
+
+    public string[] GetFriendPlatformIDs(bool includeSelf = true)
+    {
+        List<string> ids = new List<string>();
+        if (!_isUserSignedIn)
+            return ids.ToArray();
+        if (includeSelf)
+            ids.Add(ConvertGalaxyIDToUserID(GalaxyInstance.User().GetGalaxyID()));
+        uint count = GalaxyInstance.Friends().GetFriendCount();
+        for (uint i = 0; i < count; i++)
+            ids.Add(ConvertGalaxyIDToUserID(GalaxyInstance.Friends().GetFriendByIndex(i)));
+        return ids.ToArray();
+    }
+
     private IEnumerator DownloadAvatarTexture(string platformId, string url)
     {
         UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
@@ -508,8 +527,8 @@ public sealed class GogClientHades : MonoBehaviour, global::IProvider, IAchievem
             case GogAuthListener.AuthState.SignedIn:
                 SetUserAsSignedIn();
                 break;
-            case GogAuthListener.AuthState.SignInFailure:
-            case GogAuthListener.AuthState.SigningOut:
+            case GogAuthListener.AuthState.Failed:
+            case GogAuthListener.AuthState.Lost:
                 SetUserAsSignedOut(authState);
                 break;
         }

@@ -17,5 +17,8 @@ namespace LansaLix {
         Vector3 GetActivatedOffsetPosition();
 
         void SetInterpolationParams(Ease easeType);
+
+        IPlayerController playerController { get; }
+        ICameraController cameraController { get; }
     }
 }

@@ -12,4 +12,15 @@ namespace LansaLix {
         CharacterForeground     = 3146665781,
         FXOnTop                 = 2160929215,
     }
+
+    public static class SortingLayersExtensions
+    {
+        /// <summary>
+        /// The layer's unique ID as Unity's int sortingLayerID; values above int.MaxValue wrap.
+        /// </summary>
+        public static int LayerID(this SortingLayers layer)
+        {
+            return unchecked((int)layer);
+        }
+    }
 }

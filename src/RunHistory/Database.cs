@@ -3,7 +3,7 @@ using System.IO;
 using Mono.Data.Sqlite;
 using LansaLix;
 using LansaLix.Logging;
-using LansaLix.Platform;
+using static LansaLix.Platform;
 
 namespace RunHistory
 {

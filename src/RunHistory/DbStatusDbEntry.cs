@@ -54,7 +54,7 @@ namespace RunHistory
 			string sqlQuery = $"SELECT * FROM {"databaseStatusTable"} WHERE {"id"} = 0";
 			return SqlUtil.ExecuteReader(database, sqlQuery, ErrorFile.DbStatusDbEntry, 1, delegate(SqliteDataReader reader)
 			{
-				int version = SqlUtil.ReadInt32(reader, "version");
+				int version = SqlUtil.ReadInt32(reader, "version", 0);
 				bool boolean = reader.GetBoolean(reader.GetOrdinal("dirty"));
 				return new DbStatusDbEntry(version, boolean);
 			}, true);

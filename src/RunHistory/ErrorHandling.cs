@@ -14,14 +14,14 @@ namespace RunHistory
         {
             // True only for codes from LocalDatabaseLocked through LocalDatabaseError inclusive;
             // inserting a member outside that span changes the result.
-            return errorCode >= ErrorCode.LocalDatabaseLocked
-                && errorCode <= ErrorCode.LocalDatabaseError;
+            return errorCode >= ErrorCode.FailedToSaveRun
+                && errorCode <= ErrorCode.FailedToWriteToDatabase;
         }
         public static bool IsNetworkError(this ErrorCode errorCode)
         {
             // Every code at or after CloudHostCheckFailed counts as a network error, so new codes
             // appended after it are treated as network errors.
-            return errorCode >= ErrorCode.CloudHostCheckFailed;
+            return errorCode >= ErrorCode.FailedToUploadRun;
         }
     }
 

@@ -142,7 +142,7 @@ namespace LansaLix.Audio
 
             for (int i = 0; i < numRooms; ++i)
             {
-                Room curRoom = _roomManager.GetRoom(i);
+                RoomState curRoom = _roomManager.GetRoom(i);
                 if (curRoom.HasCharacters(Team.Type.Heroes, true))
                 {
                     maxFloorPresent = i;
@@ -160,7 +160,7 @@ namespace LansaLix.Audio
             // Start on the highest floor then descend
             for (int i = 0; i < numRooms; ++i)
             {
-                Room curRoom = _roomManager.GetRoom(i);
+                RoomState curRoom = _roomManager.GetRoom(i);
                 if (curRoom.HasOuterTrainBoss() ||
                     curRoom.HasCharacterWithStatus(Team.Type.Heroes, "relentless"))
                 {

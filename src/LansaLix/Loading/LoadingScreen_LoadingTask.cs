@@ -1,5 +1,4 @@
 using System;
-using SaveModel;
 using LansaLix;
 using LansaLix.Logging;
 using UnityEngine;

@@ -22,7 +22,7 @@ namespace LansaLix.Networking {
             stringBuilder.Append(!string.IsNullOrWhiteSpace(apiRootOverride) ? apiRootOverride : AppManager.EnvironmentConfig.ApiRoot);
 
             // The Unknown route returns the root alone and ignores version and parameters.
-            if (route != ApiNetworkRoute.Unknown) {
+            if (route != ApiNetworkRoute.ROOT) {
                 if (!string.IsNullOrEmpty(version)) {
                     stringBuilder.Append("/");
                     stringBuilder.Append(version);

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a relic effect that upgrades cards. It adds no hooks of its own.
+/// </summary>
+public interface ICardUpgradeRelicEffect : IRelicEffect
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Turn timing hook run at the start of the player's turn, before the hand is drawn.
+/// </summary>
+public interface IStartOfPlayerTurnBeforeDrawRelicEffect : ITurnTimingRelicEffect
+{
+}

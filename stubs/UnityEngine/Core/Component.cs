@@ -1,0 +1,99 @@
+// Stand-in for the Unity engine (UnityEngine): Component (a part of a GameObject) and Behaviour (a component that can
+// be enabled and disabled; enabling/disabling a MonoBehaviour on an active object runs OnEnable/OnDisable).
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject m_GameObject;
+
+        public Component()
+        {
+            m_GameObject = GameObject.s_Constructing;
+        }
+
+        public GameObject gameObject { get { return m_GameObject; } }
+
+        public Transform transform { get { return m_GameObject != null ? m_GameObject.m_Transform : null; } }
+
+        public override string name
+        {
+            get { return m_GameObject != null ? m_GameObject.name : base.name; }
+            set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; }
+        }
+
+        public string tag
+        {
+            get { return m_GameObject != null ? m_GameObject.tag : "Untagged"; }
+            set { if (m_GameObject != null) m_GameObject.tag = value; }
+        }
+
+        public bool CompareTag(string tag) { return m_GameObject != null && m_GameObject.CompareTag(tag); }
+
+        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
+        public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
+        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
+        public bool TryGetComponent(Type type, out Component component) { return m_GameObject.TryGetComponent(type, out component); }
+        public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
+        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
+        public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
+
+        public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t); }
+        public Component GetComponentInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentInChildren(t, includeInactive); }
+        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+        public Component[] GetComponentsInChildren(Type t) { return m_GameObject.GetComponentsInChildren(t); }
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentsInChildren(t, includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+        public void GetComponentsInChildren<T>(List<T> results) { m_GameObject.GetComponentsInChildren(results); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
+
+        public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
+        public Component GetComponentInParent(Type t, bool includeInactive) { return m_GameObject.GetComponentInParent(t, includeInactive); }
+        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
+        public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
+        public Component[] GetComponentsInParent(Type t) { return m_GameObject.GetComponentsInParent(t); }
+        public Component[] GetComponentsInParent(Type t, bool includeInactive) { return m_GameObject.GetComponentsInParent(t, includeInactive); }
+        public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { m_GameObject.GetComponentsInParent(includeInactive, results); }
+
+        internal override void DestroyNow()
+        {
+            if (m_Destroyed) return;
+            if (this is Transform)
+            {
+                Debug.LogError("Destroying the Transform component is not permitted. Destroy the GameObject instead.");
+                return;
+            }
+            LifeCycle.ComponentDestroyed(this);
+            m_Destroyed = true;
+            if (m_GameObject != null) m_GameObject.m_Components.Remove(this);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                LifeCycle.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy; }
+        }
+    }
+}

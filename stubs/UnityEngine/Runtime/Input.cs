@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine (UnityEngine): Input, the legacy input manager. There is no input device here, so
+// nothing is pressed and the mouse rests at (0, 0); tests and the start may set key, mouse-button and
+// mouse-position states with the SetKeyForTest / SetMouseButtonForTest / SetMousePositionForTest methods.
+// A key counts as "down" (or "up") during the frame (Time.frameCount) in which its state was changed.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        private struct KeyState
+        {
+            public bool pressed;
+            public int changedFrame;
+        }
+
+        private static readonly Dictionary<KeyCode, KeyState> s_Keys = new Dictionary<KeyCode, KeyState>();
+        private static Vector3 s_MousePosition = Vector3.zero;
+        private static bool s_MultiTouchEnabled = true;
+
+        public static Vector3 mousePosition { get { return s_MousePosition; } }
+
+        /// <summary>A desktop has a mouse: true (its position and buttons are the test-set ones).</summary>
+        public static bool mousePresent { get { return true; } }
+
+        public static bool multiTouchEnabled { get { return s_MultiTouchEnabled; } set { s_MultiTouchEnabled = value; } }
+
+        public static bool GetKey(KeyCode key)
+        {
+            KeyState s;
+            return s_Keys.TryGetValue(key, out s) && s.pressed;
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            KeyState s;
+            return s_Keys.TryGetValue(key, out s) && s.pressed && s.changedFrame == Time.frameCount;
+        }
+
+        public static bool GetKeyUp(KeyCode key)
+        {
+            KeyState s;
+            return s_Keys.TryGetValue(key, out s) && !s.pressed && s.changedFrame == Time.frameCount;
+        }
+
+        public static bool GetMouseButton(int button) { return GetKey(MouseKey(button)); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(MouseKey(button)); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(MouseKey(button)); }
+
+        public static bool anyKey
+        {
+            get
+            {
+                foreach (KeyValuePair<KeyCode, KeyState> kv in s_Keys) if (kv.Value.pressed) return true;
+                return false;
+            }
+        }
+
+        public static bool anyKeyDown
+        {
+            get
+            {
+                int frame = Time.frameCount;
+                foreach (KeyValuePair<KeyCode, KeyState> kv in s_Keys) if (kv.Value.pressed && kv.Value.changedFrame == frame) return true;
+                return false;
+            }
+        }
+
+        private static KeyCode MouseKey(int button) { return (KeyCode)((int)KeyCode.Mouse0 + button); }
+
+        // ---- the stand-in's own control for tests ----
+
+        /// <summary>Presses (true) or releases (false) a key in the current frame.</summary>
+        public static void SetKeyForTest(KeyCode key, bool pressed)
+        {
+            KeyState s;
+            if (s_Keys.TryGetValue(key, out s) && s.pressed == pressed) return;
+            s.pressed = pressed;
+            s.changedFrame = Time.frameCount;
+            s_Keys[key] = s;
+        }
+
+        /// <summary>Presses or releases mouse button 0 (left), 1 (right) or 2 (middle) in the current frame.</summary>
+        public static void SetMouseButtonForTest(int button, bool pressed) { SetKeyForTest(MouseKey(button), pressed); }
+
+        public static void SetMousePositionForTest(Vector3 position) { s_MousePosition = position; }
+
+        /// <summary>Releases everything and puts the mouse back at (0, 0) without "up" events.</summary>
+        public static void ResetForTest()
+        {
+            s_Keys.Clear();
+            s_MousePosition = Vector3.zero;
+        }
+    }
+}
