@@ -35,7 +35,7 @@ public class BattleStartData
     public void Initialize(BalanceData balanceData, string shareCode = null, bool hellforgedMode = false)
     {
         // The balance duration is truncated to whole units by the int cast.
-        battleWarmup = (int)balanceData.GetBattleModeDuration();
+        battleWarmup = (int)balanceData.GetBattleModeDuration(0);
         this.shareCode = shareCode;
         // Only one DLC value is stored: Hellforged when that mode is on, otherwise Base.
         this.enabledDlc = hellforgedMode ? LansaLix.DLC.Hellforged : LansaLix.DLC.None;

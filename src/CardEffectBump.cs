@@ -147,7 +147,7 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectStatuslessToolti
 
             if (!cardEffectParams.saveManager.PreviewMode)
             {
-                target.GetCharacterUI().SetHighlightVisible(false);
+                target.GetCharacterUI().SetHighlightVisible(false, default);
             }
         }
 

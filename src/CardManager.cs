@@ -584,7 +584,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
         pileHand.Insert(0, drawCard);
 
         cardStatistics.IncrementStat(drawCard, CardStatistics.TrackedValueType.TimesDrawn, 1);
-        saveManager.IncrementRunStat(RunStat.StatType.CardsDrawn);
+        saveManager.IncrementRunStat(RunStat.StatType.CardsDrawn, 1);
 
         CardAnimator.DoClearRecentCardUpgrades.Dispatch();
 
@@ -1004,7 +1004,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
                 int energy = cardState.IsConsumeRemainingEnergyCostType() ? playerManager.GetEnergy() : cardState.GetCost(cardStatistics, monsterManager, heroManager, roomState);
                 playerManager.RemoveEnergy(energy);
 
-                cardStatistics.UpdateCardPlayedCost(cardState: cardState, newCost: energy);
+                cardStatistics.UpdateCardPlayedCost(cardState: cardState, cost: energy);
 
                 if (cardState.IsConsumeRemainingEnergyCostType())
                 {
@@ -1092,7 +1092,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
             nextDrawnTempCardUpgrades.Clear();
         }
 
-        yield return combatManager.ApplyCardTriggers(CardTriggerType.OnCast, playCard, false, -1, skipReserveVfx: true);
+        yield return combatManager.ApplyCardTriggers(CardTriggerType.OnCast, playCard, false, -1, ignoreDeadInTargeting: true);
         //need to apply this to both the monster manager and the hero manager.
         yield return FireUnitTriggersForCardPlayed(monsterManager, playCard, selectedRoom);
         yield return FireUnitTriggersForCardPlayed(heroManager, playCard, selectedRoom);
@@ -1155,7 +1155,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
                 {
                     if (statusStack.State.GetMarkForRemovalAfterCardPlayed())
                     {
-                        charState.RemoveStatusEffect(statusStack.State.GetStatusId());
+                        charState.RemoveStatusEffect(statusStack.State.GetStatusId(), false);
                         statusStack.State.SetMarkForRemovalAfterCardPlayed(false);
                     }
                 }
@@ -1390,7 +1390,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
         {
             pileHand.RemoveAt(cardIndex);
             HandUI.DiscardEffect discardEffect = discardCardParams.wasPlayed ? discardCardParams.discardCard.GetDiscardEffectWhenPlayed(relicManager, discardCardParams.outSuppressTraitOnDiscard) : HandUI.DiscardEffect.Default;
-            handUI.RemoveCard(cardIndex, discardCardParams.wasPlayed, discardCardParams.handDiscarded, discardEffect, discardCardParams.effectDelay, card: discardCardParams.discardCard, triggeredByCard: discardCardParams.triggeredByCard);
+            handUI.RemoveCard(cardIndex, discardCardParams.wasPlayed, discardCardParams.handDiscarded, discardEffect, discardCardParams.effectDelay, cardDiscarded: discardCardParams.discardCard, triggeredByCard: discardCardParams.triggeredByCard);
         }
     }
 
@@ -1565,14 +1565,14 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
 
         if (wasInHand)
         {
-            HandUI.DiscardEffect discardEffect = cardState.GetDiscardEffectWhenPlayed(relicManager);
+            HandUI.DiscardEffect discardEffect = cardState.GetDiscardEffectWhenPlayed(relicManager, null);
             if (overrideDiscardEffect != HandUI.DiscardEffect.None)
             {
                 discardEffect = overrideDiscardEffect;
             }
             bool drawnFromHand = discardParams?.handDiscarded ?? false;
             bool triggeredByCard = discardParams?.triggeredByCard ?? false;
-            handUI.RemoveCard(cardIndex, wasPlayed, drawnFromHand, discardEffect, 0.0f, card: cardState, triggeredByCard);
+            handUI.RemoveCard(cardIndex, wasPlayed, drawnFromHand, discardEffect, 0.0f, cardDiscarded: cardState, triggeredByCard);
         }
         if (wasExhausted)
         {

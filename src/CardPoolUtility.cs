@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class CardPoolUtility
 {
-    public void InitCardPool(CardUI cardUIPrefab, Action<CardUI> onInstantiate, Transform poolRoot, uint poolMinCount, uint poolGrowSize)
+    public void InitCardPool(CardUI cardUIPrefab, Action<CardUI> onInstantiate, Transform poolRoot, uint poolMinCount = 1, uint poolGrowSize = 1)
     {
         // Repeat calls are ignored, so a later prefab, root or callback has no effect once the
         // pool exists.

@@ -72,7 +72,7 @@ public sealed class CardRewardData : GrantableRewardData, IGrantableDataFromFile
     {
         Log.Verbose(LogGroups.Gameplay, "Granted card reward " + GetCardData().GetAssetKey());
 
-        grantParams.saveManager.AddCardToDeck(GetCardData(), null, ignoreExcludeAchievementCheck: false, showRewardAnimationInEvent: ShowRewardAnimationInEvent);
+        grantParams.saveManager.AddCardToDeck(GetCardData(), null, showAnimation: ShowRewardAnimationInEvent);
 
         grantParams.rewardGrantedCallback?.Invoke(new GrantResult(GetCardData().GetAssetKey(), "CardReward"));
         grantParams.interactionCompleteCallback?.Invoke();

@@ -79,7 +79,7 @@ public class CardRewardItemUI : RewardItemUIBase, IDataView<CardData>
 			cardUI.SetUIState(CardUI.CardUIState.Screen);
             // Built with no relic manager, so relic effects are not applied to the shown card.
             RelicManager relicManager = null;
-            cardUI.ApplyStateToUI(new CardState(cardData, relicManager), null, null, null, null, null, CardUI.MasteryType.None, isCollection: true, null, null);
+            cardUI.ApplyStateToUI(new CardState(cardData, relicManager), null, null, null, null, null, CardUI.MasteryType.None, cleanupTweens: true, null, null);
 		}
 	}
 }

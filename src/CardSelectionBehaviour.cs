@@ -1126,7 +1126,7 @@ public sealed class CardSelectionBehaviour
 		SetCardEffectVisualsForSelectedCard(false);
 		selectedRoom?.SetSpawnPlacementPreviewsVisible( false );
 		ResetPlacementPreview( selectedRoom );
-		combatManager.PreviewCardPlay( false, null, selectedRoom );
+		combatManager.PreviewCardPlay( false, null, selectedRoom, null );
 		ResetCorruptionPreview( selectedRoom );
 
 		UpdatePossibleTargets(null);
@@ -1250,7 +1250,7 @@ public sealed class CardSelectionBehaviour
 					continue;
 				
 				if (!TargetHelper.TargetPassesHealthFilter(cardEffectParams.selfTarget, cardEffect.GetTargetModeHealthFilter())
-					|| !GameEffectHelper.TestEffect(cardEffect, cardEffectParams))
+					|| !GameEffectHelper.TestEffect(cardEffect, cardEffectParams, saveManager.PreviewMode))
 				{
 					possibleTargets.RemoveAt(i);
 					// One failing effect is enough to drop the target, so testing the rest of the
@@ -1535,8 +1535,8 @@ public sealed class CardSelectionBehaviour
 				 CharacterState character = hoveredSpawnPointUI.GetParentSpawnPoint().GetCharacterState();
 				 if (character != null && character.IsAlive && !character.IsPyreHeart())
 				 {
-					 character.GetCharacterUI().SetShowMaxAttack(character);
-					 character.GetCharacterUI().GetHealthBarUI().SetShowMaxHp();
+					 character.GetCharacterUI().SetShowMaxAttack(character, true);
+					 character.GetCharacterUI().GetHealthBarUI().SetShowMaxHp(true);
 				 }
 			}
 		}

@@ -655,7 +655,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
         // Modify cost from room
         if (roomState != null)
         {
-            int costModifier = roomState.GetRoomStateModifiedCost(this, cardStats, heroManager, monsterManager);
+            int costModifier = roomState.GetRoomStateModifiedCost(this, cardStats, heroManager, monsterManager, null);
             // This clamp runs before the final one, so a room discount cannot push a negative
             // intermediate cost below the floor before a later clamp. The result is always between
             // 0 and 99.
@@ -2063,7 +2063,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
     public void CacheRoomStateCharactersAtTimeOfCardPlay( RoomState roomState )
     {
         charactersInRoomAtTimeOfCardPlay.Clear();
-        roomState.AddCharactersToList(charactersInRoomAtTimeOfCardPlay);
+        roomState.AddCharactersToList(charactersInRoomAtTimeOfCardPlay, Team.Type.Heroes | Team.Type.Monsters);
     }
 
     public bool CharacterInRoomAtTimeOfCardPlay( CharacterState character )

@@ -149,14 +149,14 @@ public static class CardTextReplacements
 					StatusEffectStackData baseStatusEffect = effect.GetParamStatusEffectStackData()[idx];
 					// addAdders: true includes flat added stacks; the power_noadders branch below
 					// passes false to leave them out.
-					StatusEffectStackData modifiedStatusEffect = effect.GetParamStatusEffectStackDataModified(relicManager: relicManager, characterContext: characterContext, addAdders: true )[idx];
+					StatusEffectStackData modifiedStatusEffect = effect.GetParamStatusEffectStackDataModified(relicManager: relicManager, onCharacter: characterContext, includeAdders: true )[idx];
 					power = modifiedStatusEffect.count;
 					powerModified = baseStatusEffect.count != modifiedStatusEffect.count;
 				}	
 				else if ( split[2] == NAME_POWER_NOADDERS )
 				{
 					StatusEffectStackData baseStatusEffect = effect.GetParamStatusEffectStackData()[idx];
-					StatusEffectStackData modifiedStatusEffect = effect.GetParamStatusEffectStackDataModified(relicManager: relicManager, characterContext: characterContext, addAdders: false )[idx];
+					StatusEffectStackData modifiedStatusEffect = effect.GetParamStatusEffectStackDataModified(relicManager: relicManager, onCharacter: characterContext, includeAdders: false )[idx];
 					power = modifiedStatusEffect.count;
 					powerModified = baseStatusEffect.count != modifiedStatusEffect.count;
 				}

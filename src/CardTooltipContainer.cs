@@ -434,7 +434,7 @@ public sealed class CardTooltipContainer : TooltipContainer
     private static void AddTooltipsStatuslessCardEffects(TooltipContainer tooltipContainer, CardEffectData cardEffectData)
     {
         CardEffectState cardEffectState = new CardEffectState();
-        cardEffectState.Setup(cardEffectData);
+        cardEffectState.Setup(cardEffectData, null);
         AddTooltipsStatuslessCardEffects(tooltipContainer, cardEffectState);
     }
 
@@ -606,9 +606,9 @@ public sealed class CardTooltipContainer : TooltipContainer
                     tooltipUI?.InitCharacterTriggerOnCard(triggerData, (StatusEffectManager)StatusEffectManager.Instance);
                 }
 
-                foreach (CardEffectData cardEffect in triggerData.GetEffects())
+                foreach (CardEffectData effectData in triggerData.GetEffects())
                 {
-                    AddTooltipsCardEffect(this, cardEffect, saveManager);
+                    AddTooltipsCardEffect(this, effectData, saveManager);
                 }
             }
 
@@ -909,7 +909,7 @@ public sealed class CardTooltipContainer : TooltipContainer
             }
             // Paragraph breaks in the card text collapse to the localized spacer so the body stays
             // compact inside one tooltip.
-            stringBuilder.Append(cardState.GetCardText().Replace("<br><br>", spaceTextFormat));
+            stringBuilder.Append(cardState.GetCardText((CardStatistics)null).Replace("<br><br>", spaceTextFormat));
         }
         
         return stringBuilder.ToString();

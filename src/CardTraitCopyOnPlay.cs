@@ -26,7 +26,7 @@ public sealed class CardTraitCopyOnPlay : CardTraitState
 				param.upgradingCardSource = discardCardParams.discardCard;
 				param.ignoreTempUpgrades = false;
 				param.copyModifiersFromCard = discardCardParams.discardCard;
-				cardManager.AddCard(cardData, CardPile.HandPile, 1, 1, bypassMaxCardCount: false, addToTop: false, param);
+				cardManager.AddCard(cardData, CardPile.HandPile, 1, 1, fromRelic: false, permanent: false, param);
 			}
 		}
 		yield break;

@@ -33,7 +33,7 @@ public sealed class CardTraitExhaustState : CardTraitState
 		{
 			isExhausted = true;
 			exhaustedCard = discardCardParams.discardCard;
-			cardManager.MoveToStandByPile(discardCardParams.discardCard, discardCardParams.wasPlayed, addToTop: true, condition, discardCardParams);
+			cardManager.MoveToStandByPile(discardCardParams.discardCard, discardCardParams.wasPlayed, wasExhausted: true, condition, discardCardParams);
 			yield return combatManager.TryExhaustIntroFtue();
 		}
 	}

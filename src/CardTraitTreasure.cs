@@ -23,7 +23,7 @@ public sealed class CardTraitTreasure : CardTraitState
 		}
 
 		// Plays the discarded card and drains the effects queue before this coroutine ends.
-		cardManager.PlayAnyCard(card, shouldDiscardAfterPlay: true);
+		cardManager.PlayAnyCard(card, discardCard: true);
 		yield return combatManager.ManuallyProcessEffectsQueue();
 	}
 

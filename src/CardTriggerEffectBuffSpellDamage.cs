@@ -11,7 +11,7 @@ public sealed class CardTriggerEffectBuffSpellDamage : ICardTriggerEffect
 		// shown number updates. Without a card manager, the refresh is skipped.
 		triggerParams.playedCard.GetCardStateModifiers().IncrementAdditionalDamage(amount);
 		triggerParams.playedCard.UpdateCardBodyText();
-		triggerParams.cardManager?.RefreshCardInHand(triggerParams.playedCard, force: true);
+		triggerParams.cardManager?.RefreshCardInHand(triggerParams.playedCard, cleanupTweens: true);
 
 		yield break;
 	}

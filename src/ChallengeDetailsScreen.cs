@@ -148,7 +148,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
         }
     }
 
-    public void SetChallenge(RunType challengeType, ChallengeData challengeData, bool editable)
+    public void SetChallenge(RunType challengeType, ChallengeData challengeData, bool editable = false)
     {
         this.challengeType = challengeType;
         this.editable = editable;
@@ -270,7 +270,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
 
         // Continue is offered only when a saved run exists for this id, no battle-mode run is
         // active, and the check above holds.
-        submitButton.Initialize(mode, challengeData.GetEndTime(), saveManager.HasRun(runType, challengeData.GetSharecodeOrID()) && !saveManager.IsBattleMode() && isWaitingForChallengerAlternate, hasStartTimeElapsed: hasStartTimeElapsed);
+        submitButton.Initialize(mode, challengeData.GetEndTime(), saveManager.HasRun(runType, challengeData.GetSharecodeOrID()) && !saveManager.IsBattleMode() && isWaitingForChallengerAlternate, shareCodeBattleModeEnded: hasStartTimeElapsed);
 
         sharingUI.gameObject.SetActive(mode == Mode.SharecodeChallenge);
         creatorRoot.SetActive(mode == Mode.SharecodeChallenge);
@@ -330,7 +330,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
         navTargets.Add(submitButton.GetNavTargetsFromLeft());
         leaderboard.SetLeftNavTargets(navTargets);
         PreviouslySelectedUI = null;
-        screenManager.SelectDefaultGameObject(preferCenterRail: true, force: false, considerEventSystem: true);
+        screenManager.SelectDefaultGameObject(keepCurSelection: true, useCurHighlighted: false, reselect: true);
     }
 
     public override bool ApplyScreenInput(LansaLix.CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
@@ -485,7 +485,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
 
         SetSubmitting(true);
         var startingConditions = detailsUI.GetStartingConditions();
-        gameStateManager.SubmitShareChallenge(startingConditions, onSuccess: () =>
+        gameStateManager.SubmitShareChallenge(startingConditions, successCallback: () =>
         {
             SetSubmitting(false);
         });

@@ -142,8 +142,8 @@ public class ChallengeDetailsUI : MonoBehaviour
         data.SetBattleModeTimerScaler(selectedTimerScalarValue);
 
         data.SetVersion(65.ToString());
-        data.SetMainClass(mainClassInfo.classData.GetID(), balanceData.GetMaximumClassLevel(), mainClassInfo.championIndex, required: false);
-        data.SetSubclass(subClassInfo.classData.GetID(), balanceData.GetMaximumClassLevel(),  subClassInfo.championIndex, required: false);
+        data.SetMainClass(mainClassInfo.classData.GetID(), balanceData.GetMaximumClassLevel(), mainClassInfo.championIndex, random: false);
+        data.SetSubclass(subClassInfo.classData.GetID(), balanceData.GetMaximumClassLevel(),  subClassInfo.championIndex, random: false);
         data.AddRelicData(StartingConditions.RelicListType.Mutators, mutatorRoot.GetMutators());
 
         var covenants = new List<CovenantState>();

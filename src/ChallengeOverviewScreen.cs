@@ -253,6 +253,6 @@ public class ChallengeOverviewScreen : UIScreen
         // These components may already be destroyed if the screen is tearing down.
         GameObjectUtil.OrNull(submitSharecodeButton)?.ToggleSpinner(false);
         GameObjectUtil.OrNull(recentChallengesUI)?.ToggleSpinner(false);
-        GameObjectUtil.OrNull(waitingDialog)?.Close(animate: false);
+        GameObjectUtil.OrNull(waitingDialog)?.Close(isBaseScreenChange: false);
     }
 }

@@ -21,8 +21,8 @@ public sealed class ChampionUpgradeRewardData : GrantableRewardData
     {
         // setup the screen
         LoadingScreen.AddTask(new LoadChampionUpgradeAssets(
-            loadingScreenType: LoadingScreen.DisplayStyle.FullScreen,
-            loadComplete: () =>
+            screenStyle: LoadingScreen.DisplayStyle.FullScreen,
+            doneCallback: () =>
             {
                 DoUIScreenConfirmationFlow(
                     screenName: ScreenName.ChampionUpgrade,
@@ -39,7 +39,7 @@ public sealed class ChampionUpgradeRewardData : GrantableRewardData
                             }
                         );
                     },
-                    typeOfGrantForCallback: RewardGrantedCallbackTiming.OnItemChosen);
+                    rewardOnClose: RewardGrantedCallbackTiming.OnItemChosen);
             }
         ));
     }

@@ -327,8 +327,8 @@ public sealed class CharacterData : GameData, IAssetKey, ISpriteQueryable, IAddr
 			StatusEffectData statusEffectData = StatusEffectManager.Instance.GetStatusEffectDataById(statusEffect.statusId);
 
 			string statusEffectLoc = StatusEffectManager.GetLocalizedName(statusEffect.statusId, statusEffect.count, 
-																		  splitByCase: true, showStackCount : statusEffectData.ShowStackCount(),
-																		  includesImMarker: true);
+																		  inBold: true, showStacks : statusEffectData.ShowStackCount(),
+																		  inCardBodyText: true);
 
 			string newEffectLoc	 = string.Format("TextFormat_Period".Localize(), statusEffectLoc);
 

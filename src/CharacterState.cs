@@ -2208,7 +2208,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   public System.Collections.IEnumerator DoAttackAnimation(
     BalanceData.AnimationTimingData timingData)
   {
-    this.GetCharacterUI().DoAttackAnimation(this.GetFacing(), timingData.relentlessEnemyRoomDestroyWindup, timingData.relentlessEnemyRoomDestroyAttackDuration);
+    this.GetCharacterUI().DoAttackAnimation(this.GetFacing(), timingData.relentlessEnemyRoomDestroyWindup, timingData.relentlessEnemyRoomDestroyAttackDuration, null);
     this.PlayCharacterSound("Combat_AttackPrep");
     yield return (object) CoreUtil.WaitForSecondsOrBreak(timingData.relentlessEnemyRoomDestroyWindup);
     this.soundManager.PlaySfx("Combat_Attack");
@@ -2640,7 +2640,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     yield return this.combatManager.TryCapacityFtue();
   }
 
-  public System.Collections.IEnumerator OnSpawnCovenantEffects(CardState fromCard)
+  public System.Collections.IEnumerator OnSpawnCovenantEffects(CardState fromCard = null)
   {
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
     yield return this.relicManager.CharacterAdded(this, fromCard, true);

@@ -170,7 +170,7 @@ public sealed class CharacterTooltipContainer : TooltipContainer
             for (int i = 0; i < effectStates.Count; i++)
             {
                 CardTooltipContainer.AddTooltipsCardEffect(this, effectStates[i], TooltipUI.TitleStyle.Inline, null);
-                CardTooltipContainer.TryAddRoomTargetTip(this, effectStates[i]);
+                CardTooltipContainer.TryAddRoomTargetTip(this, effectStates[i], onUnit: true);
             }
         }
 
@@ -202,7 +202,7 @@ public sealed class CharacterTooltipContainer : TooltipContainer
             var triggers = spawnerCard.GetTriggers();
             foreach (CardTriggerEffectState cardTrigger in triggers)
             {
-                var triggerUI = InstantiateTooltipTrigger(cardTrigger.GetTrigger().ToString(), showPrepend: false);
+                var triggerUI = InstantiateTooltipTrigger(cardTrigger.GetTrigger().ToString(), allowDuplicates: false);
                 triggerUI?.InitCardTrigger(cardTrigger, true);
             }
         }

@@ -607,7 +607,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
                         continue;
                     }
 
-                    iconDisplay.tooltipContent = TooltipUI.GetCardTriggerTooltipContent(trigger, true);
+                    iconDisplay.tooltipContent = TooltipUI.GetCardTriggerTooltipContent(trigger, true, null);
                     triggersToDisplay.Add(iconDisplay);
                     triggerDisplayTypes.Add(trigger.GetTrigger().GetAssociatedCharacterTrigger().Value);
                 }
@@ -978,7 +978,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
 
         // Makes sure a pool exists, starting at 2 and allowed to grow, before anything is spawned
         // from it.
-        vfxManager.SetupVfxPool(vfxPrefab, null, 2, 2, allowGrowth: true);
+        vfxManager.SetupVfxPool(vfxPrefab, null, 2, 2, canBeCleanedUp: true);
 
         GetVfxPositions(vfxPositionsCache, vfxAtLoc.GetSpawnLocation());
         if (vfxPositionsCache.Count == 0)
@@ -1000,7 +1000,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
         foreach (var position in vfxPositionsCache)
         {
             GameObject spawnedVfx = vfxManager.SpawnVfx(vfxPrefab, position, GetVfxRotation(vfxAtLoc.GetFacing(), _facingDir),
-                pauseAnimators: false); // don't pause for animators being used
+                keepPrefabPosition: false); // don't pause for animators being used
             if (spawnedVfx == null)
             {
                 Log.Warning(LogGroups.Gameplay, $"CharacterUI.AddStatusEffectCastVFX: [{debugName}] VFX [{vfxPrefab.name}] wasn't successuflly spawned.");
@@ -1135,7 +1135,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
         // Detects a failure by the count not growing. An empty VfxAtLoc is not worth a warning.
         if (vfxSpawned.Count == oldVfxSpawnedCount && !vfxAtLoc.IsEmpty()) // if something specified but nothing spawned then show a warning and find somewhere else to use
         {
-            Log.Warning(LogGroups.Gameplay, $"VFX Spawn location [{vfxAtLoc.GetSpawnLocation()}] not found on [{debugName}] for VFX [{vfxAtLoc.GetVfxPrefab()?.name}].  Spawning VFX at center.");
+            Log.Warning(LogGroups.Gameplay, $"VFX Spawn location [{vfxAtLoc.GetSpawnLocation()}] not found on [{debugName}] for VFX [{vfxAtLoc.GetVfxPrefab(_facingDir)?.name}].  Spawning VFX at center.");
 
             // Retries only once, at the center. Excluding CharacterCenter itself stops endless
             // recursion when the center is also missing.

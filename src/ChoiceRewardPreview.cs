@@ -51,7 +51,7 @@ public class ChoiceRewardPreview : PreviewTooltip
         // Existing items are reset before the list is repopulated so reused views carry no stale
         // state.
         ResetRewards();
-        rewardItems = GameObjectUtil.PopulateViewList(rewardDetailsLayout, rewardPreviewData);
+        rewardItems = GameObjectUtil.PopulateViewList<RewardDetailsUI.RewardPreviewData, RewardDetailsUI>(rewardDetailsLayout, rewardPreviewData);
         rewardItems.ForEach(ui => ui.SetStatusEffectManager(statusEffectManager));
 
         if (shouldShowTooltip)

@@ -496,8 +496,8 @@ public sealed class ClassSelectionScreen : UIScreen
         RunType runType = mutatorOptionsUI.HasCustomizedRun() ? RunType.Custom : RunType.Class;
         // The first-time tutorial flag is passed as promote until the player has seen that
         // scenario.
-        this.gameStateManager.StartRun(runType, startingConditions: GetStartingConditions(),
-            promote: !saveManager.GetHasSeenFtueScenario());
+        this.gameStateManager.StartRun(runType, string.Empty, startingConditions: GetStartingConditions(),
+            isFtue: !saveManager.GetHasSeenFtueScenario());
     }
 
     private void SaveState()

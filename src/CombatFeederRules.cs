@@ -120,7 +120,7 @@ public static class CombatFeederRules
 				// Marked despawned before OnPostEaten and before removal.
 				foodCharState.SetDespawned();
 				yield return statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnPostEaten, foodCharState, inputParams, outputParams);
-				yield return foodCharState.GetCharacterManager().RemoveCharacter(foodCharState, forceDespawned: false, triggerDeath: true, shouldUpdateHandPlayability: true, removedFromCombat: false, isSacrifice: false, logAnalytics: false);
+				yield return foodCharState.GetCharacterManager().RemoveCharacter(foodCharState, death: true, vanishUnit: true);
 			}
 		}
 		// The feeder gets one OnFeed per food unit per repeat, for example 2 units with 3 repeats
@@ -128,7 +128,7 @@ public static class CombatFeederRules
 		for (int i = 0; i < foodUnitsEaten * numTimesToTrigger; i++)
 		{
 			combatManager.QueueTrigger(frontFeederUnit, CharacterTriggerData.Trigger.OnFeed);
-			yield return combatManager.ApplyCardTriggers(CardTriggerType.OnFeed, frontFeederUnit.GetSpawnerCard(), fromAftermath: false, -1, ignoresHand: true, frontFeederUnit);
+			yield return combatManager.ApplyCardTriggers(CardTriggerType.OnFeed, frontFeederUnit.GetSpawnerCard(), fireAllMonsterTriggersInRoom: false, -1, ignoreDeadInTargeting: true, frontFeederUnit);
 		}
 		// Preview runs do not update the run statistics.
 		if (!combatManager.GetSaveManager().PreviewMode)

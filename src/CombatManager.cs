@@ -1283,7 +1283,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         return lastAttackedCharacter;
     }
     
-    public bool TestEffects(List<CardEffectState> effects, int selectedRoom, CardState playedCard, CharacterState selfTarget, SpawnPoint dropLocation)
+    public bool TestEffects(List<CardEffectState> effects, int selectedRoom, CardState playedCard, CharacterState selfTarget = null, SpawnPoint dropLocation = null)
     {
         if (effects == null)
         {
@@ -2803,7 +2803,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         {
             // With effects disabled, only the card manager's pre-play preview runs. Triggers and
             // relics are not simulated.
-            yield return cardManager.OnPreviewPreCardPlayed(card, room.GetRoomIndex(), room, queueData.dropLocation);
+            yield return cardManager.OnPreviewPreCardPlayed(card, room.GetRoomIndex(), room, queueData.dropLocation, true);
             yield break;
         }
         

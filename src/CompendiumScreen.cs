@@ -161,7 +161,7 @@ public class CompendiumScreen : UIScreen
 					value2.DiscoverAllCheat(saveManager.GetMetagameSave());
 				}
 				saveManager.StartSavingMetagame();
-				TryInitialize(forced: true);
+				TryInitialize(requireInitialization: true);
 			});
 			cheatScreen.AddCheat("Compendium: Master All Cards", "Compendium", delegate
 			{
@@ -170,7 +170,7 @@ public class CompendiumScreen : UIScreen
 					select s).FirstOrDefault();
 				compendiumSectionCards?.MasterAllCardsCheat(saveManager.GetMetagameSave());
 				saveManager.StartSavingMetagame();
-				TryInitialize(forced: true);
+				TryInitialize(requireInitialization: true);
 			});
 		}
 	}

@@ -345,7 +345,7 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
     private IEnumerator LoadFilteredAssets()
     {
         loadingSpinner.Toggle(true);
-        cardUIPool.DespawnAllCardUIs(immediate: true);
+        cardUIPool.DespawnAllCardUIs(hideAllCards: true);
         lockedCardUIPool.toList.ForEach(delegate (LockedCardUI ui)
         {
             ui.Clear();
@@ -394,7 +394,7 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
                         };
                         if (!compendiumScreen.IsLayerNavigatable(base.mainNavLayer))
                         {
-                            selectableCommon.ToggleNavigation(toggled: false);
+                            selectableCommon.ToggleNavigation(navigatable: false);
                         }
                     }
                 }
@@ -413,7 +413,7 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
                 if (cardToSelectAfterTurningPage != -1 && defaultSelectable.CanBeSelected())
                 {
                     LayoutRebuilder.ForceRebuildLayoutImmediate(cardRoot);
-                    InputManager.Inst.SelectGameUIComponent(defaultSelectable, allowOffNavigationLayer: true, forceSelect: true);
+                    InputManager.Inst.SelectGameUIComponent(defaultSelectable, allowClearingSelection: true, reselect: true);
                 }
                 // The selection target is kept while a refresh is queued so that load can use it
                 // too.
@@ -448,9 +448,9 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
             cardState.RefetchAssets(cardData);
             cardState.RefreshCardBodyTextLocalization();
             cardUI = cardUIPool.SpawnCardUI();
-            cardUI.SetCardVisibleAndInteractable(interactable: true);
+            cardUI.SetCardVisibleAndInteractable(isEnabled: true);
             cardUI.SetUIState(CardUI.CardUIState.Screen);
-            cardUI.ApplyStateToUI(cardState, null, null, null, null, saveManager, saveManager.GetMastery(cardState), overridePreviewZoom: true);
+            cardUI.ApplyStateToUI(cardState, null, null, null, null, saveManager, saveManager.GetMastery(cardState), cleanupTweens: true);
             cardUI.transform.SetSiblingIndex(index);
             // Cards in the last column show their tooltip to the left so it stays on screen.
             cardUI.SetTooltipSide(((index + 1) % columnCount != 0) ? TooltipSide.Right : TooltipSide.Left);
@@ -508,7 +508,7 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
     {
         if (InputManager.Inst.currentInputModeUsesNavigation && cardSelectableUIs.HasIndex(index) && cardSelectableUIs[index].CanBeSelected())
         {
-            InputManager.Inst.SelectGameUIComponent(cardSelectableUIs[index], allowOffNavigationLayer: true, forceSelect: false);
+            InputManager.Inst.SelectGameUIComponent(cardSelectableUIs[index], allowClearingSelection: true, reselect: false);
         }
     }
 

@@ -162,12 +162,12 @@ public class CompendiumSectionChecklist : CompendiumSection
         var bestWinstreaks = new List<WinStreak>();
         foreach(var startLevel in MetagameSaveData.WINSTREAK_BUCKET_START_LEVELS)
         {
-            bestWinstreaks.Add(metagameSave.GetBestWinStreakForLevel(startLevel,includeAnyLevel: true));
+            bestWinstreaks.Add(metagameSave.GetBestWinStreakForLevel(startLevel,createIfMissing: true));
         }
 
         // Win streaks are hidden until the player has cleared a rank above zero from their own
         // save.
-        bool showWinstreaks = (saveManager.GetMetagameSave().GetMaxAscensionLevel(includePlayerStats: false) > 0);
+        bool showWinstreaks = (saveManager.GetMetagameSave().GetMaxAscensionLevel(includePostMaxLevelVictory: false) > 0);
         winStreakSection.gameObject.SetActive(showWinstreaks);
         if (showWinstreaks)
         {

@@ -265,7 +265,7 @@ public class CompendiumStatsLeaderboardPage : CompendiumPage
 					var nextUI = (playersNavGroup.GetNavigationTarget(NavigationGroup.Direction.Down) as IGameUIComponent) ?? GetDefaultGameUISelectable();
 					if (nextUI != null && nextUI.CanBeSelected())
 					{
-						InputManager.Inst.SelectGameUIComponent(nextUI, snap: false);
+						InputManager.Inst.SelectGameUIComponent(nextUI, reselect: false);
 					}
 				}
 			}

@@ -16,7 +16,7 @@ public class CovenantProgressUI : MonoBehaviour
 
     public void Initialize(SaveManager saveManager)
     {
-        int maxAscensionLevel = saveManager.GetMetagameSave().GetMaxAscensionLevel(inSpChallenge: false);
+        int maxAscensionLevel = saveManager.GetMetagameSave().GetMaxAscensionLevel(includePostMaxLevelVictory: false);
         // Level 0 means no covenant level has been won yet, so the locked header is shown.
         bool isLocked = maxAscensionLevel < 1;
 
@@ -25,7 +25,7 @@ public class CovenantProgressUI : MonoBehaviour
 
         RefreshProgressLabel(maxAscensionLevel);
 
-        covenantSelectionUI.Initialize(saveManager, shouldAffectStartingConditions: true);
+        covenantSelectionUI.Initialize(saveManager, editable: true);
     }
 
     public bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)

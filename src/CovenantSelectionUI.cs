@@ -241,7 +241,7 @@ public class CovenantSelectionUI : MonoBehaviour {
         }
 
         // The last unlocked slice is drawn only when the edit controls are not visible.
-        covenantUI.OrNull()?.SetLevel(currentLevel, this.enabledDlcs, displayLocked: !hasCovenantToDisplay, showLastUnlockedCovenantSlice: (editRoot == null || !editRoot.activeSelf) && hasCovenantToDisplay);
+        covenantUI.OrNull()?.SetLevel(currentLevel, this.enabledDlcs, locked: !hasCovenantToDisplay, showLevel: (editRoot == null || !editRoot.activeSelf) && hasCovenantToDisplay);
 
         if (currentLevel > 0) {
             levelLabel.OrNull()?.SetTextSafe(allGameData.GetChallengeCovenantDisplayData().GetChallengeLevelString(currentLevel), true);

@@ -46,7 +46,7 @@ public sealed class DeckModifierRewardData : RelicRewardData
                         screenSetupConfirmation(new GrantResult(GetRelicData().GetAssetKey(), "DeckModifier"));
                     } );
                 },
-            typeOfGrantForCallback: RewardGrantedCallbackTiming.OnItemChosen
+            rewardOnClose: RewardGrantedCallbackTiming.OnItemChosen
         );
     }
 }

@@ -1137,7 +1137,7 @@ public sealed class DeckScreen : UIScreen
     float num = 0.0f;
     if (this.cardUIs.HasIndex<CardUI>(index))
     {
-      CardAnimator.DoCardMovementAnimation.Dispatch(CardAnimator.CardAnimationParameters.FromExistingCardUI(this.cardUIs[index], (Sprite) null, false, HandUI.DiscardEffect.Purged, 0.0f, Vector3.zero, (Action) null));
+      CardAnimator.DoCardMovementAnimation.Dispatch(CardAnimator.CardAnimationParameters.FromExistingCardUI(this.cardUIs[index], (HandUI) null, false, HandUI.DiscardEffect.Purged, 0.0f, Vector3.zero, (Action) null));
       num = 1.2f;
     }
     --this.remainingUses;

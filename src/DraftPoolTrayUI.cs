@@ -49,7 +49,7 @@ public class DraftPoolTrayUI : MonoBehaviour
 
             //apply
             cui.SetUIState(CardUI.CardUIState.Screen);
-            cui.ApplyStateToUI(cs, cardStats, monsterManager, heroManager, relicManager, saveManager, saveManager.GetMastery(cs), ignoreCardArtChoice: true);
+            cui.ApplyStateToUI(cs, cardStats, monsterManager, heroManager, relicManager, saveManager, saveManager.GetMastery(cs), cleanupTweens: true);
         }
     }
 

@@ -95,7 +95,7 @@ public sealed class DraftRewardData : GrantableRewardData
       });
       // The grant or the screen runs only after the chosen cards have finished loading, through
       // takeAction.
-      LoadingScreen.AddTask((Task) new LoadAdditionalCards(chosenCards, true, LoadingScreen.DisplayStyle.Spinner, takeAction));
+      LoadingScreen.AddTask((LoadingTask) new LoadAdditionalCards(chosenCards, true, LoadingScreen.DisplayStyle.Spinner, takeAction));
     }
   }
 

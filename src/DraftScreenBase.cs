@@ -154,7 +154,7 @@ public abstract class DraftScreenBase : UIScreen
 		{
 			GameObjectUtil.SetScale(draftItem.rootTransform, 1f, 1f, 1f);
 			GameObjectUtil.SetPosition(draftItem.rootTransform, num, float.NaN, float.NaN);
-			draftItem.EnableInteractivity(enabled: false);
+			draftItem.EnableInteractivity(interactive: false);
 		}
 		float num2 = timing.draftCardSpreadDuration;
 		// The layout Y is recorded only once, so replaying the intro never takes an already-offset
@@ -195,7 +195,7 @@ public abstract class DraftScreenBase : UIScreen
 			{
 				firstItemRevealTween = tween;
 			}
-			GameObject gameObject = gameVfxManager?.SpawnVfx(((Component)itemRevealFX).gameObject, draftableUI.rootTransform.position, cleanupWhenFinished: false, pauseWhileUIPaused: false, playSound: true, timeScaleIsIndependent: false, 0f);
+			GameObject gameObject = gameVfxManager?.SpawnVfx(((Component)itemRevealFX).gameObject, draftableUI.rootTransform.position, playSfx: true);
 			if (!(gameObject == null))
 			{
 				GameObjectUtil.SetParentKeepLocalScale(gameObject.transform, ((Component)this).transform);
@@ -206,7 +206,7 @@ public abstract class DraftScreenBase : UIScreen
 		yield return CoreUtil.WaitForSecondsOrBreak(0.2f);
 		foreach (IDraftableUI draftItem2 in draftItems)
 		{
-			draftItem2.EnableInteractivity(enabled: true);
+			draftItem2.EnableInteractivity(interactive: true);
 		}
 		animatingIn = false;
 		if (inputManager.currentInputModeUsesNavigation && AllowUINavigation())
@@ -233,7 +233,7 @@ public abstract class DraftScreenBase : UIScreen
 	{
 		foreach (IDraftableUI draftItem in draftItems)
 		{
-			draftItem.EnableInteractivity(enabled: false);
+			draftItem.EnableInteractivity(interactive: false);
 			if (draftItem != draftedItem)
 			{
 				draftItem.rootTransform.DOScale(new Vector3(0f, 1f), timing.draftCardFlipDelay).SetEase(Ease.InQuad);
@@ -300,7 +300,7 @@ public abstract class DraftScreenBase : UIScreen
 		CancelAnimateIn();
 		foreach (IDraftableUI draftItem in draftItems)
 		{
-			draftItem.EnableInteractivity(enabled: false);
+			draftItem.EnableInteractivity(interactive: false);
 		}
 	}
 
@@ -317,7 +317,7 @@ public abstract class DraftScreenBase : UIScreen
 		}
 		foreach (IDraftableUI draftItem in draftItems)
 		{
-			draftItem.SetRevealed(isRevealed: true);
+			draftItem.SetRevealed(revealed: true);
 		}
 	}
 

@@ -68,7 +68,7 @@ public class FilterOptionButton : MonoBehaviour, IDataView<OptionsFilter.OptionD
 		tooltips.Clear();
 		if (flag3)
 		{
-			tooltips.Add(new TooltipContent(display.tooltipContent));
+			tooltips.Add(new TooltipContent(null, display.tooltipContent));
 			// Buttons below the threshold index show their tooltip on top and the rest below it;
 			// tooltipSide is only updated when a tooltip exists.
 			tooltipSide = ((index >= showTooltipsOnTopBeforeIndex) ? TooltipSide.Bottom : TooltipSide.Top);

@@ -22,7 +22,7 @@ public static class GameEffectHelper
         originalTargetCardsList.AddRange(cardEffectParams.targetCards);
         cardEffectParams.targetCards.Clear();
 
-        TargetHelper.CollectTargets(effectState, cardEffectParams, forTesting: true);
+        TargetHelper.CollectTargets(effectState, cardEffectParams, isTesting: true);
         // Room-targeted cards and effects reusing last targets skip the override check.
         if (!TargetHelper.IsCardDropTargetRoom(cardEffectParams.playedCard) && effectState.GetTargetMode() != TargetMode.LastTargetedCharacters)
         {
@@ -66,7 +66,7 @@ public static class GameEffectHelper
         if (effectState.GetTargetMode() == TargetMode.Pyre)
         {
             // Pyre effects show the room of the first target, so targets must not be empty here.
-            RoomState roomOwner = cardEffectParams.targets[0].GetSpawnPoint(getStartPoint: false).GetRoomOwner();
+            RoomState roomOwner = cardEffectParams.targets[0].GetSpawnPoint(allowLastKnownSpawnPoint: false).GetRoomOwner();
             yield return cardEffectParams.roomManager.GetRoomUI().SetSelectedRoom(roomOwner.GetRoomIndex());
             yield return CoreUtil.WaitForSecondsOrBreak(saveManager.GetActiveTiming().CharacterTriggerPostFire);
         }

@@ -258,7 +258,7 @@ public abstract class GameOverScreenBase : UIScreen
 			screenManager.ShowScreen(ScreenName.MainMenu, screen =>
 			{
 				// This run starts only after the main menu screen has been shown.
-				gameStateManager.StartHellRoyaleRun(serverBotsToBeEnabled: false);
+				gameStateManager.StartHellRoyaleRun(isQuickRestart: false);
 			});
 		}
 		else

@@ -209,7 +209,7 @@ public sealed class GameScreen : UIScreen, ICharacterNotifications, IProvider
 
     public void DropHandUISelect()
     {
-        GameObjectUtil.OrNull(handUI)?.InputDeselect();
+        GameObjectUtil.OrNull(handUI)?.InputDeselect(null, null);
     }
 
     /// <summary>
@@ -418,7 +418,7 @@ public sealed class GameScreen : UIScreen, ICharacterNotifications, IProvider
     {
         // Combat has to stop and dead characters be removed before the scenario stops and the
         // battle is marked complete.
-        yield return combatManager.StopCombat();
+        yield return combatManager.StopCombat(true);
         yield return combatManager.RemoveDeadCharacters();
 
         Log.Verbose(LogGroups.Gameplay, "EndCombat - Combat No Longer Running");
@@ -512,7 +512,7 @@ public sealed class GameScreen : UIScreen, ICharacterNotifications, IProvider
                 followupEvent.MarkSeen();
                 // Saving synchronously keeps the event's seen state and any new followup events
                 // from being lost if the game exits during the story.
-                saveManager.Save(synchronousSave: true);
+                saveManager.Save(writeToFile: true);
             });
             screenManager.OnScreenCompleted(ScreenName.StoryEvent, (IScreen screen) =>
             {

@@ -345,7 +345,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
 
         // The error callback may run later than the code below; the notification is read only when
         // ShowNotification is reached, so a failure that arrives afterwards is not shown.
-        saveManager.SendToNetwork(onError: (error, errorCode) =>
+        saveManager.SendToNetwork(onFailure: (error, errorCode) =>
         {
             if (errorCode == RunHistory.ErrorCode.FailedToSaveRun)
             {
@@ -870,7 +870,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
 
             // Marks the old run GameOver before it is sent, so the server records it as ended.
             saveManager.SetGameSequence(SaveData.GameSequence.GameOver);
-            saveManager.SendToNetwork(onError: null);
+            saveManager.SendToNetwork(onFailure: null);
 
             LoadingScreen.AddTask(new LoadInstantly(LoadingScreen.DisplayStyle.FullScreen, () =>
             {
@@ -1495,7 +1495,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
         if (screenManager.IsGameplayScreenActive())
         {
             LeaveGame();
-            LoadingScreen.AddTask(new LoadInstantly(LoadingScreen.DisplayStyle.Spinner, null, groupSet: true));
+            LoadingScreen.AddTask(new LoadInstantly(LoadingScreen.DisplayStyle.Spinner, null, flushable: true));
         }
     }
 

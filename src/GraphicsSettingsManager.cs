@@ -880,6 +880,6 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 		cheatScreen.AddCheat("Print Resolution", "GraphicsSettingsManager", delegate
 		{
 			DebugPrintResolution();
-		}, inDevProfileOnly: false);
+		}, closeCheatScreenOnTrigger: false);
 	}
 }

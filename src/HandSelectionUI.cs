@@ -272,7 +272,7 @@ public class HandSelectionUI : MonoBehaviour
 		ClearCurrentlySelectedCardUI();
 		currentlySelectedCardUI = cardUI;
 		// Disabled while it is the selection; ClearCurrentlySelectedCardUI turns it back on.
-		cardUI.EnableInteractivity(enable: false);
+		cardUI.EnableInteractivity(isInteractive: false);
 		if (cardAnimationSequence != null)
 		{
 			cardAnimationSequence.Kill();
@@ -335,7 +335,7 @@ public class HandSelectionUI : MonoBehaviour
 
 	private void ClearCurrentlySelectedCardUI()
 	{
-		currentlySelectedCardUI?.EnableInteractivity(enable: true);
+		currentlySelectedCardUI?.EnableInteractivity(isInteractive: true);
 		currentlySelectedCardUI = null;
 	}
 }

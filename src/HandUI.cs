@@ -1238,7 +1238,7 @@ public class HandUI : MonoBehaviour, IProvider, IClient, IRoomSelectionNotificat
         focusedCardPositionSequence?.Kill();
 
         var savedLocalPosition = focusedCardUI.transform.localPosition;
-        focusedCardUI.transform.SetLocalPosition(localY : focusedCardInitialPosition.y + focusedCardTweenDistance);
+        focusedCardUI.transform.SetLocalPosition(y : focusedCardInitialPosition.y + focusedCardTweenDistance);
 
         cardPosition = focusedCardUI.transform.position;
         splineOriginPosition = focusedCardUI.GetTargetingSplineOriginPosition();

@@ -18,7 +18,7 @@ public sealed class HealthRewardData : GrantableRewardData
   /// The description and detail use the configured _amount, so a full heal shows the negative
   /// number or no detail at all.
   /// </summary>
-  public override string RewardDescription => string.IsNullOrEmpty(this.RewardDescriptionKey) ? (string) null : this.RewardDescriptionKey.Localize((object) new LocalizedInteger(this._amount));
+  public override string RewardDescription => string.IsNullOrEmpty(this.RewardDescriptionKey) ? (string) null : this.RewardDescriptionKey.Localize((ILocalizationParameterContext) new LocalizedInteger(this._amount));
 
   public override string RewardDetail => this._amount <= 0 ? (string) null : LocalizationUtil.FormatNumber(this._amount);
 

@@ -47,14 +47,14 @@ public class HellforgedChecklistPage : ChecklistPage
             {
                 return new SubclanVictoryItem.Data(mainClassData, hcClassData, metagameSaveData);
             } ).ToList();
-        additionalSubclanVictoryItems = additionalSubclanVictoryLayout.PopulateViewList(additionalClanVictoryItemDatas);
+        additionalSubclanVictoryItems = additionalSubclanVictoryLayout.PopulateViewList<SubclanVictoryItem.Data, SubclanVictoryItem>(additionalClanVictoryItemDatas);
 
         // All other clan card masteries
         List<ClassCardMasteryMeterUI.Data> additionalCardMasteryMeterDatas = classDatas
             .Where(cd => cd.GetRequiredDlc() == DLC.None)
             .Append(null) // A null class is used for clanless data
             .Select(cd => new ClassCardMasteryMeterUI.Data(cd, saveManager.GetClassCardCollectionData(cd?.GetID(), DLC.Hellforged))).ToList();
-        additionalCardMasteryMeters = additionalCardMasteryLayout.PopulateViewList(additionalCardMasteryMeterDatas);
+        additionalCardMasteryMeters = additionalCardMasteryLayout.PopulateViewList<ClassCardMasteryMeterUI.Data, ClassCardMasteryMeterUI>(additionalCardMasteryMeterDatas);
 
         #endregion
 
@@ -79,7 +79,7 @@ public class HellforgedChecklistPage : ChecklistPage
                 });
             }
         }
-        divineVictoryItems = divineVictoryLayout.PopulateViewList(divineVictoryItemDatas);
+        divineVictoryItems = divineVictoryLayout.PopulateViewList<SubclanVictoryItem.Data, SubclanVictoryItem>(divineVictoryItemDatas);
 
         #endregion
 
@@ -90,7 +90,7 @@ public class HellforgedChecklistPage : ChecklistPage
         List<ClassCardMasteryMeterUI.Data> divineMasteryMeterDatas = classDatas
             .Append(null) // A null class is used for clanless data
             .Select(cd => new ClassCardMasteryMeterUI.Data(cd, saveManager.GetClassCardCollectionData(cd?.GetID()))).ToList();
-        divineCardMasteryMeters = divineMasteryLayout.PopulateViewList(divineMasteryMeterDatas);
+        divineCardMasteryMeters = divineMasteryLayout.PopulateViewList<ClassCardMasteryMeterUI.Data, DivineCardMasteryMeter>(divineMasteryMeterDatas);
 
         #endregion
     }

@@ -1769,7 +1769,7 @@ public sealed class HeroManager : MonoBehaviour, ICharacterManager, IClient, IPr
         SpawnPoint freePoint = FindNextSpawnPoint(-1, 1);
         if (freePoint != null)
         {
-            Vector3 EdifaceDoorPos = ediface.GetEnterDoorPosition();
+            Vector3 EdifaceDoorPos = ediface.GetEnterDoorPosition(freePoint.GetRoomOwner().GetRoomIndex());
             hero.transform.position = new Vector3(EdifaceDoorPos.x, freePoint.GetPosition().y, EdifaceDoorPos.z);
             hero.SetAdditionalInformationHidden(true);
             hero.SetSpawnPoint(freePoint, true, true, () => { hero.SetAdditionalInformationHidden(false); hero.UpdateRoomRelentlessVfx(null); callback?.Invoke(freePoint); }, delay);
@@ -1835,7 +1835,7 @@ public sealed class HeroManager : MonoBehaviour, ICharacterManager, IClient, IPr
         return assetLoadingManager.Instantiate(characterPrefab, null);
     }
 
-    public IEnumerator SpawnHeroInRoom(CharacterData heroData, int roomIndex, CharacterState outCharacterState)
+    public IEnumerator SpawnHeroInRoom(CharacterData heroData, int roomIndex, CharacterState outCharacterState, Action<CharacterState> spawnedCallback = null)
     {
         RoomState room = roomManager.GetRoom(roomIndex);
         room.UpdateSpawnPointPositions(Team.Type.Heroes); // mark all as 'these-are-going-to-move'
@@ -1862,6 +1862,7 @@ public sealed class HeroManager : MonoBehaviour, ICharacterManager, IClient, IPr
             activeHeroes.Add(newHeroState);
             // The parameter is passed by value, so the caller never sees this assignment.
             outCharacterState = newHeroState;
+            spawnedCallback?.Invoke(newHeroState);
         }
     }
 

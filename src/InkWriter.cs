@@ -462,16 +462,16 @@ public sealed class InkWriter : MonoBehaviour, IProvider, IClient
                                     if (rewardGranted.HasValue == false)
                                     {
                                         rewardGranted = true;
-                                        CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => AdvanceStory());
+                                        CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => AdvanceStory(), null);
                                     }
-                                }, grantFailed: () =>
+                                }, interactionCompleteCallback: () =>
                                 {
                                     if (rewardGranted.HasValue == false)
                                     {
                                         rewardGranted = true;
                                         AdvanceStory();
                                     }
-                                }, grantedFrom: GrantableRewardData.Source.Event);
+                                }, source: GrantableRewardData.Source.Event);
                         })
                     );
                 }
@@ -483,16 +483,16 @@ public sealed class InkWriter : MonoBehaviour, IProvider, IClient
                             if (rewardGranted.HasValue == false)
                             {
                                 rewardGranted = true;
-                                CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => AdvanceStory());
+                                CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => AdvanceStory(), null);
                             }
-                        }, grantFailed: () =>
+                        }, interactionCompleteCallback: () =>
                         {
                             if (rewardGranted.HasValue == false)
                             {
                                 rewardGranted = true;
                                 AdvanceStory();
                             }
-                        }, grantedFrom: GrantableRewardData.Source.Event);
+                        }, source: GrantableRewardData.Source.Event);
                 }
             }
         }
@@ -506,7 +506,7 @@ public sealed class InkWriter : MonoBehaviour, IProvider, IClient
     {
         var grantableRewards = new List<GrantableRewardData>();
 
-        rewardData.GatherGrantableRewards(grantableRewards, _saveManager);
+        rewardData.GatherGrantableRewards(grantableRewards, _saveManager, null);
 
         CardAnimator.DoClearRecentCardUpgrades.Dispatch();
 
@@ -534,9 +534,9 @@ public sealed class InkWriter : MonoBehaviour, IProvider, IClient
                                 if (rewardGranted.HasValue == false)
                                 {
                                     rewardGranted = true;
-                                    CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => rewardGrantedCallback());
+                                    CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => rewardGrantedCallback(), null);
                                 }
-                            }, grantedFrom: GrantableRewardData.Source.Event);
+                            }, source: GrantableRewardData.Source.Event);
                     })
                 );
             }
@@ -548,9 +548,9 @@ public sealed class InkWriter : MonoBehaviour, IProvider, IClient
                         if (rewardGranted.HasValue == false)
                         {
                             rewardGranted = true;
-                            CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => rewardGrantedCallback());
+                            CardAnimator.DoRecentCardUpgradeAnimations.Dispatch(() => rewardGrantedCallback(), null);
                         }
-                    }, grantedFrom: GrantableRewardData.Source.Event);
+                    }, source: GrantableRewardData.Source.Event);
             }
         }
     }

@@ -706,8 +706,8 @@ public class InputManager : CoreInput, IProvider, IClient
 
         // Auxiliary mappings share the bumpers with GameSpeedToggle and Minimap, so tab switching
         // can happen without replacing those actions.
-        AddGamepadButtonMapping(Controls.TabLeft, GamepadButton.LeftBumper, InputGesture.Pressed, InputFilter.None, isAuxillary: true);
-        AddGamepadButtonMapping(Controls.TabRight, GamepadButton.RightBumper, InputGesture.Pressed, InputFilter.None, isAuxillary: true);
+        AddGamepadButtonMapping(Controls.TabLeft, GamepadButton.LeftBumper, InputGesture.Pressed, InputFilter.None);
+        AddGamepadButtonMapping(Controls.TabRight, GamepadButton.RightBumper, InputGesture.Pressed, InputFilter.None);
 
         // ScrollUp and ScrollDown split the right stick Y axis by sign; Left/Right/Up/Down do the
         // same with the left stick and the D-pad, so both drive navigation.
@@ -752,7 +752,7 @@ public class InputManager : CoreInput, IProvider, IClient
         AddGamepadButtonMapping(Controls.SafeZoneDecr, GamepadButton.DpadDown, InputGesture.Pressed);
         AddGamepadButtonMapping(Controls.SafeZoneDecr, GamepadButton.DpadDown, InputGesture.Released);
 
-        AddButtonMapping(Controls.TabRight, KeyCode.Tab, InputGesture.Pressed, isAuxillary: true);
+        AddButtonMapping(Controls.TabRight, KeyCode.Tab, InputGesture.Pressed);
 
         // Map to Unity's predefined Input Axes so our UI control bridge writes correctly.
         AddButtonMapping((MappingID)"Horizontal", KeyCode.LeftArrow, InputGesture.Held, InputFilter.NegativeAxis, true);

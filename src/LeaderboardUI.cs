@@ -241,7 +241,7 @@ public class LeaderboardUI : MonoBehaviour
 		bool crossNetworkPlayAllowed = false;
 		if (PreferencesManager.Instance.CrossNetworkPlayEnabled)
 		{
-			var checkCrossPlayTask = AppManager.PlatformServices.IsCrossPlayAllowed(displayOffersIfBlocked: false);
+			var checkCrossPlayTask = AppManager.PlatformServices.IsCrossPlayAllowed(showUiIfNotAllowed: false);
 			yield return new WaitUntil(() => checkCrossPlayTask.IsCompleted);
 
 			// A faulted or cancelled check counts as not allowed, so cross-network results are
@@ -325,7 +325,7 @@ public class LeaderboardUI : MonoBehaviour
 		{
 			navGroup.ResetNavChildren();
 			navGroup.RefreshNavigation();
-			navGroup.ApplyExternalNavTargets(leftNav: leftNavTargets);
+			navGroup.ApplyExternalNavTargets(null, null, leftNavTargets: leftNavTargets, null);
 		}
 	}
 
@@ -351,7 +351,7 @@ public class LeaderboardUI : MonoBehaviour
 			{
 				if (!ignoreNetworkResponse && screenManager.GetScreenActive(ScreenName.ChallengeDetails))
 				{
-					waitingDialog?.Close(forced: false);
+					waitingDialog?.Close(isBaseScreenChange: false);
 					screenManager.ShowScreen(ScreenName.RunSummary, summaryScreen =>
 					{
 						var leaderboardData = new RunSummaryScreen.RunSummaryLeaderboardData()
@@ -365,7 +365,7 @@ public class LeaderboardUI : MonoBehaviour
 							lastPage = paginationControls.GetLastPage()
 						};
 						(summaryScreen as RunSummaryScreen).Setup(aggregateData,
-							closeCallback: () =>
+							onReturn: () =>
 							{
 								// Closing the summary rebuilds the challenge screen with the same
 								// challenge, including the yesterday flag.
@@ -380,7 +380,7 @@ public class LeaderboardUI : MonoBehaviour
 			{
 				if (!ignoreNetworkResponse && screenManager.GetScreenActive(ScreenName.ChallengeDetails))
 				{
-					waitingDialog?.Close(forced: false);
+					waitingDialog?.Close(isBaseScreenChange: false);
 					string errorKey = error.GetResponseLocalizationKey("Message_RunSummaryLoadFailed");
 					screenManager.ShowNotificationDialog(errorKey.Localize());
 					SetFetchingLeaderboard(false);

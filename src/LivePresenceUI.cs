@@ -234,8 +234,8 @@ public sealed class LivePresenceUI : MonoBehaviour
             {
                 entriesInitialized = true;
 
-                List<PlayerPresence> entriesToShow = pubsubManager.PresenceLeaderboard.GetPagePresenceEntries();
-                entries = entryRoot.PopulateViewList(entriesToShow, saveManager);
+                List<PlayerPresence> entriesToShow = pubsubManager.PresenceLeaderboard.GetPagePresenceEntries(1);
+                entries = entryRoot.PopulateViewList<PlayerPresence, LivePresenceEntry, SaveManager>(entriesToShow, saveManager);
             }
 
             // The total count updates every tick, even while closed.

@@ -340,7 +340,7 @@ public static class LocalizationUtil
 		ePluralType.Plural
 	};
 
-	public static string FormatNumber(int number)
+	public static string FormatNumber(this int number)
 	{
 		// "n0" adds culture group separators and no decimals. For example, 12345 becomes "12,345"
 		// in English.
@@ -386,12 +386,12 @@ public static class LocalizationUtil
 		}
 	}
 	
-	public static string LocalizeWithNumber(string formatKey, int number)
+	public static string LocalizeWithNumber(this string formatKey, int number)
 	{
 		return string.Format(formatKey.Localize(), FormatNumber(number));
 	}
 
-	public static string LocalizeWithNumberPlural(string formatKey, int number)
+	public static string LocalizeWithNumberPlural(this string formatKey, int number)
 	{
 		return formatKey.Localize(new LocalizedInteger(FormatNumber(number), number));
 	}
@@ -399,7 +399,7 @@ public static class LocalizationUtil
 	/// <summary>
 	/// Formats a time span as localized hours/minutes (and optionally seconds).
 	/// </summary>
-	public static string FormatTimeSpan(TimeSpan timespan, bool includeSeconds = false)
+	public static string FormatTimeSpan(this TimeSpan timespan, bool includeSeconds = false)
 	{
 		// Total hours are truncated, so a span of 1 day and 2 hours shows 26 hours plus Minutes.
 		// Seconds are dropped unless requested, and are never rounded.

@@ -203,7 +203,7 @@ public sealed class MainMenuScreen : UIScreen
 		// button press.
 		if (!AppManager.PlatformServices.HasPlayerID())
 		{
-			AppManager.PlatformServices.ShowAcquirePlayerIdDialog(screenManager);
+			AppManager.PlatformServices.ShowAcquirePlayerIdDialog(screenManager, null);
 		}
 	}
 

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using LansaLix;
 using LansaLix.Analytics;
+using LansaLix.Loading;
 using LansaLix.Logging;
 using System.Collections.Generic;
 using System.Text;
@@ -502,9 +503,9 @@ public sealed class MerchantScreen : UIScreen
                     if (floatingRewardData != null && floatingRewardManager)
                     {
                         if (character != null)
-                            goodUI.CreateFloatingReward(floatingRewardManager, floatingRewardData, goodDestroyedCallback: character.HandleGoodPurchased);
+                            goodUI.CreateFloatingReward(floatingRewardManager, floatingRewardData, callback: character.HandleGoodPurchased);
                         else
-                            goodUI.CreateFloatingReward(floatingRewardManager, floatingRewardData, goodDestroyedCallback: null);
+                            goodUI.CreateFloatingReward(floatingRewardManager, floatingRewardData, callback: null);
                     }
                     else
                     {

@@ -265,7 +265,7 @@ public class ModSettingsScreen : UIScreen
             {
                 if (mod == modLoaderDef)
                 {
-                    modServices.SetModSupportEnabled(enabled);
+                    modServices.SetModSupportEnabled(enabled, null);
                 }
                 else
                 {

@@ -636,7 +636,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 				{
 					if (cardUpgrade.IsUnitSynthesisUpgrade())
 					{
-						newMonsterState.MarkUIAsHellforgedVariant();
+						newMonsterState.MarkUIAsHellforgedVariant(true);
 						break;
 					}
 				}

@@ -9,7 +9,7 @@ public sealed class MutatorState : RelicState
 {
     private DLC requiredDLC;
 
-    public MutatorState(MutatorData mutatorData, MutableRules mutableRules) 
+    public MutatorState(MutatorData mutatorData, MutableRules mutableRules = null) 
     {
         Setup(mutatorData, mutableRules);
         // Copied at construction so the requirement can be checked from the state alone.

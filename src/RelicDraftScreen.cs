@@ -57,7 +57,7 @@ public sealed class RelicDraftScreen : DraftScreenBase {
         instructionsLabel.OrNull()?.SetLocKey(bIsBossBlessingChoice ? bossRelicDraftInstructionsKey : normalRelicDraftInstructionsKey);
 
         itemLayout.EnableLayoutGroup();
-        List<RelicInfoUI> uis = itemLayout.PopulateViewList(relicDataOptions);
+        List<RelicInfoUI> uis = itemLayout.PopulateViewList<CollectableRelicData, RelicInfoUI>(relicDataOptions);
 
         foreach (RelicInfoUI relicInfoUI in uis) {
             // Send the status effect manager to this card so it can set it up

@@ -79,7 +79,7 @@ public sealed class RelicEffectAddStatusEffectOnOtherStatusRemoved : RelicEffect
         stringBuilder.Clear();
 
         stringBuilder.Append($"+{additionalStacks} ");        
-        stringBuilder.Append(StatusEffectManager.GetLocalizedName(statusId, forceSingular: true));
+        stringBuilder.Append(StatusEffectManager.GetLocalizedName(statusId, showStacks: false));
 
         return stringBuilder.ToString();
     }

@@ -48,7 +48,7 @@ public sealed class RelicEffectBumpOnTurnEnd : RelicEffectBase, IEndOfCombatReli
 				// The shared list is refilled per floor. Removals run backward so RemoveAt does
 				// not shift entries still to be checked.
 				toProcessCharacters.Clear();
-				relicEffectParams.roomManager.GetRoom(roomIndex).AddCharactersToList(toProcessCharacters, impactedTeam, mustNotBeDestroyed: false);
+				relicEffectParams.roomManager.GetRoom(roomIndex).AddCharactersToList(toProcessCharacters, impactedTeam, allowDead: false);
 				for (int i = toProcessCharacters.Count - 1; i >= 0; i--)
 				{
 					CharacterState characterState = toProcessCharacters[i];

@@ -24,7 +24,7 @@ public sealed class RelicEffectChanceAddEffectOnDamageCardPlayed : RelicEffectBa
 	{
 		base.Initialize(relicState, relicData, relicEffectData);
 		percentChance = relicEffectData.GetParamInt();
-		CardEffectData[] paramCardEffectData = relicEffectData.GetParamCardEffectData();
+		List<CardEffectData> paramCardEffectData = relicEffectData.GetParamCardEffectData();
 		foreach (CardEffectData cardEffectData in paramCardEffectData)
 		{
 			CardEffectState cardEffectState = new CardEffectState();
@@ -87,7 +87,7 @@ public sealed class RelicEffectChanceAddEffectOnDamageCardPlayed : RelicEffectBa
 				// The spawn point is captured per target so the callback can tell whether the
 				// effects moved that unit.
 				SpawnPoint startingPoint = target.GetSpawnPoint();
-				yield return combatManager.ApplyEffects(effects, roomIndex, null, playEnemyPreview: false, _srcRelicState, target, null, playPreEffectsVfxOnTargets: true, null, (CharacterState _, List<CharacterState> __) => this.OnEffectsApplied(relicManager, target, startingPoint));
+				yield return combatManager.ApplyEffects(effects, roomIndex, null, fromPlayedCard: false, _srcRelicState, target, null, ignoreDeadInTargeting: true, null, (CharacterState _, List<CharacterState> __) => this.OnEffectsApplied(relicManager, target, startingPoint));
 			}
 		}
 		// Dead units are removed once, after all targets are handled.

@@ -35,7 +35,7 @@ public sealed class RelicEffectChanceAddEffectOnSpawn : RelicEffectBase, ICharac
 		_targetTeam = relicEffectData.GetParamSourceTeam();
 		_characterSubtype = relicEffectData.GetParamCharacterSubtype();
 		_excludeCharacterSubtypes = relicEffectData.GetParamExcludeCharacterSubtypes();
-		CardEffectData[] paramCardEffectData = relicEffectData.GetParamCardEffectData();
+		List<CardEffectData> paramCardEffectData = relicEffectData.GetParamCardEffectData();
 		foreach (CardEffectData cardEffectData in paramCardEffectData)
 		{
 			CardEffectState cardEffectState = new CardEffectState();
@@ -95,7 +95,7 @@ public sealed class RelicEffectChanceAddEffectOnSpawn : RelicEffectBase, ICharac
 		RelicManager relicManager = relicEffectParams.relicManager;
 		// The room index is worked out again here, with the same -1 fallback as the test.
 		int roomIndex = character.GetSpawnPoint()?.GetRoomOwner().GetRoomIndex() ?? (-1);
-		yield return combatManager.ApplyEffects(_effects, roomIndex, null, playEnemyPreview: false, _srcRelicState, character, null, playPreEffectsVfxOnTargets: true, null, (CharacterState _, List<CharacterState> __) => this.OnEffectsApplied(relicManager, character));
+		yield return combatManager.ApplyEffects(_effects, roomIndex, null, fromPlayedCard: false, _srcRelicState, character, null, ignoreDeadInTargeting: true, null, (CharacterState _, List<CharacterState> __) => this.OnEffectsApplied(relicManager, character));
 		yield return combatManager.RemoveDeadCharacters();
 	}
 

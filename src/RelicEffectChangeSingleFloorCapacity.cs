@@ -46,7 +46,7 @@ public sealed class RelicEffectChangeSingleFloorCapacity : RelicEffectBase, ISta
 		// after the pause.
 		roomUI.DisableScrolling();
 		yield return roomUI.SetSelectedRoom(roomState.GetRoomIndex());
-		yield return roomState.AdjustCapacity(Team.Type.Monsters, adjustAmount, playCascadeAnimation: true);
+		yield return roomState.AdjustCapacity(Team.Type.Monsters, adjustAmount, showPipsEffect: true);
 		NotifyRoomRelicTriggered(relicEffectParams);
 		yield return CoreUtil.WaitForSecondsOrBreak(relicEffectParams.saveManager.GetActiveTiming().CharacterTriggerPostFire);
 		roomUI.EnableScrolling();

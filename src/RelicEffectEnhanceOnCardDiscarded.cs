@@ -36,7 +36,7 @@ public sealed class RelicEffectEnhanceOnCardDiscarded : RelicEffectBase, IOnDisc
             upgradeState,
             CardPile.None,
             CardPile.DeckPileTop,
-            numUpgradedCards: 1,
+            cardUpgradedIndex: 1,
             1);
 
         CardAnimator.DoAddRecentCardUpgrade.Dispatch(upgradeInfo);

@@ -35,7 +35,7 @@ public sealed class RelicEffectEnhanceOnMonsterExhausted : RelicEffectBase, IOnD
             upgradeState,
             CardPile.None,
             CardPile.DeckPileTop,
-            numUpgradedCards: 1,
+            cardUpgradedIndex: 1,
             1);
 
         CardAnimator.DoAddRecentCardUpgrade.Dispatch(upgradeInfo);

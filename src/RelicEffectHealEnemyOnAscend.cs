@@ -34,7 +34,7 @@ public sealed class RelicEffectHealEnemyOnAscend : RelicEffectBase, ICharacterAc
 
         NotifyRelicTriggered(relicEffectParams.relicManager, relicEffectParams.characterState);
         // The heal is yielded so it completes before this coroutine ends.
-        yield return relicEffectParams.characterState.ApplyHeal(healAmount, true, source: _srcRelicState);
+        yield return relicEffectParams.characterState.ApplyHeal(healAmount, true, relicState: _srcRelicState);
     }
 
     public override bool CanShowNotifications => false;

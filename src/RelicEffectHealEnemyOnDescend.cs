@@ -34,7 +34,7 @@ public sealed class RelicEffectHealEnemyOnDescend : RelicEffectBase, ICharacterA
 
         NotifyRelicTriggered(relicEffectParams.relicManager, relicEffectParams.characterState);
         // The heal is yielded so it finishes before the effect returns.
-        yield return relicEffectParams.characterState.ApplyHeal(healAmount, true, source: _srcRelicState);
+        yield return relicEffectParams.characterState.ApplyHeal(healAmount, true, relicState: _srcRelicState);
     }
 
     public override bool CanShowNotifications => false;

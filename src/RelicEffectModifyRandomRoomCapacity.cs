@@ -29,7 +29,7 @@ public sealed class RelicEffectModifyRandomRoomCapacity : RelicEffectBase, IStar
 		// after the post-fire wait.
 		roomUI.DisableScrolling();
 		yield return roomUI.SetSelectedRoom(randomRoom);
-		yield return relicEffectParams.roomManager.GetRoom(randomRoom).AdjustCapacity(Team.Type.Monsters, adjustAmount, instant: true);
+		yield return relicEffectParams.roomManager.GetRoom(randomRoom).AdjustCapacity(Team.Type.Monsters, adjustAmount, showPipsEffect: false);
 		NotifyRoomRelicTriggered(relicEffectParams);
 		yield return CoreUtil.WaitForSecondsOrBreak(relicEffectParams.saveManager.GetActiveTiming().CharacterTriggerPostFire);
 		roomUI.EnableScrolling();

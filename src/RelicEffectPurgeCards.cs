@@ -28,7 +28,7 @@ public sealed class RelicEffectPurgeCards : RelicEffectBase, IRelicAcquireRelicE
 		if ((Object)saveManager != (Object)null)
 		{
 			// The count comes from the int param. For example, 2 removes two random deck cards.
-			saveManager.RemoveRandomCardsFromDeck(_cardCount, RngId.Battle, starterCard: true);
+			saveManager.RemoveRandomCardsFromDeck(_cardCount, RngId.Battle, excludeChampion: true);
 		}
 	}
 }

@@ -69,7 +69,7 @@ public sealed class RelicEffectRandomCardCostOnDraw : RelicEffectBase, ICardDraw
 				// A negative reduction raises the cost. Example: cost 1 with a new cost of 3
 				// stores -2.
 				cardUpgradeState.SetCostReduction(cost - newCost);
-				cardUpgradeState.SetRemoveOnDiscard(removeOnDiscard: true);
+				cardUpgradeState.SetRemoveOnDiscard(setRemoveOnDiscard: true);
 				cardState.GetTemporaryCardStateModifiers().AddUpgrade(cardUpgradeState);
 				cardState.UpdateCardBodyText();
 			}

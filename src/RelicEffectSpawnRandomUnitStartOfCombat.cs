@@ -37,7 +37,7 @@ public sealed class RelicEffectSpawnRandomUnitStartOfCombat : RelicEffectBase, I
 
             CharacterState characterState = null;
             // The callback may pass null, in which case the notification and delay are skipped.
-            yield return relicEffectParams.heroManager.SpawnHeroInRoom(hero, roomIndex, (character) => 
+            yield return relicEffectParams.heroManager.SpawnHeroInRoom(hero, roomIndex, null, (character) => 
             {
                 if (character != null)
                 {

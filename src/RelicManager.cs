@@ -952,7 +952,7 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 	/// Works on a copy so the caller's data is untouched. Multipliers come first, then adders.
 	/// Transfer-all and multiply-status card effects skip adders so stacks are not added again.
 	/// </summary>
-	public int GetStatusEffectStacksModifiedByRelics( StatusEffectStackData statusEffectStackData, CharacterState onCharacter, System.Type fromEffectType , bool includeAdders = true)
+	public int GetStatusEffectStacksModifiedByRelics( StatusEffectStackData statusEffectStackData, CharacterState onCharacter = null, System.Type fromEffectType = null, bool includeAdders = true)
 	{
 		StatusEffectStackData statusEffectStackDataCopy = statusEffectStackData.Copy();
 		statusEffectStackDataCopy.count = GetStatusEffectStacksModifiedByRelicsMultiplier( statusEffectStackDataCopy, onCharacter );

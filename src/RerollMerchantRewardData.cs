@@ -26,7 +26,7 @@ public sealed class RerollMerchantRewardData : GrantableRewardData
 			return;
 		}
 		
-		grantParams.rewardGrantedCallback?.Invoke();
+		grantParams.rewardGrantedCallback?.Invoke(new GrantResult());
 		grantParams.interactionCompleteCallback?.Invoke();
 
 		(merchantScreen as MerchantScreen).RefreshGoods();

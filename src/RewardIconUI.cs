@@ -50,7 +50,7 @@ public class RewardIconUI : MonoBehaviour, IDataView<RewardData>
 			// previous reward.
 			tooltipProvider.ClearTooltips();
 			if (!string.IsNullOrEmpty(data.RewardDescription))
-				tooltipProvider.AddTooltip(new TooltipContent(description: data.RewardDescription));
+				tooltipProvider.AddTooltip(new TooltipContent(title: null, body: data.RewardDescription));
 		}
 	}
 

@@ -151,7 +151,7 @@ public sealed class RewardNodeData : MapNodeData, IRewardGiver
 				}
 			});
 			screenManager.ShowScreen(ScreenName.Reward,
-				screen => { (screen as RewardScreen).Show(rewards, GrantableRewardData.Source.Map, grantImmediately: grantImmediately, location: location); });
+				screen => { (screen as RewardScreen).Show(rewards, GrantableRewardData.Source.Map, grantImmediately: grantImmediately, rewardLocation: location); });
 			// The caller's callback runs only after the reward screen finishes, or at once when
 			// there are no rewards.
 			screenManager.OnScreenCompleted(ScreenName.Reward, _ => { callback?.Invoke(); });

@@ -385,7 +385,7 @@ public sealed class RoomManager : MonoBehaviour, IRoomSelectionNotifications, IP
         {
             rooms[i].SetSelected(i == 0, RoomState.SelectionMode.Instant);
         }
-        roomUI.InitializeSelectedRoom();
+        roomUI.InitializeSelectedRoom(0);
     }
 
     private void UpdateFloorCharactersUI(int prevRoom, int newRoom)

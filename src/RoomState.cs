@@ -387,7 +387,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 		bossCharacter.PlayCharacterSound("Combat_BossMovement");
 		BossAnchor currentBossAnchor = GetCurrentBossAnchor(bossCharacter);
 		SpawnPoint spawnPoint = currentBossAnchor.SpawnPoint;
-		bossCharacter.SetSpawnPoint(spawnPoint, animateCharacter: false);
+		bossCharacter.SetSpawnPoint(spawnPoint, animate: false);
 		bool bossReachedPoint = false;
 		BossCameraInfo bossCameraInfo = GetBossCameraInfo(SpawnPatternData.BossType.OuterTrainBoss);
 		currentBossAnchor.SetInterpolationParams(Ease.Linear);
@@ -399,7 +399,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 		});
 		if (moveCamera)
 		{
-			bossCharacter.ShowCharacter();
+			bossCharacter.ShowCharacter(true);
 		}
 		yield return new WaitUntil(() => bossReachedPoint);
 	}
@@ -408,7 +408,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 	{
 		BossAnchor currentBossAnchor = GetCurrentBossAnchor(bossCharacter);
 		SpawnPoint spawnPoint = currentBossAnchor.SpawnPoint;
-		bossCharacter.SetSpawnPoint(spawnPoint, animateCharacter: false, setDirectly: true);
+		bossCharacter.SetSpawnPoint(spawnPoint, animate: false, setPosition: true);
 		currentBossAnchor.AttachCharacter(bossCharacter, showCharacter);
 	}
 
@@ -1457,7 +1457,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 		// -1 means count the current non-boss occupants.
 		if (numCharsForRoom == -1)
 		{
-			numCharsForRoom = group.GetCharacters(includeBosses: false).Count;
+			numCharsForRoom = group.GetCharacters(includeOuterTrain: false).Count;
 		}
 		// While a monster is being placed with colliders, the preview layout takes the place of
 		// the normal layout, so no shift and no boss update happens on this path.
@@ -1514,7 +1514,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             AddCharactersToList(toProcessCharacters, Team.Type.Monsters);
             // Lays out the positions for one more unit than exists now, so the incoming unit
             // already has a slot.
-            monsterSpawnPointGroup.UpdateSpawnPointPositions(toProcessCharacters.Count + 1, Team.Type.Monsters, shouldUseSPawnColliders: true);
+            monsterSpawnPointGroup.UpdateSpawnPointPositions(toProcessCharacters.Count + 1, Team.Type.Monsters, shouldUseSpawnColliders: true);
             if (shift)
             {
                 CharacterState.WorldMovementData data = default(CharacterState.WorldMovementData);
@@ -1662,7 +1662,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
                     if (characterState != null)
                     {
                         characterState.SetLastKnownSpawnPoint();
-                        characterState.SetSpawnPoint();
+                        characterState.SetSpawnPoint(null);
                         flag = true;
                     }
                     spawnPointGroup.GetAtIndex(i + 1, out var point2, out var _);
@@ -1670,7 +1670,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
                     if (characterState2 != null)
                     {
                         characterState2.SetSpawnPoint(point);
-                        point2.SetCharacterState();
+                        point2.SetCharacterState(null);
                         flag = true;
                         // Each time a unit crosses the pivot from above, the pivot moves down one.
                         // The returned count tells the caller how far its own slot index moved.
@@ -1700,7 +1700,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             CharacterState characterState3 = item.GetCharacterState();
             if (characterState3 != null)
             {
-                characterState3.SetSpawnPoint(item, !PreviewMode, setDirectly: true);
+                characterState3.SetSpawnPoint(item, !PreviewMode, setPosition: true);
             }
         }
         return num;

@@ -207,7 +207,7 @@ public sealed class RoomUI : MonoBehaviour, IProvider, IClient
         if (currentRoomUI != null && currentRoomUI.gameObject.activeInHierarchy)
         {
             // position the indicator above this room
-            roomManager.GetRoomPosition(selectedRoom, out _currentRoomPos);
+            roomManager.GetRoomPosition(selectedRoom, ref _currentRoomPos);
             // These offsets place the targeting indicator above the selected room and toward the
             // camera.
             _currentRoomPos.y += 2.5f;

@@ -232,7 +232,7 @@ public class RunHistoryMigrationHelper
                     Log.Verbose(LogGroups.RunHistory,
                         $"Run history migration: DownloadMinimalRunSummaries page {curPage + 1} failure");
                     onFailure.Invoke(error, ErrorCode.FailedToDownloadData);
-                }, suppressGlobalErrorResponse: true, suppressDownloadNotification: true);
+                }, runAsync: true, forMigration: true);
             });
 
             yield return new WaitForSeconds(DelayBetweenDownloadingPages);
@@ -299,7 +299,7 @@ public class RunHistoryMigrationHelper
                     Log.Verbose(LogGroups.RunHistory,
                         "Run history migration: DownloadFullRunSummaries run " + runId + " failure");
                     onFailure.Invoke(error, ErrorCode.FailedToDownloadData);
-                }, suppressGlobalErrorResponse: true, suppressDownloadNotification: true);
+                }, runAsync: true, forMigration: true);
             });
 
             // The pause after each run, whatever its result, spreads requests out over time.

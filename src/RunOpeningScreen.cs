@@ -134,7 +134,7 @@ public class RunOpeningScreen : UIScreen
             }
         }
 
-        closeSequence.AppendCallback(() => { overlay.FadeOff(handleActivation: true); });
+        closeSequence.AppendCallback(() => { overlay.FadeOff(setInitialAlpha: true); });
         // The content fade uses the overlay's duration so both finish together; base.Close runs
         // only after that.
         closeSequence.Append(contentCanvasGroup.DOFade(0, overlay.FadeDuration));
@@ -158,7 +158,7 @@ public class RunOpeningScreen : UIScreen
 
             saveManager.RemoveStartingCardFromPending(cardData);
 
-        }, useWorldSpacePosition: true);
+        }, endWithObjectDisabled: true);
     }
 
     public override bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)

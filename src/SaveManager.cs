@@ -5208,7 +5208,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
         }
         else
         {
-            if( roomIndex == character.GetCurrentRoomIndex() && position == character.GetSpawnPoint( isEnemy: false ).GetIndexInRoom() )
+            if( roomIndex == character.GetCurrentRoomIndex() && position == character.GetSpawnPoint( allowLastKnownSpawnPoint: false ).GetIndexInRoom() )
             {
                 result = CheatManager.CheatTestResult.Pass;
             }
@@ -5259,7 +5259,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
                     CardEffectState cardEffectState = new CardEffectState();
                     cardEffectState.Setup( cardEffectData, character.GetTeamType(), this );
 
-                    combatManager.Cheat_QueueEffectOnCharacter( cardEffectState, character, doneCallback: doneCallback );
+                    combatManager.Cheat_QueueEffectOnCharacter( cardEffectState, character, callback: doneCallback );
                 } ) );
                 result = CheatManager.CheatTestResult.Pass;
             }
@@ -5459,7 +5459,7 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
         // Attempt to add the run to the local database.
         RunAggregateData runAggregateData = GetRunAggregateData();
         // The run is stored locally first; if that fails, nothing is uploaded.
-        if (runAggregateData == null || runHistoryManager == null || !runHistoryManager.AddRun(runAggregateData, persistNow: false))
+        if (runAggregateData == null || runHistoryManager == null || !runHistoryManager.AddRun(runAggregateData, forceAdd: false))
         {
             Log.Error(LogGroups.Engine, "Failed to save run to local database");
             onFailure?.Invoke(default(NetworkErrorInformation), RunHistory.ErrorCode.FailedToSaveRun);

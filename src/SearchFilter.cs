@@ -25,7 +25,7 @@ public sealed class SearchFilter : Filter
 		{
 			return true;
 		}
-		string cardText = card.GetCardText();
+		string cardText = card.GetCardText(cardStatistics: null);
 		return regex.IsMatch(cardText);
 	}
 

@@ -51,7 +51,7 @@ public class SegmentedMeter : MonoBehaviour
         // Colours are reversed before layout and segments reversed afterwards, so index 0 is
         // always level 1 whichever way it fills.
         if (fillFromBottom) { segmentColors.Reverse(); }
-        segmentLayout.PopulateViewList(segmentColors);
+        segmentLayout.PopulateViewList<Color, SettableImage>(segmentColors);
         // The layout is rebuilt immediately so segment positions are valid for positioning on this
         // frame.
         LayoutRebuilder.ForceRebuildLayoutImmediate(segmentLayout.GetComponent<RectTransform>());

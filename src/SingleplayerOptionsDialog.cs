@@ -48,7 +48,7 @@ public class SingleplayerOptionsDialog : GameModeOptionsDialog
             // ever had a class run.
             bool showModifiers = !saveManager.GetHasSeenFtueScenario();
             showModifiers &= !saveManager.HasRun(RunType.Class);
-            gameStateManager.StartNewRun(RunType.Class, showModifiers: showModifiers);
+            gameStateManager.StartNewRun(RunType.Class, autoConfirm: showModifiers);
             return;
         }
     }

@@ -286,7 +286,7 @@ public class SpMutatorOptionsUI : MonoBehaviour
         {
             // Ids with no mutator data still map to an entry here (whatever FindMutatorData
             // returns); the list is not filtered.
-            relics = mutatorIds?.Select(id => allGameData.FindMutatorData(id)).ToList();
+            relics = mutatorIds?.Select(id => (RelicData)allGameData.FindMutatorData(id)).ToList();
         }
         else if(state == State.SpChallenge)
         {

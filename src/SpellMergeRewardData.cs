@@ -160,11 +160,11 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
             // not carry over into the merged card.
             CardState cardState = new CardState();
             var cardData = saveManager.GetAllGameData().FindCardData(card.GetCardDataID());
-            cardState.Setup(cardData, grantParams.saveManager.RelicManager, saveManager, useAssociatedSpellID: true);
+            cardState.Setup(cardData, grantParams.saveManager.RelicManager, saveManager, setupStartingUpgrades: true);
             cardStateModifiers.AddSourceMergeCard(cardState, grantParams.saveManager);
         }
 
-        grantParams.saveManager.AddCardToDeck(GetCardData(), cardStateModifiers, isVisual: true, noHint: false, showAnimationInEvent: ShowRewardAnimationInEvent, automatic: true, alwaysNewCard: true);
+        grantParams.saveManager.AddCardToDeck(GetCardData(), cardStateModifiers, applyExistingRelicModifiers: true, applyExtraCopiesMutator: false, showAnimation: ShowRewardAnimationInEvent, setupStartingUpgrades: true, notifyDeckCount: true);
     }
 
     private MergeCardData GetMergeCardData(CardTargetMode targetMode)

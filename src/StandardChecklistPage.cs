@@ -22,7 +22,7 @@ public class StandardChecklistPage : ChecklistPage
     {
         // Only base-game classes get clan sections; DLC classes appear on their own pages.
         List<ClassData> clanClassDatas = saveManager.GetBalanceData().GetClassDatas().Where(cd => cd.GetRequiredDlc() == DLC.None).ToList();
-        clanChecklistSections = clanSectionsLayout.PopulateViewList(clanClassDatas, saveManager);
+        clanChecklistSections = clanSectionsLayout.PopulateViewList<ClassData, ClanChecklistSection, SaveManager>(clanClassDatas, saveManager);
 
         clanlessCardMasteryMeter.Set(saveManager.GetClassCardCollectionData(null, DLC.None));
     }

@@ -18,7 +18,7 @@ public sealed class StatusEffectBuffState : StatusEffectState
         {
             // Adds the per-stack magnitude, relic modifiers included, times the stacks added, e.g.
             // 2 per stack and 3 stacks gives +6 damage.
-            character.BuffDamage(DamageValue(numStacksAdded), showUI: true);
+            character.BuffDamage(DamageValue(numStacksAdded), fromStatusEffect: true);
         }
     }
 
@@ -35,7 +35,7 @@ public sealed class StatusEffectBuffState : StatusEffectState
         {
             // Removal uses the current per-stack magnitude, so it matches what was added only if
             // the relic modifier is unchanged.
-            character.DebuffDamage(DamageValue(numStacksRemoved), showUI: true);
+            character.DebuffDamage(DamageValue(numStacksRemoved), fromStatusEffect: true);
         }
     }
 

@@ -574,7 +574,7 @@ public sealed class SynthesisScreen : UIScreen
         // Emptying the list keeps GetDefaultGameUISelectable and refreshes from touching views
         // while the screen closes.
         goodUIs.Clear();
-        LoadingScreen.AddTask(new LoadInstantly(LoadingScreen.DisplayStyle.FullScreen, Close, persistedFullScreenActive:false));
+        LoadingScreen.AddTask(new LoadInstantly(LoadingScreen.DisplayStyle.FullScreen, Close, flushable:false));
     }
 
     private void TryPurchase(MerchantGoodUIBase goodUI)

@@ -97,7 +97,7 @@ public static class TargetHelper
     {
         foreach (CardEffectState effectState in effects)
         {
-            CardEffectBase effect = effectState?.GetCardEffect();
+            CardEffectBase effect = effectState?.GetCardEffect() as CardEffectBase;
             if ((effect is CardEffectSacrifice) && targets.Count > 0)
             {
                 SubtypeData subtype = effectState.GetParamSubtype();
@@ -147,7 +147,7 @@ public static class TargetHelper
                     firstEffectInPlayedCard = effects.IndexOf(effectState) == 0;
 
                     // Second effect in card is actually the first one that matters to targeting if the first is NULL and asks for that.
-                    CardEffectBase effect = effects[0].GetCardEffect();
+                    CardEffectBase effect = effects[0].GetCardEffect() as CardEffectBase;
                     if (effect is CardEffectNULL && ((CardEffectNULL)effect).ShouldIgnoreLastTarget())
                     {
                         firstEffectInPlayedCard = effects.IndexOf(effectState) == 1;

@@ -35,7 +35,7 @@ public class TooltipContainer : MonoBehaviour, IClient
         nameof(CardTraitSpellAffinity),
         nameof(CardTraitLimitedRange),
         nameof(CardTraitCorruptRestricted),
-        nameof(CardTraitRetain),
+        "CardTraitRetain",
         nameof(CardTraitTreasure),
         nameof(CardTraitUnpurgable),
         nameof(CardTraitJuice),

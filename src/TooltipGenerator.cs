@@ -332,7 +332,7 @@ public static class TooltipGenerator
                     // The name and description are put into the body and the title is left null.
                     // The description is localized with the generated relic as context so its
                     // values fill in.
-                    string generatedRelicTooltipContent = $"<b>{generatedRelicData.GetName()}</b><br>{generatedRelicData.GetDescriptionKey().Localize(new CardEffectLocalizationContext(relicData: generatedRelicData))}";
+                    string generatedRelicTooltipContent = $"<b>{generatedRelicData.GetName()}</b><br>{generatedRelicData.GetDescriptionKey().Localize(new CardEffectLocalizationContext(cardEffectContext: generatedRelicData))}";
                     tooltips.Add(new TooltipContent(tooltipTitle, generatedRelicTooltipContent, TooltipDesigner.TooltipDesignType.Default));
                 }
             }

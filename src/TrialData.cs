@@ -17,7 +17,7 @@ public sealed class TrialData : GameData, IRewardGiver
     {
         // The ID includes current distance so rewards generated at different points of a run stay
         // distinct.
-        var pregeneratedRewardID = new PregeneratedRewardID(this, viewForwardPanelCount: saveManager.GetCurrentDistance());
+        var pregeneratedRewardID = new PregeneratedRewardID(this, distance: saveManager.GetCurrentDistance(), 0, 0);
         var allRewardsOptions = new List<GrantableRewardData>();
         reward.GatherGrantableRewards(allRewardsOptions, saveManager, pregeneratedRewardID);
         // Gathering may prune every option, so callers must handle a null reward.

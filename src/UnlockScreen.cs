@@ -3,6 +3,7 @@ using System.Linq;
 using DG.Tweening;
 using LansaLix;
 using LansaLix.Loading;
+using Logging = LansaLix.Logging;
 using UnityEngine;
 
 /// <summary>
@@ -650,7 +651,7 @@ public class UnlockScreen : UIScreen
                     unlockedFeatureData = new UnlockDetailsUI.Data()
                     {
                         sprite = challengeCovenantData.GetIcon(ChallengeCovenantDisplayData.IconSize.Large,
-                            screenShakeEnabled: false, paused: false),
+                            disabled: false, empty: false),
                         title = challengeCovenantData.GetChallengeLevelString(covenantState),
                         description = isNewCovenant
                             ? challengeCovenantData.GetUnlockDescription()

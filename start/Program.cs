@@ -97,9 +97,9 @@ namespace Start
                 SceneManager.LoadScene("start", LoadSceneMode.Single);
                 EngineLoop.Step(0f);
 
-                CreateBootObjects();
-                Run(seconds);
-                Report();
+                List<GameObject> bootObjects = CreateBootObjects();
+                Say("deep link after Awake: " + Describe(AppManager.DeepLinkData));
+                Run(seconds, bootObjects);
             }
             finally
             {
@@ -129,7 +129,7 @@ namespace Start
         /// activated, and Start runs for all of them in the first frame. The managers live across scene loads,
         /// like the cross-scene systems AppManager keeps.
         /// </summary>
-        private static void CreateBootObjects()
+        private static List<GameObject> CreateBootObjects()
         {
             var objects = new List<GameObject>();
             foreach (Type[] components in BootObjects)
@@ -156,13 +156,14 @@ namespace Start
                 }
                 go.SetActive(true);
             }
+            return objects;
         }
 
         /// <summary>
         /// Steps frames in real time, so that the backend's answers arrive while the game waits for them, until
         /// the game quits or the time is up; then closes the game as closing its window would.
         /// </summary>
-        private static void Run(float seconds)
+        private static void Run(float seconds, List<GameObject> bootObjects)
         {
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
@@ -180,16 +181,69 @@ namespace Start
             if (EngineLoop.IsQuitting)
             {
                 Say("the game quit after " + clock.Elapsed.TotalSeconds.ToString("0.0", CultureInfo.InvariantCulture) + " s");
+                Report(bootObjects);
                 return;
             }
-            Say(seconds.ToString(CultureInfo.InvariantCulture) + " s passed, closing the game");
+            Say(seconds.ToString(CultureInfo.InvariantCulture) + " s passed");
+            Report(bootObjects);
+            Say("closing the game");
             Application.Quit();
             EngineLoop.Step(FrameSeconds);
         }
 
-        /// <summary>What reached the backend stand-in.</summary>
-        private static void Report()
+        private static string Describe(DeepLinkData link)
         {
+            if (link == null)
+            {
+                return "none";
+            }
+            return link.LinkType + (string.IsNullOrEmpty(link.Sharecode) ? "" : ", share code " + link.Sharecode) + (string.IsNullOrEmpty(link.RunId) ? "" : ", run " + link.RunId);
+        }
+
+        /// <summary>
+        /// Where the boot got to: the game's state that the boot sets, how each boot object is wired to the
+        /// others (its fields that hold a DepInjector provider), and what reached the backend stand-in.
+        /// </summary>
+        private static void Report(List<GameObject> bootObjects)
+        {
+            Say("build number " + AppManager.BuildNumber + ", platform " + (AppManager.PlatformServices == null ? "none" : AppManager.PlatformServices.GetPlatformName() + " player " + AppManager.PlatformServices.GetPlayerUniquePlatformID()));
+            Say("environment " + (AppManager.EnvironmentConfig == null ? "not read" : AppManager.EnvironmentConfig.Environment + ", api root " + AppManager.EnvironmentConfig.ApiRoot));
+            Say("deep link " + Describe(AppManager.DeepLinkData));
+            Say("authorization token " + (string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken) ? "none" : "received") + ", start-up data " + (AppManager.StartUpData == null ? "not received" : "received"));
+
+            var components = new List<Component>();
+            foreach (GameObject go in bootObjects)
+            {
+                components.AddRange(go.GetComponents<MonoBehaviour>());
+            }
+            if (AppManager.PlatformServices is Component platform)
+            {
+                components.Add(platform);
+            }
+            foreach (Component component in components)
+            {
+                if (component == null)
+                {
+                    Say(component.GetType().Name + ": destroyed");
+                    continue;
+                }
+                var links = new List<string>();
+                for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!typeof(IProvider).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(IPlatformServices))
+                        {
+                            continue;
+                        }
+                        object value = field.GetValue(component);
+                        bool set = value != null && !(value is UnityEngine.Object o && o == null);
+                        links.Add(field.Name + (set ? "=" + value.GetType().Name : "=none"));
+                    }
+                }
+                Say(component.GetType().Name + (links.Count == 0 ? "" : ": " + string.Join(", ", links)));
+            }
+
             foreach (BackendStandIn.ReceivedRequest request in BackendStandIn.Requests)
             {
                 Say("backend got " + request.Method + " " + request.Path + request.Query + " -> " + request.Status);

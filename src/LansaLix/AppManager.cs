@@ -349,7 +349,7 @@ namespace LansaLix
         public virtual void Start()
         {
             LansaLix.Analytics.Analytics.Track("GameBoot", new AnalyticsProps(){
-                { "Platform", PlatformServices.GetPlatformName()}
+                { "Platform", new AnalyticsValueString(PlatformServices.GetPlatformName())}
             });
 
             InitializeSystems();

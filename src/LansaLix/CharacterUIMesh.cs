@@ -292,12 +292,12 @@ namespace LansaLix
             return false;
         }
 
-        public override void PlayAnim(CharacterUI.Anim animType, float duration, float startTime, Action<CharacterUI.AnimNote> animCallback)
+        public override void PlayAnim(CharacterUI.Anim animType, float duration, float startTime = 0f, Action<CharacterUI.AnimNote> animCallback = null)
         {
 
         }
 
-        public override void PlayAnimLoop(CharacterUI.Anim animType, float startTime, Action<CharacterUI.AnimNote> animCallback = null)
+        public override void PlayAnimLoop(CharacterUI.Anim animType, float startTime = 0f, Action<CharacterUI.AnimNote> animCallback = null)
         {
 
         }

@@ -735,11 +735,11 @@ public class CharacterUIMeshSpine : CharacterUIMeshBase {
         return true;
     }
 
-    public override void PlayAnim (CharacterUI.Anim animType, float duration, float startTime, Action<CharacterUI.AnimNote> animCallback) {
+    public override void PlayAnim (CharacterUI.Anim animType, float duration, float startTime = 0f, Action<CharacterUI.AnimNote> animCallback = null) {
         PlayAnim (animType, false, duration, startTime, animCallback);
     }
 
-    public override void PlayAnimLoop (CharacterUI.Anim animType, float startTime, Action<CharacterUI.AnimNote> animCallback = null) {
+    public override void PlayAnimLoop (CharacterUI.Anim animType, float startTime = 0f, Action<CharacterUI.AnimNote> animCallback = null) {
         PlayAnim (animType, true, -1f, startTime, animCallback);
     }
 

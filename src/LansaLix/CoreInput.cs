@@ -14,7 +14,7 @@ namespace LansaLix
     {
         //-----------------------------------------------------------------------------------------
         [TooltipAttribute("This allows you to set which layers the GUI is on, for input filtering")]
-        public LayerMask GuiLayers = (LayerMask)-5; // everything but "Interactive" layer on GUIs
+        public LayerMask GuiLayers = (LayerMask)(-5); // everything but "Interactive" layer on GUIs
 
         //-----------------------------------------------------------------------------------------
         public struct RepeatRate
@@ -91,7 +91,7 @@ namespace LansaLix
         /// <summary>
         /// -5 is ~4: every layer bit set except bit 2. Replaced by GuiLayers in Initialize.
         /// </summary>
-        private static LayerMask _currentGuiLayers = (LayerMask)-5; // everything but "Interactive" layer
+        private static LayerMask _currentGuiLayers = (LayerMask)(-5); // everything but "Interactive" layer
 
         //-----------------------------------------------------------------------------------------
         public virtual void Awake()

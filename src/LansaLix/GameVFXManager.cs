@@ -91,7 +91,7 @@ namespace LansaLix
         /// </summary>
         /// <param name="prefab">prefab with the particle systems on it</param>
         /// <param name="canBeCleanedUp">whether this can be culled when the hierarchy is cleaned up</param>
-        public void SetupVfxPool(GameObject prefab, Transform parentContainer, uint min = 1, uint growsize = 0, bool canBeCleanedUp = false)
+        public void SetupVfxPool(GameObject prefab, Transform parentContainer = null, uint min = 1, uint growsize = 0, bool canBeCleanedUp = false)
         {
             // Prefabs without a ParticleSystem on their root are ignored silently, and no pool is
             // made for them.

@@ -102,7 +102,7 @@ public static class IEnumerableUtility
     /// <summary>
     /// Adds the value to the list kept under the key, creating the list if needed.
     /// </summary>
-    public static void Add<TKey, TValue>(IDictionary<TKey, List<TValue>> dictionary, TKey key, TValue value)
+    public static void Add<TKey, TValue>(this IDictionary<TKey, List<TValue>> dictionary, TKey key, TValue value)
     {
         if (!dictionary.TryGetValue(key, out List<TValue> values))
         {
@@ -116,7 +116,7 @@ public static class IEnumerableUtility
     /// Removes the value from every list of the dictionary; a list left empty is removed with
     /// its key. Returns whether the value was found.
     /// </summary>
-    public static bool Remove<TKey, TValue>(IDictionary<TKey, List<TValue>> dictionary, TValue value)
+    public static bool Remove<TKey, TValue>(this IDictionary<TKey, List<TValue>> dictionary, TValue value)
     {
         bool found = false;
         var emptied = new List<TKey>();

@@ -52,6 +52,15 @@ namespace UnityEngine.AddressableAssets
         {
             return DebugName;
         }
+
+        /// <summary>
+        /// A typed reference is usable where the game asks for an untyped one (the same GUID).
+        /// </summary>
+        public static implicit operator AssetReference(AssetReferenceT<TObject> reference)
+        {
+            if (reference == null) return null;
+            return reference as AssetReference ?? new AssetReference(reference.m_AssetGUID);
+        }
     }
 
     [Serializable]

@@ -99,6 +99,12 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>The Animator on this object, if any.</summary>
+        public Animator animator
+        {
+            get { return GetComponent<Animator>(); }
+        }
+
         /// <summary>Turning it off drops the EventSystem selection if this object holds it.</summary>
         public bool interactable
         {

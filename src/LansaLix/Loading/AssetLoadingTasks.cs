@@ -74,7 +74,7 @@ namespace LansaLix.Loading
 
     public class LoadClassAssets : LoadingTask
     {
-        public LoadClassAssets(LoadingScreen.DisplayStyle screenStyle, Action doneCallback)
+        public LoadClassAssets(LoadingScreen.DisplayStyle screenStyle, Action doneCallback = null)
             : base(screenStyle, doneCallback)
         {
         }
@@ -281,7 +281,7 @@ namespace LansaLix.Loading
 
     public class LoadWaitFrames : LoadingTask
     {
-        public LoadWaitFrames(int numFrames, LoadingScreen.DisplayStyle screenStyle, Action doneCallback)
+        public LoadWaitFrames(int numFrames, LoadingScreen.DisplayStyle screenStyle, Action doneCallback = null)
             : base(screenStyle, doneCallback)
         {
             // At least one frame is always waited, so 0 or a negative count behaves as 1.

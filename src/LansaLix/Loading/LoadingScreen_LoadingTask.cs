@@ -607,7 +607,7 @@ namespace LansaLix.Loading {
             // flushable or it is dropped here and the quit never goes through.
             AddTask(new LoadInstantly(DisplayStyle.Background, () => {
                 _isSavingBeforeQuitDone = true;
-            }, alwaysStart: true));
+            }, flushable: true));
             EndGatheringSaves();
 
             yield return new WaitUntil(() => _isSavingBeforeQuitDone);

@@ -378,6 +378,8 @@ namespace UnityEngine.StandIn
             Application.s_Focused = true;
             lock (OpenedUrls) OpenedUrls.Clear();
             Time.Reset();
+            UnityEngine.SceneManagement.SceneManager.ResetState();
+            MainThreadDispatcher.Clear();
         }
 
         private static void DestroyAll()

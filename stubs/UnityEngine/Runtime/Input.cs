@@ -2,10 +2,29 @@
 // nothing is pressed and the mouse rests at (0, 0); tests and the start may set key, mouse-button and
 // mouse-position states with the SetKeyForTest / SetMouseButtonForTest / SetMousePositionForTest methods.
 // A key counts as "down" (or "up") during the frame (Time.frameCount) in which its state was changed.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum TouchPhase
+    {
+        Began = 0,
+        Moved = 1,
+        Stationary = 2,
+        Ended = 3,
+        Canceled = 4
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+        public int tapCount { get; set; }
+    }
+
     public static class Input
     {
         private struct KeyState
@@ -24,6 +43,23 @@ namespace UnityEngine
         public static bool mousePresent { get { return true; } }
 
         public static bool multiTouchEnabled { get { return s_MultiTouchEnabled; } set { s_MultiTouchEnabled = value; } }
+
+        /// <summary>No wheel here: (0, 0).</summary>
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+
+        /// <summary>No touch screen here: no touches.</summary>
+        public static int touchCount { get { return 0; } }
+
+        public static Touch GetTouch(int index)
+        {
+            throw new ArgumentException("Index out of bounds.");
+        }
+
+        /// <summary>No joystick is connected: every axis rests at 0.</summary>
+        public static float GetAxisRaw(string axisName) { return 0f; }
+
+        /// <summary>No joystick is connected: no names.</summary>
+        public static string[] GetJoystickNames() { return new string[0]; }
 
         public static bool GetKey(KeyCode key)
         {

@@ -34,6 +34,14 @@ namespace UnityEngine.StandIn
             s_FrameChecks.Add(check);
         }
 
+        /// <summary>Drops pending work and per-frame checks (for EngineLoop.Reset between tests).</summary>
+        internal static void Clear()
+        {
+            Action dropped;
+            while (s_Queue.TryDequeue(out dropped)) { }
+            s_FrameChecks.Clear();
+        }
+
         private static void RunFrame()
         {
             Action action;

@@ -174,6 +174,14 @@ namespace UnityEngine.SceneManagement
             return UnloadSceneAsync(s);
         }
 
+        /// <summary>Forgets every scene (for EngineLoop.Reset between tests); no events are raised.</summary>
+        internal static void ResetState()
+        {
+            s_Scenes.Clear();
+            s_BuildIndices.Clear();
+            s_Active = null;
+        }
+
         // ---- internals ----
 
         private static SceneRecord BeginLoad(string sceneName)
