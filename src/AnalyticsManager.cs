@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using JsonFx.Json;
 using LansaLix;
 using LansaLix.Analytics;
 using LansaLix.Logging;

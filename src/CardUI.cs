@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using JsonFx.Json;
 using LansaLix;
 using LansaLix.Loading;
 using LansaLix.Logging;

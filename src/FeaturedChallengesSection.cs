@@ -1,4 +1,3 @@
-using JsonFx.Json;
 using LansaLix;
 using System.Collections.Generic;
 using System.Linq;

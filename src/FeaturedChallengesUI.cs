@@ -1,4 +1,3 @@
-using JsonFx.Json;
 using LansaLix;
 using System;
 using System.Collections.Generic;

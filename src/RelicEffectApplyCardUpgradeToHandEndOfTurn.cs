@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using JsonFx.Json;
 
 /// <summary>
 /// At turn end, upgrades every hand card that carries all of the configured traits. It runs only

@@ -1,4 +1,3 @@
-using JsonFx.Json;
 
 /// <summary>
 /// Draws a fixed count each time a card is drawn. It has no test and always reports success, and

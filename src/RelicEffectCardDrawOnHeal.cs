@@ -1,5 +1,4 @@
 using System.Collections;
-using JsonFx.Json;
 
 /// <summary>
 /// Draws cards each time a unit of the configured team is healed. Both values are read once in

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using JsonFx.Json;
 
 /// <summary>
 /// When a unit finishes spawning, may apply the configured effects to it.
