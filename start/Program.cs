@@ -5,7 +5,7 @@
 //
 //   dotnet run --project start -- [LINK] [--seconds N] [--data FOLDER] [-sharecode CODE]
 //
-// --seconds N   stop after N seconds of running (default: run until the game calls Application.Quit).
+// --seconds N   stop after N seconds of running (default: run until the game calls Application.Quit or Ctrl+C).
 // --data DIR    the engine's data folder (persistent data, streaming assets, resources); default GameData under
 //               the working folder.
 // Every argument also reaches the game as it is, through Environment.GetCommandLineArgs(): AppManager tries the
@@ -34,8 +34,10 @@ namespace Start
         /// The objects of the first scene, in the order their Awake runs. AppManager comes first: its Awake reads
         /// the build number and the environment config and makes the platform services that the managers' Start
         /// methods use. The managers are the ones that register with DepInjector and that the boot (AppManager,
-        /// AnalyticsManager) and the main menu (MainMenuScreen, LoadingScreen) reach, with what they map in turn;
-        /// the battle managers (CardManager, CombatManager ...) and the screens belong to scenes with content.
+        /// AnalyticsManager) and the main menu (MainMenuScreen, LoadingScreen) reach, with what they map in turn.
+        /// Left out for want of content: the screens (LoadingScreen included), StoryManager (the Ink master story),
+        /// RichPresenceManager (its presence states; without them it throws inside other managers' DepInjector
+        /// registration), and the battle managers (CardManager, CombatManager ...) of the game scene.
         /// </summary>
         private static readonly Type[][] BootObjects =
         {
@@ -54,7 +56,6 @@ namespace Start
             new[] { typeof(RunHistoryManager) },
             new[] { typeof(FileCacheManager) },
             new[] { typeof(AchievementManager) },
-            new[] { typeof(RichPresenceManager) },
             new[] { typeof(DiscordManager) },
             new[] { typeof(PubSubManager) },
             new[] { typeof(BattleModeManager) },
@@ -83,21 +84,9 @@ namespace Start
             EngineLoop.LogToConsole = true;
             EngineLoop.SetDataFolder(dataFolder);
             Say("data folder " + Path.GetFullPath(dataFolder));
-            WriteBuildNumber();
-
-            string backendUrl = BackendStandIn.Start();
             try
             {
-                string configPath = BackendStandIn.WriteEnvironmentConfig(Application.streamingAssetsPath);
-                Say("backend stand-in running at " + backendUrl + ", " + configPath + " points the game at it");
-
-                EngineLoop.RunRuntimeInitializeMethods(typeof(AppManager).Assembly);
-
-                // The player opens the first scene before its objects wake.
-                SceneManager.LoadScene("start", LoadSceneMode.Single);
-                EngineLoop.Step(0f);
-
-                List<GameObject> bootObjects = CreateBootObjects();
+                List<GameObject> bootObjects = Boot();
                 Say("deep link after Awake: " + Describe(AppManager.DeepLinkData));
                 Run(seconds, bootObjects);
             }
@@ -106,6 +95,34 @@ namespace Start
                 BackendStandIn.Stop();
             }
             return 0;
+        }
+
+        private static bool s_RuntimeInitialized;
+
+        /// <summary>
+        /// What the player does before the first frame, in the data folder already set: the build number, the
+        /// backend stand-in with EnvironmentConfig.json pointing at it, the [RuntimeInitializeOnLoadMethod]
+        /// methods (once a process), the first scene and its objects. The tests boot through this too.
+        /// </summary>
+        internal static List<GameObject> Boot()
+        {
+            WriteBuildNumber();
+
+            string backendUrl = BackendStandIn.Start();
+            string configPath = BackendStandIn.WriteEnvironmentConfig(Application.streamingAssetsPath);
+            Say("backend stand-in running at " + backendUrl + ", " + configPath + " points the game at it");
+
+            if (!s_RuntimeInitialized)
+            {
+                EngineLoop.RunRuntimeInitializeMethods(typeof(AppManager).Assembly);
+                s_RuntimeInitialized = true;
+            }
+
+            // The player opens the first scene before its objects wake.
+            SceneManager.LoadScene("start", LoadSceneMode.Single);
+            EngineLoop.Step(0f);
+
+            return CreateBootObjects();
         }
 
         private static void Say(string text)
@@ -165,9 +182,17 @@ namespace Start
         /// </summary>
         private static void Run(float seconds, List<GameObject> bootObjects)
         {
+            // Ctrl+C closes the game like its window's close button; a second one ends the process.
+            bool interrupted = false;
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = !interrupted;
+                interrupted = true;
+            };
+
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
-            while (!EngineLoop.IsQuitting && clock.Elapsed.TotalSeconds < seconds)
+            while (!EngineLoop.IsQuitting && !interrupted && clock.Elapsed.TotalSeconds < seconds)
             {
                 double now = clock.Elapsed.TotalSeconds;
                 EngineLoop.Step((float)Math.Min(now - last, 0.1));
@@ -184,7 +209,7 @@ namespace Start
                 Report(bootObjects);
                 return;
             }
-            Say(seconds.ToString(CultureInfo.InvariantCulture) + " s passed");
+            Say(interrupted ? "interrupted" : seconds.ToString(CultureInfo.InvariantCulture) + " s passed");
             Report(bootObjects);
             Say("closing the game");
             Application.Quit();
@@ -230,13 +255,17 @@ namespace Start
                 var links = new List<string>();
                 for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (!typeof(IProvider).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(IPlatformServices))
                         {
                             continue;
                         }
-                        object value = field.GetValue(component);
+                        object value = field.GetValue(field.IsStatic ? null : component);
+                        if (ReferenceEquals(value, component))
+                        {
+                            continue;
+                        }
                         bool set = value != null && !(value is UnityEngine.Object o && o == null);
                         links.Add(field.Name + (set ? "=" + value.GetType().Name : "=none"));
                     }

@@ -57,7 +57,7 @@ namespace Game.Tests
         public virtual void Dispose()
         {
             EngineLoop.Reset();
-            Start.Program.Shutdown();
+            BackendStandIn.Stop();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
     }
