@@ -174,6 +174,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
         private T _preferencesDefault = new T();
 
         private bool _loading;
+        private string _loadingUser;
         private T _preferences;
 
         /// <summary>
@@ -202,9 +203,10 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
 
         public void StartLoadingPreferences(Action doneCallback = null)
         {
-            // A load that is already done or in flight makes no new task. The callback runs at
-            // once, so a caller arriving during a load is told before that load finishes.
-            if (_preferences != null || _loading)
+            // A load that is already done or in flight for this player makes no new task. The
+            // callback runs at once, so a caller arriving during a load is told before that load
+            // finishes.
+            if (_preferences != null || _loading && _loadingUser == AppManager.PlatformServices.GetPlayerUniquePlatformID())
             {
                 doneCallback?.Invoke();
                 return;
@@ -219,6 +221,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
             }
 
             _loading = true;
+            _loadingUser = AppManager.PlatformServices.GetPlayerUniquePlatformID();
 
             var restrictId = new SaveDataFileTaskBase.RestrictId(SaveDataFileTaskBase.FileType.Prefs, null, SaveDataFileTaskBase.FileOp.Load);
 

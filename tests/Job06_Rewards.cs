@@ -1,43 +1,222 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using LansaLix.Loading;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class Job06_Rewards : GameTest
+    /// <summary>
+    /// Shared by jobs 6-10: a booted game with the Loading scene's content (the loading screen that runs
+    /// SaveManager's file tasks, the story manager), the few content objects a run reads, and a fresh
+    /// class run in SaveManager.
+    /// </summary>
+    public abstract class RunTest : GameTest
     {
-        static void Set(object target, string field, object value)
+        protected SaveManager Save;
+
+        protected static void Set(object target, string field, object value)
         {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            Start.SerializedDefaults.Set(target, field, value);
         }
 
-        [Fact]
-        public void BootProbe()
+        /// <summary>A content object as Unity's serializer leaves an asset with no values, then the given fields.</summary>
+        protected static T Make<T>(string name, params object[] fields) where T : ScriptableObject
         {
+            T asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            Start.SerializedDefaults.Fill(asset);
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                Set(asset, (string)fields[i], fields[i + 1]);
+            }
+            return asset;
+        }
+
+        /// <summary>Boots, adds the Loading scene, waits for the player's saves to load and starts a class run.</summary>
+        protected SaveManager BootRun(string storyJson = "{}")
+        {
+            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) File.AppendAllText("/tmp/t3dev/log.txt", t + ": " + m + "\n" + (t == LogType.Exception ? st + "\n" : "")); };
             Boot();
-            var save = Find<SaveManager>();
-            var scoring = ScriptableObject.CreateInstance<ScoringData>();
-            Set(scoring, "scoresPerLevelCompleted", new float[] { 100f });
-            Set(scoring, "scoresPerCoinsPerLevelCompleted", new float[] { 0f });
-            Set(scoring, "scoresPerCrystalsPerLevelCompleted", new float[] { 0f });
-            Set(scoring, "scoreEventData", new List<ScoreEventData>());
-            Set(save.GetBalanceData(), "scoreEventData", scoring);
-            save.ResetSave(RunType.Class);
-            Assert.True(save.HasRun(RunType.Class, "", true));
-            int g = save.GetGold();
-            Assert.Equal(g + 25, g + save.AdjustGold(23, true));
-            var card = ScriptableObject.CreateInstance<CardData>();
-            var reward = ScriptableObject.CreateInstance<CardRewardData>();
-            Set(reward, "_cardData", card);
-            new RewardState(reward, save).GrantReward(save, null, null);
-            Assert.Single(save.GetDeckState());
+            Save = Find<SaveManager>();
+            // The audio system's mixer, which the scene would hold: the loaded preferences set its volumes.
+            var audio = ScriptableObject.CreateInstance<LansaLix.Audio.CoreAudioSystemData>();
+            audio.MainMixer = new UnityEngine.Audio.AudioMixer();
+            Set(Find<LansaLix.Audio.CoreAudioSystem>(), "AudioSystemData", audio);
+            BalanceData balance = Save.GetBalanceData();
+            Set(balance, "scoreEventData", Make<ScoringData>("ScoringData",
+                "scoresPerLevelCompleted", new[] { 100f },
+                "scoresPerCoinsPerLevelCompleted", new[] { 0f },
+                "scoresPerCrystalsPerLevelCompleted", new[] { 0f }));
+            Set(balance, "masterStoryFile", new TextAsset(storyJson));
+            Set(balance, "startingGold", 100);
+            // The player signs in to the platform, then the saves load behind the loading screen.
+            Assert.True(WaitFor(() => !LansaLix.AppManager.PlatformServices.GetPlayerUniquePlatformID().StartsWith(LansaLix.GogClientHades.GOG_SIGNED_OUT_ID_PREFIX)));
+            InFrame(AddLoadingScene);
+            Assert.True(WaitFor(() => Save.UserState == SaveManager.SaveManagerUserState.UserLoaded && !LoadingScreen.IsWorking()));
+            InFrame(() => Save.ResetSave(RunType.Class));
+            return Save;
+        }
+
+        /// <summary>
+        /// Runs the action inside a frame, on the main thread's context as Unity's scripts run, so that the awaits
+        /// it begins (the save-file tasks) resume in later frames.
+        /// </summary>
+        protected static void InFrame(Action action)
+        {
+            Action hook = null;
+            hook = () => { UnityEngine.StandIn.EngineLoop.OnFrame -= hook; action(); };
+            UnityEngine.StandIn.EngineLoop.OnFrame += hook;
+            Frames(1);
+        }
+
+        private void AddLoadingScene()
+        {
+            AllGameData allGameData = Save.GetAllGameData();
+            var story = new GameObject("StoryManager");
+            story.SetActive(false);
+            Set(story.AddComponent<InkWriter>(), "allGameData", allGameData);
+            Set(story.AddComponent<StoryManager>(), "_allGameData", allGameData);
+            story.SetActive(true);
+
+            var go = new GameObject("LoadingScreen");
+            go.SetActive(false);
+            LoadingScreen screen = go.AddComponent<LoadingScreen>();
+            Set(screen, "fader", Child<Image>(go, "Fader"));
+            Set(screen, "screenArt", Child<Transform>(go, "Art").gameObject);
+            foreach (string name in new[] { "spinnerCenter", "spinnerBackground" })
+            {
+                Spinner spinner = Child<Spinner>(go, name);
+                Set(spinner, "image", spinner.gameObject.AddComponent<Image>());
+                Set(screen, name, spinner);
+            }
+            Set(screen, "sceneCamera", Child<Camera>(go, "Camera"));
+            go.SetActive(true);
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>The run save as written to disk.</summary>
+        protected string SavedRunJson()
+        {
+            bool idle = WaitFor(() => !LoadingScreen.IsWorking(), 3);
+            var e = LoadingScreen.GetEnumerator(); while (e.MoveNext()) File.AppendAllText("/tmp/t3dev/log.txt", "TASK " + e.Current + "\n");
+            Assert.True(idle);
+            return File.ReadAllText(Save.ActiveSavePath);
+        }
+    }
+
+    public class Job06_Rewards : RunTest
+    {
+        /// <summary>A relic with one effect, as the relic assets hold them.</summary>
+        internal static CollectableRelicData Relic(string name, string effectClass = null, float paramFloat = 0f)
+        {
+            var effects = new List<RelicEffectData>();
+            if (effectClass != null)
+            {
+                var effect = new RelicEffectData();
+                Start.SerializedDefaults.Fill(effect);
+                Set(effect, "relicEffectClassName", effectClass);
+                Set(effect, "paramFloat", paramFloat);
+                effects.Add(effect);
+            }
+            return Make<CollectableRelicData>(name, "effects", effects);
+        }
+
+        /// <summary>
+        /// The reward screen's job without its scene: each reward is granted through its RewardState, as
+        /// RewardScreen does when the player collects it, and what it grants is in the run save written to disk.
+        /// </summary>
+        [Fact]
+        public void RewardsReachTheRunSave()
+        {
+            BootRun();
+            var card = Make<CardData>("Card_Torch");
+            var relic = Relic("Relic_Lantern");
+            var rewards = new List<RewardState>
+            {
+                new RewardState(Make<GoldRewardData>("Gold23", "_amount", 23), Save),
+                new RewardState(Make<CardRewardData>("CardTorch", "_cardData", card), Save),
+                new RewardState(Make<RelicRewardData>("RelicLantern", "_relicData", relic), Save),
+            };
+            var granted = new List<string>();
+            int completed = 0;
+            foreach (RewardState reward in rewards)
+            {
+                reward.GrantReward(Save, null, Find<ScreenManager>(), r => granted.Add(r.typeAnalyticsName), () => completed++, GrantableRewardData.Source.Battle);
+                Assert.True(reward.Claimed);
+            }
+            Assert.Equal(new[] { "Gold", "CardReward", "Blessing" }, granted);
+            Assert.Equal(3, completed);
+            Assert.True(Save.GetMetagameSave().HasDiscoveredCard(card));
+            Assert.True(Save.GetMetagameSave().HasDiscoveredRelic(relic));
+
+            InFrame(() => Save.Save());
+            SaveData saved = ScriptableObject.CreateInstance<SaveData>();
+            JsonUtility.FromJsonOverwrite(SavedRunJson(), saved);
+            Assert.Equal(125, saved.GetGold()); // 100 starting gold + 23 rounded to 25
+            Assert.Equal(new[] { card.GetID() }, saved.GetDeckState().ConvertAll(c => c.GetCardDataID()));
+            Assert.Equal(new[] { relic.GetID() }, saved.GetBlessings().ConvertAll(r => r.GetRelicDataID()));
+        }
+
+        /// <summary>
+        /// SaveManager.GetAdjustedGoldAmount: positive rewards are multiplied by the gold-reward rule (a relic
+        /// changing gold rewards), floored, rounded to a multiple of 5 (banker's rounding at midpoints) and
+        /// raised to at least 5; costs, penalties and non-reward amounts pass through unchanged.
+        /// </summary>
+        [Fact]
+        public void GoldRewardsAreScaledAndRoundedToFives()
+        {
+            BootRun();
+            var cases = new (float multiplier, int amount, bool isReward, int expected)[]
+            {
+                (1f, 23, true, 25), (1f, 22, true, 20), (1f, 1, true, 5), (1f, 0, true, 0), (1f, -12, true, -12),
+                (1f, 23, false, 23), (1.5f, 23, true, 35), (0.5f, 25, true, 10), (0f, 40, true, 5), (2f, 12, true, 25),
+            };
+            foreach (var c in cases)
+            {
+                InFrame(() => Save.ResetSave(RunType.Class));
+                if (c.multiplier != 1f)
+                {
+                    Save.AddRelic(Relic("GoldRelic", nameof(RelicEffectChangeGoldReward), c.multiplier));
+                }
+                Assert.True(c.expected == Save.GetAdjustedGoldAmount(c.amount, c.isReward), $"x{c.multiplier} {c.amount} reward={c.isReward}: expected {c.expected}, got {Save.GetAdjustedGoldAmount(c.amount, c.isReward)}");
+            }
+        }
+
+        /// <summary>
+        /// DraftRewardData.SelectCardRarity: a weighted roll over the tickets at or above the rarity floor, so
+        /// no draft option falls below the floor and a rarity with no tickets never comes up; with no ticket
+        /// at or above the floor it falls back to Common.
+        /// </summary>
+        [Fact]
+        public void DraftRarityRollsStayAtOrAboveTheFloor()
+        {
+            BootRun();
+            var tickets = new List<RarityTicket>
+            {
+                new RarityTicket { rarityType = CollectableRarity.Common, ticketValue = 60 },
+                new RarityTicket { rarityType = CollectableRarity.Uncommon, ticketValue = 30 },
+                new RarityTicket { rarityType = CollectableRarity.Rare, ticketValue = 0 },
+            };
+            var seen = new HashSet<CollectableRarity>();
+            for (int i = 0; i < 200; i++)
+            {
+                CollectableRarity rolled = DraftRewardData.SelectCardRarity(tickets, CollectableRarity.Common);
+                Assert.NotEqual(CollectableRarity.Rare, rolled);
+                seen.Add(rolled);
+                Assert.Equal(CollectableRarity.Uncommon, DraftRewardData.SelectCardRarity(tickets, CollectableRarity.Uncommon));
+            }
+            Assert.Equal(2, seen.Count);
+            Assert.Equal(CollectableRarity.Common, DraftRewardData.SelectCardRarity(tickets, CollectableRarity.Rare));
         }
     }
 }

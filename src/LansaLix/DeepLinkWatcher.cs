@@ -31,7 +31,13 @@ namespace LansaLix
             // Beware that this only works when Unity is launched by Explorer
             // It does not work when launched in Unity Editor, Visual Studio, or other programmatic contexts
 
-            _hWnd_Unity = (IntPtr)GetActiveWindow();
+            try
+            {
+                _hWnd_Unity = (IntPtr)GetActiveWindow();
+            }
+            catch (DllNotFoundException)
+            {
+            }
         }
 
         private IEnumerator DeepLinkFilePoll(string pathToSearch)
@@ -42,7 +48,13 @@ namespace LansaLix
                 if(deepLinkData != null)
                 {
                     // Brings the game to the front before raising the event.
-                    SetForegroundWindow(_hWnd_Unity);
+                    try
+                    {
+                        SetForegroundWindow(_hWnd_Unity);
+                    }
+                    catch (DllNotFoundException)
+                    {
+                    }
                     DeepLinkRequestedEvent?.Invoke(deepLinkData);
                 }
 

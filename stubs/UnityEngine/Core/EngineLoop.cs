@@ -10,6 +10,9 @@
 //                                            Update; the OnFrame hooks; coroutines waiting on null /
 //                                            WaitForSeconds / polled conditions; LateUpdate; WaitForEndOfFrame
 //                                            coroutines; the Destroy calls due; a pending Application.Quit().
+//                                            While it runs, the thread's SynchronizationContext is Unity's
+//                                            (UnitySynchronizationContext): awaits begun in the frame resume in a
+//                                            later frame, after Update.
 //                                            Does nothing once IsQuitting.
 //   EngineLoop.RunFrames(int frames, float deltaSeconds)       Step `frames` times (stops early when quitting).
 //   EngineLoop.RunUntil(Func<bool> condition, float maxSeconds, float deltaSeconds = 1/60f)
@@ -135,6 +138,7 @@ namespace UnityEngine.StandIn
         {
             if (IsQuitting || s_InStep) return;
             s_InStep = true;
+            System.Threading.SynchronizationContext previousContext = UnitySynchronizationContext.Enter();
             try
             {
                 Time.Advance(deltaSeconds);
@@ -172,6 +176,7 @@ namespace UnityEngine.StandIn
             finally
             {
                 s_InStep = false;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previousContext);
             }
         }
 

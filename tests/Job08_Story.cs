@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using Ink.Runtime;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class Job08_Story : RunTest
+    {
+        /// <summary>The story event screen's part as IInkReader (StoryEventScreen needs its scene's text and buttons).</summary>
+        private sealed class Reader : IInkReader
+        {
+            public readonly List<string> Lines = new List<string>();
+            public readonly List<string> Speakers = new List<string>();
+            public List<StoryChoiceData> Choices;
+            public bool Finished;
+
+            public void OnContentReady(string line, StoryCharacterData speaker, List<string> tags, List<Choice> choices)
+            {
+                Lines.Add(line);
+                Speakers.Add(speaker?.characterId);
+                Find<StoryManager>().InkWriter.AdvanceStory();
+            }
+
+            public void OnChoicesPresented(List<StoryChoiceData> choices)
+            {
+                Choices = choices;
+            }
+
+            public void OnStoryFinished(List<RewardData> pendingRewards)
+            {
+                Finished = true;
+            }
+        }
+
+        private const string Story = @"{
+  ""variables"": { ""paid"": false },
+  ""knots"": {
+    ""Event_Shrine"": {
+      ""content"": [ ""GUIDE: Welcome: traveller."", ""The shrine glows."" ],
+      ""choices"": [
+        { ""text"": ""Pray"", ""divert"": ""Event_Shrine_Pray"" },
+        { ""text"": ""Pay"", ""divert"": ""Event_Shrine_Pay"" }
+      ]
+    },
+    ""Event_Shrine_Pray"": { ""content"": [ "">>>GIVE_REWARD: Gold30"", ""Coins fall."" ] },
+    ""Event_Shrine_Pay"": { ""content"": [ "">>>TAKE_GOLD: 20"", { ""set"": { ""paid"": true } }, ""You pay."" ] },
+    ""Event_Commands"": {
+      ""content"": [
+        ""Note: the floor is cold."",
+        "">>>NO_SUCH_COMMAND: 5"",
+        "">>>TAKE_GOLD : 15 , ignored"",
+        "">>>TAKE_GOLD: lots"",
+        "">>>GIVE_REWARD"",
+        "">>>GIVE_REWARD: gold30"",
+        "">>>REMOVE_CARD: Card_Torch"",
+        "">>>REMOVE_CARD: Card_Unknown"",
+        "">>>REMOVE_RELIC: Relic_Lantern"",
+        "">>>TRIGGER_ACHIEVEMENT: NotAnAchievement"",
+        ""End.""
+      ]
+    }
+  }
+}";
+
+        private StoryEventData Event(string knot)
+        {
+            return Make<StoryEventData>(knot, "storyId", knot, "knotName", knot);
+        }
+
+        /// <summary>
+        /// Sets up what the story event screen's scene holds: the authored story rewards, the story's characters,
+        /// the event screen being open, and the card animator resuming the story once a reward's card upgrades
+        /// have played (none here).
+        /// </summary>
+        private StoryManager OpenStoryEvent()
+        {
+            BootRun(Story);
+            AllGameData all = Save.GetAllGameData();
+            Set(all, "storyRewardList", Make<RewardDataList>("StoryRewards", "Rewards", new List<RewardData> { null, Make<GoldRewardData>("Gold30", "_amount", 30) }));
+            Set(all, "storyCharacterDatas", new List<StoryCharacterData> { Make<StoryCharacterData>("Guide", "characterId", "GUIDE") });
+            Find<ScreenManager>().SetScreenActive(ScreenName.StoryEvent, true);
+            CardAnimator.DoRecentCardUpgradeAnimations.AddListener(PlayNoUpgrades);
+            return Find<StoryManager>();
+        }
+
+        private static void PlayNoUpgrades(Action done, HandUI hand)
+        {
+            done?.Invoke();
+        }
+
+        public override void Dispose()
+        {
+            CardAnimator.DoRecentCardUpgradeAnimations.RemoveListener(PlayNoUpgrades);
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// A story event walks its knot on the Ink stand-in: lines with their speaker, then the choices; the
+        /// chosen choice is recorded as seen in the metagame save, its reward command grants the authored gold
+        /// reward into the run, and the story's state is kept in the run save when it finishes.
+        /// </summary>
+        [Fact]
+        public void ChoosingAStoryChoiceGrantsItsReward()
+        {
+            StoryManager story = OpenStoryEvent();
+            var reader = new Reader();
+            story.InkWriter.BeginStory(Event("Event_Shrine"), reader);
+
+            Assert.Equal(new[] { "Welcome: traveller.", "The shrine glows." }, reader.Lines);
+            Assert.Equal(new[] { "GUIDE", null }, reader.Speakers);
+            Assert.Equal(2, reader.Choices.Count);
+            Assert.False(reader.Choices[0].choiceSeen);
+
+            story.SelectChoice(reader.Choices[0].choice);
+            Assert.Equal("Coins fall.", reader.Lines[reader.Lines.Count - 1]);
+            Assert.True(reader.Finished);
+            Assert.Equal(130, Save.GetGold());
+            Assert.True(Save.GetStoryChoiceSeen(reader.Choices[0].choice));
+            Assert.Contains("Event_Shrine_Pray", Save.GetStoryState());
+
+            // The next visit of the event shows the choice taken before as seen.
+            var again = new Reader();
+            story.InkWriter.BeginStory(Event("Event_Shrine"), again);
+            Assert.True(again.Choices[0].choiceSeen);
+            Assert.False(again.Choices[1].choiceSeen);
+            story.SelectChoice(again.Choices[1].choice);
+            Assert.Equal(110, Save.GetGold());
+            Assert.True(story.InkWriter.GetVariable<bool>("paid"));
+        }
+
+        /// <summary>
+        /// InkWriter's line rules: a speaker prefix is split off only for a known character; ">>>NAME: a, b"
+        /// runs command NAME with trimmed arguments; an unknown command, a missing argument, an unknown reward,
+        /// card, relic or achievement is logged and skipped, and the story goes on; an amount that is not a
+        /// number counts as 0; REMOVE_CARD removes one copy.
+        /// </summary>
+        [Fact]
+        public void StoryCommandsParseAndFallBackAsStated()
+        {
+            StoryManager story = OpenStoryEvent();
+            var torch = Make<CardData>("Card_Torch");
+            Set(Save.GetAllGameData(), "cardDatas", new List<CardData> { torch });
+            Save.AddCardToDeck(torch);
+            Save.AddCardToDeck(torch);
+            var reader = new Reader();
+            story.InkWriter.BeginStory(Event("Event_Commands"), reader);
+
+            Assert.Equal(new[] { "Note: the floor is cold.", "End." }, reader.Lines);
+            Assert.True(reader.Finished);
+            Assert.Equal(85, Save.GetGold());
+            Assert.Single(Save.GetDeckState());
+        }
+    }
+}
