@@ -36,7 +36,7 @@ public class EnvironmentConfig
             JsonUtility.FromJsonOverwrite(jsonString, eAtmConfig);
             // The JSON holds the environment as a string; only a name matching an enum member
             // replaces the Development default, anything else is ignored.
-            if (Enum.TryParse(eAtmConfig.environment, out NetworkEnvironment environment))
+            if (Enum.TryParse(eAtmConfig.environment, out NetworkEnvironment environment) && Enum.IsDefined(typeof(NetworkEnvironment), eAtmConfig.environment))
             {
                 eAtmConfig.Environment = environment;
             }

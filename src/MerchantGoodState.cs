@@ -55,7 +55,7 @@ public class MerchantGoodState : RewardState
                     if(relicEffect is IMerchantRelicEffect merchantRelicEffect)
                         if ((merchantRelicEffect.RewardType == null || RewardData.GetType() == merchantRelicEffect.RewardType)
                             || RewardData.GetType().IsSubclassOf(merchantRelicEffect.RewardType)) //Need to handle this in case we access a derived class from a more generic relic
-                            relicPriceMultiplier += merchantRelicEffect.CostMultiplier;
+                            relicPriceMultiplier *= merchantRelicEffect.CostMultiplier;
                 }
             }
 

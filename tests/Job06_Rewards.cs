@@ -39,7 +39,6 @@ namespace Game.Tests
         /// <summary>Boots, adds the Loading scene, waits for the player's saves to load and starts a class run.</summary>
         protected SaveManager BootRun(string storyJson = "{}")
         {
-            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) File.AppendAllText("/tmp/t3dev/log.txt", t + ": " + m + "\n" + (t == LogType.Exception ? st + "\n" : "")); };
             Boot();
             Save = Find<SaveManager>();
             // The audio system's mixer, which the scene would hold: the loaded preferences set its volumes.
@@ -101,15 +100,14 @@ namespace Game.Tests
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
+            T component = go.GetComponent<T>();
+            return component != null ? component : go.AddComponent<T>();
         }
 
         /// <summary>The run save as written to disk.</summary>
         protected string SavedRunJson()
         {
-            bool idle = WaitFor(() => !LoadingScreen.IsWorking(), 3);
-            var e = LoadingScreen.GetEnumerator(); while (e.MoveNext()) File.AppendAllText("/tmp/t3dev/log.txt", "TASK " + e.Current + "\n");
-            Assert.True(idle);
+            Assert.True(WaitFor(() => !LoadingScreen.IsWorking()));
             return File.ReadAllText(Save.ActiveSavePath);
         }
     }

@@ -37,7 +37,7 @@ namespace Game.Tests
         public void GoodsAreBoughtAtTheirComputedCosts()
         {
             BootRun();
-            Save.AddRelic(Job06_Rewards.Relic("Discount", nameof(RelicEffectModifyMerchantAllCosts), -0.2f));
+            Save.AddRelic(Job06_Rewards.Relic("Discount", nameof(RelicEffectModifyMerchantAllCosts), 0.8f));
             var card = Make<CardData>("Card_Torch");
             var relic = Job06_Rewards.Relic("Relic_Lantern");
             var cardGood = new MerchantGoodState(Make<CardRewardData>("CardTorch", "_cardData", card, "costs", new[] { 50, 75 }), Save, false);
@@ -62,8 +62,8 @@ namespace Game.Tests
 
         /// <summary>
         /// MerchantGoodState.Cost: the cost entry for the purchase count (the last one once they run out), times
-        /// one plus the merchant relic effects whose reward type is the good's type or a base class of it (none:
-        /// every good), rounded up, floored at 0 and rounded to a multiple of 5; a card good without a cost
+        /// the multipliers of the merchant relic effects whose reward type is the good's type or a base class of it
+        /// (none: every good), rounded up, floored at 0 and rounded to a multiple of 5; a card good without a cost
         /// entry takes the rarity's draft cost range, rounded to 5.
         /// </summary>
         [Fact]
@@ -79,13 +79,13 @@ namespace Game.Tests
                 ("card", new int[0], 0, new (string, float)[0], 0),
                 ("card", new[] { 37 }, 0, new (string, float)[0], 35),
                 ("card", new[] { 38 }, 0, new (string, float)[0], 40),
-                ("card", new[] { 45 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", -0.1f) }, 40),          // 40.5 -> 41 -> 40
-                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", -0.25f), ("RelicEffectModifyMerchantAllCosts", -0.25f) }, 50),
-                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", -0.75f), ("RelicEffectModifyMerchantAllCosts", -0.75f) }, 0),
-                ("card", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", -0.5f) }, 80),
-                ("purge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", -0.5f) }, 40),
-                ("crystalPurge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", -0.5f) }, 40),
-                ("relic", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantBlessingCosts", 0.5f), ("RelicEffectModifyMerchantPurgeCosts", -0.5f) }, 150),
+                ("card", new[] { 45 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.9f) }, 40),          // 40.5 -> 41 -> 40
+                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.5f), ("RelicEffectModifyMerchantAllCosts", 0.5f) }, 25),
+                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.75f), ("RelicEffectModifyMerchantAllCosts", 0f) }, 0),
+                ("card", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 80),
+                ("purge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 40),
+                ("crystalPurge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 40),
+                ("relic", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantBlessingCosts", 1.5f), ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 150),
                 ("rareCard", null, 0, new (string, float)[0], 45),
                 ("uncommonCard", null, 0, new (string, float)[0], 50),
             };

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
 using Ink.Runtime;
 using UnityEngine;
 using Xunit;
@@ -64,6 +66,8 @@ namespace Game.Tests
   }
 }";
 
+        private LanguageSourceData _texts;
+
         private StoryEventData Event(string knot)
         {
             return Make<StoryEventData>(knot, "storyId", knot, "knotName", knot);
@@ -80,6 +84,17 @@ namespace Game.Tests
             AllGameData all = Save.GetAllGameData();
             Set(all, "storyRewardList", Make<RewardDataList>("StoryRewards", "Rewards", new List<RewardData> { null, Make<GoldRewardData>("Gold30", "_amount", 30) }));
             Set(all, "storyCharacterDatas", new List<StoryCharacterData> { Make<StoryCharacterData>("Guide", "characterId", "GUIDE") });
+            Set(all, "cardDatas", new List<CardData> { Make<CardData>("Card_Torch", "nameKey", "CardName_Torch") });
+            _texts = new LanguageSourceData();
+            _texts.AddLanguage("English", "en");
+            foreach (var (term, text) in new[] {
+                ("EventChoice_Event_Shrine_Pray", "Pray at the shrine"), ("EventChoice_Pay", "Pay the keeper"),
+                ("EventChoice_Event_Shrine_Pray_Optional", "{Coin:23} and {Card: Card_Torch}{DeckReward:Any}"),
+                ("StoryReward_GetCoins", "{[codeint0]} gold"), ("CardName_Torch", "Torch") })
+            {
+                _texts.AddTerm(term).Languages = new[] { text };
+            }
+            LocalizationManager.Sources.Add(_texts);
             Find<ScreenManager>().SetScreenActive(ScreenName.StoryEvent, true);
             CardAnimator.DoRecentCardUpgradeAnimations.AddListener(PlayNoUpgrades);
             return Find<StoryManager>();
@@ -93,12 +108,13 @@ namespace Game.Tests
         public override void Dispose()
         {
             CardAnimator.DoRecentCardUpgradeAnimations.RemoveListener(PlayNoUpgrades);
+            LocalizationManager.Sources.Remove(_texts);
             base.Dispose();
         }
 
         /// <summary>
-        /// A story event walks its knot on the Ink stand-in: lines with their speaker, then the choices; the
-        /// chosen choice is recorded as seen in the metagame save, its reward command grants the authored gold
+        /// A story event walks its knot on the Ink stand-in: lines with their speaker, then the choices with their
+        /// texts and reward previews (gold shown as it will be granted); the chosen choice is recorded as seen in the metagame save, its reward command grants the authored gold
         /// reward into the run, and the story's state is kept in the run save when it finishes.
         /// </summary>
         [Fact]
@@ -110,7 +126,11 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "Welcome: traveller.", "The shrine glows." }, reader.Lines);
             Assert.Equal(new[] { "GUIDE", null }, reader.Speakers);
-            Assert.Equal(2, reader.Choices.Count);
+            Assert.Equal(new[] { "Pray at the shrine", "Pay the keeper" }, reader.Choices.Select(c => c.choice.text));
+            Assert.Equal("25 gold and Torch", reader.Choices[0].choice.optionalText);
+            Assert.Equal(new[] { StoryChoiceData.PreviewType.Coin, StoryChoiceData.PreviewType.Card },
+                reader.Choices[0].GetDisplayableRewardsInfo().Select(r => r.previewType));
+            Assert.Equal("Card_Torch", reader.Choices[0].GetRewardsInfo()[1].dataKey);
             Assert.False(reader.Choices[0].choiceSeen);
 
             story.SelectChoice(reader.Choices[0].choice);

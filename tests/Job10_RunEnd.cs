@@ -11,6 +11,7 @@ namespace Game.Tests
     public class Job10_RunEnd : RunTest
     {
         private ClassData _main, _sub;
+        private int _nodes;
 
         /// <summary>The run save SaveManager works on (to record the battles a played run would have).</summary>
         private SaveData RunSave => (SaveData)typeof(SaveManager).GetProperty("ActiveSaveData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Save);
@@ -49,18 +50,27 @@ namespace Game.Tests
 
             var runData = Make<RunData>("RunData");
             var distances = (Malee.ReorderableArray<NodeDistanceData>)typeof(RunData).GetField("nodeDistanceData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runData);
-            var nodes = new List<NodeState>();
             for (int i = 0; i < battles; i++)
             {
                 var distance = new NodeDistanceData();
                 Start.SerializedDefaults.Fill(distance);
                 Set(distance, "battleDatas", new List<ScenarioData> { Make<ScenarioData>("Battle" + i) });
                 distances.Add(distance);
-                nodes.Add(new NodeState { scenarioIndex = 0 });
             }
             Set(balance, "primaryRunData", runData);
             Set(balance, "ftueRunData", runData);
+            _nodes = battles;
+            NewClassRun();
+        }
 
+        /// <summary>A new run of the two clans on the run data set up by BootClassRun.</summary>
+        private void NewClassRun()
+        {
+            var nodes = new List<NodeState>();
+            for (int i = 0; i < _nodes; i++)
+            {
+                nodes.Add(new NodeState { scenarioIndex = 0 });
+            }
             InFrame(() => Save.ResetSave(RunType.Class));
             var conditions = new StartingConditions();
             conditions.SetMainClass(_main.GetID(), 1);
@@ -213,7 +223,7 @@ namespace Game.Tests
         [Fact]
         public void ClassXpRaisesLevelsAtTheThresholds()
         {
-            BootRun();
+            BootClassRun(1);
             BalanceData balance = Save.GetBalanceData();
             Set(balance, "xpRequiredPerClassLevel", new List<int> { 0, 100, 200, 300 });
             Set(balance, "subClanXpFactor", 0.5f);
@@ -240,7 +250,7 @@ namespace Game.Tests
         /// <summary>
         /// Unlock rules: a locked clan unlocks once its tracked value (counted only in runs that give XP) or the
         /// covenant rank reaches its parameter, once, with a pending unlock to show, and never while its DLC is
-        /// missing; a clan level-up shows the clan's cards unlocking above the old level up to the new one, and
+        /// missing; a clan level-up shows the clan's cards and relics unlocking above the old level up to the new one, and
         /// the alternate champion at its level; a card is unlocked once its clan's level reaches its unlock level.
         /// </summary>
         [Fact]
@@ -281,18 +291,76 @@ namespace Game.Tests
             }
             cards.Add(Make<CardData>("Card_OtherClan", "linkedClass", _sub, "unlockLevel", 3));
             Set(Save.GetAllGameData(), "cardDatas", cards);
+            Set(Save.GetAllGameData(), "collectableRelicDatas", new List<CollectableRelicData> { Make<CollectableRelicData>("Relic_Level3", "linkedClass", _main, "unlockLevel", 3) });
             var levelUps = new (int level, string[] unlocks)[]
             {
-                (2, new[] { "Card_Level2" }), (3, new[] { "Card_Level3" }), (4, new[] { "Card_Level4" }), (5, new[] { "Alternate champion" }),
+                (2, new[] { "Card_Level2" }), (3, new[] { "Card_Level3", "Relic_Level3" }), (4, new[] { "Card_Level4" }), (5, new[] { "Alternate champion" }),
             };
             foreach (var up in levelUps)
             {
                 string[] shown = UnlockScreen.GetClanLevelUpUnlockItems(Save, _main, up.level)
-                    .Select(u => u.unlockedCardData != null ? u.unlockedCardData.name : u.unlockedFeatureData.sprite == _main.GetChampionData(1).championIcon ? "Alternate champion" : "?").ToArray();
+                    .Select(u => u.unlockedCardData != null ? u.unlockedCardData.name : u.unlockedRelicData != null ? u.unlockedRelicData.name : u.unlockedFeatureData.sprite == _main.GetChampionData(1).championIcon ? "Alternate champion" : "?").ToArray();
                 Assert.Equal(up.unlocks, shown);
             }
             metagame.SetLevelAndXP(_main.GetID(), 3, 0);
             Assert.Equal(new[] { true, true, true, false }, cards.Take(4).Select(c => Save.IsUnlocked(c)));
+        }
+
+        /// <summary>
+        /// Covenant rank and win streaks as SaveManager.TrackRunResults keeps them: a win at the highest
+        /// covenant rank reached raises it by one (a new covenant to show), a win at any other rank does not;
+        /// the rank stops at 25, a win there is stored as 26 and unlocks the single-player challenges once; wins
+        /// extend the streak of their rank's bucket (1, 10, 20, 25) and keep the best, a loss resets the streak.
+        /// </summary>
+        [Fact]
+        public void CovenantRankAndWinStreaksFollowTheRunsPlayed()
+        {
+            BootClassRun(1);
+            MetagameSaveData metagame = Save.GetMetagameSave();
+            var runs = new (int level, bool won, int maxRank, int streak10, int best10, string unlock)[]
+            {
+                (0, true, 1, 0, 0, "Covenant"),
+                (0, true, 1, 0, 0, null),
+                (1, true, 2, 0, 0, null),
+                (14, true, 2, 1, 1, null),
+                (12, true, 2, 2, 2, null),
+                (11, false, 2, 0, 2, null),
+                (10, true, 2, 1, 2, null),
+            };
+            foreach (var run in runs)
+            {
+                NewClassRun();
+                Save.SetAscensionLevel(run.level);
+                if (run.won)
+                {
+                    WinBattles(1);
+                }
+                Save.TrackRunResults();
+                string unlock = RankUnlocks();
+                string got = $"rank {metagame.GetMaxAscensionLevel()}, streak {metagame.GetCurrentWinStreakForLevel(10)?.length ?? 0}, best {metagame.GetBestWinStreakForLevel(10)?.length ?? 0}, unlock {unlock}";
+                Assert.True($"rank {run.maxRank}, streak {run.streak10}, best {run.best10}, unlock {run.unlock}" == got, $"level {run.level} won {run.won}: {got}");
+            }
+
+            while (metagame.GetMaxAscensionLevel() < MetagameSaveData.MAX_ASCENSION_LEVEL)
+            {
+                metagame.IncreaseMaxAscensionLevel();
+            }
+            foreach (string expectedUnlock in new[] { "SpChallenges", "" })
+            {
+                NewClassRun();
+                Save.SetAscensionLevel(25);
+                WinBattles(1);
+                Save.TrackRunResults();
+                Assert.Equal(25, metagame.GetMaxAscensionLevel());
+                Assert.Equal(26, metagame.GetMaxAscensionLevel(true));
+                Assert.Equal(expectedUnlock, RankUnlocks());
+            }
+        }
+
+        private string RankUnlocks()
+        {
+            return string.Join(",", Save.GetAndClearPendingUnlocks().Select(u => u.feature)
+                .Where(f => f == MetagameSaveData.UnlockedFeature.Covenant || f == MetagameSaveData.UnlockedFeature.SpChallenges));
         }
     }
 }

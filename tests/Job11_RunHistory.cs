@@ -2,23 +2,25 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using LansaLix;
+using LansaLix.Loading;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 11, run history: the SQLite run history (src/RunHistory/ through the Mono.Data.Sqlite stand-in) that the
-    /// platform services make for RunHistoryManager, as RunHistoryManager.InitUserAsync opens it.
+    /// Job 11, run history: RunHistoryManager with the SQLite run history (src/RunHistory/ through the Mono.Data.Sqlite
+    /// stand-in) that the platform services make for it; the run listing merges the server's runs.
     /// </summary>
     public class Job11_RunHistory : GameTest
     {
         /// <summary>A run summary as the game reads one (the server's reply or the saved JSON).</summary>
-        private static RunAggregateData Run(string id, string user, int score, string saveDate, bool full, int ascension = 0)
+        private static RunAggregateData Run(string id, string user, int score, string saveDate, bool full, int ascension = 0, bool victory = false)
         {
             var run = ScriptableObject.CreateInstance<RunAggregateData>();
             JsonUtility.FromJsonOverwrite("{\"id\":\"" + id + "\",\"analyticsPlayerId\":\"" + user + "\",\"score\":" + score +
                 ",\"saveDate\":\"" + saveDate + "\",\"isFull\":" + (full ? "true" : "false") + ",\"runType\":\"Class\"" +
+                ",\"victory\":" + (victory ? "true" : "false") +
                 ",\"startingConditions\":{\"ascensionLevel\":" + ascension + "}}", run);
             return run;
         }
@@ -42,29 +44,73 @@ namespace Game.Tests
             return "2024-03-" + day.ToString("00") + " 12:00:00.000000";
         }
 
+        /// <summary>Boots to a signed-in player whose saves have loaded; the run history opens for that player.</summary>
+        private static (SaveManager save, RunHistoryManager history) BootToRunHistory()
+        {
+            SaveManager save = Job02_Saves.BootToLoadedUser();
+            RunHistoryManager history = Find<RunHistoryManager>();
+            Assert.True(WaitFor(() => history.HasData() && !LoadingScreen.IsWorking()), "run history did not open");
+            Assert.True(WaitFor(() => !string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken)), "no backend session");
+            return (save, history);
+        }
+
+        private static RunAggregateDatas ListRuns(RunHistoryManager history, string player)
+        {
+            RunAggregateDatas page = null;
+            bool failed = false;
+            history.GetGameRuns(player, 1, 10, HadesNetworkCaller.SortFieldName.Score, HadesNetworkCaller.SortDirection.Desc, p => page = p, e => failed = true);
+            Assert.True(WaitFor(() => page != null || failed), "no run listing");
+            Assert.False(failed, "run listing failed");
+            return page;
+        }
+
         [Fact]
         public void FinishedRunIsStoredAndListedBack()
         {
             Boot();
-            string player = AppManager.PlatformServices.GetPlayerUniquePlatformID();
-            IRunHistoryData history = Open(player);
-            Assert.True(history.HasData());
+            var (save, history) = BootToRunHistory();
+            string me = save.GetAnalyticsUserId();
+            Assert.Equal(me, history.GetUserId());
 
-            Assert.True(history.AddRun(Run("run-1", player, 420, Date(1), full: true, ascension: 3)));
+            // A run played on another machine is only on the server.
+            bool? uploaded = null;
+            HadesNetworkCaller.UploadPlayerSaveFile(Run("online-run", me, 100, Date(2), full: true), HadesNetworkCaller.SaveMode.PRIVATE, j => uploaded = true, e => uploaded = false);
+            Assert.True(WaitFor(() => uploaded == true), "upload failed");
 
-            // The next launch opens the same files.
-            IRunHistoryData reopened = Open(player);
-            RunAggregateDatas page = reopened.GetGameRunsLocal(null, 1, 10, HadesNetworkCaller.SortFieldName.SaveDate, HadesNetworkCaller.SortDirection.Desc);
-            RunAggregateData listed = Assert.Single(page.GetRuns());
-            Assert.Equal("run-1", listed.GetID());
-            Assert.Equal(420, listed.GetScore());
-            Assert.Equal(3, listed.GetAscensionLevel());
-            Assert.False(listed.IsFull());
-            Assert.Equal(1, page.GetTotalPageCount());
+            // The run just finished goes into the local history (SaveManager.SendToNetwork).
+            Assert.True(history.AddRun(Run("local-run", me, 420, Date(1), full: true, ascension: 3, victory: true)));
 
-            RunAggregateData full = reopened.GetFullRunLocal("run-1");
+            RunAggregateDatas page = ListRuns(history, me);
+            Assert.Equal("local-run,online-run", string.Join(",", page.GetRuns().Select(r => r.GetID())));
+            Assert.Equal(420, page.GetRuns()[0].GetScore());
+            Assert.Equal(3, page.GetRuns()[0].GetAscensionLevel());
+            Assert.True(page.GetRuns()[0].GetVictory());
+            Assert.Equal(Date(1), page.GetRuns()[0].GetSaveDateString());
+
+            RunAggregateData full = null;
+            history.GetGameRun(me, "local-run", r => full = r);
+            Assert.True(WaitFor(() => full != null), "run not read back");
             Assert.True(full.IsFull());
-            Assert.Equal(player, full.GetAnalyticsPlayerId());
+            Assert.Equal(420, full.GetScore());
+        }
+
+        /// <summary>
+        /// RunHistoryManager.AddRun: another player's run and a run without score count as handled but are not stored,
+        /// unless forced (runs from the server are).
+        /// </summary>
+        [Fact]
+        public void OnlyThePlayersScoredRunsAreStored()
+        {
+            Boot();
+            var (save, history) = BootToRunHistory();
+            string me = save.GetAnalyticsUserId();
+
+            Assert.True(history.AddRun(Run("theirs", "someone-else", 500, Date(1), full: true)));
+            Assert.True(history.AddRun(Run("no-score", me, 0, Date(2), full: true)));
+            Assert.True(history.AddRun(Run("scored", me, 30, Date(3), full: true)));
+            Assert.True(history.AddRun(Run("forced", me, 0, Date(4), full: true), forceAdd: true));
+
+            Assert.Equal("scored,forced", string.Join(",", ListRuns(history, me).GetRuns().Select(r => r.GetID())));
         }
 
         /// <summary>
@@ -124,6 +170,27 @@ namespace Game.Tests
             Assert.True(history.GetFullRunLocal("bulk-49").IsFull());
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(LansaLix.Platform.SaveDir.GetRunHistoryDirectory(), "runHistoryData01.db")));
             Assert.True(Open("me").GetFullRunLocal("bulk-49").IsFull());
+        }
+
+        /// <summary>
+        /// A run history file that comes back with fewer runs than its backup (lost or emptied) is replaced by the backup on
+        /// the next launch (Database.Initialize); Backup copies the main and the data databases.
+        /// </summary>
+        [Fact]
+        public void LostRunHistoryComesBackFromItsBackup()
+        {
+            Boot();
+            IRunHistoryData history = Open("me");
+            history.AddRun(Run("r1", "me", 10, Date(1), full: true));
+            history.AddRun(Run("r2", "me", 20, Date(2), full: true));
+            history.Backup();
+
+            System.IO.File.Delete(System.IO.Path.Combine(Platform.SaveDir.GetRunHistoryDirectory(), RunHistoryDataSqlite.MainDbFileName));
+            IRunHistoryData reopened = Open("me");
+
+            RunAggregateDatas page = reopened.GetGameRunsLocal(null, 1, 10, HadesNetworkCaller.SortFieldName.Score, HadesNetworkCaller.SortDirection.Desc);
+            Assert.Equal("r2,r1", string.Join(",", page.GetRuns().Select(r => r.GetID())));
+            Assert.True(reopened.GetFullRunLocal("r1").IsFull());
         }
     }
 }

@@ -140,22 +140,24 @@ namespace Game.Tests
         /// <summary>
         /// MutatorData.GetRandomMutators (the Randomize button of MutatorSelectionDialog): a helpful mutator, a harmful
         /// one sharing no tag with it, and a third sharing no tag with either that brings the total boon into -5..-2;
-        /// mutators disabled in daily challenges are left out.
+        /// mutators disabled in daily challenges, and those of a DLC the player does not own, are left out.
         /// </summary>
         [Fact]
         public void RandomMutatorsAreBalanced()
         {
             Boot();
+            SaveManager saveManager = Job02_Saves.BootToLoadedUser();
             List<MutatorData> pool = new List<MutatorData>
             {
                 Mutator("Rich", 3, "gold"), Mutator("Sturdy", 1, "hp"), Mutator("Swift", 2, "speed"),
                 Mutator("Taxed", -4, "gold"), Mutator("Frail", -3, "hp"), Mutator("Slow", -2, "speed"),
                 Mutator("Dim", -1, "light"), Mutator("Cursed", -2, "curse"), Mutator("DailyOff", -1, "off", disabledInDaily: true),
+                Mutator("Wurmkin", -1, "wurm", DLC.Hellforged),
             };
 
             for (int i = 0; i < 200; i++)
             {
-                List<MutatorState> picks = MutatorData.GetRandomMutators(pool, null);
+                List<MutatorState> picks = MutatorData.GetRandomMutators(pool, saveManager);
                 List<MutatorData> chosen = picks.Select(p => pool.Single(m => m.GetID() == p.GetRelicDataID())).ToList();
                 Assert.Equal(3, chosen.Distinct().Count());
                 Assert.True(chosen[0].GetBoonValue() > 0);
@@ -164,10 +166,11 @@ namespace Game.Tests
                 Assert.InRange(total, -5, -2);
                 Assert.Equal(3, chosen.SelectMany(m => m.GetTags()).Distinct().Count());
                 Assert.DoesNotContain(chosen, m => m.GetDisableInDailyChallenges());
+                Assert.DoesNotContain(chosen, m => m.GetRequiredDLC() != DLC.None);
             }
         }
 
-        private static MutatorData Mutator(string id, int boon, string tag, bool disabledInDaily = false)
+        private static MutatorData Mutator(string id, int boon, string tag, DLC dlc = DLC.None, bool disabledInDaily = false)
         {
             MutatorData mutator = ScriptableObject.CreateInstance<MutatorData>();
             mutator.name = id;
@@ -176,6 +179,7 @@ namespace Game.Tests
             AssetFields.Set(mutator, "boonValue", boon);
             AssetFields.Set(mutator, "tags", new List<string> { tag });
             AssetFields.Set(mutator, "disableInDailyChallenges", disabledInDaily);
+            AssetFields.Set(mutator, "requiredDLC", dlc);
             return mutator;
         }
     }

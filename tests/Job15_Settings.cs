@@ -56,6 +56,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheSettingsScreensTogglesAreWrittenToThePreferences()
+        {
+            Boot();
+            PreferencesManager prefs = UiKit.BootWithPreferences();
+            ScreenManager screens = Find<ScreenManager>();
+            CardStatistics statistics = UiKit.Build<CardStatistics>("CardStatistics");
+            statistics.gameObject.SetActive(true);
+            screens.SetScreenActive(ScreenName.Settings, false);
+            SettingsScreen settings = UiKit.Build<SettingsScreen>("SettingsScreen");
+            settings.gameObject.SetActive(true);
+            Frames(2);
+            screens.ShowScreen(ScreenName.Settings);
+            settings.ShowSettingsOnly();
+            SettingsDialog dialog = UiKit.Get<SettingsDialog>(settings, "settingsDialog");
+            Assert.True(dialog.Active);
+            var none = new CoreInputControlMapping();
+
+            Assert.False(prefs.BattlePreviewEnabled);
+            Assert.True(settings.ApplyScreenInput(none, UiKit.Get<GameUISelectableToggle>(dialog, "previewToggle"), InputManager.Controls.Submit));
+            Assert.True(prefs.BattlePreviewEnabled);
+            Assert.True(settings.ApplyScreenInput(none, UiKit.Get<GameUISelectableToggle>(dialog, "cameraShakeToggle"), InputManager.Controls.Submit));
+            Assert.False(prefs.CameraShakeEnabled);
+
+            // Opened on its own, backing out closes the whole screen.
+            Assert.True(settings.ApplyScreenInput(none, null, InputManager.Controls.Cancel));
+            Assert.False(screens.GetScreenActive(ScreenName.Settings));
+            Assert.True(WaitFor(() => !LoadingScreen.IsWorking()));
+            JObject primary = JObject.Parse(File.ReadAllText(Path.Combine(AppManager.PlatformServices.SaveDir.GetPreferencesDirectory(), "preferences.json")));
+            Assert.True((bool)primary["battlePreviewEnabled"]);
+            Assert.False((bool)primary["enableCameraShake"]);
+        }
+
+        [Fact]
         public void SafeZoneMovesOnlyWhileHeldAndStaysWithinItsLimits()
         {
             var helper = new SafeZoneAdjustScreen.Helper();
@@ -136,6 +169,75 @@ namespace Game.Tests
                 Color got = custom.GetColor(ColorDisplayData.ColorType.Positive);
                 Assert.True(got == c.expected, "'" + c.text + "' gave " + got);
             }
+        }
+
+        [Fact]
+        public void RebindingAKeyAnotherControlUsesAsksWhetherToTakeItAway()
+        {
+            Boot();
+            PreferencesManager prefs = UiKit.BootWithPreferences();
+            ScreenManager screens = Find<ScreenManager>();
+            DialogScreen dialogs = Job26_Dialogs.DialogScreen(screens);
+            I2.Loc.LanguageSourceData main = I2.Loc.LocalizationManager.Sources[0];
+            LocKit.Term(main, "ScreenKeyMapping_ConflictDialog_Message", "{0} is used by {1}");
+            LocKit.Term(main, "ScreenKeyMapping_Control_Minimap", "Map");
+            LocKit.Term(main, "ScreenKeyMapping_Control_Submit", "Confirm");
+            LocKit.Term(main, "DialogConfirmation_Button1", "Take it");
+            LocKit.Term(main, "DialogConfirmation_Button2", "Keep both");
+            screens.SetScreenActive(ScreenName.KeyMapping, false);
+            KeyMappingScreen keys = UiKit.Build<KeyMappingScreen>("KeyMappingScreen");
+            UiKit.Build<KeyMappingRow>("Row", UiKit.Get<UnityEngine.UI.VerticalLayoutGroup>(keys, "layout").transform);
+            keys.gameObject.SetActive(true);
+            Frames(2);
+            screens.ShowScreen(ScreenName.KeyMapping);
+            var none = new CoreInputControlMapping();
+
+            KeyMappingRow Row(string control, string key) => UiKit.Get<List<KeyMappingRow>>(keys, "rows")
+                .Find(r => r.keyMappingData.mappingDef.name == control && r.keyMappingData.keyDef?.name == key);
+            void Press(string button, KeyMappingRow row, KeyCode key)
+            {
+                Assert.True(keys.ApplyScreenInput(none, UiKit.Get<GameUISelectableButton>(row, button), InputManager.Controls.Submit));
+                // While waiting for the key, the close keys do not close the screen.
+                Assert.True(keys.ApplyScreenInput(new CoreInputControlMapping { keyCode = KeyCode.Escape }, null, InputManager.Controls.Escape));
+                Assert.True(screens.GetScreenActive(ScreenName.KeyMapping));
+                UnityEngine.Input.SetKeyForTest(key, true);
+                Frames(1);
+                UnityEngine.Input.SetKeyForTest(key, false);
+                Frames(1);
+            }
+            string Saved(string control) => string.Join(",", prefs.KeyMappings.FindMappingDef(control)?.keyDefNames ?? new List<string> { "default" });
+            Dialog Asked(string text)
+            {
+                Dialog asked = Assert.Single(dialogs.GetComponentsInChildren<Dialog>(false));
+                Assert.Equal(text, UiKit.Get<TMPro.TMP_Text>(asked, "contentLabel").text);
+                return asked;
+            }
+
+            // Deck's Z rebound to M, the map's key: the player is asked, and takes it from the map.
+            Press("rebindButton", Row("Deck", "Z"), KeyCode.M);
+            Assert.Equal("default", Saved("Deck"));
+            Dialog ask = Asked("M is used by Map");
+            dialogs.ApplyScreenInput(none, UiKit.Get<GameUISelectableButton>(ask, "button1"), InputManager.Controls.Submit);
+            Frames(2);
+            Assert.Equal("M", Saved("Deck"));
+            Assert.Equal("", Saved("Minimap"));
+            Assert.NotNull(Row("Minimap", null));
+
+            // E added to Deck, though Confirm has it: kept on both.
+            Press("addButton", Row("Deck", "M"), KeyCode.E);
+            ask = Asked("E is used by Confirm");
+            dialogs.ApplyScreenInput(none, UiKit.Get<GameUISelectableButton>(ask, "button2"), InputManager.Controls.Submit);
+            Frames(2);
+            Assert.Equal("M,E", Saved("Deck"));
+            Assert.Equal("default", Saved("Submit"));
+
+            // A key of its own is taken without asking; reset puts every default back.
+            Press("addButton", Row("Deck", "M"), KeyCode.K);
+            Assert.Empty(dialogs.GetComponentsInChildren<Dialog>(false));
+            Assert.Equal("M,E,K", Saved("Deck"));
+            keys.ApplyScreenInput(none, UiKit.Get<GameUISelectableButton>(keys, "resetButton"), InputManager.Controls.Submit);
+            Assert.Equal("default", Saved("Deck"));
+            Assert.NotNull(Row("Deck", "Z"));
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Game.Tests
         private static readonly CoreInputControlMapping NoMapping = new CoreInputControlMapping();
 
         /// <summary>The dialog screen of the scene, with one dialog of each style as its template.</summary>
-        private static DialogScreen DialogScreen(ScreenManager screens)
+        internal static DialogScreen DialogScreen(ScreenManager screens)
         {
             LanguageSourceData main = LocKit.Reset(("English", "en", 0));
             LocKit.Term(main, "Dialog_Ok", "OK");

@@ -57,11 +57,11 @@ namespace LansaLix
                     return true;
                 }
 
-                if (deepLinkData.LinkType == DeepLinkData.DeepLinkType.Challenge && !string.IsNullOrEmpty(requestUri.AbsolutePath))
+                if (deepLinkData.LinkType == DeepLinkData.DeepLinkType.Challenge && !string.IsNullOrEmpty(requestUri.AbsolutePath.Trim('/')))
                 {
                     deepLinkData.Sharecode = requestUri.AbsolutePath.Trim('/');
                 }
-                else if (deepLinkData.LinkType == DeepLinkData.DeepLinkType.RunResult && !string.IsNullOrEmpty(requestUri.AbsolutePath))
+                else if (deepLinkData.LinkType == DeepLinkData.DeepLinkType.RunResult && !string.IsNullOrEmpty(requestUri.AbsolutePath.Trim('/')))
                 {
                     deepLinkData.RunId = requestUri.AbsolutePath.Trim('/');
 
@@ -70,12 +70,14 @@ namespace LansaLix
                     if (!Guid.TryParse(deepLinkData.RunId, out guid))
                     {
                         Log.Error(LogGroups.Engine, $"Couldn't parse monstertrain:// URI. Determined to be RunResult link type, but found invalid RunId. Ignoring {link}");
+                        deepLinkData.LinkType = DeepLinkData.DeepLinkType.Invalid;
                         return false; // Don't like an invalid RunId
                     }
                 }
                 else
                 {
                     Log.Error(LogGroups.Engine, $"Couldn't parse monstertrain:// URI. Valid link type available, but found no path for additional data. Ignoring {link}");
+                    deepLinkData.LinkType = DeepLinkData.DeepLinkType.Invalid;
                     return false;
                 }
 

@@ -62,6 +62,7 @@ namespace LansaLix.Analytics {
     public static void Shutdown() {
       _provider.Shutdown();
       _provider = new AnalyticsProviderNone();
+      _initialized = false;
     }
 
     /// <summary>

@@ -45,6 +45,9 @@ namespace UnityEngine.StandIn
         private static int s_DeadObjects;
         private static bool s_QuitRequested;
         private static bool s_InStep;
+
+        /// <summary>True while a frame runs (false between frames, where tests and the start act).</summary>
+        internal static bool InStep { get { return s_InStep; } }
         private static float s_FixedAccumulator;
         private static string s_Root;
 

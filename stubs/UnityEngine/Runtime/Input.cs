@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Input, the legacy input manager. There is no input device here, so
 // nothing is pressed and the mouse rests at (0, 0); tests and the start may set key, mouse-button and
 // mouse-position states with the SetKeyForTest / SetMouseButtonForTest / SetMousePositionForTest methods.
-// A key counts as "down" (or "up") during the frame (Time.frameCount) in which its state was changed.
+// A key counts as "down" (or "up") during the frame (Time.frameCount) in which its state was changed, or during the
+// next frame when it was changed between frames.
 using System;
 using System.Collections.Generic;
 
@@ -106,13 +107,14 @@ namespace UnityEngine
 
         // ---- the stand-in's own control for tests ----
 
-        /// <summary>Presses (true) or releases (false) a key in the current frame.</summary>
+        /// <summary>Presses (true) or releases (false) a key in the current frame; between frames, in the next one,
+        /// as Unity reads the devices at the start of a frame.</summary>
         public static void SetKeyForTest(KeyCode key, bool pressed)
         {
             KeyState s;
             if (s_Keys.TryGetValue(key, out s) && s.pressed == pressed) return;
             s.pressed = pressed;
-            s.changedFrame = Time.frameCount;
+            s.changedFrame = StandIn.EngineLoop.InStep ? Time.frameCount : Time.frameCount + 1;
             s_Keys[key] = s;
         }
 

@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using LansaLix;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Job 25: deep links from the command line (AppManager.ParseCommandLine), link files (DeepLinkWatcher), DeepLinkParser.</summary>
+    public class Job25_DeepLinks : GameTest
+    {
+        private const string RunId = "6f9619ff-8b86-d011-b42d-00cf4fc964ff";
+
+        /// <summary>
+        /// Runs the start in its own process (AppManager reads the process's own command line) and returns the deep
+        /// link it reports after AppManager.Awake.
+        /// </summary>
+        private string DeepLinkOfStart(bool optionsFirst, params string[] args)
+        {
+            string entry = typeof(Start.Program).Assembly.Location;
+            Assert.True(File.Exists(Path.ChangeExtension(entry, ".runtimeconfig.json")), "the start cannot run on its own: " + entry);
+            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            info.ArgumentList.Add(entry);
+            string[] options = { "--seconds", "0", "--data", Path.Combine(DataFolder, "start-" + Guid.NewGuid().ToString("N")) };
+            foreach (string arg in optionsFirst ? options.Concat(args) : args.Concat(options))
+            {
+                info.ArgumentList.Add(arg);
+            }
+            using (Process process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000), "the start did not end");
+                const string marker = "[start] deep link after Awake: ";
+                string line = output.Split('\n').FirstOrDefault(l => l.StartsWith(marker));
+                Assert.True(line != null, "no deep link reported:\n" + output + error.Result);
+                return line.Substring(marker.Length).Trim();
+            }
+        }
+
+        [Fact]
+        public void TheCommandLineGivesTheDeepLink()
+        {
+            // The first argument is tried as a link; else "-sharecode CODE" anywhere, the last one winning; a
+            // "-sharecode" without a code is ignored.
+            Assert.Equal("RunResult, run " + RunId, DeepLinkOfStart(false, "monstertrain://runresult/" + RunId, "-sharecode", "IGNORED"));
+            Assert.Equal("Challenge, share code SECOND", DeepLinkOfStart(false, "monstertrain://nowhere/1", "-sharecode", "FIRST", "-SHARECODE", "SECOND"));
+            Assert.Equal("Challenge, share code ONLY", DeepLinkOfStart(true, "-sharecode", "ONLY"));
+            Assert.Equal("Invalid", DeepLinkOfStart(true, "-sharecode"));
+        }
+
+        [Theory]
+        [InlineData("monstertrain://challenge/ABC123", true, "Challenge", "ABC123", "")]
+        [InlineData("monstertrain://challenge/ABC123/", true, "Challenge", "ABC123", "")]
+        [InlineData("monstertrain://Challenge/AbC?from=friend", true, "Challenge", "AbC", "")]
+        [InlineData("monstertrain://runresult/" + RunId, true, "RunResult", "", RunId)]
+        [InlineData("monstertrain://daily", true, "Daily", "", "")]
+        [InlineData("monstertrain://hellrush/anything", true, "HellRush", "", "")]
+        [InlineData("monstertrain://challenge", false, "Invalid", "", "")]
+        [InlineData("monstertrain://challenge/", false, "Invalid", "", "")]
+        [InlineData("monstertrain://runresult/not-a-guid", false, "Invalid", "", "")]
+        [InlineData("monstertrain://runresult", false, "Invalid", "", "")]
+        [InlineData("monstertrain://shop/ABC", false, "Invalid", "", "")]
+        [InlineData("monstertrain://", false, "Invalid", "", "")]
+        [InlineData("MonsterTrain://challenge/ABC", false, "Invalid", "", "")]
+        [InlineData("https://challenge/ABC", false, "Invalid", "", "")]
+        [InlineData("-sharecode", false, "Invalid", "", "")]
+        public void TheParserTakesOnlyTheLinkFormsItSupports(string link, bool valid, string type, string sharecode, string runId)
+        {
+            Assert.Equal(valid, DeepLinkParser.TryGetDeepLinkData(link, out DeepLinkData data));
+            Assert.Equal(type, data.LinkType.ToString());
+            Assert.Equal(sharecode, data.Sharecode);
+            if (valid)
+            {
+                Assert.Equal(runId, data.RunId);
+            }
+            Assert.Equal(link, data.OriginalLink);
+        }
+
+        private sealed class Host : MonoBehaviour
+        {
+        }
+
+        /// <summary>
+        /// A link file (*.mtdl) in the watched folder is read and deleted, one a poll, every quarter second; a valid
+        /// link raises the event, an invalid one is dropped; other files stay.
+        /// </summary>
+        [Fact]
+        public void TheWatcherTakesLinkFilesFromItsFolder()
+        {
+            string folder = Path.Combine(DataFolder, "links");
+            Directory.CreateDirectory(folder);
+            Assert.Null(DeepLinkWatcher.PollDeepLinkFileOnce(Path.Combine(DataFolder, "absent")));
+
+            var received = new System.Collections.Generic.List<DeepLinkData>();
+            var watcher = new DeepLinkWatcher(folder, new GameObject("Host").AddComponent<Host>());
+            watcher.DeepLinkRequestedEvent += received.Add;
+            File.WriteAllText(Path.Combine(folder, "a.mtdl"), "monstertrain://challenge/FIRST");
+            File.WriteAllText(Path.Combine(folder, "b.mtdl"), "monstertrain://nowhere");
+            File.WriteAllText(Path.Combine(folder, "c.mtdl"), "monstertrain://daily");
+            File.WriteAllText(Path.Combine(folder, "note.txt"), "monstertrain://daily");
+
+            Frames(10);
+            Assert.Empty(received);
+            Frames(10);
+            Assert.True(received.Count <= 1);
+            Assert.Equal(2, Directory.GetFiles(folder, "*.mtdl").Length);
+            Frames(60);
+
+            Assert.Equal(new[] { "Challenge FIRST", "Daily " }, received.Select(d => d.LinkType + " " + d.Sharecode).OrderBy(x => x));
+            Assert.Equal(new[] { "note.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        }
+    }
+}
