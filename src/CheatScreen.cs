@@ -153,6 +153,12 @@ public sealed class CheatScreen : UIScreen, IProvider
     public void AddCheat(string label, string category, CheatTriggerDelegate cheatTriggerDelegate,
         bool closeCheatScreenOnTrigger = false)
     {
+        // Each action gets its own copy of the template button, beside it and labelled with the
+        // action; Submit on that button triggers it.
+        GameUISelectableButton button = Instantiate(cheatButton, cheatButton.transform.parent);
+        button.gameObject.SetActive(true);
+        button.GetComponentInChildren<TMP_Text>().SetTextSafe(label, true);
+        cheats.Add(new Cheat(button, label, category, cheatTriggerDelegate, closeCheatScreenOnTrigger));
     }
 
     public void RemoveCheats(string category)

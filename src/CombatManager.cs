@@ -1678,7 +1678,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
                 // Access is opened for the call and then restored to its previous value, not
                 // forced to false, so nested callers keep their own setting.
                 bool previousAccess = data.character.SetAllowDestroyedAccess(true);
-                yield return data.character.FireTriggers(data.trigger, data.canAttackOrHeal, data.canFireTriggers, data.fireTriggersData, data.triggerCount);
+                yield return data.character.FireTriggers(data.trigger, data.canAttackOrHeal, data.canFireTriggers, data.fireTriggersData, data.triggerCount, true);
                 data.character.SetAllowDestroyedAccess(previousAccess);
             }
         }

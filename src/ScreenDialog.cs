@@ -5,8 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// The dialog panel of a screen or menu: a ScreenTransition that opens with a short scale-in of
-/// its content and closes through its close button, Cancel or Escape. Subclasses call
-/// base.ApplyScreenInput first and handle their own buttons when it returns false.
+/// its content and closes through its close button. Subclasses call base.ApplyScreenInput first
+/// and handle their own buttons when it returns false; Cancel and Escape are left to the owning
+/// screen, which decides what backing out closes (SettingsScreen.CloseDialog).
 /// </summary>
 public class ScreenDialog : ScreenTransition
 {
@@ -36,8 +37,8 @@ public class ScreenDialog : ScreenTransition
     }
 
     /// <summary>
-    /// Closes the dialog on its close button, Cancel or Escape and reports the input as handled.
-    /// A closed dialog handles nothing.
+    /// Closes the dialog on its close button and reports the input as handled. A closed dialog
+    /// handles nothing.
     /// </summary>
     public virtual bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
     {
@@ -50,14 +51,6 @@ public class ScreenDialog : ScreenTransition
         {
             Close();
             return true;
-        }
-
-        switch (triggeredMappingID)
-        {
-            case InputManager.Controls.Cancel:
-            case InputManager.Controls.Escape:
-                Close();
-                return true;
         }
 
         return false;

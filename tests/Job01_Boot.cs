@@ -13,7 +13,22 @@ namespace Game.Tests
         [Fact]
         public void BootSignsInReadsTheConfigAndReceivesStartUpData()
         {
-            Boot();
+            bool startUpDataReceived = false;
+            System.Action received = () => startUpDataReceived = true;
+            AppManager.StartUpDataReceivedSignal.AddListener(received);
+            try
+            {
+                Boot();
+                Booted(() => startUpDataReceived);
+            }
+            finally
+            {
+                AppManager.StartUpDataReceivedSignal.RemoveListener(received);
+            }
+        }
+
+        private void Booted(System.Func<bool> startUpDataReceived)
+        {
 
             // Build number and environment config come from the data folder the start filled.
             Assert.Equal(File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "build_number.txt")), AppManager.BuildNumber);
@@ -31,8 +46,9 @@ namespace Game.Tests
 
             // AnalyticsManager, wired through DepInjector, logs in and sends the GameBoot event; AppManager then gets
             // the start-up data with the token.
-            Assert.True(WaitFor(() => AppManager.StartUpData != null), "no start-up data");
-            Assert.False(string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken));
+            Assert.True(WaitFor(startUpDataReceived), "no start-up data");
+            Assert.NotNull(AppManager.StartUpData);
+            Assert.Contains(BackendStandIn.Sessions, s => s.Token == HadesNetworkCaller.AuthorizationToken && s.PlatformUserId == playerId);
             Assert.Contains(BackendStandIn.Requests, r => r.Method == "GET" && r.Path == "/api/v1/start" && r.Status == 200 && r.PlatformUserId == playerId);
             BackendStandIn.AnalyticsEvent boot = Assert.Single(BackendStandIn.AnalyticsEvents, e => e.Name == "GameBoot");
             Assert.Equal(playerId, boot.DistinctId);

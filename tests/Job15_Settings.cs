@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -21,6 +20,12 @@ namespace Game.Tests
     /// </summary>
     public class Job15_Settings : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LocKit.Clear();
+        }
+
         [Fact]
         public void SettingsAreKeptInThePreferenceFilesAndApplied()
         {
@@ -58,6 +63,7 @@ namespace Game.Tests
         [Fact]
         public void TheSettingsScreensTogglesAreWrittenToThePreferences()
         {
+            LocKit.Reset(("English", "en", 0), ("French", "fr", 0));
             Boot();
             PreferencesManager prefs = UiKit.BootWithPreferences();
             ScreenManager screens = Find<ScreenManager>();
@@ -65,23 +71,34 @@ namespace Game.Tests
             statistics.gameObject.SetActive(true);
             screens.SetScreenActive(ScreenName.Settings, false);
             SettingsScreen settings = UiKit.Build<SettingsScreen>("SettingsScreen");
+            PauseDialog pause = UiKit.Get<PauseDialog>(settings, "pauseDialog");
+            SettingsDialog dialog = UiKit.Get<SettingsDialog>(settings, "settingsDialog");
+            // The screen opens with its pause dialog.
+            UiKit.Set(settings, "screenTransition", pause);
             settings.gameObject.SetActive(true);
             Frames(2);
-            screens.ShowScreen(ScreenName.Settings);
-            settings.ShowSettingsOnly();
-            SettingsDialog dialog = UiKit.Get<SettingsDialog>(settings, "settingsDialog");
-            Assert.True(dialog.Active);
             var none = new CoreInputControlMapping();
 
+            // From the pause dialog to the settings, a toggle, and back out to the pause dialog.
+            screens.ShowScreen(ScreenName.Settings);
+            Assert.True(pause.Active);
+            Assert.True(settings.ApplyScreenInput(none, UiKit.Get<GameUISelectableButton>(pause, "settingsButton"), InputManager.Controls.Submit));
+            Assert.True(dialog.Active);
             Assert.False(prefs.BattlePreviewEnabled);
             Assert.True(settings.ApplyScreenInput(none, UiKit.Get<GameUISelectableToggle>(dialog, "previewToggle"), InputManager.Controls.Submit));
             Assert.True(prefs.BattlePreviewEnabled);
+            Assert.True(settings.ApplyScreenInput(none, null, InputManager.Controls.Cancel));
+            Assert.False(dialog.Active);
+            Assert.True(pause.Active);
+            Assert.True(screens.GetScreenActive(ScreenName.Settings));
+
+            // Shown on its own (as the main menu does), backing out closes the whole screen.
+            settings.ShowSettingsOnly();
             Assert.True(settings.ApplyScreenInput(none, UiKit.Get<GameUISelectableToggle>(dialog, "cameraShakeToggle"), InputManager.Controls.Submit));
             Assert.False(prefs.CameraShakeEnabled);
-
-            // Opened on its own, backing out closes the whole screen.
-            Assert.True(settings.ApplyScreenInput(none, null, InputManager.Controls.Cancel));
+            Assert.True(settings.ApplyScreenInput(none, null, InputManager.Controls.Escape));
             Assert.False(screens.GetScreenActive(ScreenName.Settings));
+
             Assert.True(WaitFor(() => !LoadingScreen.IsWorking()));
             JObject primary = JObject.Parse(File.ReadAllText(Path.Combine(AppManager.PlatformServices.SaveDir.GetPreferencesDirectory(), "preferences.json")));
             Assert.True((bool)primary["battlePreviewEnabled"]);
@@ -321,7 +338,7 @@ namespace Game.Tests
         /// <summary>
         /// Gives every serialized field that is still null what a prefab would: strings empty, lists and arrays
         /// empty, [Serializable] data an instance, and a reference to a GameObject or component a child object of its
-        /// own (itself wired, two levels deep).
+        /// own (itself wired, a few levels deep).
         /// </summary>
         public static void Wire(Component component, int depth)
         {
@@ -357,7 +374,7 @@ namespace Game.Tests
             {
                 return Activator.CreateInstance(type);
             }
-            if (depth > 2)
+            if (depth > 4)
             {
                 return null;
             }
@@ -406,9 +423,9 @@ namespace Game.Tests
         /// </summary>
         public static PreferencesManager BootWithPreferences()
         {
+            GiveAudioContent();
             if (UnityEngine.Object.FindObjectOfType<LoadingScreen>() == null)
             {
-                GiveAudioContent();
                 AllGameData all = UnityEngine.Object.FindObjectOfType<SaveManager>().GetAllGameData();
                 BalanceData balance = all.GetBalanceData();
                 if (balance.MasterStoryFile == null)
@@ -440,10 +457,10 @@ namespace Game.Tests
                 loading.gameObject.SetActive(true);
             }
             var providers = new Providers();
-            Assert.True(GameTest_WaitFor(() => providers.Get<PreferencesManager>() != null), "the preferences did not load");
+            Assert.True(StepUntil(() => providers.Get<PreferencesManager>() != null), "the preferences did not load");
             providers.Dispose();
             PreferencesManager prefs = UnityEngine.Object.FindObjectOfType<PreferencesManager>();
-            Assert.True(GameTest_WaitFor(() => !LoadingScreen.IsWorking()));
+            Assert.True(StepUntil(() => !LoadingScreen.IsWorking()));
             return prefs;
         }
 
@@ -529,7 +546,7 @@ namespace Game.Tests
             };
         }
 
-        private static bool GameTest_WaitFor(Func<bool> condition)
+        private static bool StepUntil(Func<bool> condition)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             while (!condition())

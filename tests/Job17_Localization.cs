@@ -15,6 +15,12 @@ namespace Game.Tests
     /// </summary>
     public class Job17_Localization : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LocKit.Clear();
+        }
+
         [Fact]
         public void TheChosenLanguageBecomesTheLanguageOfTheText()
         {
@@ -195,6 +201,13 @@ namespace Game.Tests
     /// <summary>The game's language sources are assets; the tests fill the I2 sources with the few terms they need.</summary>
     internal static class LocKit
     {
+        /// <summary>Leaves the I2 sources empty again, as a game without its language assets has them.</summary>
+        public static void Clear()
+        {
+            LocalizationManager.Sources.Clear();
+            LocalizationManager.UpdateSources();
+        }
+
         public static LanguageSourceData Reset(params (string name, string code, byte flags)[] languages)
         {
             LocalizationManager.Sources.Clear();

@@ -16,6 +16,12 @@ namespace Game.Tests
     /// </summary>
     public class Job18_Audio : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LocKit.Clear();
+        }
+
         private static AudioSource[] Playing(SoundManager sound, string clipPrefix)
         {
             return sound.GetComponentsInChildren<AudioSource>(true).Where(s => s.isPlaying && s.clip != null && s.clip.name.StartsWith(clipPrefix)).ToArray();

@@ -22,13 +22,10 @@ namespace Game.Tests
             _screens = Find<ScreenManager>();
         }
 
-        /// <summary>A screen of a scene already loaded: it registers when it starts, hidden unless shown.</summary>
-        private T Screen<T>(ScreenName name, bool shown = false) where T : UIScreen
+        /// <summary>A screen of a scene already loaded: it registers when it starts, hidden until shown.</summary>
+        private T Registered<T>(ScreenName name) where T : UIScreen
         {
-            if (!shown)
-            {
-                _screens.SetScreenActive(name, false);
-            }
+            _screens.SetScreenActive(name, false);
             T screen = UiKit.Build<T>(typeof(T).Name);
             UnityEngine.Object.DontDestroyOnLoad(screen.gameObject);
             screen.gameObject.SetActive(true);
@@ -36,7 +33,7 @@ namespace Game.Tests
             return screen;
         }
 
-        /// <summary>The logos screen with one logo and then a pause (an entry without an image), shown as the game starts.</summary>
+        /// <summary>The logos screen with one logo and then a pause (an entry without an image), hidden until shown.</summary>
         private IntroLogosScreen Logos(GameObject logo, float delay, float fadeIn, float display, float fadeOut, float pause)
         {
             _screens.SetScreenActive(ScreenName.IntroLogos, false);
@@ -67,7 +64,7 @@ namespace Game.Tests
         {
             BootForScreens();
             UiKit.Get<MetagameSaveData>(Find<SaveManager>(), "metagameSaveData").SetHasSeenFtueScenario();
-            Screen<IntroFmvScreen>(ScreenName.IntroFmv);
+            Registered<IntroFmvScreen>(ScreenName.IntroFmv);
 
             var logo = new GameObject("Logo");
             IntroLogosScreen logos = Logos(logo, delay: 0.1f, fadeIn: 0.2f, display: 0.3f, fadeOut: 0.2f, pause: 0.2f);
@@ -96,7 +93,7 @@ namespace Game.Tests
         public void SkippingEndsTheLogosAndADeepLinkSkipsTheVideo()
         {
             BootForScreens();
-            Screen<IntroFmvScreen>(ScreenName.IntroFmv);
+            Registered<IntroFmvScreen>(ScreenName.IntroFmv);
             var logo = new GameObject("Logo");
             IntroLogosScreen logos = Logos(logo, delay: 0.1f, fadeIn: 1f, display: 1f, fadeOut: 1f, pause: 0f);
             _screens.ShowScreen(ScreenName.IntroLogos);
@@ -127,7 +124,7 @@ namespace Game.Tests
         public void TheCreditsEndWithTheirActionOnceOrGoBackToTheMainMenu()
         {
             BootForScreens();
-            CreditsScreen credits = Screen<CreditsScreen>(ScreenName.Credits);
+            CreditsScreen credits = Registered<CreditsScreen>(ScreenName.Credits);
             int completed = 0;
 
             // Played to the end.

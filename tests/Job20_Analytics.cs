@@ -71,7 +71,9 @@ namespace Game.Tests
             System.IO.File.WriteAllText(config, json.ToString());
             AppManager.LoadEnvironmentConfig();
 
-            Assert.True(WaitFor(() => AppManager.StartUpData != null), "no start-up data");
+            // The player logs in (analytics starts just before).
+            Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)), "no login");
+            Frames(10);
             Analytics.Track("GameBoot", new AnalyticsProps { { "Platform", new AnalyticsValueString("GOG") } });
             Frames(10);
 

@@ -58,7 +58,7 @@ namespace Game.Tests
             Boot();
             SaveManager save = Job02_Saves.BootToLoadedUser();
             Log.LogPath = Path.Combine(Application.persistentDataPath, "debug-logs", "game.log");
-            Assert.True(WaitFor(() => !string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken)));
+            Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)));
             NoReportSentYet();
             int before = BackendStandIn.ErrorReports.Count;
 
@@ -93,7 +93,7 @@ namespace Game.Tests
         {
             Boot();
             SaveManager save = Job02_Saves.BootToLoadedUser();
-            Assert.True(WaitFor(() => !string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken)));
+            Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)));
             string screenshot = FeedbackEntryUI.ScreenshotPathFilePathCompressed;
             File.WriteAllBytes(screenshot, new byte[] { 0xFF, 0xD8, 1, 2, 3 });
             Log.LogPath = Path.Combine(Application.persistentDataPath, "debug-logs", "game.log");

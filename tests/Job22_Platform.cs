@@ -25,6 +25,7 @@ namespace Game.Tests
         {
             base.Dispose();
             GalaxyStandIn.Reset();
+            LocKit.Clear();
         }
 
         private static GogClientHades SignedIn()

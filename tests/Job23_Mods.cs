@@ -14,6 +14,12 @@ namespace Game.Tests
     /// </summary>
     public class Job23_Mods : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LocKit.Clear();
+        }
+
         [Fact]
         public void TheModSettingsCloseOnAPlatformWithoutModServices()
         {

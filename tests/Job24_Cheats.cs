@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using LansaLix;
 using TMPro;
@@ -66,6 +67,14 @@ namespace Game.Tests
             Assert.True(cheats.ApplyScreenInput(new CoreInputControlMapping(), forceOn, InputManager.Controls.Clicked));
             Assert.Equal("On*", status.text);
             Assert.False(forceOn.interactable);
+
+            // Its own action is listed as a button, and Submit on that button runs it.
+            var saveDialog = UiKit.Get<SaveDataManipulationScreenDialog>(cheats, "_saveDataManipulationDialog");
+            object action = ((System.Collections.IEnumerable)UiKit.Get<object>(cheats, "cheats")).Cast<object>().Single(c => UiKit.Get<string>(c, "label") == "Manipulate Save");
+            var manipulateSave = UiKit.Get<GameUISelectableButton>(action, "button");
+            Assert.NotEqual(UiKit.Get<GameUISelectableButton>(cheats, "cheatButton"), manipulateSave);
+            cheats.ApplyScreenInput(new CoreInputControlMapping(), manipulateSave, InputManager.Controls.Submit);
+            Assert.True(saveDialog.gameObject.activeSelf);
 
             // Forcing the panel on is only a label: the game still asks the platform.
             Assert.False(save.IsDlcInstalled(DLC.Hellforged));

@@ -16,6 +16,12 @@ namespace Game.Tests
     /// </summary>
     public class Job26_Dialogs : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LocKit.Clear();
+        }
+
         private static readonly CoreInputControlMapping NoMapping = new CoreInputControlMapping();
 
         /// <summary>The dialog screen of the scene, with one dialog of each style as its template.</summary>
