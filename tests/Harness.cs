@@ -20,8 +20,23 @@ namespace Game.Tests
         {
             EngineLoop.Reset();
             EngineLoop.LogToConsole = false;
+            ResetProcessState();
             DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             EngineLoop.SetDataFolder(DataFolder);
+        }
+
+        /// <summary>
+        /// What lives for the whole process in the game and its stand-ins and would carry one test's state into
+        /// the next: loading tasks queued while no loading screen existed, the pub/sub hub, the signed-in
+        /// Galaxy user and the keys held down.
+        /// </summary>
+        private static void ResetProcessState()
+        {
+            var pending = typeof(LansaLix.Loading.LoadingScreen).GetField("_pendingQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            pending.SetValue(null, Activator.CreateInstance(pending.FieldType, "Pending"));
+            PubNubAPI.PubNubHub.Reset();
+            Galaxy.Api.GalaxyStandIn.Reset();
+            Input.ResetForTest();
         }
 
         /// <summary>Boots as the start does and runs the first frames.</summary>

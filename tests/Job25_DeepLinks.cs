@@ -19,15 +19,23 @@ namespace Game.Tests
         /// </summary>
         private string DeepLinkOfStart(bool optionsFirst, params string[] args)
         {
+            // The start's assembly runs with its own runtime config, or else with the tests' (same runtime).
             string entry = typeof(Start.Program).Assembly.Location;
-            Assert.True(File.Exists(Path.ChangeExtension(entry, ".runtimeconfig.json")), "the start cannot run on its own: " + entry);
+            string config = Path.ChangeExtension(entry, ".runtimeconfig.json");
+            if (!File.Exists(config))
+            {
+                config = Path.ChangeExtension(typeof(Job25_DeepLinks).Assembly.Location, ".runtimeconfig.json");
+            }
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
-            info.ArgumentList.Add(entry);
+            foreach (string arg in new[] { "exec", "--runtimeconfig", config, entry })
+            {
+                info.ArgumentList.Add(arg);
+            }
             string[] options = { "--seconds", "0", "--data", Path.Combine(DataFolder, "start-" + Guid.NewGuid().ToString("N")) };
             foreach (string arg in optionsFirst ? options.Concat(args) : args.Concat(options))
             {
