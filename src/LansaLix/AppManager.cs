@@ -405,7 +405,7 @@ namespace LansaLix
                 return;
             }
 
-            // The active run type is switched to FastRun when none is set, so a save path exists
+            // The active run type is switched to Class when none is set, so a save path exists
             // to attach.
             RunType runType = _saveManager.GetRunType();
             if (runType == RunType.None) runType = RunType.Class;
