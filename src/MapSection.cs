@@ -357,7 +357,7 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
         // Walks both lists from the end so the RemoveAt calls below never shift an index still to
         // be visited. Shared nodes are therefore collected in reverse order of their position on
         // the left branch.
-        for (int leftIndex = leftNodeData.Count - 1; leftIndex >= 0; leftIndex--)
+        for (int leftIndex = leftNodeData.Count - 1; leftIndex >= 0 && numFound < numSharedNodes; leftIndex--)
         {
             var leftData = leftNodeData[leftIndex];
             for (int rightIndex = rightNodeData.Count - 1; rightIndex >= 0; rightIndex--)
@@ -375,9 +375,6 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
                     leftNodeData.RemoveAt(leftIndex);
                     rightNodeData.RemoveAt(rightIndex);
                     numFound++;
-                    // With numSharedNodes of 0 the first match still gets added and removed before
-                    // this returns, so one shared entry can come back even when there are no
-                    // shared slots.
                     if (numFound >= numSharedNodes)
                     {
                         return foundSharedNodes;
