@@ -8,36 +8,23 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 5: the map. A map section lays out the nodes the run generated for its distance: the left and right
-    /// branches' own nodes, the nodes both branches share, and the pact (Hellforged) nodes.
+    /// Job 5: the map. After a battle the map screen offers the branches of the next stretch, the train travels the
+    /// chosen one, its nodes give their rewards, and the next battle's node departs. A map section lays out the nodes
+    /// the run generated for its distance: the left and right branches' own nodes, the nodes both branches share,
+    /// and the pact (Hellforged) nodes.
     /// </summary>
     public class Job05_Map : GameTest
     {
-        private readonly Xunit.Abstractions.ITestOutputHelper output;
-        private readonly List<string> log = new List<string>();
+        private readonly ErrorLog errors;
 
         public Job05_Map(Xunit.Abstractions.ITestOutputHelper output)
         {
-            this.output = output;
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-            {
-                string[] lines = condition.Split('\n');
-                string where = string.Join(" < ", lines.Skip(1).Where(line => line.Contains("/src/")).Take(4).Select(line => line.Trim()));
-                log.Add(type + ": " + lines[0] + (where.Length > 0 ? " @ " + where : ""));
-            }
+            errors = new ErrorLog(output);
         }
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
-            foreach (string line in log.Distinct().Take(30))
-            {
-                output.WriteLine(line);
-            }
+            errors.Dispose();
             base.Dispose();
         }
 
@@ -82,7 +69,7 @@ namespace Game.Tests
         {
             Boot();
             SaveManager save = Job02_Saves.BootToLoadedUser();
-            Application.logMessageReceived += OnLog;
+            errors.Start();
             AllGameData all = save.GetAllGameData();
             BattleContent.Content = all;
             BalanceData balance = all.GetBalanceData();
