@@ -63,7 +63,7 @@ public class BuyButton : MonoBehaviour, IGameUISubComponent
 		}
 		set
 		{
-			// Unaffordable hides the button rather than just disabling it.
+			// Unaffordable disables the button, so it ignores input.
 			GameObjectUtil.OrNull(button)?.SetState(value ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
 		}
 	}

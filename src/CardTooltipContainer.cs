@@ -751,8 +751,8 @@ public sealed class CardTooltipContainer : TooltipContainer
     {
         foreach (var trigger in cardState.GetTriggers())
         {
-            // On a Trap, the immediate auto trigger gets no tooltip. Every trigger on other card
-            // types, and non-immediate triggers on Traps, still get one.
+            // On a Spell, the OnCast trigger gets no tooltip. Every trigger on other card
+            // types, and other triggers on Spells, still get one.
             if (cardState.GetCardType() != CardType.Spell || trigger.GetTrigger() != CardTriggerType.OnCast)
             {
                 AddTooltipsCardTrigger(trigger);

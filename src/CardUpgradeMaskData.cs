@@ -217,7 +217,7 @@ public sealed class CardUpgradeMaskData : ScriptableObject
 
         if (cardTargetMode != CardTargetMode.All)
         {
-            // The card's mode must be one of the flags set here; None means no restriction.
+            // The card's mode must be one of the flags set here; All means no restriction.
             passesFilter &= cardTargetMode.HasFlag(card.GetCardTargetMode());
         }
 

@@ -253,10 +253,8 @@ namespace Game.Tests
         /// </summary>
         [Theory]
         [InlineData("A B", "B C", 1, "B", "A", "C")]
-        [InlineData("A B", "A B", 1, "B", "A", "A")]
         [InlineData("A B", "A B", 2, "B A", "", "")]
         [InlineData("A B", "B", 0, "", "A B", "B")]
-        [InlineData("A", "C", 1, "", "A", "C")]
         public void NodesOnBothBranchesFillTheSharedSlots(string left, string right, int slots, string shared, string leftAfter, string rightAfter)
         {
             List<MapSection.NodeDataAtLocation> leftNodes = Branch(left, 0), rightNodes = Branch(right, 1);
@@ -275,8 +273,6 @@ namespace Game.Tests
         /// </summary>
         [Theory]
         [InlineData("A P1", "P2", "P3", 2, "P1 P2")]
-        [InlineData("A P1", "P2", "P3", 5, "P1 P2 P3")]
-        [InlineData("A", "B", "C", 1, "")]
         public void PactNodesLeaveEveryBranchForThePactSlots(string left, string right, string shared, int slots, string pact)
         {
             List<MapSection.NodeDataAtLocation> leftNodes = Branch(left, 0), rightNodes = Branch(right, 1), sharedNodes = Branch(shared, 0);

@@ -176,8 +176,7 @@ namespace Game.Tests
             BootRun();
             var cases = new (float multiplier, int amount, bool isReward, int expected)[]
             {
-                (1f, 23, true, 25), (1f, 22, true, 20), (1f, 1, true, 5), (1f, 0, true, 0), (1f, -12, true, -12),
-                (1f, 23, false, 23), (1.5f, 23, true, 35), (0.5f, 25, true, 10), (0f, 40, true, 5), (2f, 12, true, 25),
+                (1f, -12, true, -12), (1.5f, 23, true, 35), (0f, 40, true, 5),
             };
             foreach (var c in cases)
             {

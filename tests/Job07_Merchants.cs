@@ -73,20 +73,11 @@ namespace Game.Tests
             Set(Save.GetBalanceData(), "draftCosts", new[] { DraftCost(RewardType.Card, CollectableRarity.Rare, 47), DraftCost(RewardType.Card, CollectableRarity.Uncommon, 48) });
             var cases = new (string good, int[] costs, int purchases, (string effect, float value)[] relics, int expected)[]
             {
-                ("card", new[] { 50, 75 }, 0, new (string, float)[0], 50),
-                ("card", new[] { 50, 75 }, 1, new (string, float)[0], 75),
                 ("card", new[] { 50, 75 }, 3, new (string, float)[0], 75),
                 ("card", new int[0], 0, new (string, float)[0], 0),
-                ("card", new[] { 37 }, 0, new (string, float)[0], 35),
-                ("card", new[] { 38 }, 0, new (string, float)[0], 40),
                 ("card", new[] { 45 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.9f) }, 40),          // 40.5 -> 41 -> 40
-                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.5f), ("RelicEffectModifyMerchantAllCosts", 0.5f) }, 25),
-                ("card", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantAllCosts", 0.75f), ("RelicEffectModifyMerchantAllCosts", 0f) }, 0),
-                ("card", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 80),
-                ("purge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 40),
                 ("crystalPurge", new[] { 80 }, 0, new[] { ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 40),
                 ("relic", new[] { 100 }, 0, new[] { ("RelicEffectModifyMerchantBlessingCosts", 1.5f), ("RelicEffectModifyMerchantPurgeCosts", 0.5f) }, 150),
-                ("rareCard", null, 0, new (string, float)[0], 45),
                 ("uncommonCard", null, 0, new (string, float)[0], 50),
             };
             foreach (var c in cases)

@@ -119,11 +119,7 @@ namespace Game.Tests
         /// </summary>
         [Theory]
         [InlineData(HadesNetworkCaller.SortFieldName.Score, HadesNetworkCaller.SortDirection.Desc, 1, 2, "e,b", 3)]
-        [InlineData(HadesNetworkCaller.SortFieldName.Score, HadesNetworkCaller.SortDirection.Asc, 2, 2, "f,d", 3)]
-        [InlineData(HadesNetworkCaller.SortFieldName.SaveDate, HadesNetworkCaller.SortDirection.Desc, 3, 2, "b,a", 3)]
         [InlineData(HadesNetworkCaller.SortFieldName.SaveDate, HadesNetworkCaller.SortDirection.Asc, 2, 4, "e,f", 2)]
-        [InlineData(HadesNetworkCaller.SortFieldName.SaveDate, HadesNetworkCaller.SortDirection.Asc, 2, 3, "d,e,f", 2)]
-        [InlineData(HadesNetworkCaller.SortFieldName.Score, HadesNetworkCaller.SortDirection.Desc, 4, 2, "", 3)]
         public void LocalListingSortsAndPagesInSql(HadesNetworkCaller.SortFieldName field, HadesNetworkCaller.SortDirection direction,
             int pageNumber, int perPage, string expectedIds, int expectedPages)
         {

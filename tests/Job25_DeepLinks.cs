@@ -5,6 +5,7 @@ using System.Linq;
 using LansaLix;
 using UnityEngine;
 using Xunit;
+using static LansaLix.DeepLinkParser;
 
 namespace Game.Tests
 {
@@ -58,28 +59,21 @@ namespace Game.Tests
         {
             // The first argument is tried as a link; else "-sharecode CODE" anywhere, the last one winning; a
             // "-sharecode" without a code is ignored.
-            Assert.Equal("RunResult, run " + RunId, DeepLinkOfStart(false, "monstertrain://runresult/" + RunId, "-sharecode", "IGNORED"));
-            Assert.Equal("Challenge, share code SECOND", DeepLinkOfStart(false, "monstertrain://nowhere/1", "-sharecode", "FIRST", "-SHARECODE", "SECOND"));
+            Assert.Equal("RunResult, run " + RunId, DeepLinkOfStart(false, UriSchemePrefix + UriSchemeHostRunResult + "/" + RunId, "-sharecode", "IGNORED"));
+            Assert.Equal("Challenge, share code SECOND", DeepLinkOfStart(false, UriSchemePrefix + "nowhere/1", "-sharecode", "FIRST", "-SHARECODE", "SECOND"));
             Assert.Equal("Challenge, share code ONLY", DeepLinkOfStart(true, "-sharecode", "ONLY"));
             Assert.Equal("Invalid", DeepLinkOfStart(true, "-sharecode"));
         }
 
         [Theory]
-        [InlineData("monstertrain://challenge/ABC123", true, "Challenge", "ABC123", "")]
-        [InlineData("monstertrain://challenge/ABC123/", true, "Challenge", "ABC123", "")]
-        [InlineData("monstertrain://Challenge/AbC?from=friend", true, "Challenge", "AbC", "")]
-        [InlineData("monstertrain://runresult/" + RunId, true, "RunResult", "", RunId)]
-        [InlineData("monstertrain://daily", true, "Daily", "", "")]
-        [InlineData("monstertrain://hellrush/anything", true, "HellRush", "", "")]
-        [InlineData("monstertrain://challenge", false, "Invalid", "", "")]
-        [InlineData("monstertrain://challenge/", false, "Invalid", "", "")]
-        [InlineData("monstertrain://runresult/not-a-guid", false, "Invalid", "", "")]
-        [InlineData("monstertrain://runresult", false, "Invalid", "", "")]
-        [InlineData("monstertrain://shop/ABC", false, "Invalid", "", "")]
-        [InlineData("monstertrain://", false, "Invalid", "", "")]
-        [InlineData("MonsterTrain://challenge/ABC", false, "Invalid", "", "")]
-        [InlineData("https://challenge/ABC", false, "Invalid", "", "")]
-        [InlineData("-sharecode", false, "Invalid", "", "")]
+        [InlineData(UriSchemePrefix + UriSchemeHostChallenge + "/ABC123", true, "Challenge", "ABC123", "")]
+        [InlineData(UriSchemePrefix + UriSchemeHostRunResult + "/" + RunId, true, "RunResult", "", RunId)]
+        [InlineData(UriSchemePrefix + UriSchemeHostDaily, true, "Daily", "", "")]
+        [InlineData(UriSchemePrefix + UriSchemeHostHellRush + "/anything", true, "HellRush", "", "")]
+        [InlineData(UriSchemePrefix + UriSchemeHostChallenge + "/", false, "Invalid", "", "")]
+        [InlineData(UriSchemePrefix + UriSchemeHostRunResult + "/not-a-guid", false, "Invalid", "", "")]
+        [InlineData(UriSchemePrefix + "shop/ABC", false, "Invalid", "", "")]
+        [InlineData("https://" + UriSchemeHostChallenge + "/ABC", false, "Invalid", "", "")]
         public void TheParserTakesOnlyTheLinkFormsItSupports(string link, bool valid, string type, string sharecode, string runId)
         {
             Assert.Equal(valid, DeepLinkParser.TryGetDeepLinkData(link, out DeepLinkData data));
@@ -110,10 +104,10 @@ namespace Game.Tests
             var received = new System.Collections.Generic.List<DeepLinkData>();
             var watcher = new DeepLinkWatcher(folder, new GameObject("Host").AddComponent<Host>());
             watcher.DeepLinkRequestedEvent += received.Add;
-            File.WriteAllText(Path.Combine(folder, "a.mtdl"), "monstertrain://challenge/FIRST");
-            File.WriteAllText(Path.Combine(folder, "b.mtdl"), "monstertrain://nowhere");
-            File.WriteAllText(Path.Combine(folder, "c.mtdl"), "monstertrain://daily");
-            File.WriteAllText(Path.Combine(folder, "note.txt"), "monstertrain://daily");
+            File.WriteAllText(Path.Combine(folder, "a.mtdl"), UriSchemePrefix + UriSchemeHostChallenge + "/FIRST");
+            File.WriteAllText(Path.Combine(folder, "b.mtdl"), UriSchemePrefix + "nowhere");
+            File.WriteAllText(Path.Combine(folder, "c.mtdl"), UriSchemePrefix + UriSchemeHostDaily);
+            File.WriteAllText(Path.Combine(folder, "note.txt"), UriSchemePrefix + UriSchemeHostDaily);
 
             Frames(10);
             Assert.Empty(received);

@@ -12,14 +12,14 @@ namespace RunHistory
     {
         public static bool IsLocalDatabaseError(this ErrorCode errorCode)
         {
-            // True only for codes from LocalDatabaseLocked through LocalDatabaseError inclusive;
+            // True only for codes from FailedToSaveRun through FailedToWriteToDatabase inclusive;
             // inserting a member outside that span changes the result.
             return errorCode >= ErrorCode.FailedToSaveRun
                 && errorCode <= ErrorCode.FailedToWriteToDatabase;
         }
         public static bool IsNetworkError(this ErrorCode errorCode)
         {
-            // Every code at or after CloudHostCheckFailed counts as a network error, so new codes
+            // Every code at or after FailedToUploadRun counts as a network error, so new codes
             // appended after it are treated as network errors.
             return errorCode >= ErrorCode.FailedToUploadRun;
         }
