@@ -300,7 +300,7 @@ namespace UnityEngine.StandIn
         {
             if (value == null) return null;
             Object engineObject = value as Object;
-            if (engineObject != null)
+            if ((object)engineObject != null) // by reference: a destroyed engine object stays a reference too
             {
                 object mapped;
                 return map.TryGetValue(engineObject, out mapped) ? mapped : engineObject;
