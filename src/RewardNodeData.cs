@@ -97,7 +97,7 @@ public sealed class RewardNodeData : MapNodeData, IRewardGiver
 	public override bool CanBeTriggered(RewardState.Location location, SaveManager saveManager)
 	{
 		// rewards are consider triggerable as long as there are rewards on the first connection to this node (not before it, so we can't cheat by going sideways before traveling here)
-		return !saveManager.GetRewardsAtDistance(location).IsNullOrEmpty();
+		return !saveManager.GetRewardsAtDistance(location, unclaimedOnly: true).IsNullOrEmpty();
 	}
 
 	public override bool HasBeenVisited(RewardState.Location location, SaveManager saveManager)

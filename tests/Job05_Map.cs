@@ -176,7 +176,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Job 5: after a battle the map offers the branches of the next stretch; the player takes the right one and
-        /// the train travels it; the node there gives its reward (25 gold) and counts as visited; the next battle's
+        /// the train travels it; the node there gives its reward (25 gold) once and counts as visited; the next battle's
         /// node then departs for the battle.
         /// </summary>
         [Fact]
@@ -198,6 +198,10 @@ namespace Game.Tests
             Assert.Equal(gold + 25, map.Save.GetGold());
             Assert.False(node.ActiveAndUnvisited);
             Assert.True(WaitFor(() => !Find<ScreenManager>().GetScreenActive(ScreenName.Reward)), "the reward screen did not close");
+            // The collected node pays no more.
+            map.Click(node.button);
+            Frames(2);
+            Assert.Equal(gold + 25, map.Save.GetGold());
 
             Assert.True(map.Click(map.Sections[2].PreviousBattleNode.button));
             Assert.Equal(SaveData.GameSequence.BattleIntro, map.Save.GetGameSequence());
