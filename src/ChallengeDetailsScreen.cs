@@ -167,7 +167,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
         {
             this.challengeData = challengeData;
             Log.Debug(LogGroups.Network, $"Setting up ChallengeDetails: {challengeData}");
-            TryInitialize();
+            TryInitialize(true);
         }
     }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using LansaLix;
 using LansaLix.Networking;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -11,10 +12,46 @@ namespace Game.Tests
     /// <summary>
     /// Job 13, challenges: custom challenges shared by code (GameStateManager.SubmitShareChallenge, the share-code
     /// lookup of ChallengeOverviewScreen), the daily challenge and its leaderboard, all through HadesNetworkCaller to
-    /// the backend stand-in; the random mutators a custom challenge gets.
+    /// the backend stand-in; the daily's details screen (yesterday's daily); the random mutators a custom challenge gets.
     /// </summary>
     public class Job13_Challenges : GameTest
     {
+        private UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= sceneLoaded;
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// The Challenge Details scene that ScreenManager loads on request (as the boot scene's ScreenManager lists it),
+        /// its objects made as it loads; the status effects manager of the boot scene, which the screen waits for.
+        /// </summary>
+        private void AddChallengeDetailsScene(SaveManager save)
+        {
+            var scene = new Dictionary<Type, Component>();
+            BattleContent.Content = save.GetAllGameData();
+            BattleContent.AddBootManagers(scene, BattleContent.Asset<StatusEffectsData>("StatusEffects"));
+            var screenScenes = (System.Collections.IList)BattleContent.Get(Find<ScreenManager>(), "screenScenes");
+            object entry = Activator.CreateInstance(screenScenes.GetType().GetGenericArguments()[0], true);
+            BattleContent.Set(entry, "name", ScreenName.ChallengeDetails);
+            BattleContent.Set(entry, "sceneName", "ChallengeDetails");
+            BattleContent.Set(entry, "loadMode", ScreenManager.LoadScreenMode.Single);
+            screenScenes.Add(entry);
+            sceneLoaded = (loaded, mode) =>
+            {
+                if (loaded.name == "ChallengeDetails")
+                {
+                    GameObject root = BattleContent.Objects("ChallengeDetails", new[] { new[] { typeof(ChallengeDetailsScreen) } }, scene);
+                    // The sharing options' friend invite dialog is closed until opened.
+                    ((Component)BattleContent.Get(BattleContent.Get(scene[typeof(ChallengeDetailsScreen)], "sharingUI"), "friendInviteDialog")).gameObject.SetActive(false);
+                    root.SetActive(true);
+                }
+            };
+            SceneManager.sceneLoaded += sceneLoaded;
+        }
+
         private static void BootWithSession()
         {
             Assert.True(WaitFor(() => !string.IsNullOrEmpty(HadesNetworkCaller.AuthorizationToken)), "no backend session");
@@ -57,8 +94,8 @@ namespace Game.Tests
         public void CustomChallengeIsSharedAndDailyChallengeRanksItsRuns()
         {
             Boot();
+            SaveManager saveManager = Job02_Saves.BootToLoadedUser();
             BootWithSession();
-            SaveManager saveManager = Find<SaveManager>();
             string me = saveManager.GetAnalyticsUserId();
 
             // Create a Challenge: the player's conditions and mutators go to the server, which gives them a share code.
@@ -71,7 +108,10 @@ namespace Game.Tests
             Assert.Equal(me, shared.value.GetInitiatorData().GetAnalyticsPlayerId());
             AssertSameConditions(Conditions(), shared.value.GetStartingConditions());
 
-            // Today's daily challenge, with its mutators, and its leaderboard once a run is sent.
+            // Today's daily challenge, with its mutators, and its leaderboard once a run is sent; yesterday's came before it.
+            DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1);
+            BackendStandIn.SeedChallenge(BackendStandIn.SeedKind.Daily, "{\"startTime\":\"" + yesterday.ToString("s") + "Z\",\"endTime\":\"" +
+                DateTime.UtcNow.Date.ToString("s") + "Z\",\"startingConditions\":{\"seed\":98,\"mainClassInfo\":{\"className\":\"ClanD\",\"classLevel\":5}}}");
             string dailyId = BackendStandIn.SeedChallenge(BackendStandIn.SeedKind.Daily,
                 "{\"startingConditions\":{\"seed\":99,\"ascensionLevel\":4,\"mutators\":[\"MutatorGold\"],\"mainClassInfo\":{\"className\":\"ClanC\",\"classLevel\":5}}}");
             var daily = Call<ChallengeData>((ok, fail) => HadesNetworkCaller.GetCurrentChallenge(ok, fail));
@@ -96,6 +136,24 @@ namespace Game.Tests
             Assert.Equal(777, entry.GetScore());
             Assert.Equal(1, entry.GetRank());
             Assert.Equal(1, board.value.GetTargetPlayerInfo().rank);
+
+            // The daily's details screen; its yesterday's button shows yesterday's daily in its place.
+            foreach (string clan in new[] { "ClanC", "ClanD" })
+            {
+                saveManager.GetAllGameData().GetAllClassDatas().Add(BattleContent.Asset<ClassData>(clan, ("id", clan)));
+            }
+            AddChallengeDetailsScene(saveManager);
+            Find<GameStateManager>().ShowDailyChallengeDetails();
+            Assert.True(WaitFor(() => Find<ChallengeDetailsScreen>() != null), "the details screen did not load");
+            ChallengeDetailsScreen details = Find<ChallengeDetailsScreen>();
+            var spinner = (Spinner)BattleContent.Get(details, "loadingSpinner");
+            Func<string> shownClass = () => ((ClassLevelInfoUI)BattleContent.Get(BattleContent.Get(details, "detailsUI"), "mainClassInfo")).classData?.GetID();
+            Assert.True(WaitFor(() => !spinner.gameObject.activeSelf), "today's daily was not shown");
+            Assert.Equal("ClanC", shownClass());
+            details.ApplyScreenInput(null, (GameUISelectableButton)BattleContent.Get(details, "yesterdaysChallengeButton"), InputManager.Controls.Submit);
+            Assert.True(WaitFor(() => !spinner.gameObject.activeSelf), "yesterday's daily was not shown");
+            Assert.Equal("ClanD", shownClass());
+            Assert.EndsWith(LocalizationUtil.GetDateTimeFromCultureCalendar(yesterday).ToString("d", LocalizationUtil.CurrentCulture), ((TMPro.TMP_Text)BattleContent.Get(details, "titleLabel")).text);
         }
 
         /// <summary>
