@@ -30,7 +30,13 @@ namespace Game.Tests
         public void SettingsAreKeptInThePreferenceFilesAndApplied()
         {
             Boot();
+            // A truncated file does not parse: none of it is taken, the defaults are.
+            ISaveDir dir = AppManager.PlatformServices.SaveDir;
+            Directory.CreateDirectory(dir.GetPreferencesDirectory());
+            File.WriteAllText(Path.Combine(dir.GetPreferencesDirectory(), "preferences.json"), "{\"scrollSensitivity\": 65, \"gameSpeed\": 2, \"enableCameraShake\": ");
             PreferencesManager prefs = UiKit.BootWithPreferences();
+            Assert.Equal(100, prefs.ScrollSensitivity);
+            Assert.Equal(SaveManager.GameSpeed.Normal, prefs.GameSpeedMode);
             GraphicsSettingsManager graphics = Find<GraphicsSettingsManager>();
 
             prefs.ScrollSensitivity = 250;
@@ -49,7 +55,6 @@ namespace Game.Tests
 
             // Kept: the per-player file and the machine's file hold the new values.
             Assert.True(WaitFor(() => !LoadingScreen.IsWorking()));
-            ISaveDir dir = AppManager.PlatformServices.SaveDir;
             JObject primary = JObject.Parse(File.ReadAllText(Path.Combine(dir.GetPreferencesDirectory(), "preferences.json")));
             JObject local = JObject.Parse(File.ReadAllText(Path.Combine(dir.GetPreferencesLocalDirectory(), "preferences-local.json")));
             Assert.Equal(250, (int)primary["scrollSensitivity"]);

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 16, input: keys reach the game as controls through the input manager's mappings, the player's own key
+    /// Job 16, input: keys, a pad and the wheel reach the game as controls through the input manager's mappings, the player's own key
     /// mappings from the preferences replace the defaults; the rules under it (saved mappings under old names,
     /// fall-backs, held keys repeating, the input mode, Escape and Close folded into one control, scroll speed).
     /// </summary>
@@ -27,9 +27,9 @@ namespace Game.Tests
 
         /// <summary>
         /// The boot's input manager has no device drivers (the InputManager object of the scene carries them as
-        /// children); it is replaced by one that has its keyboard.
+        /// children); it is replaced by one that has its keyboard, and the other drivers <paramref name="more"/> adds.
         /// </summary>
-        private InputManager InputWithKeyboard()
+        private InputManager InputWithKeyboard(Action<Transform> more = null)
         {
             InputManager old = Find<InputManager>();
             if (old != null)
@@ -41,6 +41,7 @@ namespace Game.Tests
             var keyboard = new GameObject("Keyboard");
             keyboard.transform.SetParent(go.transform, false);
             keyboard.AddComponent<CoreInputDriverKeyboard>();
+            more?.Invoke(go.transform);
             InputManager input = go.AddComponent<InputManager>();
             UnityEngine.Object.DontDestroyOnLoad(go);
             go.SetActive(true);
@@ -88,6 +89,36 @@ namespace Game.Tests
             Assert.DoesNotContain(InputManager.Controls.Deck, Tap(KeyCode.Z));
             // Other controls keep their default keys.
             Assert.Contains(InputManager.Controls.Minimap, Tap(KeyCode.M));
+        }
+
+        [Fact]
+        public void APadsButtonsAndStickAndTheWheelReachTheGameAsControls()
+        {
+            Boot();
+            // The pad driver's layout asset: A is joystick button 0, the left stick's X joystick axis 1.
+            var layout = ScriptableObject.CreateInstance<GamepadLayout>();
+            JsonUtility.FromJsonOverwrite("{\"_buttons\":[{\"button\":0,\"joystickButton\":0}],\"_axes\":[{\"axis\":0,\"joystickAxis\":1}]}", layout);
+            InputWithKeyboard(root =>
+            {
+                var pad = new GameObject("Gamepad");
+                pad.transform.SetParent(root, false);
+                CoreInputDriverGamepad driver = pad.AddComponent<CoreInputDriverGamepad>();
+                UiKit.Set(driver, "_unGamepadConfigs", new List<UnGamepadConfig> { new UnGamepadConfig() });
+                UiKit.Set(driver, "_xGamepadLayout", layout);
+                var mouse = new GameObject("Mouse");
+                mouse.transform.SetParent(root, false);
+                mouse.AddComponent<CoreInputDriverMouse>();
+            });
+            UnityEngine.Input.SetJoystickNamesForTest("Controller (Xbox One For Windows)");
+            Frames(1);
+
+            Assert.Contains(InputManager.Controls.Submit, Tap(KeyCode.Joystick1Button0));
+            _triggered.Clear();
+            UnityEngine.Input.SetAxisForTest("Joystick1Axis1", -1f);
+            UnityEngine.Input.SetMouseScrollDeltaForTest(new Vector2(0f, 1f));
+            Frames(1);
+            Assert.Contains(InputManager.Controls.Left, _triggered);
+            Assert.Contains(InputManager.Controls.ScrollWheel, _triggered);
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Input, the legacy input manager. There is no input device here, so
-// nothing is pressed and the mouse rests at (0, 0); tests and the start may set key, mouse-button and
-// mouse-position states with the SetKeyForTest / SetMouseButtonForTest / SetMousePositionForTest methods.
+// nothing is pressed, the mouse rests at (0, 0), the wheel is still and no joystick is connected; tests and the start
+// may set key (joystick buttons included), mouse-button, mouse-position, wheel, joystick and axis states with the
+// SetKeyForTest / SetMouseButtonForTest / SetMousePositionForTest / SetMouseScrollDeltaForTest /
+// SetJoystickNamesForTest / SetAxisForTest methods.
 // A key counts as "down" (or "up") during the frame (Time.frameCount) in which its state was changed, or during the
 // next frame when it was changed between frames.
 using System;
@@ -37,6 +39,9 @@ namespace UnityEngine
         private static readonly Dictionary<KeyCode, KeyState> s_Keys = new Dictionary<KeyCode, KeyState>();
         private static Vector3 s_MousePosition = Vector3.zero;
         private static bool s_MultiTouchEnabled = true;
+        private static Vector2 s_MouseScrollDelta = Vector2.zero;
+        private static string[] s_JoystickNames = new string[0];
+        private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
 
@@ -45,8 +50,8 @@ namespace UnityEngine
 
         public static bool multiTouchEnabled { get { return s_MultiTouchEnabled; } set { s_MultiTouchEnabled = value; } }
 
-        /// <summary>No wheel here: (0, 0).</summary>
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        /// <summary>The test-set scroll, (0, 0) when none.</summary>
+        public static Vector2 mouseScrollDelta { get { return s_MouseScrollDelta; } }
 
         /// <summary>No touch screen here: no touches.</summary>
         public static int touchCount { get { return 0; } }
@@ -56,11 +61,15 @@ namespace UnityEngine
             throw new ArgumentException("Index out of bounds.");
         }
 
-        /// <summary>No joystick is connected: every axis rests at 0.</summary>
-        public static float GetAxisRaw(string axisName) { return 0f; }
+        /// <summary>The test-set value of the axis; an axis never set rests at 0.</summary>
+        public static float GetAxisRaw(string axisName)
+        {
+            float value;
+            return s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+        }
 
-        /// <summary>No joystick is connected: no names.</summary>
-        public static string[] GetJoystickNames() { return new string[0]; }
+        /// <summary>The test-set joysticks, one name a slot; none when none is connected.</summary>
+        public static string[] GetJoystickNames() { return (string[])s_JoystickNames.Clone(); }
 
         public static bool GetKey(KeyCode key)
         {
@@ -123,11 +132,24 @@ namespace UnityEngine
 
         public static void SetMousePositionForTest(Vector3 position) { s_MousePosition = position; }
 
-        /// <summary>Releases everything and puts the mouse back at (0, 0) without "up" events.</summary>
+        /// <summary>The wheel's scroll of each frame from now on, until set back to (0, 0).</summary>
+        public static void SetMouseScrollDeltaForTest(Vector2 delta) { s_MouseScrollDelta = delta; }
+
+        /// <summary>Connects joysticks: one name a slot (joystick 1 first); an empty name is an unplugged pad.</summary>
+        public static void SetJoystickNamesForTest(params string[] names) { s_JoystickNames = names ?? new string[0]; }
+
+        /// <summary>Sets an input axis ("Joystick1Axis2" and the like) until set again.</summary>
+        public static void SetAxisForTest(string axisName, float value) { s_Axes[axisName] = value; }
+
+        /// <summary>Releases everything, puts the mouse back at (0, 0) without "up" events, stops the wheel,
+        /// unplugs the joysticks and puts every axis back at 0.</summary>
         public static void ResetForTest()
         {
             s_Keys.Clear();
             s_MousePosition = Vector3.zero;
+            s_MouseScrollDelta = Vector2.zero;
+            s_JoystickNames = new string[0];
+            s_Axes.Clear();
         }
     }
 }
