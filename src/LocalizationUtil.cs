@@ -155,8 +155,7 @@ public static class LocalizationUtil
 		string cachedTranslation;
 		
 		// The cache is keyed by the raw input text. Its output depends on the current language's
-		// nobreak setting and the current key bindings, so a cached result can be stale after
-		// either one changes.
+		// nobreak setting and the current key bindings, so it is cleared when either one changes.
 		if (_translationReplacementCache.TryGetValue(translation, out cachedTranslation))
 		{
 			translation = cachedTranslation;
@@ -315,6 +314,12 @@ public static class LocalizationUtil
 	// First entry is source translation, second is the replaced version
 	private const int TranslationReplacementCacheSize = 1000;
 	private static Dictionary<string, string> _translationReplacementCache = new Dictionary<string, string>();
+
+	static LocalizationUtil()
+	{
+		CoreSignals.ControlMappingChanged.AddListener(_translationReplacementCache.Clear);
+		CoreSignals.LanguageChanged.AddListener(_translationReplacementCache.Clear);
+	}
 	
 #endregion  // Localized String Processing
 

@@ -26,8 +26,18 @@ namespace Game.Tests
         {
             LanguageSourceData main = LocKit.Reset(("English", "en", 0), ("French", "fr", 0), ("German", "de", (byte)eLanguageDataFlags.DISABLED));
             LocKit.Term(main, "Menu_Play", "Play", "Jouer", "Spielen");
+            LocKit.Term(main, "TextFormat_KeyMapping", "<{0}>", "«{0}»");
+            // Not translated: French shows the English text, with its own key format.
+            LocKit.Term(main, "Tip_Map", "Map {[Key.Minimap]}, gain [Armor] 2.");
             Boot();
             PreferencesManager prefs = UiKit.BootWithPreferences();
+            Assert.Equal("Map <M>, gain {[Armor]} <b>2</b>.", "Tip_Map".Localize());
+            UserKeyMappings mine = prefs.KeyMappings;
+            var minimap = new UserKeyMapping(InputManager.Controls.Minimap.ToString());
+            minimap.AddKey(Find<InputManager>().GetUserKeyMappingHelper().GetKeyDef(KeyCode.K));
+            mine.Add(minimap);
+            prefs.KeyMappings = mine;
+            Assert.Equal("Map <K>, gain {[Armor]} <b>2</b>.", "Tip_Map".Localize());
             LanguageManager languages = Find<LanguageManager>();
             Assert.Equal(new[] { "en", "fr" }, languages.SupportedLanguages.Select(l => l.languageCode).ToArray());
             Assert.Equal("LanguageName_fr", languages.SupportedLanguages[1].languageNameKey);
@@ -40,6 +50,7 @@ namespace Game.Tests
                 prefs.Language = "fr";
                 Assert.Equal("fr", LocalizationManager.CurrentLanguageCode);
                 Assert.Equal("Jouer", "Menu_Play".Localize());
+                Assert.Equal("Map «K», gain {[Armor]} <b>2</b>.", "Tip_Map".Localize());
                 Assert.Equal(1, changes);
 
                 // A disabled or unknown language is ignored, and the same one again changes nothing.
@@ -78,7 +89,7 @@ namespace Game.Tests
         public void KeywordsNumbersAndKeysAreMarkedUpInTranslations()
         {
             LanguageSourceData main = LocKit.Reset(("English", "en", 0), ("French", "fr", (byte)eLanguageDataFlags.INSERT_NOBRS));
-            LocKit.Term(main, "TextFormat_KeyMapping", "[{0}]", "[{0}]");
+            LocKit.Term(main, "TextFormat_KeyMapping", "<{0}>", "<{0}>");
             Boot();
 
             var cases = new[]
@@ -90,7 +101,7 @@ namespace Game.Tests
                 // Languages that keep them together get nobr around keyword and number.
                 (language: "French", text: "Gagne [Armure] 4.", expected: "Gagne <nobr>{[Armure]} <b>4</b></nobr>."),
                 // A key token names the first key of the control.
-                (language: "English", text: "Press {[Key.Deck]} for the deck", expected: "Press [Z] for the deck"),
+                (language: "English", text: "Press {[Key.Deck]} for the deck", expected: "Press <Z> for the deck"),
                 (language: "English", text: "Press {[Key.Cheat]} to cheat", expected: "Press  to cheat"),
             };
             try

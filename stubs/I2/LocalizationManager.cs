@@ -1,5 +1,6 @@
 // Stand-in for I2 Localization (I2.Loc.LocalizationManager): the current language, the language sources
-// and translation of terms with their {[PARAM]} parameters and [i2p_X] plural forms.
+// and translation of terms with their {[PARAM]} parameters and [i2p_X] plural forms; applying the parameters
+// also applies the game's LocalizationUtil.ApplyTranslationReplacements.
 // A term that no source has translates to an empty string (as LocalizeEnglish and GetEnglishTranslation
 // in the game treat a missing term); TryGetTranslation answers false for it.
 using System;
@@ -340,6 +341,9 @@ namespace I2.Loc
 				ePluralType form = amount.HasValue ? GoogleLanguages.GetPluralType(code, amount.Value) : ePluralType.Plural;
 				translation = SelectPluralForm(translation, form);
 			}
+			// As the package does for the game: the game's replacement step, on the chosen form (its [i2p_X]
+			// tags are brackets too) and before the parameters, so that a [Keyword] becomes a {[Keyword]} to fill.
+			LocalizationUtil.ApplyTranslationReplacements(ref translation);
 			StringBuilder result = new StringBuilder(translation.Length);
 			int index = 0;
 			while (index < translation.Length)
