@@ -12,13 +12,11 @@ namespace Game.Tests
     /// <summary>Job 21: the game's log, error reports (AppManager.SendErrorTracking) and feedback (SaveManager.SendFeedback).</summary>
     public class Job21_Logging : GameTest
     {
-        private readonly string _oldLogPath = Log.LogPath;
         private readonly LogLevel _oldLevel = Log.LogLevel;
         private readonly LogGroups _oldGroups = Log.EnabledGroups;
 
         public override void Dispose()
         {
-            Log.LogPath = _oldLogPath;
             Log.LogLevel = _oldLevel;
             Log.EnabledGroups = _oldGroups;
             base.Dispose();
@@ -57,7 +55,6 @@ namespace Game.Tests
         {
             Boot();
             SaveManager save = Job02_Saves.BootToLoadedUser();
-            Log.LogPath = Path.Combine(Application.persistentDataPath, "debug-logs", "game.log");
             Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)));
             NoReportSentYet();
             int before = BackendStandIn.ErrorReports.Count;
@@ -71,8 +68,12 @@ namespace Game.Tests
             Assert.Contains("the train derailed", report.ContentJson);
             Assert.Contains(AppManager.PlatformServices.GetPlayerUniquePlatformID(), report.ContentJson);
             Assert.DoesNotContain(BackendStandIn.ErrorReports, r => r.ContentJson.Contains("a plain error"));
-            BackendStandIn.ReceivedFile log = Assert.Single(report.Files, f => f.FileName == "game.log");
-            Assert.Contains("the train derailed", System.Text.Encoding.UTF8.GetString(log.Bytes));
+            // The boot writes the log from its start, to a file in debug-logs under the persistent data.
+            Assert.Equal(Path.Combine(Application.persistentDataPath, "debug-logs"), Path.GetDirectoryName(Log.LogPath));
+            BackendStandIn.ReceivedFile log = Assert.Single(report.Files, f => f.FileName == Path.GetFileName(Log.LogPath));
+            string logText = System.Text.Encoding.UTF8.GetString(log.Bytes);
+            Assert.Contains("Booting AppManager", logText);
+            Assert.Contains("the train derailed", logText);
             BackendStandIn.ReceivedFile saveFile = Assert.Single(report.Files, f => f.FileName == "save-singlePlayer.json");
             Assert.Equal(File.ReadAllBytes(save.ActiveSavePath), saveFile.Bytes);
 
@@ -96,8 +97,6 @@ namespace Game.Tests
             Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)));
             string screenshot = FeedbackEntryUI.ScreenshotPathFilePathCompressed;
             File.WriteAllBytes(screenshot, new byte[] { 0xFF, 0xD8, 1, 2, 3 });
-            Log.LogPath = Path.Combine(Application.persistentDataPath, "debug-logs", "game.log");
-            Directory.CreateDirectory(Path.GetDirectoryName(Log.LogPath));
             const int limit = 9961472;
 
             foreach (int logBytes in new[] { 100, limit + 1000 })
@@ -118,7 +117,7 @@ namespace Game.Tests
                 Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2, 3 }, feedback.Files.Single(f => f.FileName == "capture.jpg").Bytes);
                 int saveBytes = feedback.Files.Single(f => f.FileName == "save-singlePlayer.json").Bytes.Length;
                 Assert.Equal(File.ReadAllBytes(save.ActiveSavePath).Length, saveBytes);
-                byte[] sentLog = feedback.Files.Single(f => f.FileName == "game.log").Bytes;
+                byte[] sentLog = feedback.Files.Single(f => f.FileName == Path.GetFileName(Log.LogPath)).Bytes;
                 int expected = Math.Min(logBytes, limit - 5 - saveBytes);
                 Assert.Equal(expected, sentLog.Length);
                 Assert.Equal(logContent.Skip(logBytes - expected), sentLog);

@@ -304,6 +304,10 @@ namespace LansaLix
                 return;
             }
 
+            // This boot's log file, in the debug-logs folder under the persistent data; error reports and
+            // feedback attach it.
+            Log.LogPath = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "debug-logs", $"{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.log");
+
             // Loaded first so the boot logs below include the build number.
             LoadBuildNumber();
 
