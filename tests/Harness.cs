@@ -28,11 +28,10 @@ namespace Game.Tests
         /// <summary>
         /// What lives for the whole process in the game and its stand-ins and would carry one test's state into
         /// the next: loading tasks queued while no loading screen existed, the pub/sub hub, the signed-in
-        /// Galaxy user, the keys held down and the log file the boot set.
+        /// Galaxy user and the keys held down.
         /// </summary>
         private static void ResetProcessState()
         {
-            LansaLix.Logging.Log.LogPath = null;
             var pending = typeof(LansaLix.Loading.LoadingScreen).GetField("_pendingQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             pending.SetValue(null, Activator.CreateInstance(pending.FieldType, "Pending"));
             PubNubAPI.PubNubHub.Reset();
@@ -74,6 +73,8 @@ namespace Game.Tests
         {
             EngineLoop.Reset();
             BackendStandIn.Stop();
+            // The boot's log file is in the data folder: a record logged late must not make the folder again.
+            LansaLix.Logging.Log.LogPath = null;
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
     }
