@@ -73,6 +73,8 @@ namespace Game.Tests
         {
             EngineLoop.Reset();
             BackendStandIn.Stop();
+            // The boot's log file is in the data folder: a record logged late must not make the folder again.
+            LansaLix.Logging.Log.LogPath = null;
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
     }
