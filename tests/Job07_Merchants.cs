@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -8,56 +9,84 @@ namespace Game.Tests
     public class Job07_Merchants : RunTest
     {
         /// <summary>
-        /// Buys a good as MerchantScreen.TryPurchase/GrantGood do (the screen needs its scene's content: goods
-        /// container, character, floating rewards): affordable at its Cost, granted, then paid with
-        /// SaveManager.PurchaseReward at that cost.
+        /// The merchant's screen content as its prefab holds it: the character, the goods container with one good
+        /// (its reward view with the card frame, its buy button) that the screen copies for each good.
         /// </summary>
-        private bool Buy(MerchantGoodState good)
+        private static GameObject ContentPrefab()
         {
-            if (good.Claimed || !Save.CanAfford(good.Cost))
-            {
-                return false;
-            }
-            int cost = good.Cost;
-            bool paid = false;
-            good.GrantReward(Save, null, Find<ScreenManager>(), result =>
-            {
-                Save.PurchaseReward(good.RewardData, cost, MerchantData.Currency.Gold);
-                paid = true;
-            }, null, GrantableRewardData.Source.Merchant, cost);
-            return paid;
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var content = BattleContent.NewObject("MerchantContent", prefabs.transform).gameObject.AddComponent<MerchantScreenContent>();
+            var character = BattleContent.NewObject("Character", content.transform).gameObject.AddComponent<MerchantCharacterUI>();
+            BattleContent.Fill(character, null, 1);
+            BattleContent.Set(content, "character", character);
+            BattleContent.Fill(content, null, 0);
+            BattleContent.Fill(BattleContent.NewObject("Good", content.GoodsContainer.transform).gameObject.AddComponent<MerchantGoodDetailsUI>(), null, 0);
+            return content.gameObject;
         }
 
         /// <summary>
-        /// A merchant's goods are bought at their computed costs: the next cost entry after each purchase, an
-        /// owned relic's discount on all goods, rounded to 5; the gold is taken, the goods reach the run, a
-        /// bought relic is sold out and a good the player can't afford is not sold.
+        /// A merchant's goods are bought through its screen at their computed costs: the next cost entry after each
+        /// purchase, an owned relic's discount on all goods, rounded to 5; the gold is taken, the goods reach the
+        /// run, a bought relic is sold out and a good the player can't afford is not sold.
         /// </summary>
         [Fact]
         public void GoodsAreBoughtAtTheirComputedCosts()
         {
             BootRun();
+            BattleContent.Content = Save.GetAllGameData();
+            var scene = new Dictionary<Type, Component>();
+            BattleContent.AddBootManagers(scene, BattleContent.Asset<StatusEffectsData>("StatusEffects"));
             Save.AddRelic(Job06_Rewards.Relic("Discount", nameof(RelicEffectModifyMerchantAllCosts), 0.8f));
             var card = Make<CardData>("Card_Torch");
             var relic = Job06_Rewards.Relic("Relic_Lantern");
-            var cardGood = new MerchantGoodState(Make<CardRewardData>("CardTorch", "_cardData", card, "costs", new[] { 50, 75 }), Save, false);
-            var relicGood = new MerchantGoodState(Make<RelicRewardData>("RelicLantern", "_relicData", relic, "costs", new[] { 25 }), Save, false);
+            var cardGood = Make<CardRewardData>("CardTorch", "_cardData", card, "costs", new[] { 50, 75 });
+            var relicGood = Make<RelicRewardData>("RelicLantern", "_relicData", relic, "costs", new[] { 25 });
+            var merchant = Make<MerchantData>("Merchant", "merchantScreenContentPrefab", ContentPrefab(), "characterData", Make<MerchantCharacterData>("Vendor"));
+            foreach (GrantableRewardData good in new GrantableRewardData[] { cardGood, relicGood })
+            {
+                ((IList<MerchantRewardData>)BattleContent.Get(merchant, "rewards")).Add(BattleContent.Set(new MerchantRewardData(), "rewardData", good));
+            }
+            // The run moves on to the stretch with the merchant, whose goods it stocks.
+            var stretch = new NodeState();
+            stretch.mapNodes.Add(new NodeState.BranchGroup());
+            stretch.mapNodes[0].Add(merchant);
+            Set(Save.GetRunState(), "nodes", new List<NodeState> { stretch });
+            Save.AdvanceToNextNode();
 
-            Assert.Equal(40, cardGood.Cost);   // 50 * 0.8
-            Assert.True(Buy(cardGood));
+            MerchantScreen screen = null;
+            BattleContent.OnScreenSceneLoad(ScreenName.Merchant, () =>
+            {
+                GameObject root = BattleContent.Objects("Merchant", new[] { new[] { typeof(MerchantScreen) } }, scene);
+                screen = (MerchantScreen)scene[typeof(MerchantScreen)];
+                root.SetActive(true);
+            });
+            // The player clicks the merchant's node on the map.
+            InFrame(() => merchant.TriggerNode(new RewardState.Location(0, 0, 0), Save, Find<ScreenManager>()));
+            Assert.True(WaitFor(() => Goods().Length == 2), "the merchant's goods were not shown");
+            MerchantGoodUIBase Good(GrantableRewardData data) => Goods().Single(g => g.GoodState.RewardData == data);
+            void Submit(GrantableRewardData data) => InFrame(() => screen.ApplyScreenInput(null, Good(data).SelectableUI, InputManager.Controls.Submit));
+
+            Assert.Equal(40, Good(cardGood).GoodState.Cost);   // 50 * 0.8
+            Submit(cardGood);
             Assert.Equal(60, Save.GetGold());
-            Assert.Equal(60, cardGood.Cost);   // second entry: 75 * 0.8
-            Assert.Equal(20, relicGood.Cost);
-            Assert.True(Buy(relicGood));
+            Assert.Equal(60, Good(cardGood).GoodState.Cost);   // second entry: 75 * 0.8
+            Assert.Equal(20, Good(relicGood).GoodState.Cost);
+            Submit(relicGood);
             Assert.Equal(40, Save.GetGold());
-            Assert.True(relicGood.Claimed);
-            Assert.False(Buy(relicGood));
-            Assert.False(Buy(cardGood));       // 60 > 40
+            Assert.True(Good(relicGood).Claimed);
+            Submit(relicGood);
+            Submit(cardGood);                                  // 60 > 40
             Assert.Equal(40, Save.GetGold());
 
             Assert.Equal(new[] { card.GetID() }, Save.GetDeckState().ConvertAll(c => c.GetCardDataID()));
             Assert.Contains(Save.GetCollectedRelics(), r => r.GetRelicDataID() == relic.GetID());
-            Assert.Equal(1, cardGood.NumPurchases);
+            Assert.Equal(1, Good(cardGood).GoodState.NumPurchases);
+        }
+
+        private static MerchantGoodUIBase[] Goods()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MerchantGoodDetailsUI>().Where(g => g.GoodState != null).ToArray<MerchantGoodUIBase>();
         }
 
         /// <summary>
