@@ -4,7 +4,6 @@ using System.Linq;
 using LansaLix;
 using LansaLix.Networking;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -16,40 +15,22 @@ namespace Game.Tests
     /// </summary>
     public class Job13_Challenges : GameTest
     {
-        private UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        public override void Dispose()
-        {
-            SceneManager.sceneLoaded -= sceneLoaded;
-            base.Dispose();
-        }
-
         /// <summary>
-        /// The Challenge Details scene that ScreenManager loads on request (as the boot scene's ScreenManager lists it),
-        /// its objects made as it loads; the status effects manager of the boot scene, which the screen waits for.
+        /// The Challenge Details scene that ScreenManager loads on request, its objects made as it loads; the status
+        /// effects manager of the boot scene, which the screen waits for.
         /// </summary>
-        private void AddChallengeDetailsScene(SaveManager save)
+        private static void AddChallengeDetailsScene(SaveManager save)
         {
             var scene = new Dictionary<Type, Component>();
             BattleContent.Content = save.GetAllGameData();
             BattleContent.AddBootManagers(scene, BattleContent.Asset<StatusEffectsData>("StatusEffects"));
-            var screenScenes = (System.Collections.IList)BattleContent.Get(Find<ScreenManager>(), "screenScenes");
-            object entry = Activator.CreateInstance(screenScenes.GetType().GetGenericArguments()[0], true);
-            BattleContent.Set(entry, "name", ScreenName.ChallengeDetails);
-            BattleContent.Set(entry, "sceneName", "ChallengeDetails");
-            BattleContent.Set(entry, "loadMode", ScreenManager.LoadScreenMode.Single);
-            screenScenes.Add(entry);
-            sceneLoaded = (loaded, mode) =>
+            BattleContent.OnScreenSceneLoad(ScreenName.ChallengeDetails, () =>
             {
-                if (loaded.name == "ChallengeDetails")
-                {
-                    GameObject root = BattleContent.Objects("ChallengeDetails", new[] { new[] { typeof(ChallengeDetailsScreen) } }, scene);
-                    // The sharing options' friend invite dialog is closed until opened.
-                    ((Component)BattleContent.Get(BattleContent.Get(scene[typeof(ChallengeDetailsScreen)], "sharingUI"), "friendInviteDialog")).gameObject.SetActive(false);
-                    root.SetActive(true);
-                }
-            };
-            SceneManager.sceneLoaded += sceneLoaded;
+                GameObject root = BattleContent.Objects("ChallengeDetails", new[] { new[] { typeof(ChallengeDetailsScreen) } }, scene);
+                // The sharing options' friend invite dialog is closed until opened.
+                ((Component)BattleContent.Get(BattleContent.Get(scene[typeof(ChallengeDetailsScreen)], "sharingUI"), "friendInviteDialog")).gameObject.SetActive(false);
+                root.SetActive(true);
+            });
         }
 
         private static void BootWithSession()
