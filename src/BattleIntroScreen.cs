@@ -314,7 +314,7 @@ public sealed class BattleIntroScreen : UIScreen
         switch (triggeredMappingID)
         {
             // Two actions can happen when using the face buttons/keyboard enter:
-            // 1. screenManager.HandleCommonInputs(triggeredMappingID); to display the score/turn order
+            // 1. screenManager.HandleCommonInputs(triggeredMappingID); to open settings
             // 2. when "fightButton" isn't triggered by mouse but because it's the selected UI
             case InputManager.Controls.Submit:
                 // Submit with no triggered UI starts the fight; when a UI is triggered it falls

@@ -37,7 +37,7 @@ public class BattleStartData
         // The balance duration is truncated to whole units by the int cast.
         battleWarmup = (int)balanceData.GetBattleModeDuration(0);
         this.shareCode = shareCode;
-        // Only one DLC value is stored: Hellforged when that mode is on, otherwise Base.
+        // Only one DLC value is stored: Hellforged when that mode is on, otherwise None.
         this.enabledDlc = hellforgedMode ? LansaLix.DLC.Hellforged : LansaLix.DLC.None;
     }
 

@@ -1969,7 +1969,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
 
             string description = descriptionKey.HasTranslation() ? descriptionKey.Localize(new CardEffectLocalizationContext(triggerData, relicManager)) : "NO DESCRIPTION PROVIDED";
 
-            // On-cast triggers of action cards are skipped here. SetupOnCastTriggerUpgradeText
+            // On-cast triggers of spell cards are skipped here. SetupOnCastTriggerUpgradeText
             // prints them without a trigger name.
             if (GetCardType() != CardType.Spell || triggerData.GetTrigger() != CardTriggerType.OnCast )
             {

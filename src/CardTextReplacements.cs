@@ -147,7 +147,7 @@ public static class CardTextReplacements
 				if ( split[2] == NAME_POWER )
 				{
 					StatusEffectStackData baseStatusEffect = effect.GetParamStatusEffectStackData()[idx];
-					// addAdders: true includes flat added stacks; the power_noadders branch below
+					// includeAdders: true includes flat added stacks; the power_noadders branch below
 					// passes false to leave them out.
 					StatusEffectStackData modifiedStatusEffect = effect.GetParamStatusEffectStackDataModified(relicManager: relicManager, onCharacter: characterContext, includeAdders: true )[idx];
 					power = modifiedStatusEffect.count;

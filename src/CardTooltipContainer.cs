@@ -215,7 +215,7 @@ public sealed class CardTooltipContainer : TooltipContainer
         // Card Effects
         foreach (CardTriggerEffectData cardTriggerUpgradeData in upgradeState.GetCardTriggerUpgrades())
         {
-            // Immediate auto triggers have their effects explained directly. Other trigger
+            // OnCast triggers have their effects explained directly. Other trigger
             // upgrades get a trigger tooltip built from a temporary state with no parent.
             if (cardTriggerUpgradeData.GetTrigger() == CardTriggerType.OnCast)
             {
@@ -316,7 +316,7 @@ public sealed class CardTooltipContainer : TooltipContainer
     private static bool IsRoomTarget(TargetMode targetMode, Team.Type targetTeam)
     {
         // A zero team type means the effect targets no team, so no room-wide tip is shown. Only
-        // automatic and random-in-room targeting count as hitting the whole room.
+        // room and random-in-room targeting count as hitting the whole room.
         return targetTeam != 0 && (
             targetMode == TargetMode.Room || 
             targetMode == TargetMode.RandomInRoom

@@ -226,7 +226,7 @@ public sealed class CardUpgradeMaskData : ScriptableObject
         {
             effectIDs.Add(cardEffect.GetEffectStateName());
         }
-        // Only effects fired by OnPlayedSuccessfully count toward the effect filter, together with
+        // Only effects fired by OnCast count toward the effect filter, together with
         // the card's own direct effects.
         foreach (CardTriggerEffectData cardTriggerEffect in card.GetCardTriggers())
         {

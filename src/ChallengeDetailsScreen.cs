@@ -339,7 +339,7 @@ public class ChallengeDetailsScreen : UIScreen, IProvider
         if (leaderboard.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID)) { return true; }
         if (sharingUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID)) { return true; }
 
-        // Debug and cheat inputs still reach the common handler even though this screen otherwise
+        // Cheat, settings and feedback inputs still reach the common handler even though this screen otherwise
         // consumes all input.
         if (triggeredMappingID == InputManager.Controls.Cheat
             || triggeredMappingID == InputManager.Controls.Settings || triggeredMappingID == InputManager.Controls.Feedback)

@@ -1000,7 +1000,7 @@ public sealed class CharacterUI : MonoBehaviour, PopupNotificationManager.Notifi
         foreach (var position in vfxPositionsCache)
         {
             GameObject spawnedVfx = vfxManager.SpawnVfx(vfxPrefab, position, GetVfxRotation(vfxAtLoc.GetFacing(), _facingDir),
-                keepPrefabPosition: false); // don't pause for animators being used
+                keepPrefabPosition: false); // particle system re-centred on position
             if (spawnedVfx == null)
             {
                 Log.Warning(LogGroups.Gameplay, $"CharacterUI.AddStatusEffectCastVFX: [{debugName}] VFX [{vfxPrefab.name}] wasn't successuflly spawned.");

@@ -39,7 +39,7 @@ public class ChoiceRewardPreview : PreviewTooltip
         // Deck rewards are excluded here; only displayable rewards are previewed.
         foreach (var rewardInfo in choiceItem.GetRewardsInfo(false))
         {
-            // The tooltip appears only if at least one reward is more than Generic; generic-only
+            // The tooltip appears only if at least one reward is more than None; None-only
             // choices still populate items but stay hidden.
             if (rewardInfo.previewType != StoryChoiceData.PreviewType.None)
             {

@@ -91,7 +91,7 @@ public class ClassSelectionIcon : MonoBehaviour, IDataView<ClassSelectionUI.Clas
 
 	public void SetActivated(bool activated)
 	{
-		// Locked icons keep their Disabled state and never switch to Highlighted.
+		// Locked icons keep their Disabled state and never switch to Activated.
 		if (!this.data.isLocked)
 		{
 			// Uses the cached field, so the Button property must have been read first, as it is in

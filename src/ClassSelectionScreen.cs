@@ -494,7 +494,7 @@ public sealed class ClassSelectionScreen : UIScreen
     private void StartRun()
     {
         RunType runType = mutatorOptionsUI.HasCustomizedRun() ? RunType.Custom : RunType.Class;
-        // The first-time tutorial flag is passed as promote until the player has seen that
+        // The first-time tutorial flag is passed as isFtue until the player has seen that
         // scenario.
         this.gameStateManager.StartRun(runType, string.Empty, startingConditions: GetStartingConditions(),
             isFtue: !saveManager.GetHasSeenFtueScenario());

@@ -1639,7 +1639,7 @@ public sealed class DeckScreen : UIScreen
   public override void OnInputModeChanged(InputDeviceType newDeviceID, InputDeviceType previousDeviceID)
   {
     base.OnInputModeChanged(newDeviceID, previousDeviceID);
-    // The confirm button is visible only for navigation devices. Pointer users confirm another
+    // The confirm button is enabled only for navigation devices. Pointer users confirm another
     // way.
     this.confirmButton.OrNull<GameUISelectableButton>()?.SetState(CoreInput.DeviceUsesNavigation(newDeviceID) ? GameUISelectableButton.State.Enabled : GameUISelectableButton.State.Disabled, false);
   }

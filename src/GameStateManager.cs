@@ -542,7 +542,7 @@ public class GameStateManager : MonoBehaviour, IProvider, IClient
                     screenManager.ShowScreen(ScreenName.Map);
                 }
 
-                // A Minimap sequence is a run just set up in memory, so it goes to the map without
+                // An Initial sequence is a run just set up in memory, so it goes to the map without
                 // loading from disk.
                 if (saveManager.GetGameSequence() != SaveData.GameSequence.Initial)
                 {

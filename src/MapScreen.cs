@@ -537,7 +537,7 @@ public sealed class MapScreen : UIScreen
 		saveManager.SetGameSequence(SaveData.GameSequence.TransitioningIntoSection);
 		allowManualScrolling = false;
 		SaveManager.VictorySectionState victorySectionState = saveManager.GetVictorySectionState();
-		// Once the victory section is reached, the train hovers instead of visiting a node.
+		// Once the victory section is reached, the train heads to Leaving instead of visiting a node.
 		MapPath.TravelState travelState = ((victorySectionState == SaveManager.VictorySectionState.NotReached) ? MapPath.TravelState.Visiting : MapPath.TravelState.Leaving);
 		MapTrain.RouteModification routeModification = MapTrain.RouteModification.None;
 		float startDelay = 0f;

@@ -777,7 +777,7 @@ public sealed class MetagameSaveData
     public bool IsDlcToggledOn(DLC dlc)
     {
         if (dlc == DLC.None) return true;
-        // Base is always on. Any other add-on needs to be both installed and enabled by the
+        // None (base game) is always on. Any other add-on needs to be both installed and enabled by the
         // player.
         return AppManager.PlatformServices.IsDlcInstalled(dlc) && enabledDLCs.Contains(dlc);
     }

@@ -661,7 +661,7 @@ public sealed class MonsterManager : MonoBehaviour, ICharacterManager, IProvider
 
 		CardStatistics cardStatistics = cardManager.GetCardStatistics();
 		cardStatistics.OnCharacterAdded(newMonsterState);
-		// autoRemove lets the death signal detach itself once it has fired.
+		// addOnce lets the death signal detach itself once it has fired.
 		newMonsterState.AddDeathSignal(cardStatistics.OnCharacterDeath, addOnce: true);
 
 		yield return newMonsterState.OnSpawnCovenantEffects(spawnerCard);

@@ -1,7 +1,7 @@
 using System.Collections;
 
 /// <summary>
-/// Raises max HP on spawn, or, for StartOfCombat, gives max HP to units that kill enemies.
+/// Raises max HP on spawn, or, for PreCombat, gives max HP to units that kill enemies.
 /// </summary>
 public sealed class RelicEffectModifyCharacterMaxHealth : RelicEffectBase, IStartOfPlayerTurnBeforeDrawRelicEffect, ITurnTimingRelicEffect, IRelicEffect, ICharacterStatAdjustmentRelicEffect
 {
@@ -22,7 +22,7 @@ public sealed class RelicEffectModifyCharacterMaxHealth : RelicEffectBase, IStar
 		characterSubtype = relicEffectData.GetParamCharacterSubtype();
 		healAmount = relicEffectData.GetParamInt();
 		trigger = relicEffectData.GetParamTrigger();
-		// Only these triggers are expected; StartOfCombat and OnUnscaledSpawn have no branch in
+		// Only these triggers are expected; PreCombat and OnUnscaledSpawn have no branch in
 		// OnCharacterAdded beyond the death hook.
 		if (trigger != CharacterTriggerData.Trigger.OnSpawn && trigger != CharacterTriggerData.Trigger.OnSpawnNotFromCard && trigger != CharacterTriggerData.Trigger.PreCombat && trigger != CharacterTriggerData.Trigger.OnUnscaledSpawn)
 		{

@@ -83,7 +83,7 @@ public sealed class RunSummaryScreen : UIScreen
             return true;
         }
 
-        // Cheat and the Galaxy range are passed to the common handler but not consumed, so the
+        // Cheat and the Settings to Escape range are passed to the common handler but not consumed, so the
         // button checks below still run for them.
         if (triggeredMappingID == InputManager.Controls.Cheat || triggeredMappingID >= InputManager.Controls.Settings && triggeredMappingID <= InputManager.Controls.Escape)
         {

@@ -773,8 +773,8 @@ public sealed class SaveData : BaseSaveData
         // BattlePostCombatRewards. For example, checkpoints 40 then 32 give healthLost 8. With
         // fewer than two records the loss is taken as 0.
         int healthLost = numHPRecords >= 2 ? towerHPOverTime[numHPRecords - 2] - towerHPOverTime[numHPRecords - 1] : 0;
-        // Any HP lost during the battle picks the WithStreak score event below. A battle with no
-        // loss picks WithoutStreak.
+        // Any HP lost during the battle picks the WithDamage score event below. A battle with no
+        // loss picks NoDamage.
         bool isStreaking = healthLost > 0;
 
         Log.Verbose(LogGroups.Gameplay, $"HP change during battle: {(numHPRecords >= 2 ? towerHPOverTime[numHPRecords - 2].ToString() : "???")}->{(numHPRecords >= 2 ? towerHPOverTime[numHPRecords - 1].ToString() : "???")} Lost health? {isStreaking}");

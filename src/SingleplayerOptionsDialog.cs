@@ -44,7 +44,7 @@ public class SingleplayerOptionsDialog : GameModeOptionsDialog
 
         if (newGameOption.TryTrigger(triggeredUI, triggeredMappingID))
         {
-            // Modifiers are offered only to a player who has neither seen the intro scenario nor
+            // The erase prompt is skipped only for a player who has neither seen the intro scenario nor
             // ever had a class run.
             bool showModifiers = !saveManager.GetHasSeenFtueScenario();
             showModifiers &= !saveManager.HasRun(RunType.Class);

@@ -246,7 +246,7 @@ public sealed class StatusEffectsDisplayData : ScriptableObject
 
     public IconDisplayData GetDisplayData(IRoomStateModifier roomStateModifier, PreferencesManager.AccessibilityColors accessibilityColors)
     {
-        // Room modifiers always use the Neutral background; a null modifier or icon falls back to
+        // Room modifiers always use the Persistent background; a null modifier or icon falls back to
         // the default room icon.
         IconBgData bgData = GetIconBgData(StatusEffectData.DisplayCategory.Persistent);
         return new IconDisplayData

@@ -108,7 +108,7 @@ public sealed class TooltipDesigner : ScriptableObject
     };
 
     /// <summary>
-    /// Benefit, Detriment and Persistent map to styles; any other category falls back to Default
+    /// Positive, Negative and Persistent map to styles; any other category falls back to Default
     /// with a warning.
     /// </summary>
     public static TooltipDesignType GetTooltipDesignType(StatusEffectData.DisplayCategory displayCategory)

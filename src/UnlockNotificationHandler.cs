@@ -34,7 +34,7 @@ public class UnlockNotificationHandler : MonoBehaviour, IClient
 
     private void ShowContent(string content)
     {
-        // The sound plays only in runs that are not Normal runs.
+        // The sound plays only in runs that are not Class runs.
         if (saveManager != null && saveManager.GetRunType() != RunType.Class)
         {
             SoundManager.PlaySfxSignal.Dispatch("UI_MultiplayerNotif");

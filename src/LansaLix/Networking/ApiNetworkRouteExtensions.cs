@@ -21,7 +21,7 @@ namespace LansaLix.Networking {
             // "v1", route Foo and parameters "id" give "r/v1/foo/id".
             stringBuilder.Append(!string.IsNullOrWhiteSpace(apiRootOverride) ? apiRootOverride : AppManager.EnvironmentConfig.ApiRoot);
 
-            // The Unknown route returns the root alone and ignores version and parameters.
+            // The ROOT route returns the root alone and ignores version and parameters.
             if (route != ApiNetworkRoute.ROOT) {
                 if (!string.IsNullOrEmpty(version)) {
                     stringBuilder.Append("/");
