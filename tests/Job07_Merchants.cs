@@ -129,10 +129,8 @@ namespace Game.Tests
         {
             switch (kind)
             {
-                case "purge": return Make<PurgeRewardData>("Purge", "costs", costs);
                 case "crystalPurge": return Make<CrystalPurgeRewardData>("CrystalPurge", "costs", costs);
                 case "relic": return Make<RelicRewardData>("Relic", "_relicData", Job06_Rewards.Relic("R"), "costs", costs);
-                case "rareCard": return Make<CardRewardData>("RareCard", "_cardData", Make<CardData>("C", "rarity", CollectableRarity.Rare));
                 case "uncommonCard": return Make<CardRewardData>("UncommonCard", "_cardData", Make<CardData>("C", "rarity", CollectableRarity.Uncommon));
                 default: return Make<CardRewardData>("Card", "_cardData", Make<CardData>("C"), "costs", costs);
             }
