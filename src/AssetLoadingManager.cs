@@ -408,10 +408,10 @@ public class AssetLoadingManager : MonoBehaviour, IProvider, IClient {
         foreach (KeyValuePair<IAddressableAssetOwner, List<AssetReference>> assetOwnerToAssetRefs in _tempOwnerLoadingInfo) {
             List<AssetReference> assetRefList = assetOwnerToAssetRefs.Value;
             foreach (AssetReference assetRef in assetRefList) {
-                // The indexer cannot miss here: every reference added to an owner's list got an
-                // entry in StartLoad, and failed entries stay in the dictionary.
-                AssetInfo info = _assetsLoaded[assetRef.RuntimeKey];
-                if (info.Failed) {
+                // An entry may be missing here if FinishLoad released it for a partly loaded owner.
+                // Failed entries stay in the dictionary.
+                _assetsLoaded.TryGetValue(assetRef.RuntimeKey, out AssetInfo info);
+                if ((info != null) && info.Failed) {
                     Log.Assert(info.ownerCount == 0, LogGroups.AssetLoading, "AssetLoadingManger: StartLoad: if the entry failed to load, we keep it around with an ownerCount of zero");
                 }
             }
