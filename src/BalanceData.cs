@@ -279,7 +279,7 @@ public sealed class BalanceData : ScriptableObject
                 preBattleHudAnimationPause    = this.preBattleHudAnimationPause * multiplier,
                 
 
-                monsterTeamTurnEnd            = this.monsterTeamTurnEnd,
+                monsterTeamTurnEnd            = this.monsterTeamTurnEnd * multiplier,
                 monsterTeamBeginTurnTrigger   = this.monsterTeamBeginTurnTrigger * multiplier,
 
                 heroTurnBeginPause            = this.heroTurnBeginPause * multiplier,
