@@ -114,7 +114,7 @@ public sealed class CardDraftScreen : DraftScreenBase
                 chosenIndices.Shuffle(RngId.Rewards);
 
                 // Take N random element(s)
-                chosenIndices.RemoveRange(numCardsToApplyEnhancerTo-1, cards.Count - numCardsToApplyEnhancerTo);
+                chosenIndices.RemoveRange(numCardsToApplyEnhancerTo, cards.Count - numCardsToApplyEnhancerTo);
             }
         }
         
