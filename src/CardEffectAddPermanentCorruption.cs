@@ -19,7 +19,7 @@ using UnityEngine;
       int paramInt = cardEffectState.GetParamInt();
       int permanentCorruption = roomState.GetPermanentCorruption();
       roomState.SetPermanentCorruption(permanentCorruption + paramInt);
-      int newValue = roomState.GetCurrentCorruption() + 1;
+      int newValue = roomState.GetCurrentCorruption() + paramInt;
       int maxCorruption = roomState.GetMaxCorruption();
       yield return roomState.AdjustCorruption(cardEffectParams.combatManager, cardEffectParams.relicManager, newValue, maxCorruption);
     }
