@@ -13,14 +13,16 @@ public sealed class CardEffectBuffDamage : CardEffectBase
 
     public override IEnumerator ApplyEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams)
     {
-        // The amount is rolled once per play and shared by every target, but the trait loop below
-        // overwrites it. A second target therefore starts from the first target's adjusted value.
-        buffAmount = cardEffectState.GetIntInRange();
+        // The amount is rolled once per play and shared by every target. Each target starts from
+        // the rolled amount before the trait loop below adjusts it.
+        int rolledAmount = cardEffectState.GetIntInRange();
+        buffAmount = rolledAmount;
 
         foreach (CharacterState target in cardEffectParams.targets)
         {
             if (TestEffectOnTarget(cardEffectState, cardEffectParams, target))
             {
+                buffAmount = rolledAmount;
                 if (cardEffectState.GetParentCardState() != null)
                 {
                     var applyingDamageParams = new CardTraitState.ApplyingDamageParameters
