@@ -83,7 +83,8 @@ public sealed class CardEffectDamage : CardEffectBase
     /// </summary>
     public bool WillEffectKillTarget(CharacterState target, CardState card, CardEffectState cardEffectState, out int resultantDamage)
     {
-        int damageAmount = GetDamageAmount(cardEffectState, null);
+        // No self target is known here, so a stack multiplier counts as zero stacks.
+        int damageAmount = cardEffectState.GetUseStatusEffectStackMultiplier() ? 0 : GetDamageAmount(cardEffectState, null);
 
         int resultantEH;
         resultantDamage = target.GetDamageToTarget(damageAmount, null, card, out resultantEH, Damage.Type.Default);
