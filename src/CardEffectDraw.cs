@@ -30,9 +30,9 @@ public sealed class CardEffectDraw : CardEffectBase
 
         int maxHandSize = cardEffectParams.cardManager.GetMaxHandSize();
         int startingHandSize = cardEffectParams.cardManager.GetStartingHandSize();
-        // For example, with a max of 10 and 4 cards in hand including this one, 3 others remain,
+        // For example, with a target size of 10 and 4 cards in hand including this one, 3 others remain,
         // so 7 are drawn. The result is never negative.
-        numCardsToDraw = Mathf.Max(maxHandSize - numCardsInHandIgnoringThisCard, 0);
+        numCardsToDraw = Mathf.Max((drawMode == DrawMode.StartingHand ? startingHandSize : maxHandSize) - numCardsInHandIgnoringThisCard, 0);
 
         return numCardsToDraw > 0;
     }
