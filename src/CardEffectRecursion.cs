@@ -370,8 +370,8 @@ public sealed class CardEffectRecursion : CardEffectBase, ICardTargetingCardEffe
         {
             RoomState roomState = cardEffectParams.GetSelectedRoom();
             CapacityInfo capacityInfo = roomState.GetCapacityInfo(Team.Type.Monsters);
-            // break if over capacity
-            if (capacityInfo.count > capacityInfo.max)
+            // break if at or over capacity
+            if (capacityInfo.count >= capacityInfo.max)
             {
                 break; 
             }
