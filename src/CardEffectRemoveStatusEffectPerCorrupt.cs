@@ -34,13 +34,12 @@ public sealed class CardEffectRemoveStatusEffectPerCorrupt : CardEffectBase
 
             CharacterState target = cardEffectParams.targets[i];
             int removeCount = Mathf.Min(target.GetStatusEffectStacks(removeStack.statusId), corruption);
-            // This assignment replaces the running value instead of adding to it, so only the last
-            // target's removal is used below.
-            totalRemoveCount = removeCount;
+            // This adds to the running value, so every target's removal is used below.
+            totalRemoveCount += removeCount;
             target.RemoveStatusEffect(removeStack.statusId, false, removeCount, true, cardEffectParams.sourceRelic);
         }
 
-        // For example, with corruption 4 and 3 stacks removed from the last target, the adjustment
+        // For example, with corruption 4 and 3 stacks removed across all targets, the adjustment
         // is 1.
         int corruptionAdjustment = corruption - totalRemoveCount;
         yield return roomState.AdjustCorruption(cardEffectParams.combatManager, cardEffectParams.relicManager, corruptionAdjustment, roomState.GetMaxCorruption());
