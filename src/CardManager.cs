@@ -453,7 +453,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
         ApplyOnPreDrawTraits(pileDiscard);
 
 
-        DrawCards(Mathf.Max(0, healthCards));
+        DrawCards(Mathf.Max(0, handSize + this.drawCountModifier));
         // The modifier only affects a single hand draw; DrawCards itself does not reset it.
         drawCountModifier = 0;
 
@@ -497,10 +497,10 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
             CardState nextCard = GetNextCardFromDeckToDraw(cardType, playedCard);
             if (nextCard != null)
             {
-                DrawSpecificCard(nextCard, i * delay, HandUI.DrawSource.Deck, playedCard, i, cardCount);
+                bool wasDrawn = DrawSpecificCard(nextCard, i * delay, HandUI.DrawSource.Deck, playedCard, i, cardCount);
                 // A card that ignores draw count rewinds the index, so it does not take up a draw;
                 // each draw still checks the hand limit.
-                if (nextCard.IgnoreDrawCount())
+                if (wasDrawn && nextCard.IgnoreDrawCount())
                 {
                     i--;
                 }
