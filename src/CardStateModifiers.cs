@@ -523,7 +523,7 @@ public sealed class CardStateModifiers : IFromFileLoadable
             targetCardStateModifiers.mergedCardStateIDs.Add(mergedCardId);
         }
 
-        SetCombinedTraitsDirty();
+        targetCardStateModifiers.SetCombinedTraitsDirty();
     }
 
     /// <summary>
