@@ -169,7 +169,7 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
             addCardList.AddRange(cardManager.GetAllCards());
 
         // The fallback also applies when the card manager exists but returns an empty list.
-        if (addCardList.Count == 0)
+        if (addCardList.Count == 0 && saveManager != null)
             addCardList.AddRange(saveManager.GetDeckState());
 
         foreach (CardState card in addCardList)
@@ -382,9 +382,9 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
                 // gives 0.
                 if (playedCardCostStats.TryGetValue(card, out cardCost))
                 {
-                    // This branch calls relicManager without a null check, unlike the energy
-                    // branch below.
-                    cardCost += relicManager.GetCardPlayedCostStatModifier();
+                    // Like the energy branch below, this branch skips relicManager when it is null.
+                    if (relicManager != null)
+                        cardCost += relicManager.GetCardPlayedCostStatModifier();
                     cardCost += card.GetCardPlayedCostStatModifier();
                 }
                 else if (card.IsConsumeRemainingEnergyCostType() && GetIsInActiveBattle())
@@ -422,10 +422,10 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
                     int totalEffectsApplied = 0;
                     List<CharacterState> charactersInRoom = new List<CharacterState>();
 
-                    if (paramTeamType.HasFlag(Team.Type.Heroes))
+                    if (paramTeamType.HasFlag(Team.Type.Heroes) && roomManager != null)
                         heroManager?.AddCharactersInRoomToList(charactersInRoom, roomManager.GetSelectedRoom());
 
-                    if (paramTeamType.HasFlag(Team.Type.Monsters))
+                    if (paramTeamType.HasFlag(Team.Type.Monsters) && roomManager != null)
                         monsterManager?.AddCharactersInRoomToList(charactersInRoom, roomManager.GetSelectedRoom());
 
                     foreach (CharacterState character in charactersInRoom)
@@ -484,7 +484,7 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 
     public bool GetIsInActiveBattle()
     {
-        return saveManager.GetGameSequence() == SaveData.GameSequence.InBattle;
+        return saveManager != null && saveManager.GetGameSequence() == SaveData.GameSequence.InBattle;
     }
 
     public int GetRelicBattleCount(RelicState relicState)
@@ -805,9 +805,9 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
         {
             CharacterData characterForSubtype = card.GetSpawnCharacterData();
             // This relic makes every non-champion subtype match any card that spawns a character.
-            // Champion subtypes still need a real match. relicManager is dereferenced without a
-            // null check here.
-            bool ignoreSubtype = relicManager.GetRelicEffect<RelicEffectMonstersAreAllSubtypes>() != null && !subtype.IsChampion;
+            // Champion subtypes still need a real match. Without a relic manager no relic
+            // applies.
+            bool ignoreSubtype = relicManager?.GetRelicEffect<RelicEffectMonstersAreAllSubtypes>() != null && !subtype.IsChampion;
             if (characterForSubtype != null)
             {
                 List<SubtypeData> cardSubtypes = characterForSubtype.GetSubtypes();
