@@ -380,7 +380,7 @@ public static class CardTextReplacements
 		power = statusEffectUpgrade.count;
 
 		// power is already set at this point, but a false return makes the caller use 0 instead.
-		if ( split[3] != NAME_POWER )
+		if ( split.Length < 4 || split[3] != NAME_POWER )
 		{
 			GetCardTextReplacementValue_Error<int?>(cardData, "Replacement string error: After Status#. must be Power" , param);
 			return false;
