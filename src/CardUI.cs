@@ -976,19 +976,24 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		}
 		// The same art prefab is kept unless a pool is supplied and can return a usable generator.
 		// Then the instance is rebuilt from the pool.
+		GameObject pooledInstance = null;
 		if (cardArtVariantPrefab == cardArtPrefabVariant)
 		{
 			CardArtGenerator cardArtGenerator = null;
 			if (pool != null)
 			{
-				GameObject gameObject = pool.Retrieve(cardArtPrefabVariant);
-				if (gameObject != null)
+				pooledInstance = pool.Retrieve(cardArtPrefabVariant);
+				if (pooledInstance != null)
 				{
-					cardArtGenerator = gameObject.GetComponent<CardArtGenerator>();
+					cardArtGenerator = pooledInstance.GetComponent<CardArtGenerator>();
 				}
 			}
 			if (cardArtGenerator == null)
 			{
+				if (pooledInstance != null)
+				{
+					pool.Release(pooledInstance);
+				}
 				return;
 			}
 		}
@@ -999,7 +1004,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		cardArtVariantPool = pool;
 		// The instance is reparented keeping its world position, then made to fill the art area
 		// through its anchors.
-		cardArtVariantInstance = ((pool != null) ? pool.Retrieve(cardArtPrefabVariant) : CreateCardArtInstance(cardArtPrefabVariant, artAreaTransform));
+		cardArtVariantInstance = ((pool != null) ? ((pooledInstance != null) ? pooledInstance : pool.Retrieve(cardArtPrefabVariant)) : CreateCardArtInstance(cardArtPrefabVariant, artAreaTransform));
 		cardArtVariantInstance.transform.SetParent(artAreaTransform, true);
 		cardArtVariantInstance.transform.localScale = Vector3.one;
 		CardArtGenerator component = cardArtVariantInstance.GetComponent<CardArtGenerator>();
