@@ -60,7 +60,7 @@ public sealed class CardUpgradeTreeData : ScriptableObject
         public bool GetNextUpgradeIfHasUpgrade(CardUpgradeState upgradeState, out CardUpgradeData nextUpgrade)
         {
             string cardUpgradeId = upgradeState.GetCardUpgradeDataId();
-            for (int i = 0; i < (cardUpgrades.Count - 1); i++)
+            for (int i = 0; i < cardUpgrades.Count; i++)
             {
                 if (cardUpgrades[i].GetID() == cardUpgradeId)
                 {
