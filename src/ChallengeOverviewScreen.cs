@@ -105,10 +105,8 @@ public class ChallengeOverviewScreen : UIScreen
         }
         else if (newChallengeButton.TryTrigger(triggeredUI, triggeredMappingID))
         {
-            // The creation screen is shown before the mod check. If mods block it, the warning
-            // then appears on top.
-            ShowChallengeCreationScreen(saveManager, screenManager);
-
+            // The creation screen is only shown after the mod check. If mods block it, the warning
+            // appears instead.
             if (AppManager.PlatformServices.AreAnyModsNonCosmetic())
             {
                 string message = "Message_ModWarning_ModeUnavailable".Localize();
@@ -118,6 +116,7 @@ public class ChallengeOverviewScreen : UIScreen
             {
                 var startingConditions = new StartingConditions();
                 startingConditions.SetAscensionLevel(1);
+                startingConditions.EnableAllInstalledDlc(saveManager);
                 ViewChallengeDetails(new ChallengeData(startingConditions), editable: true);
             }
         }
