@@ -2898,6 +2898,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.CheckTransitionValidity(CharacterState.MovementState.Idle | CharacterState.MovementState.Background | CharacterState.MovementState.BackgroundOut, CharacterState.MovementState.BackgroundOut);
     if (this.movementStateCur.State == CharacterState.MovementState.BackgroundOut)
       return this.CreateMovementDoneToken(callback);
+    this.SetMovementState(CharacterState.MovementState.BackgroundOut);
     this.charUI.MoveToForeground(timeFade, sortingOrder, (System.Action) (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
