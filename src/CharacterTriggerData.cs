@@ -102,6 +102,7 @@ public class CharacterTriggerData : ILocalizationEffectPower
       { CharacterTriggerData.Trigger.OnFeed, "Trigger_OnFeed" },
       { CharacterTriggerData.Trigger.OnEaten, "Trigger_OnEaten" },
       { CharacterTriggerData.Trigger.OnTurnBegin, "Trigger_OnTurnBegin" },
+      { CharacterTriggerData.Trigger.OnBurnout, "Trigger_OnBurnout" },
       { CharacterTriggerData.Trigger.OnUnscaledSpawn, string.Empty },
       { CharacterTriggerData.Trigger.OnHatched, "Trigger_OnHatched" },
       { CharacterTriggerData.Trigger.PostAttemptedAscension, "Trigger_PostAttemptedAscension" },
