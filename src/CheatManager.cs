@@ -1111,9 +1111,9 @@ public static class CheatManager
         _soakCoroutine?.Stop();
         _soakCoroutine = null;
         if (soakTypeEnum == SoakType.BattleInOut) {
-            GlobalMonoBehavior.Inst.StartCoroutineController(SoakBattleInOut());
+            _soakCoroutine = GlobalMonoBehavior.Inst.StartCoroutineController(SoakBattleInOut());
         } else if (soakTypeEnum == SoakType.BattleIntroToBattle) {
-            GlobalMonoBehavior.Inst.StartCoroutineController(SoakBattleIntroToBattle());
+            _soakCoroutine = GlobalMonoBehavior.Inst.StartCoroutineController(SoakBattleIntroToBattle());
         }
         LogSuccess($"Soak: {soakTypeEnum}");
     }
