@@ -215,7 +215,7 @@ public sealed class ClassSelectionScreen : UIScreen
         subClassInfoUI.Set(newClass, saveManager);
         mainClassSelectionUI.SwapClassIfNecessary(newClass, oldClass);
         
-        subChampionSelectionUI.SetLocked(!saveManager.IsUnlocked(subClassSelectionUI.currentClass?.classData, 1),
+        subChampionSelectionUI.OrNull()?.SetLocked(!saveManager.IsUnlocked(subClassSelectionUI.currentClass?.classData, 1),
             balanceData.GetAlternateChampionUnlockLevel());
         
         HandleClassChanged();
@@ -373,7 +373,7 @@ public sealed class ClassSelectionScreen : UIScreen
         if (mainClassSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ||
             subClassSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ||
             mainChampionSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ||
-            subChampionSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ||
+            (subChampionSelectionUI.OrNull()?.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ?? false) ||
             covenantProgressUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) ||
             mutatorOptionsUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID))
         {
