@@ -546,6 +546,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
                 roomUI.SetSelectedRoom(roomManager.GetNumRooms() - 1);
             }
 
+            isKillCamActivated = false;
             killCamFinishedSignal.Dispatch();
         }));
     }
