@@ -410,7 +410,7 @@ public class CompendiumSectionCards : PaginatedCompendiumSection
                 mainNavLayer.SetDefaultGameSelectable(defaultSelectable);
                 // The default selectable may be null when the page has fewer cards than the target
                 // index.
-                if (cardToSelectAfterTurningPage != -1 && defaultSelectable.CanBeSelected())
+                if (cardToSelectAfterTurningPage != -1 && defaultSelectable != null && defaultSelectable.CanBeSelected())
                 {
                     LayoutRebuilder.ForceRebuildLayoutImmediate(cardRoot);
                     InputManager.Inst.SelectGameUIComponent(defaultSelectable, allowClearingSelection: true, reselect: true);
