@@ -37,8 +37,9 @@ public class CovenantSelectionUI : MonoBehaviour {
     private List<DLC> enabledDlcs;
 
     public void Initialize(SaveManager saveManager, bool editable) {
-        // Unlike SetLevel, this keeps the current editable flag and icon size and takes the
+        // Unlike SetLevel, this keeps the current icon size and takes the
         // maximum from the save.
+        this.editable = editable;
         currentLevel   = saveManager.GetMetagameSave().GetCurrentAscensionLevel();
         maxLevel      = saveManager.GetMetagameSave().GetMaxAscensionLevel();
         hasRequiredLevel = false;
