@@ -156,6 +156,7 @@ public class CutoutOverlay : MonoBehaviour, IGameUISubComponent, ICanvasRaycastF
         {
             // Without animation the alpha is applied instantly and the material updated once
             // before pulsing starts.
+            tween?.Kill();
             image.color = image.color.SetAlpha(targetAlpha);
             Refresh();
             if (shouldPulse)
@@ -226,12 +227,13 @@ public class CutoutOverlay : MonoBehaviour, IGameUISubComponent, ICanvasRaycastF
                 image.color = image.color.SetAlpha(Mathf.Lerp(0f, targetAlpha, t));
             })
             .SetDelay(0.1f)
-            .SetEase(Ease.OutBack);
-
-        // Pulse starts now and replaces the focus tween in the tween field, so a later Kill stops
-        // only the pulse.
-        if (shouldPulse)
-            StartPulse();
+            .SetEase(Ease.OutBack)
+            .OnComplete(() =>
+            {
+                // Pulse starts once the focus tween ends and replaces it in the tween field.
+                if (shouldPulse)
+                    StartPulse();
+            });
     }
 
     public void AnimateOut()
