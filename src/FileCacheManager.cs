@@ -77,7 +77,7 @@ public class FileCacheManager : MonoBehaviour, IProvider
     
     public void AddSaveDataToCache(RunAggregateData runAggregateData)
     {
-        if (!AppManager.PlatformServices.SupportsFeature(PlatformFeature.UploadFileCache))
+        if (!AppManager.PlatformServices.SupportsFeature(PlatformFeature.UploadFileCache) || _saveFileCache == null)
             return;
 
         var saveData = JsonUtility.ToJson(runAggregateData);
