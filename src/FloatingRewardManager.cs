@@ -54,8 +54,8 @@ public class FloatingRewardManager : MonoBehaviour, IProvider, IClient
     public void UnregisterReceiver(FloatingRewardReceiver receiver)
     {
         // Removes only if this receiver is still the registered one, so a stale receiver cannot
-        // unregister its replacement. The indexer throws if the type was never registered.
-        if (receivers[receiver.rewardType] == receiver)
+        // unregister its replacement. A type that is not registered is left alone.
+        if (receivers.TryGetValue(receiver.rewardType, out var current) && current == receiver)
         {
             receivers.Remove(receiver.rewardType);
         }
@@ -125,6 +125,7 @@ public class FloatingRewardManager : MonoBehaviour, IProvider, IClient
             {
                 cleanUpCallback?.Invoke();
                 floatingRewardReceivedCallback?.Invoke();
+                GameObjectUtil.OrNull(vfxManager)?.CardTrailManager.ReleaseTrail(rewardTrail);
             });
             return;
         }
