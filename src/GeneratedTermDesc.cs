@@ -24,7 +24,7 @@ public class GeneratedTermDesc
 		/// <summary>
 		/// Captures the name after the opening brace or bracket, e.g. "{[Burn]}" gives "Burn".
 		/// </summary>
-		private static readonly Regex _regexInnerParam = new Regex("(?:{|\\[|{\\[)([^\\]}]*)");
+		private static readonly Regex _regexInnerParam = new Regex("(?:{\\[|{|\\[)([^\\]}]*)");
 
 		/// <summary>
 		/// Captures the letters before the colon, e.g. "{Card:x}" gives "Card", which is then
