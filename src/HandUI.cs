@@ -233,6 +233,8 @@ public class HandUI : MonoBehaviour, IProvider, IClient, IRoomSelectionNotificat
         combatManager?.combatPhaseSignal.RemoveListener(HandleCombatPhaseSignal);
         combatManager?.combatFinishedSignal.RemoveListener(HandleCombatFinishedSignal);
         screenManager?.screenChangedSignal.RemoveListener(HandleScreenChangedSignal);
+        if (cardManager != null)
+            cardManager.OnCardEffectResolving -= OnCardEffectResolveChange;
         CardAnimator.CardMovementAnimationStarted.RemoveListener(OnCardAddedAnimationStarted);
         CardAnimator.CardMovementAnimationFinished.RemoveListener(OnCardAddedAnimationFinished);
 
