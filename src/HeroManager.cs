@@ -548,9 +548,9 @@ public sealed class HeroManager : MonoBehaviour, ICharacterManager, IClient, IPr
 
     public bool CheckWinCondition(CharacterState removeCharacter)
     {
-        // A win happens when no groups remain and no heroes are left. Killing any outer train boss
-        // or miniboss also wins at once.
-        if (GetSpawnQueueEmpty() && activeHeroes.Count == 0)
+        // A win happens when no groups remain and no heroes are left besides the one being removed.
+        // Killing any outer train boss or miniboss also wins at once.
+        if (GetSpawnQueueEmpty() && (activeHeroes.Count == 0 || (activeHeroes.Count == 1 && activeHeroes[0] == removeCharacter)))
         {
             return true;
         }
