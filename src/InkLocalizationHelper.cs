@@ -4,7 +4,7 @@ using I2.Loc;
 public class InkLocalizationHelper
 {
 	/// <summary>
-	/// Init throws on duplicate English text, because Add rejects an existing key.
+	/// For duplicate English text, Init keeps the first key found.
 	/// </summary>
 	private Dictionary<string, string> _englishToKeyDict = new Dictionary<string, string>();
 
@@ -17,7 +17,10 @@ public class InkLocalizationHelper
 		foreach (string termsList in _source.GetTermsList())
 		{
 			string englishTranslation = _source.GetTermData(termsList).GetEnglishTranslation(applyParameters: false);
-			_englishToKeyDict.Add(englishTranslation, termsList);
+			if (!_englishToKeyDict.ContainsKey(englishTranslation))
+			{
+				_englishToKeyDict.Add(englishTranslation, termsList);
+			}
 		}
 	}
 
