@@ -308,7 +308,7 @@ public class InkStateInspector : ILocalizationParameterContext
 
         // A later call with the same tag replaces the earlier value, which stays available for
         // later lines.
-        _insertionText[insertionTag] = insertionValue;
+        _insertionText[insertionTag.ToLowerInvariant()] = insertionValue;
         // Returns empty text so that calling this from Ink prints nothing.
         return string.Empty;
     }
