@@ -30,7 +30,7 @@ namespace LansaLix.Analytics
 		{
 			_superProps = new AnalyticsProps(properties);
 			
-			_superProps.Add("distinct_id", new AnalyticsValueString(_userId));
+			_superProps["distinct_id"] = new AnalyticsValueString(_userId);
 		}
 
 
