@@ -168,6 +168,14 @@ namespace LansaLix.Audio
                         // The source must be back in the pool before Retrieve can hand it out
                         // again.
                         bestCandidate.Stop();
+                        foreach (KeyValuePair<AudioHandle, SoundEffectStateInternal> pair in _audioSfxHandleMap)
+                        {
+                            if (pair.Value.AudioSource == bestCandidate)
+                            {
+                                _audioSfxHandleMap.Remove(pair.Key);
+                                break;
+                            }
+                        }
                         _sfxAudioSourcePoolMustPlayPriority.Release(bestCandidate);
                         playingSource = _sfxAudioSourcePoolMustPlayPriority.Retrieve();
                     }
