@@ -187,7 +187,9 @@ public class CharacterUIMeshSpine : CharacterUIMeshBase {
                 } else {
                     _animInfos[(int)anim] = animInfo;
                     // Handlers are added once per found animation. Two animations found in the
-                    // same skeleton share one AnimationState, so its handlers are added twice.
+                    // same skeleton share one AnimationState, so they are removed first to keep one of each.
+                    animInfo.skeleton.AnimationState.Complete -= HandleAnimComplete;
+                    animInfo.skeleton.AnimationState.Event -= HandleAnimEvent;
                     animInfo.skeleton.AnimationState.Complete += HandleAnimComplete;
                     animInfo.skeleton.AnimationState.Event += HandleAnimEvent;
 
@@ -196,7 +198,7 @@ public class CharacterUIMeshSpine : CharacterUIMeshBase {
                     // material at render time using the skeletons CustomMaterialOverride mechanism.
                     if (_testMaterial != null) {
                         var defaultMaterial = animInfo.meshRenderer.sharedMaterial;
-                        if (defaultMaterial != null) {
+                        if (defaultMaterial != null && !animInfo.skeleton.CustomMaterialOverride.ContainsKey(defaultMaterial)) {
                             Texture defaultMaterialMainTex = defaultMaterial.GetTexture(_matPropIdMainTex);
                             var testMaterial = new Material(_testMaterial);
                             testMaterial.SetTexture(_matPropIdMainTex, defaultMaterialMainTex);
@@ -224,7 +226,7 @@ public class CharacterUIMeshSpine : CharacterUIMeshBase {
 
         // Bounds come from the renderer of the idle animation that was just started, so they are
         // empty if Idle is missing.
-        meshBounds = MeshRenderer.GetComponent<MeshFilter>().mesh.bounds;
+        meshBounds = MeshRenderer != null ? MeshRenderer.GetComponent<MeshFilter>().mesh.bounds : new Bounds();
         if (_clipAgainstRoom == null) {
             // Pepare clipping it's bottom against the room
             _clipAgainstRoom = new CharacterClipAgainstRoom (transform, meshBounds);
