@@ -747,12 +747,24 @@ namespace LansaLix
         {
             for (int i = 0; i < list.Count; ++i) {
                 CoreInputControlMapping mapping = list[i];
-                if (mapping.isSignaled) {
+                if (mapping.isSignaled && IsSignaledForPlayer(mapping, playerIndex)) {
                     return mapping;
                 }
             }
 
             return invalidMapping;
+        }
+
+        private bool IsSignaledForPlayer(CoreInputControlMapping mapping, int playerIndex)
+        {
+            if (mapping.deviceID != InputDeviceType.Gamepad || playerIndex < 0) { return true; }
+            if (IGamePad() == null || playerIndex >= IGamePad().GetGamepadCount()) { return false; }
+            switch (mapping.inputTypeID)
+            {
+                case InputType.Button: return IGamePad().GetButton(mapping.padButtonID, playerIndex)?.IsGestureSignaled(mapping.gestureID, mapping.inputFilterID, mapping.doesRepeat) ?? false;
+                case InputType.Axis: return IGamePad().GetAxis(mapping.padAxisID, playerIndex)?.IsGestureSignaled(mapping.gestureID, mapping.inputFilterID, mapping.doesRepeat) ?? false;
+            }
+            return false;
         }
 
         public virtual void OnInputDeviceModeChanged()
