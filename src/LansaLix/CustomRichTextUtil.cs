@@ -128,10 +128,9 @@ namespace LansaLix
                     // Used to trim the animation to the area requested by the writer
                         var trimmedParams = new RichTextParams();
                         trimmedParams.content = theParsedStringWithTagsRemoved;
-                        // IndexOf finds the first occurrence. If the same text appears earlier in
-                        // the line, the animation lands there. Empty content gives index 0 and
-                        // length 0, so no letters are animated.
-                        trimmedParams.startIndex = theParsedStringWithTagsRemoved.IndexOf(theStringMinusTags);
+                        // The start is the tag-free length of the text before the span. Empty
+                        // content gives length 0, so no letters are animated.
+                        trimmedParams.startIndex = System.Text.RegularExpressions.Regex.Replace(inputString.Substring(0, paramsWithTagsRemoved.startIndex), "<.*?>", string.Empty).Length;
                         trimmedParams.length = theStringMinusTags.Length;
 
                     // The handler's result replaces the working string. The loop ends once either
