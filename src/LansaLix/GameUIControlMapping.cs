@@ -75,7 +75,7 @@ public class GameUIControlMapping : MonoBehaviour, IClient
 		// Reads the singleton directly rather than the injected field, so this works before the
 		// provider is mapped.
 		InputManager.Inst.GetSpriteAndLabelForMapping( _mappingID, out var sprite, out var label );
-		SetSprite( sprite, label );
+		SetSprite( sprite != null ? sprite : _defaultSprite, label );
 	}
 
 	private InputDeviceType GetAlternateDeviceID( InputDeviceType deviceID )
