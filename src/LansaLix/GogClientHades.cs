@@ -325,15 +325,14 @@ public sealed class GogClientHades : MonoBehaviour, global::IProvider, IAchievem
     }
 
     /// <summary>
-    /// Each guard uses break rather than continue, so the first ineligible ID or empty URL ends
-    /// processing for all remaining IDs.
+    /// An ineligible ID or empty URL is skipped, and processing continues with the remaining IDs.
     /// </summary>
     public void RequestAvatarImageForUsers(string[] platformIds, PlatformAvatarImageSize size)
     {
         foreach (var id in platformIds)
         {
             if (!_isUserSignedIn) { break; }
-            if(!IsGogSignedInUserID(id)) { break; }
+            if(!IsGogSignedInUserID(id)) { continue; }
 
             string url = null;
             GalaxyID galaxyID = ConvertUserIDToGalaxyID(id);
@@ -359,7 +358,7 @@ public sealed class GogClientHades : MonoBehaviour, global::IProvider, IAchievem
                 LogException(ex);
             }
 
-            if (string.IsNullOrEmpty(url)) { break; }
+            if (string.IsNullOrEmpty(url)) { continue; }
 
             // The download is asynchronous. Results arrive later through AvatarImageFound, one per
             // ID, and failed downloads are only logged.
