@@ -63,7 +63,7 @@ namespace LansaLix.Logging
 		[Conditional("LANSALIX_DEVELOPMENT")]
 		public static void TestNetworkAvailability()
 		{
-			var ping = new Ping();
+			var ping = new System.Net.NetworkInformation.Ping();
 			try
 			{
 				IPAddress ip = new IPAddress(new byte[] { 203, 0, 113, 40 });
@@ -123,6 +123,7 @@ namespace LansaLix.Logging
 
 			SaveDataToLuigi(out SlackMessageData messageData);
 			messageData.exceptionMessage = exceptionMessage;
+			SendSlackMessage(new SlackLogMessage { channel = slackChannel, text = messageData.FormattedMessage }, debugMode);
 		}
 
 		private static bool SaveDataToLuigi(out SlackMessageData messageData)
