@@ -54,6 +54,7 @@ namespace LansaLix
 
         public void Play(string pathToVideoFile)
         {
+            _player.Events.RemoveListener(AVProEventHandler);
             _player.Events.AddListener(AVProEventHandler);
             
             _player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, pathToVideoFile, true);
