@@ -254,10 +254,14 @@ public class LeaderboardUI : MonoBehaviour
 		HadesNetworkCaller.GetChallengeLeaderboard(challengeType, challengeId, playerIdFilter, friendIds, page, maxRows, leaderboardData =>
 			{
 				// The response may arrive after the player has left the screen. In that case it is
-				// ignored and fetchingLeaderboard stays set.
+				// ignored and only fetchingLeaderboard is cleared.
 				if (screenManager.GetScreenActive(ScreenName.ChallengeDetails))
 				{
 					ShowLeaderboardPage(leaderboardData);
+				}
+				else
+				{
+					fetchingLeaderboard = false;
 				}
 			}, 
 			error =>
@@ -275,6 +279,10 @@ public class LeaderboardUI : MonoBehaviour
 						GameObjectUtil.PopulateViewList<ChallengeLeaderboardData.LeaderEntry, LeaderboardRow>(
 							rowsRoot, null);
 					}
+				}
+				else
+				{
+					fetchingLeaderboard = false;
 				}
 			}, true, !crossNetworkPlayAllowed);
 	}
