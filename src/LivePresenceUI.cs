@@ -36,6 +36,19 @@ public sealed class LivePresenceUI : MonoBehaviour
     private const float secondsBetweenLiveLeaderboardUpdates = 1f;
     private bool showWaitingDialog = true;
 
+    void OnEnable()
+    {
+        // Initalize may have run while the object was inactive, so the update loop starts here.
+        if (pubsubManager != null)
+        {
+            if (updateCoroutine != null)
+            {
+                StopCoroutine(updateCoroutine);
+            }
+            updateCoroutine = StartCoroutine(UpdateLivePresence());
+        }
+    }
+
     void OnDestroy()
     {
         // Null-conditional because Initalize may never have run, leaving the managers unset.
@@ -255,6 +268,10 @@ public sealed class LivePresenceUI : MonoBehaviour
     {
         // Emotes are matched by unmasked display name, the same name BroadcastEmote sends; players
         // with the same name resolve to the first entry.
+        if (entries == null)
+        {
+            return;
+        }
         foreach (LivePresenceEntry entry in entries)
         {
             if (entry.data != null && entry.data.GetPlayerName(false) == playerName)
