@@ -50,9 +50,9 @@ public sealed class MapNodeBucketState : IBucketState<MapNodeBucketData, MapNode
 	{
 		int index = RandomManager.Range(0, mapNodes.Count, RngId.Rewards);
 		MapNodeData result = mapNodes[index];
-		// mapNodeIds is not updated when a node is removed, so a reload restores every node from
-		// the last Setup.
+		// mapNodeIds is kept in step with mapNodes, so a reload restores only the nodes not yet drawn.
 		mapNodes.RemoveAt(index);
+		mapNodeIds.RemoveAt(index);
 		return result;
 	}
 
