@@ -94,7 +94,7 @@ public class MapObstacleSorter : MonoBehaviour
             var child = transform.GetChild(c);
             if (child != train && child.localPosition.y < train.localPosition.y)
             {
-                train.SetSiblingIndex(c);
+                train.SetSiblingIndex(train.GetSiblingIndex() < c ? c - 1 : c);
                 break;
             }
         }
