@@ -116,6 +116,7 @@ public class MapPresenceTrainController : MonoBehaviour
 			else
 			{
 				mapPresenceTrain = trainPool.Retrieve();
+				mapPresenceTrain.Stale = false;
 				mapPresenceTrain.SetMapPath(mapPath);
 				mapPresenceTrain.AppearAt(targetPos);
 			}
@@ -128,6 +129,7 @@ public class MapPresenceTrainController : MonoBehaviour
 		if (prevTrain.HasUsersBesides(trainUser))
 		{
 			MapPresenceTrain mapPresenceTrain = trainPool.Retrieve();
+			mapPresenceTrain.Stale = false;
 			mapPresenceTrain.SetMapPath(mapPath);
 			mapPresenceTrain.AppearAt(prevTrain.sectionPos);
 			AddUserToTrain(trainUser, mapPresenceTrain);
@@ -167,6 +169,10 @@ public class MapPresenceTrainController : MonoBehaviour
 		if (trainsByUser.TryGetValue(name, out var value))
 		{
 			trainsByUser.Remove(name);
+			if (!trainsByUser.ContainsValue(value))
+			{
+				RemoveFromBattleTrains(value);
+			}
 			value.RemoveUser(name, ReleaseTrain);
 		}
 	}
