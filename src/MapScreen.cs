@@ -1009,9 +1009,9 @@ public sealed class MapScreen : UIScreen
 
 	private void ChooseBranch(BranchSelection branchIndex)
 	{
-		// Branch choice is only accepted while the sequence is still LeavingBattle.
+		// Branch choice is only accepted while the sequence is still Initial or LeavingBattle.
 		// TransitionIntoSection changes the sequence, so a second pick is ignored.
-		if (branchIndex != BranchSelection.NoBranch && saveManager.GetGameSequence() == SaveData.GameSequence.LeavingBattle)
+		if (branchIndex != BranchSelection.NoBranch && (saveManager.GetGameSequence() == SaveData.GameSequence.LeavingBattle || saveManager.GetGameSequence() == SaveData.GameSequence.Initial))
 		{
 			GetActiveSectionUI().ToggleBranchChoiceUI(enable: false);
 			sections[CurrentSection].AnalyticsTrackMapChoice(branchIndex);
