@@ -168,7 +168,7 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
 		}
 		else
 		{
-			branchChoiceUI.Hide();
+			branchChoiceUI.OrNull()?.Hide();
 		}
         foreach (PageTurnZone zone in branchChoiceZones)
 		{
@@ -463,7 +463,7 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
 				inActiveSection = hasReachedNodes,
 				inFocusedSection = isFocusedSection,
 				branchState = branchState,
-				showingBranchChoiceUI = branchChoiceUI.Active,
+				showingBranchChoiceUI = branchChoiceUI && branchChoiceUI.Active,
 			};
 			foreach (var mapNode in mapNodesByBranch[branch])
 			{
@@ -884,7 +884,7 @@ public sealed class MapSection : MonoBehaviour, INavigationLayer
 
     public IGameUIComponent GetDefaultGameUISelectable()
     {
-        if (branchChoiceUI.Active) {
+        if (branchChoiceUI && branchChoiceUI.Active) {
             return branchChoiceUI.GetDefaultGameUISelectable();
         }
 
