@@ -58,6 +58,10 @@ public abstract class MerchantGoodUIBase : MonoBehaviour, IDataView<MerchantGood
     public void ToggleForceDisableAffordability(bool value)
     {
         ForceDisableAffordable = value;
+        if (GoodState == null)
+        {
+            return;
+        }
         RefreshBuyButton();
     }
 
