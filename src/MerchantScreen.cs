@@ -129,8 +129,8 @@ public sealed class MerchantScreen : UIScreen
         }
 
         sourceMerchantData = data;
-        // Dereferences data outside the null check, so a null data throws here.
-        currency = data.GetCurrency();
+        // A null data keeps the currency already set.
+        currency = data?.GetCurrency() ?? currency;
         merchantLocation = location;
 
         // Initialization waits until CanInitialize sees all three managers mapped.
@@ -285,11 +285,12 @@ public sealed class MerchantScreen : UIScreen
                 // Hidden at scale 0 straight away, then revealed 0.3s apart. Good 0 appears at
                 // 0.1s and good 2 at 0.7s.
                 goodUI.transform.DOScale(0, 0);
+                int index = goodIndex;
                 DOVirtual.DelayedCall(goodIndex * 0.3f + 0.1f, () =>
                 {
-                    // goodIndex is captured by the closure and read when the delayed call fires,
-                    // not when it is scheduled.
-                    goodUI.Set(goodState, goodIndex);
+                    // The index is copied before scheduling, so each delayed call uses its own
+                    // value.
+                    goodUI.Set(goodState, index);
                     goodUI.ShowAsClaimed(false, true);
                     goodUI.transform.DOScale(1, 0.1f);
                     DOVirtual.DelayedCall(0.1f, () =>
