@@ -1002,9 +1002,9 @@ public sealed class MetagameSaveData
         {
             if (trackedValue.trackedValue == value)
             {
-                // Saturates at 99999. An existing entry is updated without calling SetDirty; only
-                // a new entry marks dirty.
+                // Saturates at 99999. Updating an existing entry marks dirty as well.
                 trackedValue.value = Mathf.Min(trackedValue.value + 1, MAX_TRACKED_VALUE);
+                SetDirty();
                 return;
             }
         }
