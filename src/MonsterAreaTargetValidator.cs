@@ -60,7 +60,7 @@ public sealed class MonsterAreaTargetValidator : TargetValidator
 		}
 
 		// An empty monster side offers only slot 0 as a drop target.
-		if (!room.HasCharacters(global::Team.Type.Monsters, true))
+		if (room == null || !room.HasCharacters(global::Team.Type.Monsters, true))
 		{
 			AddNoneMonstersTarget(targets, room);
 		}
