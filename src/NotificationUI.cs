@@ -62,6 +62,10 @@ public class NotificationUI : MonoBehaviour
         gameObject.SetActive(true);
         // Stops any earlier notification so that a new one restarts the timer and full alpha.
         CleanUpCoroutine();
+        if (showCoroutine != null)
+        {
+            CancelNotification();
+        }
         showCoroutine = StartCoroutine(NotificationCoroutine(timing));
     }
 
@@ -83,6 +87,7 @@ public class NotificationUI : MonoBehaviour
             .DOFade(0f, timing.presenceNotificationTweenDuration)
             .SetEase(Ease.InQuad)
             .WaitForCompletion();
+        showCoroutine = null;
         Release();
     }
 
