@@ -199,6 +199,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
         public void Clear()
         {
             _preferences = null;
+            _loading = false;
         }
 
         public void StartLoadingPreferences(Action doneCallback = null)
@@ -637,6 +638,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
                 return;
             }
             _preferencesPrimary.Preferences.enableCameraShake = value;
+            enableCameraShakeChanged?.Dispatch(_preferencesPrimary.Preferences.enableCameraShake);
             _preferencesPrimary.StartSavingPreferences();
         }
     }
