@@ -98,8 +98,14 @@ public class PresenceLeaderboard
             int newBattleIndex = presence.Event == PubSubPresence.PresenceEvent.BattleEnd
                 ? presence.BattleIndex + 1
                 : presence.BattleIndex;
+            // A MapChoice carries the same index as the BattleEnd before it, so it is not compared
+            // against the adjusted one.
+            int existingBattleIndex = existingPresence.Event == PubSubPresence.PresenceEvent.BattleEnd
+                                      && presence.Event != PubSubPresence.PresenceEvent.MapChoice
+                ? existingPresence.BattleIndex + 1
+                : existingPresence.BattleIndex;
             // GameOver and Leave are final, so nothing may replace them once they are stored.
-            bool shouldUpdate = newBattleIndex >= existingPresence.BattleIndex
+            bool shouldUpdate = newBattleIndex >= existingBattleIndex
                              && existingPresence.Event != PubSubPresence.PresenceEvent.GameOver
                              && existingPresence.Event != PubSubPresence.PresenceEvent.Leave;
 
