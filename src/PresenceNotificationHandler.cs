@@ -54,6 +54,7 @@ public class PresenceNotificationHandler : MonoBehaviour, IClient
         if (pubsubManager != null)
         {
             pubsubManager.PresenceChangedSignal.RemoveListener(HandlePresenceChanged);
+            pubsubManager.ConnectionStateSignal.RemoveListener(HandleConnectionState);
         }
 
         if (gameStateManager != null)
