@@ -22,6 +22,7 @@ public sealed class RelicEffectAddStartingUpgradeToCardDrafts : RelicEffectBase,
 
         // Walks backwards so RemoveAt does not shift indices still to be visited.
         for (int idx = availableUpgrades.Count-1; idx >= 0; idx--) {
+            bool removed = false;
             foreach (RelicEffectData relicEffectData in availableUpgrades[idx].GetEffects())
             {
                 if (relicEffectData.GetParamCardType() != relicEffectParams.cardState.GetCardType())
@@ -38,8 +39,13 @@ public sealed class RelicEffectAddStartingUpgradeToCardDrafts : RelicEffectBase,
                         if (!maskData.FilterCard(cardToUpgrade, relicEffectParams.relicManager))
                         {
                             availableUpgrades.RemoveAt(idx);
+                            removed = true;
                             break;
                         }
+                    }
+                    if (removed)
+                    {
+                        break;
                     }
                 }
             }
