@@ -60,7 +60,7 @@ public sealed class RelicEffectAddTrait : RelicEffectBase, ICardModifierRelicEff
                 {
                     if (TraitDataShouldBeApplied(traitData, card))
                     {
-                        cardsToApplyTraits.Add(card, traitData);
+                        cardsToApplyTraits[card] = traitData;
                     }
                 }
             }
@@ -76,8 +76,14 @@ public sealed class RelicEffectAddTrait : RelicEffectBase, ICardModifierRelicEff
         foreach (var pair in new Dictionary<CardState, CardTraitData>(cardsToApplyTraits))
         {
             CardState cardState = pair.Key;
-            CardTraitData traitData = pair.Value;
-            relicEffectParams.cardManager.AddTemporaryTraitToCard(cardState, traitData, true, false);
+            // Each listed trait is checked on its own, so one card can gain several traits.
+            foreach (CardTraitData traitData in _traits)
+            {
+                if (TraitDataShouldBeApplied(traitData, cardState))
+                {
+                    relicEffectParams.cardManager.AddTemporaryTraitToCard(cardState, traitData, true, false);
+                }
+            }
         }
 
         // One notification for the whole batch.
