@@ -7,7 +7,7 @@ using UnityEngine;
 /// Moves eligible units of one team by bumpAmount floors. Minibosses, outer train bosses and the
 /// pyre heart are never moved.
 /// </summary>
-public sealed class RelicEffectBumpOnTurnEnd : RelicEffectBase, IEndOfCombatRelicEffect, IRelicEffect
+public sealed class RelicEffectBumpOnTurnEnd : RelicEffectBase, IEndOfTurnRelicEffect, IRelicEffect
 {
 	private int bumpAmount;
 
