@@ -84,7 +84,7 @@ public sealed class RelicEffectCondition {
         int statValue = GetScalingStatValue(cardStats);
         // Measured relative to the value at the last trigger; for example with paramInt 3 and a
         // stat of 7 after a trigger at 4, the difference is 3 and Equal passes.
-        statValue -= valueAtLastTrigger;
+        if (!paramTrackTriggerCount) statValue -= valueAtLastTrigger;
 
         // Only let it trigger up to X time per turn or per battle
         if (paramTrackTriggerCount) {
