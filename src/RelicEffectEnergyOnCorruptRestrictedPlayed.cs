@@ -62,7 +62,7 @@ public sealed class RelicEffectEnergyOnCorruptRestrictedPlayed : RelicEffectBase
             }
             else
             {
-                relicEffectParams.playerManager.RemoveEnergy(this.energyChange);
+                relicEffectParams.playerManager.RemoveEnergy(-this.energyChange);
             }
         }
 
