@@ -89,6 +89,13 @@ public sealed class RelicEffectModifyCharacterAttackDamage : RelicEffectBase, IC
 		// Units added with no HP left are skipped.
 		if (IsCovenant && character != null && character.GetHP() > 0 && character.GetTeamType() == sourceTeam && character.GetCharacterManager().DoesCharacterPassSubtypeCheck(character, characterSubtype))
 		{
+			for (int excludeIndex = 0; excludeIndex < excludeCharacterSubtypes.Length; excludeIndex++)
+			{
+				if (character.GetHasSubtype(excludeCharacterSubtypes[excludeIndex]))
+				{
+					yield break;
+				}
+			}
 			yield return ApplyEffectToCharacter(character, relicManager, saveManager, null);
 		}
 	}
