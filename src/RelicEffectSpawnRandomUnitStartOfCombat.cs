@@ -59,10 +59,13 @@ public sealed class RelicEffectSpawnRandomUnitStartOfCombat : RelicEffectBase, I
         {
             CharacterState characterState = null;
             CardData cardToSpawn = GetRandomCharacterCardFromCardPool();
-            // A null from the card pool pick, for a non-spawner card, would throw here.
-            CharacterData spawnCharacterData = cardToSpawn.GetSpawnCharacterData();
-            yield return relicEffectParams.monsterManager.CreateMonsterState(spawnCharacterData, null, roomIndex,
-                monsterState => { characterState = monsterState; }, SpawnMode.FrontSlot);
+            // A null from the card pool pick, for a non-spawner card, skips the monster spawn.
+            if(cardToSpawn != null)
+            {
+                CharacterData spawnCharacterData = cardToSpawn.GetSpawnCharacterData();
+                yield return relicEffectParams.monsterManager.CreateMonsterState(spawnCharacterData, null, roomIndex,
+                    monsterState => { characterState = monsterState; }, SpawnMode.FrontSlot);
+            }
 
             if(characterState != null)
             {
