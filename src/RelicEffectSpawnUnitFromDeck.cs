@@ -56,8 +56,8 @@ public sealed class RelicEffectSpawnUnitFromDeck : RelicEffectBase, IStartOfComb
         yield return relicEffectParams.monsterManager.CreateMonsterState(cardState.GetSpawnCharacterData(), cardState,
             roomIndex, spawnedCharacter => { characterState = spawnedCharacter; }, SpawnMode.FrontSlot);
 
-        // If the spawn fails, the card stays undrawable.
-        if (characterState == null) { yield break; }
+        // If the spawn fails, the card is made drawable again.
+        if (characterState == null) { cardManager.SetCardIsDrawable(cardState, true); yield break; }
         
         if (cardState.HasTrait(typeof(CardTraitCorruptState)))
         {
