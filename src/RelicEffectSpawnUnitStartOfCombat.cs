@@ -45,9 +45,13 @@ public sealed class RelicEffectSpawnUnitStartOfCombat : RelicEffectBase, IStartO
             foreach (var character in paramCharacters)
             {
                 CharacterState unitCharacterState = null;
-                // unitCharacterState is passed by value and is never reassigned here, so the block
-                // below runs only if the call can change it.
-                yield return relicEffectParams.heroManager.SpawnHeroInRoom(character, roomIndex, unitCharacterState);
+                // The callback captures the new hero so the block below runs only when a unit was
+                // actually created.
+                yield return relicEffectParams.heroManager.SpawnHeroInRoom(character, roomIndex, null,
+                    (spawnedHero) =>
+                    {
+                        unitCharacterState = spawnedHero;
+                    });
 
                 if (unitCharacterState != null)
                 {
