@@ -102,6 +102,8 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 	private void OnDestroy()
 	{
 		DepInjector.Remove<RelicManager>( this );
+		RelicAdded.RemoveListener( OnRelicAdded );
+		RelicTriggered.RemoveListener( OnRelicTriggered );
 		// The managers may never have been provided, so each one is null-checked before its
 		// listener is removed.
 		cardStatistics?.onIncrementedSignal.RemoveListener( OnStatIncremented );
