@@ -25,8 +25,8 @@ public sealed class RelicRewardItemUI : RewardItemUIBase, IDataView<RelicData>
 	protected override void Refresh()
 	{
 		base.Refresh();
-		// Unlike the card view, a non-relic reward here throws instead of hiding the relic view.
-		RelicData relicData = (rewardState?.RewardData as RelicRewardData).GetRelicData();
+		// Like the card view, a missing or non-relic reward hides the relic view.
+		RelicData relicData = (rewardState?.RewardData as RelicRewardData)?.GetRelicData();
 		SetRelic(relicData);
 	}
 
