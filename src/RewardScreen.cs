@@ -164,7 +164,10 @@ public sealed class RewardScreen : UIScreen
 				StartGrantSequence(false);
 				break;
 			case InputManager.Controls.Close:
-				StartGrantSequence(true);
+				if (skipButton.gameObject.activeSelf)
+				{
+					StartGrantSequence(true);
+				}
 				break;
 			case InputManager.Controls.LudacrisMode:
 				break;
