@@ -68,6 +68,9 @@ public sealed class EnhancerRewardData : RelicRewardData
     GrantableRewardData.GrantParams grantParams,
     RelicData relicData)
   {
+    // One use is spent here too, so the granted callback claims the reward.
+    if (grantParams.correspondingReward != null)
+      grantParams.correspondingReward.RemainingUses -= 1;
     grantParams.saveManager.AddEnhancer(relicData);
     if (grantParams.rewardGrantedCallback != null)
       grantParams.rewardGrantedCallback(new GrantResult(this.GetRelicData().GetAssetKey(), "Enhancer"));
