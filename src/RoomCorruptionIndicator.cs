@@ -114,7 +114,7 @@ public sealed class RoomCorruptionIndicator : MonoBehaviour
                     // Unparenting first takes the old pips out of the layout straight away, since
                     // the destroy only lands at the end of the frame.
                     pip.gameObject.transform.SetParent(null);
-                    Destroy(pip);
+                    Destroy(pip.gameObject);
                 }
                 pips.Clear();
 
