@@ -142,8 +142,13 @@ public sealed class RoomManager : MonoBehaviour, IRoomSelectionNotifications, IP
     {
         var room = rooms[roomIndex];
         Object.Destroy(room.gameObject);
-        // Later rooms shift down one position, but their stored room index is not updated here.
+        // Later rooms shift down one position, and their stored room index is updated to match.
         rooms.Remove(room);
+        roomStateToRoomDataMap.Remove(room);
+        for (int i = roomIndex; i < rooms.Count; i++)
+        {
+            rooms[i].SetRoomIndex(i);
+        }
         roomUI.SetRoomCount(rooms.Count);
     }
 
