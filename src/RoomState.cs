@@ -266,12 +266,12 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 			if (!_moveTarget.Equals(_moveTargetPrev))
 			{
 				_moveTargetPrev = _moveTarget;
-				_tweenPosition.ChangeEndValue(_moveTarget, _moveTime).Restart();
+				_tweenPosition.ChangeEndValue(_moveTarget, _moveTime, snapStartValue: true).Restart();
 			}
 			if (_fxScaleTarget != _fxScaleTargetPrev)
 			{
 				_fxScaleTargetPrev = _fxScaleTarget;
-				_tweenFxScale.ChangeEndValue(_fxScaleTarget, _moveTime).Restart();
+				_tweenFxScale.ChangeEndValue(_fxScaleTarget, _moveTime, snapStartValue: true).Restart();
 			}
 		}
 	}
