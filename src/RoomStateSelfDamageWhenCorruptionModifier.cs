@@ -21,9 +21,14 @@ public sealed class RoomStateSelfDamageWhenCorruptionModifier : RoomStateModifie
         {
             if (attackerState.GetRoomStateModifiers().Contains(this))
             {
-                // Unlike the per-corruption version, there is no null check on the spawn point
-                // here.
-                RoomState roomState = attackerState.GetSpawnPoint(false).GetRoomOwner();
+                // A unit without a spawn point gets no bonus.
+                var spawnPoint = attackerState.GetSpawnPoint(false);
+                if (spawnPoint == null)
+                {
+                    return 0;
+                }
+
+                RoomState roomState = spawnPoint.GetRoomOwner();
 
                 if (roomState != null)
                 {
