@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LansaLix;
 using UnityEngine;
 
@@ -193,7 +194,7 @@ public sealed class RunAggregateData : BaseSaveData
     runTime = saveData.GetRunTime().TotalSeconds;
     // Fixed format with literal separators, in UTC with microseconds, so the text does not depend
     // on the player's culture.
-    saveDate = LocalizationUtil.GetUtcFromCultureCalendar().ToString("yyyy'-'MM'-'dd' 'HH':'mm':'ss'.'ffffff");
+    saveDate = DateTime.UtcNow.ToString("yyyy'-'MM'-'dd' 'HH':'mm':'ss'.'ffffff", CultureInfo.InvariantCulture);
 
     victory = saveData.IsVictorious(saveManager);
 
