@@ -147,6 +147,11 @@ public sealed class RunHistoryDataJson : IRunHistoryData
 
     public bool AddRun(RunAggregateData runData)
     {
+        if (!HasData())
+        {
+            return true;
+        }
+
         RunEntry refRunEntry = FindRun(runData.GetID());
 
         // A partial entry from the online table must never replace a stored full entry for the
