@@ -30,12 +30,12 @@ public sealed class RunHistoryManager : MonoBehaviour, IProvider, IClient
 
     public string GetUserId()
     {
-        return _runHistoryData.GetUserId();
+        return _runHistoryData?.GetUserId();
     }
 
     public bool IsMigrationDone()
     {
-        return GetMigrationState() == RunHistoryMigrationHelper.MigrationState.MigrationDone;
+        return _runHistoryData != null && GetMigrationState() == RunHistoryMigrationHelper.MigrationState.MigrationDone;
     }
 
     public RunHistoryMigrationHelper.MigrationState GetMigrationState()
