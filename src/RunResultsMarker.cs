@@ -28,6 +28,10 @@ public class RunResultsMarker : MonoBehaviour
         if (additionalCount > 0)
         {
             //add an element in usernames to trigger the count label
+            if (usernames == null)
+            {
+                usernames = new List<string>();
+            }
             var additionalCountText = LocalizationUtil.FormatNumber(additionalCount);
             // With no names, the label shows only the bare number. With names, it uses the
             // "additional count" localized format.
