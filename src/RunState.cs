@@ -42,6 +42,7 @@ public class NodeState : IFromFileLoadable
 
         public void ResetRandomizedNodes()
         {
+            RandomizedNodesData.Clear();
             _randomizedNodes.Clear();
         }
 
@@ -217,7 +218,7 @@ public sealed class RunState
     {
         List<T> variableMapNodesAtDistance = new List<T>();
         NodeState currentDistance = GetNodeStateAtDistance(distance);
-        if (currentDistance != null)
+        if (currentDistance != null && currentDistance.mapNodes.Count > 0)
         {
             // An out-of-range branch is clamped to the last one. For example, branch 3 with 2
             // branches reads branch 1.
