@@ -3328,15 +3328,15 @@ public sealed class SaveManager : MonoBehaviour, IProvider, IClient
                         eventState.SetActiveIndex(distance, branch, i);
                         ActiveSaveData.AddStoryEvent(eventState);
                         foundValidStoryEvent = true;
-                        // Returns after the first accepted event, so only pool index 0 at this
-                        // distance and branch is ever filled.
-                        return;
+                        // Stops after the first accepted event, then moves on to the next pool at
+                        // this distance and branch.
+                        break;
                     }
                 }
                 else
                 {
-                    Log.Error(LogGroups.Save, $"Failed to find viable story event for distance {distance} branch {branch}");
-                    return;
+                    // An empty pool is logged below, and the next pool is still filled.
+                    break;
                 }
                 tries++;
             }
