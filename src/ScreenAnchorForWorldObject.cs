@@ -33,7 +33,7 @@ public class ScreenAnchorForWorldObject : MonoBehaviour
 		if ((bool)worldCamera && (bool)worldObject)
 		{
 			Vector3 position = base.transform.position;
-			position.z = worldObject.position.z;
+			position.z = worldCamera.WorldToScreenPoint(worldObject.position).z;
 			Vector3 position2 = worldCamera.ScreenToWorldPoint(position);
 			worldObject.position = position2;
 		}
