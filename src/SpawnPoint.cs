@@ -24,7 +24,8 @@ public class SpawnPoint
 			position = position,
 			characterState = characterState,
 			roomState = roomState,
-			indexInRoom = indexInRoom
+			indexInRoom = indexInRoom,
+			PositionalRange = PositionalRange
 		};
 	
 	/// <summary>
