@@ -67,6 +67,7 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
             }
 
             bool cardChosen = false;
+            bool deckClosed = false;
 
             DoUIScreenConfirmationFlow(ScreenName.Deck, grantParams, (screen, screenSetupConfirmation) =>
             {
@@ -82,6 +83,7 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
                     titleKey = _rewardTitleKey,
                     overrideInstructionContent = instructionContent
                 });
+                grantParams.screenManager.OnScreenCompleted(ScreenName.Deck, _ => deckClosed = true);
 
                 (screen as DeckScreen).AddDeckScreenCardStateChosenDelegate((CardState returnCardState)=> 
                 {
@@ -97,7 +99,8 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
                             MergeCardData cardMergeData = GetMergeCardData(returnCardState.GetCardTargetMode());
                             if(cardMergeData != null)
                             {
-                                currentMaskData = cardMergeData.selectionMaskFilter;
+                                currentMaskData = CardUpgradeMaskData.MergeFilters(new List<CardUpgradeMaskData> { baseFilterData, cardMergeData.selectionMaskFilter });
+                                currentMaskData.AddDisallowedCardPool(cardsToIgnore);
                             }
                             else
                                 Log.Error(LogGroups.StoryEvents, "Trying to Merge Spell with incorrect TargetType");
@@ -105,9 +108,12 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
                     }
                 });
             }, RewardGrantedCallbackTiming.OnItemChosen);
-            // There is no exit on cancel; the coroutine only continues once a card has been
-            // chosen.
-            yield return new WaitWhile(() => !cardChosen);
+            // Cancelling closes the deck screen without a card, which ends the flow ungranted.
+            yield return new WaitWhile(() => !cardChosen && !deckClosed);
+            if (!cardChosen)
+            {
+                yield break;
+            }
         }
         
         MergeCards(grantParams);
