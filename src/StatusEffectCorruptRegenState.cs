@@ -29,12 +29,12 @@ public sealed class StatusEffectCorruptRegenState : StatusEffectState
     }
 
     /// <summary>
-    /// Unlike the poison version this only checks the character, so a character without a spawn
-    /// point or room would fail here.
+    /// Like the poison version this checks the character, spawn point and room, and returns 0
+    /// when any of them is missing.
     /// </summary>
     public override int GetEffectMagnitude(int stacks = 1)
     {
-        if (GetAssociatedCharacter() != null)
+        if (GetAssociatedCharacter() != null && GetAssociatedCharacter().GetSpawnPoint() != null && GetAssociatedCharacter().GetSpawnPoint().GetRoomOwner() != null)
         {
             RoomState roomState = GetAssociatedCharacter().GetSpawnPoint().GetRoomOwner();
             return GetRegenAmount(stacks, roomState);
