@@ -235,7 +235,7 @@ public sealed class StatusEffectManager : MonoBehaviour, IProvider, IClient
                             }
                             else
                             {
-                                if (!characterState.PreviewMode)
+                                if (!characterState.PreviewMode && characterState.GetSpawnPoint() != null)
                                 {
                                     yield return this.roomManager.GetRoomUI()
                                         .SetSelectedRoom(
