@@ -69,7 +69,7 @@ public sealed class StatusEffectTrampleState : StatusEffectState
         // Uses the attacked unit's room while it still exists, and falls back to the attacker's
         // room once it is destroyed.
         RoomState room = (attacked != null && !attacked.IsDestroyed) ? attacked.GetSpawnPoint()?.GetRoomOwner() : attacker?.GetSpawnPoint()?.GetRoomOwner();
-        if (room == null)
+        if (room == null || attacked == null)
         {
             return null;
         }
@@ -80,8 +80,8 @@ public sealed class StatusEffectTrampleState : StatusEffectState
         {
             for (int i = trampleTargets.Count - 1; i >= 0; i--)
             {
-                // Stealthy units cannot receive trample damage.
-                if (trampleTargets[i].HasStealthyStatusEffect())
+                // Stealthy units and the attacked unit itself cannot receive trample damage.
+                if (trampleTargets[i] == attacked || trampleTargets[i].HasStealthyStatusEffect())
                 {
                     trampleTargets.RemoveAt(i);
                 }
