@@ -100,6 +100,7 @@ public class TrackHighlightFX : MonoBehaviour
         if (coverFx != null)
         {
             var particleCount = coverFx.GetParticles(coverParticles);
+            var previousRandomState = UnityEngine.Random.state;
             for (int i = 0; i < particleCount; i++)
             {
                 // Seeding with each particle's own randomSeed gives it the same path fraction
@@ -109,6 +110,7 @@ public class TrackHighlightFX : MonoBehaviour
                 var position = GetPosition(randomPosition);
                 coverParticles[i].position = position;
             }
+            UnityEngine.Random.state = previousRandomState;
             coverFx.SetParticles(coverParticles, particleCount);
         }
 
