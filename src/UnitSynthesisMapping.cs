@@ -59,23 +59,24 @@ public sealed class UnitSynthesisMapping : GameData
         // Built lazily once and cached; later edits to editorMappings are not picked up.
         if (_dictionaryMapping != null) return true;
         _dictionaryMapping = new Dictionary<CharacterData, CardUpgradeData>(editorMappings.Count);
+        bool allUnique = true;
         foreach (var mapping in editorMappings)
         {
             var unit = mapping.character;
             var upgrade = mapping.cardUpgrade;
-            // A duplicate unit stops the build, leaving a partly filled dictionary that is still
-            // cached.
+            // A duplicate unit is logged and skipped; the first entry for that unit is kept.
             if (_dictionaryMapping.ContainsKey(unit))
             {
                 Log.Error(LogGroups.Tools,
-                    "Duplicate unit synthesis data for " + unit + ". Cannot form dictionary mapping.");
-                return false;
+                    "Duplicate unit synthesis data for " + unit + ". Keeping the first entry.");
+                allUnique = false;
+                continue;
             }
 
             _dictionaryMapping.Add(unit, upgrade);
         }
 
-        return true;
+        return allUnique;
     }
 
     public CardUpgradeData GetUpgradeData(CharacterData characterData)
