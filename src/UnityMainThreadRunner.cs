@@ -54,7 +54,14 @@ public class UnityMainThreadRunner : MonoBehaviour
         
         for (int i = 0; i < _actionRunningThisUpdate.Count; i++)
         {
-            _actionRunningThisUpdate[i]();
+            try
+            {
+                _actionRunningThisUpdate[i]();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
         
         _actionRunningThisUpdate.Clear();
