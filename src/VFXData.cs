@@ -66,9 +66,11 @@ public class VFXData : MonoBehaviour
 
     private void Awake()
     {
-        // Overwrites the serialized reference with this object's own ParticleSystem, which is null
-        // if there is none.
-        particleSystem = GetComponent<ParticleSystem>();
+        // Falls back to this object's own ParticleSystem when no reference was serialized.
+        if (particleSystem == null)
+        {
+            particleSystem = GetComponent<ParticleSystem>();
+        }
     }
 
     public bool HasSoundData()
