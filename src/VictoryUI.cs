@@ -51,7 +51,7 @@ public class VictoryUI : MonoBehaviour
     private SaveManager saveManager;
     private Action onCompleteCallback;
     private List<RewardState> _rewards;
-    private IEnumerable<RewardState> UnclaimedRewards => _rewards.Where( r => !r.Claimed );
+    private IEnumerable<RewardState> UnclaimedRewards => _rewards?.Where( r => !r.Claimed ) ?? Enumerable.Empty<RewardState>();
     private List<RewardItemUI> rewardUIs;
     private readonly RewardStateComparer _rewardStateComparer = new RewardStateComparer();
     private volatile bool hasCalledFinish;
@@ -79,6 +79,7 @@ public class VictoryUI : MonoBehaviour
         this.gameStateManager = gameStateManager;
         this.saveManager = saveManager;
         this.onCompleteCallback = onCompleteCallback;
+        hasCalledFinish = false;
 
         SetUpScoreSection( battleRecord, scoringData );
 
