@@ -75,7 +75,7 @@ public class WinStreakUI : MonoBehaviour
     {
         contentRoot.SetActive(false);
 
-        tooltipProvider.ClearTooltips();
+        tooltipProvider.OrNull()?.ClearTooltips();
 
         if(selectableUI)
         {
