@@ -165,6 +165,18 @@ namespace Game.Tests
             Assert.Equal(new[] { relic.GetID() }, saved.GetBlessings().ConvertAll(r => r.GetRelicDataID()));
         }
 
+        /// <summary>An enhancer that needs no card choice spends its one use when granted, so its reward is claimed.</summary>
+        [Fact]
+        public void EnhancerWithoutCardChoiceIsClaimed()
+        {
+            BootRun();
+            new GameObject("RelicManager").AddComponent<RelicManager>();
+            Frames(1);
+            var reward = new RewardState(Make<EnhancerRewardData>("EnhancerShard", "_enhancerData", Make<EnhancerData>("Enhancer_Shard")), Save);
+            reward.GrantReward(Save, null, Find<ScreenManager>(), null, null, GrantableRewardData.Source.Battle);
+            Assert.True(reward.Claimed);
+        }
+
         /// <summary>
         /// SaveManager.GetAdjustedGoldAmount: positive rewards are multiplied by the gold-reward rule (a relic
         /// changing gold rewards), floored, rounded to a multiple of 5 (banker's rounding at midpoints) and
