@@ -148,6 +148,37 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Two story event nodes on the first stretch: run setup picks a story event for each of them.
+        /// </summary>
+        [Fact]
+        public void EachStoryNodeOnAStretchGetsAStoryEvent()
+        {
+            GameStateManager gameState = BootWithClans();
+            MapNodeBucketList buckets = Field<Malee.ReorderableArray<MapNodeBucketList>>(_runData, "mapNodeBucketLists")[0];
+            foreach (string id in new[] { "Event_A", "Event_B" })
+            {
+                StoryEventPoolData pool = Make<StoryEventPoolData>(id + "_Pool");
+                Field<Malee.ReorderableArray<StoryEventData>>(pool, "storyEvents").Add(Make<StoryEventData>(id, "storyId", id, "knotName", id));
+                var container = new MapNodeBucketContainer();
+                Start.SerializedDefaults.Fill(container);
+                Set(container, "mapRange", new Vector2(0f, 0f));
+                Field<Malee.ReorderableArray<MapNodeBucketData>>(container, "mapNodeBucketContainerList").Add(new MapNodeBucketData(new List<MapNodeData> { pool }));
+                buckets.BucketList.Add(container);
+            }
+            var conditions = new StartingConditions();
+            conditions.SetMainClass(_main.GetID(), 1, 0);
+            conditions.SetSubclass(_sub.GetID(), 1, 0);
+            var started = new List<RunType>();
+            gameState.runStartedSignal.AddListener(started.Add);
+
+            InFrame(() => gameState.StartRun(RunType.Class, "", conditions, false));
+            Assert.True(WaitFor(() => started.Count > 0), "the run did not start");
+
+            Assert.Equal(2, Save.GetRunState().EventsAtDistance(0, 0).Count);
+            Assert.Equal(new[] { "Event_A", "Event_B" }, new[] { 0, 1 }.Select(i => Save.GetStoryEventAtDistance(0, i)?.StoryEventData?.name).OrderBy(n => n));
+        }
+
+        /// <summary>
         /// A random (or unknown) clan is one the player has unlocked, never the other clan of the run; a random clan's
         /// champion is the first while the alternate champion is locked.
         /// </summary>
