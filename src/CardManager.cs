@@ -428,7 +428,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
 
         // The base hand size plus any bonus or penalty stacked up since the last draw; it can be
         // negative, so the draw below is clamped at zero.
-        int healthCards = handSize + this.drawCountModifier;
+        int numCardsToDraw = handSize + this.drawCountModifier;
         // An empty deck, discard pile and hand, or a full hand, stops the draw before traits run.
         // Too few cards only shows a warning, and the draw goes on.
         if (totalCards == 0 && pileHand.Count == 0)
@@ -441,7 +441,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
             ShowCardsDrawnErrorMessage(CardSelectionBehaviour.SelectionError.HandFull);
             yield break;
         }
-        else if (totalCards < Mathf.Min(this.GetMaxHandSize() - pileHand.Count, healthCards))
+        else if (totalCards < Mathf.Min(this.GetMaxHandSize() - pileHand.Count, numCardsToDraw))
         {
             ShowCardsDrawnErrorMessage(CardSelectionBehaviour.SelectionError.LowCardsDrawn);
         }
