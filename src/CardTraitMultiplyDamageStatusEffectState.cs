@@ -7,7 +7,7 @@ public sealed class CardTraitMultiplyDamageStatusEffectState : CardTraitState
 	public override int OnApplyingDamage(ApplyingDamageParameters damageParams)
 	{
 		StatusEffectStackData[] paramStatusEffects = GetParamStatusEffects();
-		int num = damageParams.damage;
+		int damage = damageParams.damage;
 		float paramFloat = GetParamFloat();
 		CharacterState targetCharacter = damageParams.targetCharacter;
 		CardState damageSourceCard = damageParams.damageSourceCard;
@@ -20,17 +20,16 @@ public sealed class CardTraitMultiplyDamageStatusEffectState : CardTraitState
 		// present. The result is floored, so 5 × 1.5 gives 7.
 		if (damageSourceCard != null)
 		{
-			StatusEffectStackData[] array = paramStatusEffects;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < paramStatusEffects.Length; i++)
 			{
-				if (targetCharacter.HasStatusEffect(array[i].statusId))
+				if (targetCharacter.HasStatusEffect(paramStatusEffects[i].statusId))
 				{
-					num = Mathf.FloorToInt((float)num * paramFloat);
+					damage = Mathf.FloorToInt((float)damage * paramFloat);
 					break;
 				}
 			}
 		}
-		return num;
+		return damage;
 	}
 
 	public override bool HasMultiWordDesc()
