@@ -23,10 +23,10 @@ public sealed class CardEffectAddStatusEffectPerOtherEffect : CardEffectAddStatu
         charsInTargetRoom.Clear();
         roomOwner.AddCharactersToList(charsInTargetRoom, Team.Type.Heroes | Team.Type.Monsters);
 
-        int num = 0;
+        int countedStacks = 0;
         foreach (var chartacterInRoom in charsInTargetRoom) {
             int statusEffectStacks = chartacterInRoom.GetStatusEffectStacks(statusEffect.statusId);
-            num += statusEffectStacks;
+            countedStacks += statusEffectStacks;
         }
 
         for (int i = cardEffectParams.targets.Count - 1; i >= 0; i--) {
@@ -37,7 +37,7 @@ public sealed class CardEffectAddStatusEffectPerOtherEffect : CardEffectAddStatu
                 fromEffectType = typeof(CardEffectAddStatusEffectPerOtherEffect)
             };
             // Example: 4 counted stacks in the room with param 2 gives 8 stacks to each target.
-            adjacentTarget.AddStatusEffect(statusEffectStackData.statusId, num * paramInt, options);
+            adjacentTarget.AddStatusEffect(statusEffectStackData.statusId, countedStacks * paramInt, options);
         }
     }
 }

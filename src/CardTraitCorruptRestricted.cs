@@ -28,15 +28,15 @@ public sealed class CardTraitCorruptRestricted : CardTraitState
 
 	private bool SharedCheckCorrupt(RoomManager roomManager, out CardSelectionBehaviour.SelectionError selectionError)
 	{
-		int num = 0;
+		int extraCorruption = 0;
 		// A card that also has the corrupt trait counts one extra toward the check, so with
 		// parameter 3 a room at 2 passes.
 		if (GetCard() != null && GetCard().HasTrait(typeof(CardTraitCorruptState)))
 		{
-			num++;
+			extraCorruption++;
 		}
 		int selectedRoom = roomManager.GetSelectedRoom();
-		if (roomManager.GetRoom(selectedRoom).GetCurrentCorruption() + num >= GetParamInt())
+		if (roomManager.GetRoom(selectedRoom).GetCurrentCorruption() + extraCorruption >= GetParamInt())
 		{
 			selectionError = CardSelectionBehaviour.SelectionError.None;
 			return true;
