@@ -26,8 +26,8 @@ public class CompendiumTab : MonoBehaviour
 
 	public void SetSelected(bool selected)
 	{
-		((Selectable)Button).interactable = !selected;
-		((Component)buttonHint).gameObject.SetActive(selected);
+		Button.interactable = !selected;
+		buttonHint.gameObject.SetActive(selected);
 	}
 
 	public void TogglePosition(bool bookIsOpen)
