@@ -102,13 +102,13 @@ public class FilterToolbar : MonoBehaviour, INavigationLayer
 	{
 		// An undiscovered card passes only filters that apply to undiscovered cards; any other
 		// active filter hides it.
-		bool flag = !saveManager.GetMetagameSave().HasDiscoveredCard(card.GetCardDataID());
+		bool isUndiscovered = !saveManager.GetMetagameSave().HasDiscoveredCard(card.GetCardDataID());
 		if (filterUIs != null)
 		{
 			foreach (FilterUI filterUI in filterUIs)
 			{
 				// Inactive filters are skipped; a card must pass every active filter.
-				if (filterUI.isActive && ((flag && !filterUI.filter.appliesToUndiscoveredCards) || !filterUI.filter.FilterCard(card, saveManager)))
+				if (filterUI.isActive && ((isUndiscovered && !filterUI.filter.appliesToUndiscoveredCards) || !filterUI.filter.FilterCard(card, saveManager)))
 				{
 					return false;
 				}

@@ -73,14 +73,14 @@ public class OptionsFilterUI : FilterUI
 		{
 			return true;
 		}
-		FilterOptionButton component = triggeredUI?.component?.GetComponent<FilterOptionButton>();
-		if ((bool)component)
+		FilterOptionButton optionButton = triggeredUI?.component?.GetComponent<FilterOptionButton>();
+		if ((bool)optionButton)
 		{
 			// Only buttons belonging to this control are handled; those of other filters give -1.
-			int num = optionButtons.IndexOf(component);
-			if (num > -1)
+			int optionIndex = optionButtons.IndexOf(optionButton);
+			if (optionIndex > -1)
 			{
-				ToggleSelectedOption(num);
+				ToggleSelectedOption(optionIndex);
 				return true;
 			}
 		}
