@@ -185,14 +185,14 @@ public sealed class PrimaryAbilityDisplay : MonoBehaviour
 		{
 			// The format gets attack as {0} and numAttacks as {1}; for example 3 and 2 fill a
 			// multistrike text such as "3x2".
-			string arg = ((numAttacks > 1) ? attackMultistrikeKey : attackStandardKey);
-			string text = string.Format(arg.Localize(), attack, numAttacks);
+			string formatKey = ((numAttacks > 1) ? attackMultistrikeKey : attackStandardKey);
+			string text = string.Format(formatKey.Localize(), attack, numAttacks);
 			if (showMaxAttack)
 			{
-				string text2 = string.Format(arg.Localize(), unmodifiedAttack, numAttacks);
+				string unmodifiedAttackText = string.Format(formatKey.Localize(), unmodifiedAttack, numAttacks);
 				// The max key wraps two results: the current attack as {0} and the unmodified
 				// attack as {1}.
-				text = string.Format(attackMaxKey.Localize(), text, text2);
+				text = string.Format(attackMaxKey.Localize(), text, unmodifiedAttackText);
 			}
 			abilityLabel.SetTextSafe(text);
 			abilityLabel.color = GetColor(attackColor);
