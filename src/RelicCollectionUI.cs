@@ -39,7 +39,7 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 	{
 		this.ClearRelics();
 		// Unhooks from the stats signal so a destroyed view is not called back.
-		GameObjectUtil.OrNull<CardStatistics>(this.cardStatistics)?.RemoveOnStatIncrementedSignal(new Action<CardState, CardStatistics.TrackedValueType>(this.HandleStatIncrementedSignal));
+		GameObjectUtil.OrNull<CardStatistics>(this.cardStatistics)?.RemoveOnStatIncrementedSignal(this.HandleStatIncrementedSignal);
 		Tween relicIconTween = this._relicIconTween;
 		if (relicIconTween != null)
 		{
@@ -63,11 +63,11 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 	
 	protected virtual RelicIconUI GetFirstVisibleRelic()
 	{
-		RelicIconUI valueOrDefault = this.relicIcons.GetValueOrDefault(0);
-		if (valueOrDefault && valueOrDefault.gameObject.activeSelf)
+		RelicIconUI firstRelicIcon = this.relicIcons.GetValueOrDefault(0);
+		if (firstRelicIcon && firstRelicIcon.gameObject.activeSelf)
 		{
 			
-			return valueOrDefault;
+			return firstRelicIcon;
 		}
 		return null;
 	}
@@ -123,14 +123,14 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 	
 	protected void RefreshVisibility()
 	{
-		bool flag = this.relics?.Count > 0;
+		bool hasRelics = this.relics?.Count > 0;
 		// Precedence makes this visible && (!hideWhenNoRelics || hasRelics): an empty list hides
 		// the view only when hideWhenNoRelics is set.
-		base.gameObject.SetActive(this.visible && !this.hideWhenNoRelics | flag);
+		base.gameObject.SetActive(this.visible && !this.hideWhenNoRelics | hasRelics);
 		if (this.placeholderToShowWhenNoRelics)
 		{
 			
-			this.placeholderToShowWhenNoRelics.SetActive(!flag);
+			this.placeholderToShowWhenNoRelics.SetActive(!hasRelics);
 		}
 	}
 
@@ -208,13 +208,12 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 		bool result = false;
 		if (this.relicIcons != null)
 		{
-			List<RelicIconUI> list = this.relicIcons;
 			int i = 0;
-			int count = list.Count;
+			int count = this.relicIcons.Count;
 			while (i < count)
 			{
 				
-				RelicIconUI relicIconUI = list[i];
+				RelicIconUI relicIconUI = this.relicIcons[i];
 				relicIconUI.SetSelected(relicIconUI == relicIcon);
 				// Returns true only when the given icon belongs to this view; every other icon is
 				// deselected.
@@ -277,7 +276,7 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 		this.cardStatistics = cardStatistics;
 		// Must be called only once per instance, as each call adds another listener while
 		// OnDestroy removes only one.
-		cardStatistics.AddOnStatIncrementedSignal(new Action<CardState, CardStatistics.TrackedValueType>(this.HandleStatIncrementedSignal));
+		cardStatistics.AddOnStatIncrementedSignal(this.HandleStatIncrementedSignal);
 	}
 
 	
@@ -303,18 +302,18 @@ public class RelicCollectionUI : FloatingRewardReceiver, IRelicNotifications
 		this.gridLayoutGroup = this.gridLayoutGroup ?? base.GetComponent<GridLayoutGroup>();
 		// Moves one cell plus spacing per index along the start axis; the other axis is then
 		// zeroed. Example: cell 100, spacing 10, index 2 gives 220, plus half a cell gives 270.
-		Vector3 vector = (this.gridLayoutGroup.cellSize + this.gridLayoutGroup.spacing) * (float)this.GetFinalIndexInGrid();
-		vector += (Vector3)this.gridLayoutGroup.cellSize / 2f;
+		Vector3 localTargetPoint = (this.gridLayoutGroup.cellSize + this.gridLayoutGroup.spacing) * (float)this.GetFinalIndexInGrid();
+		localTargetPoint += (Vector3)this.gridLayoutGroup.cellSize / 2f;
 		if (this.gridLayoutGroup.startAxis == GridLayoutGroup.Axis.Horizontal)
 		{
 			
-			vector.y = 0f;
+			localTargetPoint.y = 0f;
 		}
 		else
 		{
-			vector.x = 0f;
+			localTargetPoint.x = 0f;
 		}
-		return base.transform.TransformPoint(vector);
+		return base.transform.TransformPoint(localTargetPoint);
 	}
 
 	
