@@ -626,9 +626,9 @@ public sealed class CardStateModifiers : IFromFileLoadable
         foreach (int mergedCardId in mergedCardStateIDs)
         {
             CardState currentMergedState = saveManager.GetMergedCardState(mergedCardId);
-            foreach (CardUpgradeState trait in currentMergedState.GetCardStateModifiers().GetCardUpgrades())
+            foreach (CardUpgradeState upgrade in currentMergedState.GetCardStateModifiers().GetCardUpgrades())
             {
-                mergedCardUpgrades.Add(trait);
+                mergedCardUpgrades.Add(upgrade);
             }
         }
 
