@@ -380,13 +380,13 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		float duration = animationTimingData.cardPlayAnimationDuration;
 		// The card lifts by 10% of its own height, relative to where it is now.
-		float num = rectTransform.rect.height * 0.1f;
+		float liftHeight = rectTransform.rect.height * 0.1f;
 		// Any running hand relayout is killed and the tilt is zeroed first, so the lift is not
 		// fought by a rotation or move tween on the same transform.
 		ClearRepositionAnimation();
 		base.transform.localEulerAngles = Vector3.zero;
 		playAnimationActive = true;
-		return base.transform.DOLocalMoveY(num, duration).SetRelative().SetEase(discarding ? Ease.InCubic : Ease.InOutQuad)
+		return base.transform.DOLocalMoveY(liftHeight, duration).SetRelative().SetEase(discarding ? Ease.InCubic : Ease.InOutQuad)
 			.SetDelay(delay)
 			.OnComplete(delegate
 			{
@@ -440,19 +440,19 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		// single cards take the next free slot around the centre, found by the search below.
 		if (maxCardsToShowcase > 1 && existingCardPositionIndexes.Count == 0)
 		{
-			Vector3 vector = base.transform.parent.InverseTransformPoint(cardAddedArea);
+			Vector3 rowTargetPoint = base.transform.parent.InverseTransformPoint(cardAddedArea);
 			// Up to five cards sit side by side with a 50-unit gap. With a width of 200 and three
 			// cards, the row is 3*200+2*50 = 700 wide. The first centre is moved left by 700/2-100
 			// = 250, then right by 2*250 = 500, then back by 250 for each index, so index 0 ends
 			// up rightmost.
 			if (maxCardsToShowcase <= 5)
 			{
-				float num = rectTransform.rect.width * (float)maxCardsToShowcase + 50f * (float)Mathf.Max(0, maxCardsToShowcase - 1);
-				vector.x -= num / 2f - rectTransform.rect.width / 2f;
-				vector.x += (float)(maxCardsToShowcase - 1) * (rectTransform.rect.width + 50f);
+				float rowWidth = rectTransform.rect.width * (float)maxCardsToShowcase + 50f * (float)Mathf.Max(0, maxCardsToShowcase - 1);
+				rowTargetPoint.x -= rowWidth / 2f - rectTransform.rect.width / 2f;
+				rowTargetPoint.x += (float)(maxCardsToShowcase - 1) * (rectTransform.rect.width + 50f);
 				for (int i = 0; i < currentCardIndex; i++)
 				{
-					vector.x -= rectTransform.rect.width + 50f;
+					rowTargetPoint.x -= rectTransform.rect.width + 50f;
 				}
 			}
 			else
@@ -460,22 +460,22 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 				// More than five cards are squeezed into the width of a five-card row, 5w+4*50, so
 				// each card is stepped by row/count and the cards overlap rather than run off
 				// screen.
-				float num2 = rectTransform.rect.width * 5f + 50f * (float)Mathf.Max(0, 4);
-				vector.x -= num2 / 2f - rectTransform.rect.width / 2f;
-				vector.x += (float)(maxCardsToShowcase - 1) * (num2 / (float)maxCardsToShowcase);
+				float rowWidth = rectTransform.rect.width * 5f + 50f * (float)Mathf.Max(0, 4);
+				rowTargetPoint.x -= rowWidth / 2f - rectTransform.rect.width / 2f;
+				rowTargetPoint.x += (float)(maxCardsToShowcase - 1) * (rowWidth / (float)maxCardsToShowcase);
 				for (int j = 0; j < currentCardIndex; j++)
 				{
-					vector.x -= num2 / (float)maxCardsToShowcase;
+					rowTargetPoint.x -= rowWidth / (float)maxCardsToShowcase;
 				}
 			}
-			Vector3 vector2 = vector;
+			Vector3 rowSpawnPoint = rowTargetPoint;
 			// A card that comes from a pile starts at that pile's location and flies to its slot.
 			// Otherwise it spawns in place.
 			if (parameters.sourcePile != CardPile.None)
 			{
-				vector2 = sourceLocation;
+				rowSpawnPoint = sourceLocation;
 			}
-			return AnimateSpawn(vector2, vector, parameters, postAnimationDelay);
+			return AnimateSpawn(rowSpawnPoint, rowTargetPoint, parameters, postAnimationDelay);
 		}
 		// Slots fan out from the centre: 0, then +1 or -1, +2 or -2 and so on. Each step takes the
 		// positive index first and the negative one only if it is free, so with {0} taken the next
@@ -493,17 +493,17 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			}
 		}
 		existingCardPositionIndexes.Add(positionIndex);
-		Vector3 vector3 = base.transform.parent.InverseTransformPoint(cardAddedArea);
+		Vector3 targetPoint = base.transform.parent.InverseTransformPoint(cardAddedArea);
 		for (int k = 0; k < Mathf.Abs(positionIndex); k++)
 		{
-			vector3.x += Mathf.Sign(positionIndex) * (rectTransform.rect.width + 50f);
+			targetPoint.x += Mathf.Sign(positionIndex) * (rectTransform.rect.width + 50f);
 		}
-		Vector3 vector4 = vector3;
+		Vector3 spawnPoint = targetPoint;
 		if (parameters.sourcePile != CardPile.None)
 		{
-			vector4 = sourceLocation;
+			spawnPoint = sourceLocation;
 		}
-		Sequence sequence = AnimateSpawn(vector4, vector3, parameters, postAnimationDelay);
+		Sequence sequence = AnimateSpawn(spawnPoint, targetPoint, parameters, postAnimationDelay);
 		// The chosen slot is reported only once the spawn has played, so the caller can free or
 		// reuse it after the card settles.
 		TweenSettingsExtensions.AppendCallback(sequence, delegate
@@ -515,10 +515,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 
 	public Sequence AnimateMovement(Vector3 targetPosition, Vector3 targetRotation, float targetScale, float delay = 0f)
 	{
-		Vector3 vector = base.transform.parent.InverseTransformPoint(targetPosition);
+		Vector3 localTargetPosition = base.transform.parent.InverseTransformPoint(targetPosition);
 		Sequence sequence = DOTween.Sequence();
-		sequence.Insert(0f, base.transform.DOLocalMoveY(vector.y, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InBack));
-		sequence.Join(base.transform.DOLocalMoveX(vector.x, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InOutQuad));
+		sequence.Insert(0f, base.transform.DOLocalMoveY(localTargetPosition.y, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InBack));
+		sequence.Join(base.transform.DOLocalMoveX(localTargetPosition.x, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InOutQuad));
 		sequence.Join(base.transform.DOLocalRotate(targetRotation, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InBack));
 		sequence.Join(base.transform.DOScale(targetScale, animationTimingData.cardDiscardAnimationDuration).SetEase(Ease.InBack));
 		return sequence;
@@ -526,8 +526,8 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 
 	public Sequence AnimateDiscard(Vector3 discardPilePosition, float delay = 0f)
 	{
-		Vector3 vector = base.transform.parent.InverseTransformPoint(discardPilePosition);
-		return AnimateTransition(vector, 0f, false, false, delay);
+		Vector3 localDiscardPilePosition = base.transform.parent.InverseTransformPoint(discardPilePosition);
+		return AnimateTransition(localDiscardPilePosition, 0f, false, false, delay);
 	}
 
 	public void AnimateDraw(HandUI handUI, CardManager cardManager, Vector3 drawPilePosition, Func<CardUI, bool, Vector3> positionGetter, Func<CardUI, float> rotationGetter, GameVFXManager vfxManager, float delay = 0f, HandUI.DrawSource source = HandUI.DrawSource.Deck, CardState sourceCard = null, int cardDrawIndex = 1, int totalCardsDrawn = 1)
@@ -553,9 +553,9 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			else
 			{
 				CardTrail cardTrail = vfxManager.CardTrailManager.AttachTrail(base.transform, CardTrailManager.TrailType.Normal, CardTrailManager.TrailLocation.Hand);
-				Vector3 vector = positionGetter(this, false);
-				float num = rotationGetter(this);
-				AnimateTransition(vector, num, true, false, 0f, source, handUI.CardUIScale).OnComplete(delegate
+				Vector3 targetPosition = positionGetter(this, false);
+				float targetRotation = rotationGetter(this);
+				AnimateTransition(targetPosition, targetRotation, true, false, 0f, source, handUI.CardUIScale).OnComplete(delegate
 				{
 					GameObjectUtil.SetScale(base.transform, handUI.CardUIScale, handUI.CardUIScale, handUI.CardUIScale);
 					// By the time the flight ends, the card may have left the hand again, so it is
@@ -580,9 +580,9 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		SetUIState(CardUIState.Hand);
 		SetCardVisibleAndInteractable(false);
-		Vector3 vector = positionGetter(this, true);
+		Vector3 targetPosition = positionGetter(this, true);
 		float targetRotation = rotationGetter(this);
-		CardAnimator.CardAnimationParameters cardAnimationParameters = CardAnimator.CardAnimationParameters.FromCardState(GetCardState(), handUI, vector, new Vector3(0f, 0f, targetRotation));
+		CardAnimator.CardAnimationParameters cardAnimationParameters = CardAnimator.CardAnimationParameters.FromCardState(GetCardState(), handUI, targetPosition, new Vector3(0f, 0f, targetRotation));
 		cardAnimationParameters.targetScale = handUI.CardUIScale;
 		cardAnimationParameters.currentCardIndex = cardDrawIndex;
 		cardAnimationParameters.maxCardsToShowcase = totalCardsDrawn;
@@ -614,15 +614,15 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		// The delayed reveal near the end is skipped for reform, so the reform animation controls
 		// when the card shows.
-		bool flag = !parameters.showingReform;
+		bool allowDelayedReveal = !parameters.showingReform;
 		CardPile sourcePile = parameters.sourcePile;
 		CleanUpTweens();
 		movementSequence = DOTween.Sequence();
-		float num = animationTimingData.cardAddedAnimationDuration;
+		float scaleDuration = animationTimingData.cardAddedAnimationDuration;
 		// The card flies only when it has somewhere to fly from and a hand to fly into. Otherwise
 		// it snaps to the target.
-		bool flag2 = spawnPoint != targetPoint && parameters.handUI != null;
-		if (flag2)
+		bool fliesIn = spawnPoint != targetPoint && parameters.handUI != null;
+		if (fliesIn)
 		{
 			// Cards from the exhausted pile stay hidden at first, so they are not seen at the pile
 			// before their return animation.
@@ -630,7 +630,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			{
 				SetCardVisible();
 			}
-			num = animationTimingData.cardDrawAnimationDuration;
+			scaleDuration = animationTimingData.cardDrawAnimationDuration;
 			base.transform.position = parameters.handUI.WorldToScreenPoint(spawnPoint);
 			HandUI.DrawSource source = HandUI.DrawSource.Deck;
 			if (sourcePile == CardPile.ExhaustedPile)
@@ -651,13 +651,13 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		{
 			// Exhausted-pile returns use their own duration for the scale-up even when the card
 			// snaps in place.
-			num = animationTimingData.cardConsumeReturnAnimationDuration;
+			scaleDuration = animationTimingData.cardConsumeReturnAnimationDuration;
 		}
-		movementSequence.Insert(0f, base.transform.DOScale(1f, num).SetEase(Ease.OutQuad));
+		movementSequence.Insert(0f, base.transform.DOScale(1f, scaleDuration).SetEase(Ease.OutQuad));
 		movementSequence.AppendInterval(postAnimationDelay);
 		// The reveal is delayed only for in-place spawns. Flying cards were already made visible
 		// or are handled by reform.
-		if (flag && !flag2)
+		if (allowDelayedReveal && !fliesIn)
 		{
 			movementSequence.InsertCallback(animationTimingData.cardSpawnVFXDelay, delegate
 			{
@@ -669,55 +669,55 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 
 	private Sequence AnimateTransition(Vector3 targetPoint, float targetRotation, bool intoHand, bool showingReform = false, float delay = 0f, HandUI.DrawSource source = HandUI.DrawSource.Deck, float targetScale = 0.2f, bool ignoreScale = false)
 	{
-		float num = (intoHand ? animationTimingData.cardDrawAnimationDuration : animationTimingData.cardDiscardAnimationDuration);
+		float duration = (intoHand ? animationTimingData.cardDrawAnimationDuration : animationTimingData.cardDiscardAnimationDuration);
 		// The card arcs up by a third of its height, or by a full height for a consume return,
 		// then drops to the target height. The X move runs across the whole duration, giving a
 		// curved path.
-		float num2 = rectTransform.rect.height * 0.33f;
-		bool flag = false;
+		float arcHeight = rectTransform.rect.height * 0.33f;
+		bool isConsumeReturn = false;
 		if (source == HandUI.DrawSource.Consume && intoHand)
 		{
-			num = animationTimingData.cardConsumeReturnAnimationDuration;
+			duration = animationTimingData.cardConsumeReturnAnimationDuration;
 			// intoHand is already known to be true here, so this inner check always passes.
 			if (intoHand)
 			{
-				flag = true;
-				num2 = rectTransform.rect.height;
+				isConsumeReturn = true;
+				arcHeight = rectTransform.rect.height;
 			}
 		}
 		CleanUpTweens();
 		movementSequence = DOTween.Sequence();
 		// Rise and fall each take half the duration. The fall is appended, so with a delay of d it
-		// runs from d+num/2 to d+num.
-		movementSequence.Insert(delay, base.transform.DOLocalMoveY(base.transform.localPosition.y + num2, num / 2f).SetEase(Ease.OutQuad));
-		movementSequence.Append(base.transform.DOLocalMoveY(targetPoint.y, num / 2f).SetEase(Ease.InQuad));
-		if (flag)
+		// runs from d+duration/2 to d+duration.
+		movementSequence.Insert(delay, base.transform.DOLocalMoveY(base.transform.localPosition.y + arcHeight, duration / 2f).SetEase(Ease.OutQuad));
+		movementSequence.Append(base.transform.DOLocalMoveY(targetPoint.y, duration / 2f).SetEase(Ease.InQuad));
+		if (isConsumeReturn)
 		{
-			movementSequence.Insert(delay, base.transform.DOLocalMoveX(targetPoint.x, num).SetEase(Ease.InOutQuad));
+			movementSequence.Insert(delay, base.transform.DOLocalMoveX(targetPoint.x, duration).SetEase(Ease.InOutQuad));
 		}
 		else
 		{
-			movementSequence.Insert(delay, base.transform.DOLocalMoveX(targetPoint.x, num).SetEase(Ease.InOutQuad));
+			movementSequence.Insert(delay, base.transform.DOLocalMoveX(targetPoint.x, duration).SetEase(Ease.InOutQuad));
 		}
 		if (!ignoreScale)
 		{
-			Tweener t = base.transform.DOScale(targetScale, num).SetEase(intoHand ? Ease.OutQuad : Ease.InQuad);
-			movementSequence.Insert(delay, t);
+			Tweener scaleTween = base.transform.DOScale(targetScale, duration).SetEase(intoHand ? Ease.OutQuad : Ease.InQuad);
+			movementSequence.Insert(delay, scaleTween);
 			// Cards leaving the hand fade the card back to 25% alpha while shrinking.
 			// UpdateCardLayout sets the colour back to white when the card is reused.
 			if (!intoHand)
 			{
 				Color color = Color.white;
 				color.a = 0.25f;
-				movementSequence.Join(DOTweenModuleUI.DOColor(cardBackImage, color, num).SetEase(Ease.InQuad));
+				movementSequence.Join(DOTweenModuleUI.DOColor(cardBackImage, color, duration).SetEase(Ease.InQuad));
 			}
 		}
-		// The rotation starts at num/2 with no delay added, so with a nonzero delay it starts
+		// The rotation starts at duration/2 with no delay added, so with a nonzero delay it starts
 		// early compared with the movement.
-		movementSequence.Insert(num / 2f, base.transform.DOLocalRotate(new Vector3(0f, 0f, targetRotation), num / 2f));
-		CardUIState uIState = (intoHand ? CardUIState.Hand : CardUIState.FaceDown);
+		movementSequence.Insert(duration / 2f, base.transform.DOLocalRotate(new Vector3(0f, 0f, targetRotation), duration / 2f));
+		CardUIState targetUIState = (intoHand ? CardUIState.Hand : CardUIState.FaceDown);
 		// The flip also starts at the delay. Its two 0.2 s halves swap the face at the 0.2 s mark.
-		movementSequence.Insert(delay, FlipToUIState(uIState));
+		movementSequence.Insert(delay, FlipToUIState(targetUIState));
 		return movementSequence;
 	}
 
@@ -840,10 +840,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			}
 		}
 		string cardText = currentCardState.GetCardText(cardStats, saveManager);
-		string cardText2 = upgradedCardState.GetCardText(cardStats, saveManager);
+		string upgradedCardText = upgradedCardState.GetCardText(cardStats, saveManager);
 		// An empty upgraded text never counts as a change, so a text block is not blanked with an
 		// upgrade effect.
-		if (!string.IsNullOrEmpty(cardText2) && !cardText2.Equals(cardText))
+		if (!string.IsNullOrEmpty(upgradedCardText) && !upgradedCardText.Equals(cardText))
 		{
 			sequence.AppendCallback(delegate
 			{
@@ -871,18 +871,18 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 				sequence.AppendCallback(delegate
 				{
 					UpdateAbility(upgradedCardState, CardType.Monster, _cachedCardIsChampion);
-					GameObject gameObject = null;
+					GameObject upgradeVFX = null;
 					if (upgradedCardState.GetSpawnCharacterData().GetCanAttack())
 					{
-						gameObject = cardStatUpgradeVFX.AttackStatUpgradeVFX;
+						upgradeVFX = cardStatUpgradeVFX.AttackStatUpgradeVFX;
 					}
 					else if (upgradedCardState.GetSpawnCharacterData().IsHealer())
 					{
-						gameObject = cardStatUpgradeVFX.HealHStatUpgradeVFX;
+						upgradeVFX = cardStatUpgradeVFX.HealHStatUpgradeVFX;
 					}
-					if (gameObject != null)
+					if (upgradeVFX != null)
 					{
-						gameObject.SetActive(true);
+						upgradeVFX.SetActive(true);
 					}
 					if (!immediate)
 					{
@@ -957,10 +957,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			// When permanent modifiers are ignored, only temporary modifiers outside an upgrade
 			// preview, or added HP from the upgrade being previewed, turn the label the upgraded
 			// colour.
-			bool num = cardStateModifiers.HasModifiedHP() && !ShouldIgnorePermanentMods(cardState);
-			bool flag = temporaryCardStateModifiers.HasModifiedHP() && !PerformingUpgrade();
-			bool flag2 = (currentUpgradeState?.GetAdditionalHP() ?? 0) > 0;
-			_healthLabel.color = ((num || flag || flag2) ? upgradedCostColor : originalCostColor);
+			bool hasPermanentHPMods = cardStateModifiers.HasModifiedHP() && !ShouldIgnorePermanentMods(cardState);
+			bool hasTemporaryHPMods = temporaryCardStateModifiers.HasModifiedHP() && !PerformingUpgrade();
+			bool upgradeAddsHP = (currentUpgradeState?.GetAdditionalHP() ?? 0) > 0;
+			_healthLabel.color = ((hasPermanentHPMods || hasTemporaryHPMods || upgradeAddsHP) ? upgradedCostColor : originalCostColor);
 			break;
 		}
 		}
@@ -1007,12 +1007,12 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		cardArtVariantInstance = ((pool != null) ? ((pooledInstance != null) ? pooledInstance : pool.Retrieve(cardArtPrefabVariant)) : CreateCardArtInstance(cardArtPrefabVariant, artAreaTransform));
 		cardArtVariantInstance.transform.SetParent(artAreaTransform, true);
 		cardArtVariantInstance.transform.localScale = Vector3.one;
-		CardArtGenerator component = cardArtVariantInstance.GetComponent<CardArtGenerator>();
-		if ((bool)component)
+		CardArtGenerator artGenerator = cardArtVariantInstance.GetComponent<CardArtGenerator>();
+		if ((bool)artGenerator)
 		{
 			string cardDataID = cardState.GetCardDataID();
 			CardData cardData = allGameData.FindCardData(cardDataID);
-			component.GenerateArt(cardData);
+			artGenerator.GenerateArt(cardData);
 			CoreSignals.CorruptAssetSignal.Dispatch();
 		}
 		UpdateArtRectTransform(cardArtVariantInstance.GetComponent<RectTransform>(), cardState);
@@ -1061,10 +1061,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		// run.
 		if (cardArtInst != null)
 		{
-			AddressableAssetPrefab component = cardArtInst.GetComponent<AddressableAssetPrefab>();
-			if (component != null)
+			AddressableAssetPrefab addressablePrefab = cardArtInst.GetComponent<AddressableAssetPrefab>();
+			if (addressablePrefab != null)
 			{
-				component.DestroyInstance();
+				addressablePrefab.DestroyInstance();
 			}
 			else if (Application.isPlaying)
 			{
@@ -1135,13 +1135,13 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		}
 		else
 		{
-			bool num = cardStateModifiers.HasModifiedCost() && !ShouldIgnorePermanentMods(cardState);
+			bool hasPermanentCostMods = cardStateModifiers.HasModifiedCost() && !ShouldIgnorePermanentMods(cardState);
 			// A cost that differs from the base cost without traits, for example one changed by a
 			// trait, also counts as modified. This does not apply during an upgrade preview.
-			bool flag = (temporaryCardStateModifiers.HasModifiedCost() || cost != cardState.GetCostWithoutTraits()) && !PerformingUpgrade();
-			bool flag2 = (currentUpgradeState?.GetCostReduction() ?? 0) > 0;
+			bool hasTemporaryCostMods = (temporaryCardStateModifiers.HasModifiedCost() || cost != cardState.GetCostWithoutTraits()) && !PerformingUpgrade();
+			bool upgradeReducesCost = (currentUpgradeState?.GetCostReduction() ?? 0) > 0;
 			// X-cost labels never take the upgraded colour.
-			if ((num || flag || flag2) && !cardState.IsConsumeRemainingEnergyCostType())
+			if ((hasPermanentCostMods || hasTemporaryCostMods || upgradeReducesCost) && !cardState.IsConsumeRemainingEnergyCostType())
 			{
 				color = upgradedCostColor;
 			}
@@ -1155,10 +1155,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		// The disabled tint and reason show only on upgrade and spell-merge selection screens.
 		// Elsewhere the tint is cleared.
-		bool flag = disabledReason != CardState.UpgradeDisabledReason.NONE && (currentUIState == CardUIState.ScreenUpgrade || currentUIState == CardUIState.SpellMergeSelection);
-		cardFrontTinter.Toggle(flag);
+		bool showDisabled = disabledReason != CardState.UpgradeDisabledReason.NONE && (currentUIState == CardUIState.ScreenUpgrade || currentUIState == CardUIState.SpellMergeSelection);
+		cardFrontTinter.Toggle(showDisabled);
 		filteredReasonLabel.enabled = false;
-		if (flag)
+		if (showDisabled)
 		{
 			string key = $"CardState_UpgradeDisabledReason_{disabledReason}";
 			// A reason is shown only when a translation exists for its key. Otherwise the card is
@@ -1218,15 +1218,15 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		}
 		// Cards in the Screen states cannot be dragged. All other states get a helper that drags
 		// with the left button only.
-		bool flag = uiState != CardUIState.Screen && uiState != CardUIState.ScreenUpgrade && uiState != CardUIState.SpellMergeSelection;
+		bool isDraggable = uiState != CardUIState.Screen && uiState != CardUIState.ScreenUpgrade && uiState != CardUIState.SpellMergeSelection;
 		draggableHelper = draggableHelper ?? GetComponentInChildren<GameUIDraggableHelper>();
-		if (draggableHelper != null && !flag)
+		if (draggableHelper != null && !isDraggable)
 		{
 			// The draggableHelper field is not cleared here. Destroy runs at the end of the frame,
 			// and Unity's null check then reports the field as null.
 			UnityEngine.Object.Destroy(draggableHelper);
 		}
-		else if (draggableHelper == null && flag)
+		else if (draggableHelper == null && isDraggable)
 		{
 			draggableHelper = base.gameObject.AddComponent<GameUIDraggableHelper>();
 			draggableHelper.SetAllowedInput(GameUIDraggableHelper.InputButtonFlags.Left);
@@ -1393,12 +1393,12 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 	{
 		// Champions in hand suppress every normal highlight in favour of their own edge effect,
 		// unless forced off.
-		bool num = _cachedCardIsChampion && !forceChampionOff;
-		castableEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Castable && !num);
-		selectedEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Selected && !num);
-		invalidEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Invalid && !num);
-		purgeEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Purge && !num);
-		duplicateEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Duplicate && !num);
+		bool suppressHighlights = _cachedCardIsChampion && !forceChampionOff;
+		castableEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Castable && !suppressHighlights);
+		selectedEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Selected && !suppressHighlights);
+		invalidEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Invalid && !suppressHighlights);
+		purgeEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Purge && !suppressHighlights);
+		duplicateEdgeFXTransform.gameObject.SetActive(highlightType == EdgeHighlight.Duplicate && !suppressHighlights);
 		_championEdgeFXTransform.gameObject.SetActive(_cachedCardIsChampion && currentUIState == CardUIState.Hand && !forceChampionOff);
 	}
 
@@ -1499,9 +1499,9 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 
 	private void SetCardLayout(CardType cardType, bool isChampion)
 	{
-		bool flag = cardType == CardType.Spell || cardType == CardType.Blight || cardType == CardType.Junk;
-		_healthGeneric.SetActive(!flag);
-		_healthLabel.gameObject.SetActive(!flag);
+		bool hidesHealth = cardType == CardType.Spell || cardType == CardType.Blight || cardType == CardType.Junk;
+		_healthGeneric.SetActive(!hidesHealth);
+		_healthLabel.gameObject.SetActive(!hidesHealth);
 		_championEdgeFXTransform.gameObject.SetActive(isChampion && currentUIState == CardUIState.Hand);
 	}
 
@@ -1512,10 +1512,10 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			CharacterData spawnCharacterData = cardState.GetSpawnCharacterData();
 			CardStateModifiers cardStateModifiers = cardState.GetCardStateModifiers();
 			CardStateModifiers temporaryCardStateModifiers = cardState.GetTemporaryCardStateModifiers();
-			bool num = (cardStateModifiers.HasModifiedDamage() || cardStateModifiers.HasStatusEffectUpgrade("multistrike")) && !ShouldIgnorePermanentMods(cardState);
-			bool flag = (temporaryCardStateModifiers.HasModifiedDamage() || temporaryCardStateModifiers.HasStatusEffectUpgrade("multistrike")) && !PerformingUpgrade();
-			bool num2 = (currentUpgradeState?.GetAttackDamage() ?? 0) > 0 || (currentUpgradeState?.HasStatusEffect("multistrike") ?? false);
-			Color color = ((num || flag || num2) ? upgradedCostColor : originalCostColor);
+			bool hasPermanentDamageMods = (cardStateModifiers.HasModifiedDamage() || cardStateModifiers.HasStatusEffectUpgrade("multistrike")) && !ShouldIgnorePermanentMods(cardState);
+			bool hasTemporaryDamageMods = (temporaryCardStateModifiers.HasModifiedDamage() || temporaryCardStateModifiers.HasStatusEffectUpgrade("multistrike")) && !PerformingUpgrade();
+			bool upgradeAddsDamage = (currentUpgradeState?.GetAttackDamage() ?? 0) > 0 || (currentUpgradeState?.HasStatusEffect("multistrike") ?? false);
+			Color color = ((hasPermanentDamageMods || hasTemporaryDamageMods || upgradeAddsDamage) ? upgradedCostColor : originalCostColor);
 			cardState.UpdateDamageText();
 			_abilityDisplay.Set(spawnCharacterData, cardState.GetDamageString(), color);
 			_abilityDisplay.gameObject.SetActive(true);
@@ -1528,12 +1528,12 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 
 	private void UpdateUpgradeHighlightText(CardState cardState, ref string cardText)
 	{
-		bool flag = ShouldIgnorePermanentMods(cardState);
-		string arg = ColorUtility.ToHtmlStringRGBA(upgradedTextColor);
+		bool ignorePermanentMods = ShouldIgnorePermanentMods(cardState);
+		string highlightColorHex = ColorUtility.ToHtmlStringRGBA(upgradedTextColor);
 		// Permanent upgrade tags are stripped while permanent modifiers are ignored. Temporary
 		// tags always become colour tags.
-		cardText = cardText.Replace("</upgradeHighlight>", flag ? string.Empty : "</color>").Replace("<upgradeHighlight>", flag ? string.Empty : $"<color=#{arg}>");
-		cardText = cardText.Replace("</tempUpgradeHighlight>", "</color>").Replace("<tempUpgradeHighlight>", $"<color=#{arg}>");
+		cardText = cardText.Replace("</upgradeHighlight>", ignorePermanentMods ? string.Empty : "</color>").Replace("<upgradeHighlight>", ignorePermanentMods ? string.Empty : $"<color=#{highlightColorHex}>");
+		cardText = cardText.Replace("</tempUpgradeHighlight>", "</color>").Replace("<tempUpgradeHighlight>", $"<color=#{highlightColorHex}>");
 	}
 
 	private bool ShouldIgnorePermanentMods(CardState cardState)
@@ -1564,13 +1564,13 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			return;
 		}
 		cardTooltipSequence?.Kill();
-		float num = (skipTooltipDelay ? 0f : animationTimingData.cardFocusedTooltipsDelay);
+		float tooltipDelay = (skipTooltipDelay ? 0f : animationTimingData.cardFocusedTooltipsDelay);
 		if (UIStateToDisplayOptions[GetUIState()].ShowTooltips)
 		{
 			// Tooltips are hidden at once and shown again after the focus delay, so quickly moving
 			// across cards does not flash tooltips.
 			cardTooltipsUI.DisableTooltips();
-			cardTooltipSequence = DOTween.Sequence().SetDelay(num);
+			cardTooltipSequence = DOTween.Sequence().SetDelay(tooltipDelay);
 			cardTooltipSequence.OnComplete(delegate
 			{
 				cardTooltipsUI.onlyShowSynthesisPreviewTooltips = onlyShowSynthesisPreviewTooltips;
@@ -1582,7 +1582,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		}
 		else if (GetUIState() == CardUIState.Locked)
 		{
-			cardTooltipSequence = DOTween.Sequence().SetDelay(num);
+			cardTooltipSequence = DOTween.Sequence().SetDelay(tooltipDelay);
 			cardTooltipSequence.OnComplete(delegate
 			{
 				cardTooltipsUI.EnableLockedTooltip(cardState.GetUnlockLevel());
