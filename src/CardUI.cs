@@ -445,14 +445,14 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			// cards, the row is 3*200+2*50 = 700 wide. The first centre is moved left by 700/2-100
 			// = 250, then right by 2*250 = 500, then back by 250 for each index, so index 0 ends
 			// up rightmost.
-			if (maxCardsToShowcase <= 5)
+			if (maxCardsToShowcase <= MAX_CARDS_TO_SHOW_NORMAL)
 			{
-				float rowWidth = rectTransform.rect.width * (float)maxCardsToShowcase + 50f * (float)Mathf.Max(0, maxCardsToShowcase - 1);
+				float rowWidth = rectTransform.rect.width * (float)maxCardsToShowcase + CARD_POSITIONAL_OFFSET_X * (float)Mathf.Max(0, maxCardsToShowcase - 1);
 				rowTargetPoint.x -= rowWidth / 2f - rectTransform.rect.width / 2f;
-				rowTargetPoint.x += (float)(maxCardsToShowcase - 1) * (rectTransform.rect.width + 50f);
+				rowTargetPoint.x += (float)(maxCardsToShowcase - 1) * (rectTransform.rect.width + CARD_POSITIONAL_OFFSET_X);
 				for (int i = 0; i < currentCardIndex; i++)
 				{
-					rowTargetPoint.x -= rectTransform.rect.width + 50f;
+					rowTargetPoint.x -= rectTransform.rect.width + CARD_POSITIONAL_OFFSET_X;
 				}
 			}
 			else
@@ -460,7 +460,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 				// More than five cards are squeezed into the width of a five-card row, 5w+4*50, so
 				// each card is stepped by row/count and the cards overlap rather than run off
 				// screen.
-				float rowWidth = rectTransform.rect.width * 5f + 50f * (float)Mathf.Max(0, 4);
+				float rowWidth = rectTransform.rect.width * MAX_CARDS_TO_SHOW_NORMAL + CARD_POSITIONAL_OFFSET_X * (float)Mathf.Max(0, MAX_CARDS_TO_SHOW_NORMAL - 1);
 				rowTargetPoint.x -= rowWidth / 2f - rectTransform.rect.width / 2f;
 				rowTargetPoint.x += (float)(maxCardsToShowcase - 1) * (rowWidth / (float)maxCardsToShowcase);
 				for (int j = 0; j < currentCardIndex; j++)
@@ -496,7 +496,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		Vector3 targetPoint = base.transform.parent.InverseTransformPoint(cardAddedArea);
 		for (int k = 0; k < Mathf.Abs(positionIndex); k++)
 		{
-			targetPoint.x += Mathf.Sign(positionIndex) * (rectTransform.rect.width + 50f);
+			targetPoint.x += Mathf.Sign(positionIndex) * (rectTransform.rect.width + CARD_POSITIONAL_OFFSET_X);
 		}
 		Vector3 spawnPoint = targetPoint;
 		if (parameters.sourcePile != CardPile.None)
@@ -1238,12 +1238,12 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		Sequence sequence = DOTween.Sequence();
 		// The card is squashed to 10% width, the face is swapped while it is edge-on, then the
 		// width is restored, using two 0.2 s halves.
-		sequence.Append(cardUIContainer.DOScale(new Vector3(0.1f, 1f, 1f), 0.2f).SetEase(Ease.InQuad));
+		sequence.Append(cardUIContainer.DOScale(new Vector3(0.1f, 1f, 1f), TIME_TO_FLIP).SetEase(Ease.InQuad));
 		sequence.AppendCallback(delegate
 		{
 			SetUIState(uiState);
 		});
-		sequence.Append(cardUIContainer.DOScale(1f, 0.2f).SetEase(Ease.OutQuad));
+		sequence.Append(cardUIContainer.DOScale(1f, TIME_TO_FLIP).SetEase(Ease.OutQuad));
 		sequence.AppendCallback(delegate
 		{
 			completedCallback?.Invoke();
@@ -1331,7 +1331,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		offsetMin.y = 0f;
 		if (enable)
 		{
-			offsetMin.y = -200f;
+			offsetMin.y = CARD_HAND_INTERACT_OFFSET;
 			offsetMin.x = 0f;
 			offsetMax.x = 0f;
 		}
@@ -1354,11 +1354,11 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 			{
 				if (index == 0)
 				{
-					offsetMin.x = 20f;
+					offsetMin.x = CARD_HAND_EDGE_OFFSET;
 				}
 				else if (index == cardCount - 1)
 				{
-					offsetMax.x = -20f;
+					offsetMax.x = -CARD_HAND_EDGE_OFFSET;
 				}
 			}
 			cardSelectableRectTransform.offsetMin = offsetMin;
@@ -1598,7 +1598,7 @@ public sealed class CardUI : MonoBehaviour, IDataView<CardUI.StateParams>, IData
 		SetTooltipActive(false);
 	}
 
-	public void SetFocusedScale(float scale = 1.2f)
+	public void SetFocusedScale(float scale = LARGE_SCALE_FACTOR)
 	{
 		// The focus enlargement applies only when the large UI scale preference is on. The reset
 		// always applies.
