@@ -45,12 +45,12 @@ public sealed class ViewCharactersTargetValidator : TargetValidator
 		}
 		// Walks back from the last target to the nearest monster. If there is no monster it stops
 		// at index 0, whatever team that target is on. Example: hero, monster, hero gives 1.
-		int num = targets.Count - 1;
-		while (targets[num].GetParamCharacterState().GetTeamType() != Team.Type.Monsters && num != 0)
+		int targetIndex = targets.Count - 1;
+		while (targets[targetIndex].GetParamCharacterState().GetTeamType() != Team.Type.Monsters && targetIndex != 0)
 		{
-			num--;
+			targetIndex--;
 		}
-		return num;
+		return targetIndex;
 	}
 
 	public override void HighlightDropTarget(RoomTargetingUI targetingUI, SelectionStyle highlightColor, SpawnPointUI spawnPointUITarget, RoomState selectedRoom)
