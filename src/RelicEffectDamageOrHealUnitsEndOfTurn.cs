@@ -32,16 +32,16 @@ public sealed class RelicEffectDamageOrHealUnitsEndOfTurn : RelicEffectBase, IEn
 		// Walks backwards so RemoveAt does not shift entries not yet checked.
 		for (int i = this.allTargets.Count - 1; i >= 0; i--)
 		{
-			bool flag = false;
-			flag |= this.allTargets[i].IsPyreHeart();
-			flag |= this.allTargets[i].HasStatusEffect(StatusEffectUntouchable.STATUS_ID);
+			bool excluded = false;
+			excluded |= this.allTargets[i].IsPyreHeart();
+			excluded |= this.allTargets[i].HasStatusEffect(StatusEffectUntouchable.STATUS_ID);
 			// None means no team filter; otherwise the unit's team must be among the configured
 			// flags.
 			if (this.teamTarget != Team.Type.None)
 			{
-				flag |= !this.teamTarget.HasFlag(this.allTargets[i].GetTeamType());
+				excluded |= !this.teamTarget.HasFlag(this.allTargets[i].GetTeamType());
 			}
-			if (flag)
+			if (excluded)
 			{
 				this.allTargets.RemoveAt(i);
 			}
