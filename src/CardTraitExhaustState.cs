@@ -60,13 +60,13 @@ public sealed class CardTraitExhaustState : CardTraitState
 	/// </summary>
 	private bool GetShouldExhaust(CardState cardState, RelicManager relicManager, bool lookAheadToNextPlay = false)
 	{
-		int num = 1 + relicManager.GetPlayCountForExhaustModifier();
-		int num2 = cardState.GetCurrentScenarioPlayCount();
+		int exhaustPlayCount = 1 + relicManager.GetPlayCountForExhaustModifier();
+		int playCount = cardState.GetCurrentScenarioPlayCount();
 		if (lookAheadToNextPlay)
 		{
-			num2++;
+			playCount++;
 		}
-		return num2 >= num;
+		return playCount >= exhaustPlayCount;
 	}
 
 	public override string GetCardText()
