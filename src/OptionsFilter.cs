@@ -43,10 +43,10 @@ public abstract class OptionsFilter : Filter
 	/// </summary>
 	protected T GetCurrentValue<T>(List<T> options, int offset = 0)
 	{
-		int num = optionIndex - offset;
-		if (CoreUtil.INRANGE(num, 0, options.Count - 1))
+		int valueIndex = optionIndex - offset;
+		if (CoreUtil.INRANGE(valueIndex, 0, options.Count - 1))
 		{
-			return options[num];
+			return options[valueIndex];
 		}
 		return default(T);
 	}
