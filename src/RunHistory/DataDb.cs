@@ -28,9 +28,9 @@ namespace RunHistory
 
 		protected override bool UpdateSchema(SqlUtil.Connection connection, int toVersion)
 		{
-			bool flag = true;
+			bool success = true;
 			// Uses & rather than &&, so both tables are migrated even if the first one fails.
-			return flag & DbStatusDbEntry.UpdateSchema(connection, toVersion) & RunFullDbEntry.UpdateSchema(connection, toVersion);
+			return success & DbStatusDbEntry.UpdateSchema(connection, toVersion) & RunFullDbEntry.UpdateSchema(connection, toVersion);
 		}
 
 		protected override int GetNumRunsForAllUsers(string database)
@@ -41,7 +41,7 @@ namespace RunHistory
 		public bool IsFull()
 		{
 			// Counts as full at 50 runs across all users.
-			return GetNumRunsForAllUsers(GetDatabaseUri()) >= 50;
+			return GetNumRunsForAllUsers(GetDatabaseUri()) >= RunHistoryDataSqlite.MaxNumFullRunsPerDb;
 		}
 	}
 }
