@@ -91,9 +91,9 @@ public sealed class CrystalHudCountUI : HudCountUI
 
 	public void Refresh(SaveManager saveManager, bool rawCountOnly = false)
 	{
-		bool flag = saveManager.ShowPactCrystals();
-		EnableVisibility(flag);
-		if (flag)
+		bool showCrystals = saveManager.ShowPactCrystals();
+		EnableVisibility(showCrystals);
+		if (showCrystals)
 		{
 			// Stored before ShowCount because ShowCount reads it to choose the label format.
 			this.rawCountOnly = rawCountOnly;
@@ -125,7 +125,7 @@ public sealed class CrystalHudCountUI : HudCountUI
 			countLabel.SetTextSafe(string.Format(hudVisualKey.Localize(), LocalizationUtil.FormatNumber(count), LocalizationUtil.FormatNumber(NumRequiredCrystals)));
 		}
 		Sprite sprite = standardSprite;
-		string text = threatNoneKey;
+		string threatKey = threatNoneKey;
 		// Without a save manager the sprite stays standard and the threat text stays at the none
 		// key.
 		if (saveManager != null)
@@ -134,28 +134,28 @@ public sealed class CrystalHudCountUI : HudCountUI
 			if (count >= hellforgedThreatLevelAtDistance.DangerAmount)
 			{
 				sprite = dangerSprite;
-				text = threatDangerKey;
+				threatKey = threatDangerKey;
 			}
 			else if (count >= hellforgedThreatLevelAtDistance.WarningAmount)
 			{
 				sprite = warningSprite;
-				text = threatWarningKey;
+				threatKey = threatWarningKey;
 			}
 			else if (count >= hellforgedThreatLevelAtDistance.LowAmount)
 			{
 				sprite = lowSprite;
 				// Counts at or above LowAmount use the moderate key but the low sprite; counts
 				// between one and LowAmount use the low key with the standard sprite.
-				text = threatModerateKey;
+				threatKey = threatModerateKey;
 			}
 			else if (count > 0)
 			{
-				text = threatLowKey;
+				threatKey = threatLowKey;
 			}
 		}
 		crystalsImage.sprite = sprite;
 		RefreshVisibility();
-		RefreshTooltip(text);
+		RefreshTooltip(threatKey);
 	}
 
 	private void RefreshVisibility()
