@@ -62,15 +62,15 @@ public class ClassProgressInfoUI : MonoBehaviour {
 	private bool progressionLocked;
 
 	public void Set(ClassSelectionUI.ClassOptionData classOptionData, SaveManager saveManager) {
-		bool flag = classOptionData != null;
-		this.instructionsRoot.SetActive(!flag);
-		this.contentRoot.SetActive(flag);
-		if (!flag) {
+		bool hasOption = classOptionData != null;
+		this.instructionsRoot.SetActive(!hasOption);
+		this.contentRoot.SetActive(hasOption);
+		if (!hasOption) {
 			return;
 		}
-		foreach (GameObject gameObject in this.classProgressionRoots) {
+		foreach (GameObject progressionRoot in this.classProgressionRoots) {
 			// The random option has no level, so its progression widgets are hidden.
-			gameObject.SetActive(!classOptionData.isRandom);
+			progressionRoot.SetActive(!classOptionData.isRandom);
 		}
 		if (classOptionData.isRandom) {
 			this.titleLabel.SetLocKey(this.randomTitleKey);
@@ -82,25 +82,22 @@ public class ClassProgressInfoUI : MonoBehaviour {
 		}
 		ClassData classData = classOptionData.classData;
 		this.titleLabel.SetLocKey((classData != null) ? classData.GetTitleKey() : null);
-		TMP_Text tmp_Text = this.descriptionLabel;
 		string key;
 		// Subclass panels use the class's subclass description rather than its main description.
 		if (!this.isSubClass) {
-			ClassData classData2 = classOptionData.classData;
-			if (classData2 == null) {
+			if (classData == null) {
 				key = null;
 			} else {
-				key = classData2.GetDescriptionKey();
+				key = classData.GetDescriptionKey();
 			}
 		} else {
-			ClassData classData3 = classOptionData.classData;
-			if (classData3 == null) {
+			if (classData == null) {
 				key = null;
 			} else {
-				key = classData3.GetSubclassDescriptionKey();
+				key = classData.GetSubclassDescriptionKey();
 			}
 		}
-		tmp_Text.SetLocKey(key);
+		this.descriptionLabel.SetLocKey(key);
 		this.classLevelMeter.Set(classData, saveManager);
 		// classData is dereferenced here without a null check, unlike the title and description
 		// above.
@@ -111,12 +108,12 @@ public class ClassProgressInfoUI : MonoBehaviour {
 		this.RefreshCardMasteryVisibility();
 		if (this.cardMasteryUnlocked) {
 			float classCardWinPercentage = saveManager.GetClassCardWinPercentage(classData);
-			TMP_Text component = this.cardMasteryLabel.OrNull<TMP_Text>();
-			if (component == null) {
+			TMP_Text masteryLabel = this.cardMasteryLabel.OrNull<TMP_Text>();
+			if (masteryLabel == null) {
 				return;
 			}
 			// The win fraction is turned into a whole percentage, so 0.456 shows as 46.
-			component.SetTextSafe(string.Format(LocalizationExtensions.Localize("PercentFormat", null), Mathf.Round(classCardWinPercentage * 100f)), true);
+			masteryLabel.SetTextSafe(string.Format(LocalizationExtensions.Localize("PercentFormat", null), Mathf.Round(classCardWinPercentage * 100f)), true);
 		}
 	}
 
@@ -132,10 +129,10 @@ public class ClassProgressInfoUI : MonoBehaviour {
 	}
 
 	private void RefreshCardMasteryVisibility() {
-		GameObject gameObject = this.cardMasteryRoot.OrNull<GameObject>();
-		if (gameObject == null) {
+		GameObject masteryRoot = this.cardMasteryRoot.OrNull<GameObject>();
+		if (masteryRoot == null) {
 			return;
 		}
-		gameObject.SetActive(this.cardMasteryUnlocked && !this.progressionLocked);
+		masteryRoot.SetActive(this.cardMasteryUnlocked && !this.progressionLocked);
 	}
 }
