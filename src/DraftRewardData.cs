@@ -71,7 +71,7 @@ public sealed class DraftRewardData : GrantableRewardData
       // Cards are chosen before loading so that the loading task can fetch exactly the picked
       // cards.
       this.GetCardsFromClasses(grantParams.saveManager, chosenCards, cardRarityFloor);
-      Action takeAction = (Action) (() =>
+      Action takeAction = () =>
       {
         if (this.grantSingleCard)
         {
@@ -90,12 +90,12 @@ public sealed class DraftRewardData : GrantableRewardData
           // own title on the draft screen.
           RewardNodeData rewardNode = grantParams.correspondingReward?.FromRewardNode;
           string rewardTitle = rewardNode?.GetTooltipTitle() ?? this.RewardTitle;
-          this.DoUIScreenConfirmationFlow(ScreenName.Draft, grantParams, (Action<IScreen, GrantableRewardData.ScreenSetupConfirmationDelegate>) ((screen, screenSetupConfirmation) => (screen as CardDraftScreen).Setup(chosenCards, rewardTitle, rewardNode != null, new Action<GrantResult>(returnGrantedResult => screenSetupConfirmation(returnGrantedResult)))), GrantableRewardData.RewardGrantedCallbackTiming.OnItemChosen);
+          this.DoUIScreenConfirmationFlow(ScreenName.Draft, grantParams, (screen, screenSetupConfirmation) => (screen as CardDraftScreen).Setup(chosenCards, rewardTitle, rewardNode != null, new Action<GrantResult>(returnGrantedResult => screenSetupConfirmation(returnGrantedResult))), GrantableRewardData.RewardGrantedCallbackTiming.OnItemChosen);
         }
-      });
+      };
       // The grant or the screen runs only after the chosen cards have finished loading, through
       // takeAction.
-      LoadingScreen.AddTask((LoadingTask) new LoadAdditionalCards(chosenCards, true, LoadingScreen.DisplayStyle.Spinner, takeAction));
+      LoadingScreen.AddTask(new LoadAdditionalCards(chosenCards, true, LoadingScreen.DisplayStyle.Spinner, takeAction));
     }
   }
 
@@ -108,19 +108,19 @@ public sealed class DraftRewardData : GrantableRewardData
     // The override class uses its saved class level, while the main and sub class paths use the
     // run's starting-condition levels.
     if (this.classTypeOverride)
-      exclusiveCardsData.AddRange((IEnumerable<CardData>) CardPoolHelper.GetCardsForClass(this.draftPool, this.classDataOverride, saveManager.GetClassLevel(this.classDataOverride.GetID()), rarityFloor, saveManager, (CardPoolHelper.RarityCondition) ((paramRarity, cardRarity) => paramRarity <= cardRarity)));
+      exclusiveCardsData.AddRange(CardPoolHelper.GetCardsForClass(this.draftPool, this.classDataOverride, saveManager.GetClassLevel(this.classDataOverride.GetID()), rarityFloor, saveManager, (paramRarity, cardRarity) => paramRarity <= cardRarity));
     else
     {
-      if (this.classType.HasFlag((System.Enum) RunState.ClassType.MainClass))
-        exclusiveCardsData.AddRange((IEnumerable<CardData>) CardPoolHelper.GetCardsForClass(this.draftPool, saveManager.GetMainClass(), saveManager.GetStartingConditionsMainClassLevel(), rarityFloor, saveManager, (CardPoolHelper.RarityCondition) ((paramRarity, cardRarity) => paramRarity <= cardRarity)));
-      if (this.classType.HasFlag((System.Enum) RunState.ClassType.SubClass))
-        exclusiveCardsData.AddRange((IEnumerable<CardData>) CardPoolHelper.GetCardsForClass(this.draftPool, saveManager.GetSubClass(), saveManager.GetStartingConditionsSubClassLevel(), rarityFloor, saveManager, (CardPoolHelper.RarityCondition) ((paramRarity, cardRarity) => paramRarity <= cardRarity)));
+      if (this.classType.HasFlag(RunState.ClassType.MainClass))
+        exclusiveCardsData.AddRange(CardPoolHelper.GetCardsForClass(this.draftPool, saveManager.GetMainClass(), saveManager.GetStartingConditionsMainClassLevel(), rarityFloor, saveManager, (paramRarity, cardRarity) => paramRarity <= cardRarity));
+      if (this.classType.HasFlag(RunState.ClassType.SubClass))
+        exclusiveCardsData.AddRange(CardPoolHelper.GetCardsForClass(this.draftPool, saveManager.GetSubClass(), saveManager.GetStartingConditionsSubClassLevel(), rarityFloor, saveManager, (paramRarity, cardRarity) => paramRarity <= cardRarity));
     }
     // Classless cards are always added as a second source, whatever classType is set to.
-    List<CardData> classlessCardsData = CardPoolHelper.GetCardsForClass(this.draftPool, (ClassData) null, rarityFloor, saveManager, (CardPoolHelper.RarityCondition) ((paramRarity, cardRarity) => paramRarity <= cardRarity));
+    List<CardData> classlessCardsData = CardPoolHelper.GetCardsForClass(this.draftPool, null, rarityFloor, saveManager, (paramRarity, cardRarity) => paramRarity <= cardRarity);
     // Each option rolls its own rarity, so a three-card draft can mix rarities, none below the
     // floor.
-    for (int index = 0; (long) index < (long) this.draftOptionsCount; ++index)
+    for (int index = 0; index < this.draftOptionsCount; ++index)
       this.AddNonDuplicateRandom(exclusiveCardsData, classlessCardsData, addToList, DraftRewardData.SelectCardRarity(saveManager.GetAllGameData().GetBalanceData().GetCardRarityTicketValues(), rarityFloor));
   }
 
@@ -134,46 +134,46 @@ public sealed class DraftRewardData : GrantableRewardData
     List<CardData> existingPicks,
     CollectableRarity rarity)
   {
-    List<CardData> cardDataList = new List<CardData>();
-    int num1 = list1.Count;
+    List<CardData> candidates = new List<CardData>();
+    int combinedCount = list1.Count;
     if (list2 != null)
-      num1 += list2.Count;
+      combinedCount += list2.Count;
     // Walks downward from the rolled rarity and stops at the first rarity with any candidates.
     // Example: rolled 2 with no unpicked cards of rarity 2 falls back to rarity 1.
-    for (int index1 = (int) rarity; index1 >= 0; --index1)
+    for (int rarityIndex = (int) rarity; rarityIndex >= 0; --rarityIndex)
     {
-      bool flag = false;
-      for (int index2 = 0; index2 < num1; ++index2)
+      bool foundCandidate = false;
+      for (int combinedIndex = 0; combinedIndex < combinedCount; ++combinedIndex)
       {
         // Indexes list1 and list2 as one combined sequence without building a merged list.
-        CardData cardData = index2 < list1.Count ? list1[index2] : list2[index2 - list1.Count];
-        if (cardData.GetRarity() == (CollectableRarity) index1 && !existingPicks.Contains(cardData))
+        CardData cardData = combinedIndex < list1.Count ? list1[combinedIndex] : list2[combinedIndex - list1.Count];
+        if (cardData.GetRarity() == (CollectableRarity) rarityIndex && !existingPicks.Contains(cardData))
         {
-          cardDataList.Add(cardData);
-          flag = true;
+          candidates.Add(cardData);
+          foundCandidate = true;
         }
       }
-      if (flag)
+      if (foundCandidate)
         break;
     }
-    if (cardDataList.Count <= 0)
+    if (candidates.Count <= 0)
       return;
     // Candidates already exclude existing picks, so the first random try always succeeds here; the
     // shuffle below only runs if that loop ever fails.
     for (int index = 0; index < 20; ++index)
     {
-      int num2 = RandomManager.Range(0, cardDataList.Count, RngId.Rewards);
-      if (!existingPicks.Contains(cardDataList[num2]))
+      int pickIndex = RandomManager.Range(0, candidates.Count, RngId.Rewards);
+      if (!existingPicks.Contains(candidates[pickIndex]))
       {
-        existingPicks.Add(cardDataList[num2]);
+        existingPicks.Add(candidates[pickIndex]);
         return;
       }
     }
-    List<CardData> cardDataList1 = new List<CardData>((IEnumerable<CardData>) cardDataList);
-    cardDataList1.Shuffle<CardData>(RngId.Rewards);
-    for (int index = 0; index < cardDataList1.Count; ++index)
+    List<CardData> shuffledCandidates = new List<CardData>(candidates);
+    shuffledCandidates.Shuffle<CardData>(RngId.Rewards);
+    for (int index = 0; index < shuffledCandidates.Count; ++index)
     {
-      CardData cardData = cardDataList1[index];
+      CardData cardData = shuffledCandidates[index];
       if (!existingPicks.Contains(cardData))
       {
         existingPicks.Add(cardData);
@@ -191,22 +191,22 @@ public sealed class DraftRewardData : GrantableRewardData
     List<RarityTicket> ticketValues,
     CollectableRarity rarityFloor)
   {
-    int num1 = 0;
+    int totalTickets = 0;
     for (int index = 0; index < ticketValues.Count; ++index)
     {
       if (ticketValues[index].rarityType >= rarityFloor)
-        num1 += ticketValues[index].ticketValue;
+        totalTickets += ticketValues[index].ticketValue;
     }
     // Shifts the roll to the range 1 to total so that the "<=" test gives each rarity exactly its
     // ticket count.
-    int num2 = RandomManager.Range(0, num1, RngId.Rewards) + 1;
+    int roll = RandomManager.Range(0, totalTickets, RngId.Rewards) + 1;
     for (int index = 0; index < ticketValues.Count; ++index)
     {
       if (ticketValues[index].rarityType >= rarityFloor)
       {
-        if (num2 <= ticketValues[index].ticketValue)
+        if (roll <= ticketValues[index].ticketValue)
           return ticketValues[index].rarityType;
-        num2 -= ticketValues[index].ticketValue;
+        roll -= ticketValues[index].ticketValue;
       }
     }
     // Reached when no ticket meets the floor, or when every eligible ticket is zero.
