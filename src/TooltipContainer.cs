@@ -146,7 +146,7 @@ public class TooltipContainer : MonoBehaviour, IClient
         // The id carries the level, so a second locked panel for the same level is refused until
         // the clear above runs.
         TooltipUI tooltipUi = InstantiateTooltip($"Locked_{level}", TooltipDesigner.TooltipDesignType.Default);
-        string body = string.Format("CardLocked_TooltipText".Localize(), (object) level);
+        string body = string.Format("CardLocked_TooltipText".Localize(), level);
         tooltipUi?.InitCardExplicitTooltip("CardLocked_TooltipTitle", body);
         EnableTooltips();
     }
@@ -323,7 +323,7 @@ public class TooltipContainer : MonoBehaviour, IClient
         float maxWidth = 0f;
         foreach (TooltipUI ui in tooltipUIs)
         {
-            GameObjectUtil.SetLocalPosition(ui.transform, horizontalPadding * (float) layoutDirection);
+            GameObjectUtil.SetLocalPosition(ui.transform, horizontalPadding * layoutDirection);
             maxWidth = Mathf.Max(maxWidth, ui.width);
         }
 
@@ -352,31 +352,31 @@ public class TooltipContainer : MonoBehaviour, IClient
 
     protected void FitOnScreen()
     {
-        Vector3[] array = new Vector3[4];
-        tooltipsContainerRectTransform.GetWorldCorners(array);
-        var point = array[0];
-        var point2 = array[2];
+        Vector3[] corners = new Vector3[4];
+        tooltipsContainerRectTransform.GetWorldCorners(corners);
+        var minCorner = corners[0];
+        var maxCorner = corners[2];
         var camera = canvas?.worldCamera;
         if (camera)
         {
-            point = camera.WorldToScreenPoint(point);
-            point2 = camera.WorldToScreenPoint(point2);
+            minCorner = camera.WorldToScreenPoint(minCorner);
+            maxCorner = camera.WorldToScreenPoint(maxCorner);
         }
         
         // Usable height is the screen minus the status bar when this object sits under it, e.g.
         // 1080 - 80 = 1000.
         float verticalLimit = Screen.height;
         verticalLimit -= GetTopOffset();
-        float size = point2.y - point.y;
+        float size = maxCorner.y - minCorner.y;
         // Shrinking happens only while at the default scale, so the recursive call below runs at
         // most once: the second pass sees a changed scale and moves instead.
         if (tooltipsContainer.localScale.x == defaultScale && size > verticalLimit)
         {
             // Example: a 1500 tall stack with a 1000 limit scales to 1000 / 1500 = 0.67, but never
             // below MinimumScale, in which case it can still overflow.
-            float num8 = Mathf.Max(verticalLimit / size,
+            float fitScale = Mathf.Max(verticalLimit / size,
                 tooltipDesigner.MinimumScale);
-            GameObjectUtil.SetScale(tooltipsContainer, num8, num8);
+            GameObjectUtil.SetScale(tooltipsContainer, fitScale, fitScale);
             FitOnScreen();
             return;
         }
@@ -384,8 +384,8 @@ public class TooltipContainer : MonoBehaviour, IClient
         // Corrections are in screen pixels; with a canvas camera the shift is applied in screen
         // space and converted back to world space.
         Vector3 amount = new Vector3(
-            GetCorrection(point.x, point2.x, Screen.width),
-            GetCorrection(point.y, point2.y, verticalLimit));
+            GetCorrection(minCorner.x, maxCorner.x, Screen.width),
+            GetCorrection(minCorner.y, maxCorner.y, verticalLimit));
         if (camera)
         {
             var newTooltipScreenPoint = camera.WorldToScreenPoint(tooltipsContainerRectTransform.position);
