@@ -610,10 +610,10 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
             // The pyre heart is a monster-team character but is excluded from spawn counts.
             if (addedChar.GetTeamType() == Team.Type.Monsters && !addedChar.IsPyreHeart())
             {
-                int wasSpawnedOnFloor = addedChar.GetSpawnPoint(false).GetRoomOwner().GetRoomIndex();
+                int spawnFloor = addedChar.GetSpawnPoint(false).GetRoomOwner().GetRoomIndex();
 
-                IncrementSpawnDictionaryEntry(numMonstersSpawnedThisTurnPerFloor, wasSpawnedOnFloor);
-                IncrementSpawnDictionaryEntry(numMonstersSpawnedThisBattlePerFloor, wasSpawnedOnFloor);
+                IncrementSpawnDictionaryEntry(numMonstersSpawnedThisTurnPerFloor, spawnFloor);
+                IncrementSpawnDictionaryEntry(numMonstersSpawnedThisBattlePerFloor, spawnFloor);
                 // A monster with several subtypes adds 1 to each of them, so subtype counts can
                 // add up to more than the number of spawns.
                 IncrementSubtypeDictionaryEntry(addedChar.GetSubtypes(), numMonsterSubtypesSpawnedThisTurn);
@@ -638,9 +638,9 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 
     private int GetSpawnDictionaryEntryOnFloor(Dictionary<int, int> spawnDictionary, int floor)
     {
-        int val;
-        if (spawnDictionary.TryGetValue(floor, out val))
-            return val;
+        int spawnCount;
+        if (spawnDictionary.TryGetValue(floor, out spawnCount))
+            return spawnCount;
 
         return 0;
     }
@@ -655,22 +655,22 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 
     private void ResetSubtypeDictionaryEntry(List<SubtypeData> subtypes, Dictionary<SubtypeData, int> dictionary)
     {
-        foreach (var item in subtypes)
+        foreach (var subtype in subtypes)
         {
-            int val;
-            if (dictionary.TryGetValue(item, out val))
-                val = 0;
+            int count;
+            if (dictionary.TryGetValue(subtype, out count))
+                count = 0;
         }
     }
 
     private void IncrementSubtypeDictionaryEntry(List<SubtypeData> subtypes, Dictionary<SubtypeData, int> dictionary)
     {
-        foreach (var item in subtypes)
+        foreach (var subtype in subtypes)
         {
-            if (!dictionary.ContainsKey(item))
-                dictionary.Add(item, 0);
+            if (!dictionary.ContainsKey(subtype))
+                dictionary.Add(subtype, 0);
 
-            dictionary[item]++;
+            dictionary[subtype]++;
         }
     }
 
