@@ -320,8 +320,8 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 	/// </summary>
 	private SpawnPointGroup SetupSpawnPoints(Team.Type team, int capacity, Vector2 range, SpawnPointUI uiPrefab, int charactersPlayablePerFloor)
 	{
-		List<SpawnPoint> list = new List<SpawnPoint>(capacity);
-		List<SpawnPointUI> list2 = new List<SpawnPointUI>(capacity);
+		List<SpawnPoint> spawnPoints = new List<SpawnPoint>(capacity);
+		List<SpawnPointUI> spawnPointUIs = new List<SpawnPointUI>(capacity);
 		for (int i = 0; i < capacity; i++)
 		{
 			SpawnPoint spawnPoint = new SpawnPoint(range, capacity, i, roomSpawnPointY, roomSpawnPointZ);
@@ -329,18 +329,18 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 			SpawnPointUI spawnPointUI = UnityEngine.Object.Instantiate(uiPrefab, base.transform);
 			spawnPointUI.SetParentRoom(this);
 			spawnPointUI.SetParentSpawnPoint(spawnPoint);
-			list.Add(spawnPoint);
-			list2.Add(spawnPointUI);
+			spawnPoints.Add(spawnPoint);
+			spawnPointUIs.Add(spawnPointUI);
 		}
 		if (team == Team.Type.Heroes)
 		{
 			for (int j = 0; j < _bossAnchors.Length; j++)
 			{
-				list.Add(_bossAnchors[j].SpawnPoint as SpawnPoint);
-				list2.Add(_bossAnchors[j].SpawnPoint.GetSpawnPointUI());
+				spawnPoints.Add(_bossAnchors[j].SpawnPoint as SpawnPoint);
+				spawnPointUIs.Add(_bossAnchors[j].SpawnPoint.GetSpawnPointUI());
 			}
 		}
-		return new SpawnPointGroup(this, list, list2, charactersPlayablePerFloor);
+		return new SpawnPointGroup(this, spawnPoints, spawnPointUIs, charactersPlayablePerFloor);
 	}
 
 	/// <summary>
@@ -570,10 +570,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         {
             roomEnabled = enable;
             GameObjectUtil.OrNull<RoomIce>(roomDisabledUI)?.gameObject.SetActive(!roomEnabled);
-            ParticleSystem[] array = roomVfx;
-            foreach (ParticleSystem obj in array)
+            foreach (ParticleSystem vfx in roomVfx)
             {
-                ParticleSystem.EmissionModule emission = obj.emission;
+                ParticleSystem.EmissionModule emission = vfx.emission;
                 emission.enabled = enable;
             }
         }
@@ -645,12 +644,12 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 	{
 		toProcessSpawnPoints.Clear();
 		toProcessSpawnPointUIs.Clear();
-		heroSpawnPointGroup.GetAll(out var spawnPoints2, out var spawnPointUIs2);
-		monsterSpawnPointGroup.GetAll(out var spawnPoints3, out var spawnPointUIs3);
-		toProcessSpawnPoints.AddRange(spawnPoints2);
-		toProcessSpawnPoints.AddRange(spawnPoints3);
-		toProcessSpawnPointUIs.AddRange(spawnPointUIs2);
-		toProcessSpawnPointUIs.AddRange(spawnPointUIs3);
+		heroSpawnPointGroup.GetAll(out var heroSpawnPoints, out var heroSpawnPointUIs);
+		monsterSpawnPointGroup.GetAll(out var monsterSpawnPoints, out var monsterSpawnPointUIs);
+		toProcessSpawnPoints.AddRange(heroSpawnPoints);
+		toProcessSpawnPoints.AddRange(monsterSpawnPoints);
+		toProcessSpawnPointUIs.AddRange(heroSpawnPointUIs);
+		toProcessSpawnPointUIs.AddRange(monsterSpawnPointUIs);
 		spawnPoints = toProcessSpawnPoints;
 		spawnPointUIs = toProcessSpawnPointUIs;
 	}
@@ -758,20 +757,20 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         error = SpawnPointGroup.CapacityAdjustmentError.None;
         CapacityInfo capacityInfo = GetCapacityInfo(team);
         int max = capacityInfo.max;
-        if (adjustAmount < 0 && max <= 1)
+        if (adjustAmount < 0 && max <= SpawnPointGroup.MinCapacity)
         {
             error = SpawnPointGroup.CapacityAdjustmentError.MinBounds;
             return false;
         }
-        if (adjustAmount > 0 && max >= 30)
+        if (adjustAmount > 0 && max >= SpawnPointGroup.MaxCapacity)
         {
             error = SpawnPointGroup.CapacityAdjustmentError.MaxBounds;
             return false;
         }
-        int num = max + adjustAmount;
-        int num2 = Mathf.Clamp(max + adjustAmount, 1, 30);
-        int num3 = num - num2;
-        adjustAmount -= num3;
+        int requestedMax = max + adjustAmount;
+        int clampedMax = Mathf.Clamp(max + adjustAmount, SpawnPointGroup.MinCapacity, SpawnPointGroup.MaxCapacity);
+        int trimmedAmount = requestedMax - clampedMax;
+        adjustAmount -= trimmedAmount;
         return true;
     }
 
@@ -863,11 +862,11 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             List<CharacterState> charactersInRoom = new List<CharacterState>();
             AddCharactersToList(charactersInRoom, Team.Type.Heroes | Team.Type.Monsters);
 
-            foreach (CharacterState item in charactersInRoom)
+            foreach (CharacterState character in charactersInRoom)
             {
                 for (int j = 0; j < numTriggers; j++)
                 {
-                    yield return combatManager.QueueAndRunTrigger(item, CharacterTriggerData.Trigger.CorruptionAdded);
+                    yield return combatManager.QueueAndRunTrigger(character, CharacterTriggerData.Trigger.CorruptionAdded);
                 }
             }
             yield return relicManager.ApplyCorruptionAddedRelicEffects(GetRoomIndex());
@@ -905,23 +904,23 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 
     public int GetNumCharacters(Team.Type team = Team.Type.Heroes | Team.Type.Monsters, bool includeOuterTrainBoss = true)
 	{
-		int num = 0;
-		int num2 = 0;
+		int heroCount = 0;
+		int monsterCount = 0;
 		if (team.HasFlag(Team.Type.Heroes))
 		{
-			num = heroSpawnPointGroup.GetCharacters(includeOuterTrainBoss).Count;
+			heroCount = heroSpawnPointGroup.GetCharacters(includeOuterTrainBoss).Count;
 		}
 		if (team.HasFlag(Team.Type.Monsters))
 		{
-			num2 = monsterSpawnPointGroup.GetCharacters().Count;
+			monsterCount = monsterSpawnPointGroup.GetCharacters().Count;
 		}
-		return num + num2;
+		return heroCount + monsterCount;
 	}
 
 	public bool AtCharacterUICapacity(Team.Type team = Team.Type.Heroes | Team.Type.Monsters)
 	{
 		// Bosses outside the train do not count toward the 6-unit UI limit.
-		return GetNumCharacters(team, includeOuterTrainBoss: false) >= 6;
+		return GetNumCharacters(team, includeOuterTrainBoss: false) >= SpawnPointGroup.HideUIAtCapacity;
 	}
 
 	public bool HasCharacters(Team.Type team = Team.Type.Heroes | Team.Type.Monsters, bool includeOuterTrainBoss = true)
@@ -950,11 +949,11 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 			{
 				AddCharactersToListFromGroup(outCharacters, monsterSpawnPointGroup);
 			}
-			for (int num = outCharacters.Count - 1; num >= 0; num--)
+			for (int i = outCharacters.Count - 1; i >= 0; i--)
 			{
-				if ((!allowDead && outCharacters[num].IsDead) || outCharacters[num].IsDestroyed)
+				if ((!allowDead && outCharacters[i].IsDead) || outCharacters[i].IsDestroyed)
 				{
-					outCharacters.RemoveAt(num);
+					outCharacters.RemoveAt(i);
 				}
 			}
 			outCharacters.Sort(delegate(CharacterState a, CharacterState b)
@@ -983,12 +982,12 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 		movableCharacters = ((movableCharacters == null) ? new List<CharacterState>() : movableCharacters);
 		movableCharacters.Clear();
 		AddCharactersToList(movableCharacters, onTeam);
-		for (int num = movableCharacters.Count - 1; num >= 0; num--)
+		for (int i = movableCharacters.Count - 1; i >= 0; i--)
 		{
-			CharacterState characterState = movableCharacters[num];
+			CharacterState characterState = movableCharacters[i];
 			if (characterState.IsOuterTrainBoss() || characterState.HasStatusEffect("immobile"))
 			{
-				movableCharacters.RemoveAt(num);
+				movableCharacters.RemoveAt(i);
 			}
 		}
 		outCharacters.AddRange(movableCharacters);
@@ -1067,9 +1066,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
                 return true;
             }
         }
-        foreach (CharacterState character2 in monsterSpawnPointGroup.GetCharacters())
+        foreach (CharacterState character in monsterSpawnPointGroup.GetCharacters())
         {
-            if (character2.IsPyreHeart())
+            if (character.IsPyreHeart())
             {
                 return true;
             }
@@ -1096,7 +1095,7 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
     /// </summary>
     public int GetRoomStateModifiedDamage(CharacterState attacker, Damage.Type damageType, bool requestingForCharacterStats, HeroManager heroManager, MonsterManager monsterManager, RoomManager roomManager, RelicManager relicManager)
     {
-        int num = 0;
+        int damageModifier = 0;
         if (attacker != null && heroManager != null && monsterManager != null)
         {
             ResetToCollectTargetsLists(TargetMode.Room, heroManager, monsterManager, roomManager);
@@ -1107,19 +1106,19 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             {
                 toProcessCharacters.Add(attacker);
             }
-            foreach (CharacterState item in toProcessCharacters)
+            foreach (CharacterState character in toProcessCharacters)
             {
-                foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+                foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
                 {
                     if (roomStateModifier is IRoomStateDamageModifier roomStateDamageModifier)
                     {
-                        num += roomStateDamageModifier.GetModifiedDamage(damageType, attacker, requestingForCharacterStats);
+                        damageModifier += roomStateDamageModifier.GetModifiedDamage(damageType, attacker, requestingForCharacterStats);
                     }
                 }
             }
         }
 
-        return num;
+        return damageModifier;
     }
 
     /// <summary>
@@ -1143,58 +1142,58 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
     /// </summary>
     public int GetRoomStateModifiedHandSize(HeroManager heroManager, MonsterManager monsterManager, RoomManager roomManager)
     {
-        int num = 0;
+        int handSizeModifier = 0;
         if (saveManager.PreviewMode)
         {
-            return num;
+            return handSizeModifier;
         }
         ResetToCollectTargetsLists(TargetMode.Room, heroManager, monsterManager, roomManager);
         collectTargetsData.targetTeamType = Team.Type.Monsters;
         collectTargetsData.roomIndex = GetRoomIndex();
         TargetHelper.CollectTargets(in collectTargetsData, ref toProcessCharacters);
-        foreach (CharacterState item in toProcessCharacters)
+        foreach (CharacterState character in toProcessCharacters)
         {
-            foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+            foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
             {
                 if (roomStateModifier is IRoomStateHandSizeModifier roomStateHandSizeModifier)
                 {
-                    num += roomStateHandSizeModifier.GetModifiedHandSize();
+                    handSizeModifier += roomStateHandSizeModifier.GetModifiedHandSize();
                 }
             }
         }
-        return num;
+        return handSizeModifier;
     }
 
     public int GetRoomStateModifiedEnergy(HeroManager heroManager, MonsterManager monsterManager, RoomManager roomManager)
     {
-        int num = 0;
+        int energyModifier = 0;
         if (saveManager.PreviewMode)
         {
-            return num;
+            return energyModifier;
         }
         ResetToCollectTargetsLists(TargetMode.Room, heroManager, monsterManager, roomManager);
         collectTargetsData.targetTeamType = Team.Type.Monsters;
         collectTargetsData.roomIndex = GetRoomIndex();
         TargetHelper.CollectTargets(in collectTargetsData, ref toProcessCharacters);
-        foreach (CharacterState item in toProcessCharacters)
+        foreach (CharacterState character in toProcessCharacters)
         {
-            foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+            foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
             {
                 if (roomStateModifier is IRoomStateEnergyModifier roomStateEnergyModifier)
                 {
-                    num += roomStateEnergyModifier.GetModifiedEnergy();
+                    energyModifier += roomStateEnergyModifier.GetModifiedEnergy();
                 }
             }
         }
-        return num;
+        return energyModifier;
     }
 
     public int GetRoomStateModifiedCost(CardState cardState, CardStatistics cardStatistics, HeroManager heroManager, MonsterManager monsterManager, RoomManager roomManager)
     {
-        int num = 0;
+        int costModifier = 0;
         if (saveManager.PreviewMode)
         {
-            return num;
+            return costModifier;
         }
         if (cardState != null && heroManager != null && monsterManager != null)
         {
@@ -1202,18 +1201,18 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             collectTargetsData.targetTeamType = Team.Type.Monsters;
             collectTargetsData.roomIndex = GetRoomIndex();
             TargetHelper.CollectTargets(in collectTargetsData, ref toProcessCharacters);
-            foreach (CharacterState item in toProcessCharacters)
+            foreach (CharacterState character in toProcessCharacters)
             {
-                foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+                foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
                 {
                     if (roomStateModifier is IRoomStateCostModifier roomStateCostModifier)
                     {
-                        num += roomStateCostModifier.GetModifiedCost(cardState, cardStatistics, monsterManager);
+                        costModifier += roomStateCostModifier.GetModifiedCost(cardState, cardStatistics, monsterManager);
                     }
                 }
             }
         }
-        return num;
+        return costModifier;
     }
 
     /// <summary>
@@ -1232,25 +1231,25 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 
     public int GetRoomStateStatusEffectModification(string statusId, CharacterState characterState, HeroManager heroManager, MonsterManager monsterManager, RoomManager roomManager, RelicManager relicManager)
     {
-        int num = 0;
+        int statusEffectModification = 0;
         if (characterState != null && heroManager != null && monsterManager != null)
         {
             ResetToCollectTargetsLists(TargetMode.Room, heroManager, monsterManager, roomManager);
             collectTargetsData.targetTeamType = characterState.GetTeamType();
             collectTargetsData.roomIndex = GetRoomIndex();
             TargetHelper.CollectTargets(in collectTargetsData, ref toProcessCharacters);
-            foreach (CharacterState item in toProcessCharacters)
+            foreach (CharacterState character in toProcessCharacters)
             {
-                foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+                foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
                 {
                     if (roomStateModifier is IRoomStateStatusEffectModifier roomStateStatusEffectModifier)
                     {
-                        num += roomStateStatusEffectModifier.GetStatusEffectModifier(statusId);
+                        statusEffectModification += roomStateStatusEffectModifier.GetStatusEffectModifier(statusId);
                     }
                 }
             }
         }
-        return num;
+        return statusEffectModification;
     }
 
     public void UpdateRoomSelectedRoomStateModifiers(bool selected, CardManager cardManager)
@@ -1259,9 +1258,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         {
             updateRoomSelectedRoomStateModifiersChars.Clear();
             AddCharactersToList(updateRoomSelectedRoomStateModifiersChars, Team.Type.Heroes | Team.Type.Monsters);
-            foreach (CharacterState item in updateRoomSelectedRoomStateModifiersChars)
+            foreach (CharacterState character in updateRoomSelectedRoomStateModifiersChars)
             {
-                foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+                foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
                 {
                     if (roomStateModifier is IRoomStateRoomSelectedModifier roomStateRoomSelectedModifier)
                     {
@@ -1278,9 +1277,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         {
             toProcessCharacters.Clear();
             AddCharactersToList(toProcessCharacters, Team.Type.Heroes | Team.Type.Monsters);
-            foreach (CharacterState item in toProcessCharacters)
+            foreach (CharacterState character in toProcessCharacters)
             {
-                foreach (IRoomStateModifier roomStateModifier in item.GetRoomStateModifiers())
+                foreach (IRoomStateModifier roomStateModifier in character.GetRoomStateModifiers())
                 {
                     if (roomStateModifier is IRoomStateCardManagerModifier roomStateCardManagerModifier)
                     {
@@ -1303,22 +1302,22 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
     /// </summary>
     private void AddCharactersToListFromGroup(List<CharacterState> characters, SpawnPointGroup group)
 	{
-		foreach (CharacterState item in group.GetCharacters())
+		foreach (CharacterState character in group.GetCharacters())
 		{
-			if (!item.IsDestroyed && item.InSameRoom() && !characters.Contains(item))
+			if (!character.IsDestroyed && character.InSameRoom() && !characters.Contains(character))
 			{
-				characters.Add(item);
+				characters.Add(character);
 			}
 		}
 	}
 
 	private void AddCharactersWithStatusToListFromGroup(List<CharacterState> characters, SpawnPointGroup group, string statusId)
 	{
-		foreach (CharacterState item in group.GetCharacters())
+		foreach (CharacterState character in group.GetCharacters())
 		{
-			if (item.HasStatusEffect(statusId) && item.InSameRoom())
+			if (character.HasStatusEffect(statusId) && character.InSameRoom())
 			{
-				characters.Add(item);
+				characters.Add(character);
 			}
 		}
 	}
@@ -1332,9 +1331,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
     {
         characterSize = ((characterSize == -1) ? placementPreviewsCharacterSize : characterSize);
         placementPreviewsVisible = setVisible && characterSize > 0;
-        foreach (GameObject item in placementPreviewsUnselected)
+        foreach (GameObject preview in placementPreviewsUnselected)
         {
-            item.SetActive(value: false);
+            preview.SetActive(value: false);
         }
         placementPreviewSelected?.SetActive(value: false);
         if (placementPreviewsVisible)
@@ -1347,29 +1346,29 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
             // The pool only grows, one preview per monster position, and is reused on later calls.
             while (placementPreviewsUnselected.Count < positions.Count)
             {
-                GameObject item2 = UnityEngine.Object.Instantiate(placementPreviewUnselectedPrefab, base.transform);
-                placementPreviewsUnselected.Add(item2);
+                GameObject newPreview = UnityEngine.Object.Instantiate(placementPreviewUnselectedPrefab, base.transform);
+                placementPreviewsUnselected.Add(newPreview);
             }
             for (int i = 0; i < positions.Count; i++)
             {
                 Vector3 localPosition = positions[i];
-                GameObject gameObject = placementPreviewsUnselected[i];
+                GameObject preview = placementPreviewsUnselected[i];
                 // The slot under the dragged unit shows the single selected preview instead of the
                 // unselected one.
                 if (placementPreviewsCharacterIndexVisible == i)
                 {
-                    gameObject.SetActive(value: false);
+                    preview.SetActive(value: false);
                     if (placementPreviewSelected == null)
                     {
                         placementPreviewSelected = UnityEngine.Object.Instantiate(placementPreviewSelectedPrefab, base.transform);
                     }
-                    gameObject = placementPreviewSelected;
+                    preview = placementPreviewSelected;
                 }
                 // Shows slots only up to one past the occupied count, meaning the filled slots
                 // plus the next free one.
                 bool active = i <= monsterSpawnPointGroup.GetCharacters().Count;
-                gameObject.SetActive(active);
-                gameObject.transform.localPosition = localPosition;
+                preview.SetActive(active);
+                preview.transform.localPosition = localPosition;
             }
         }
     }
@@ -1479,9 +1478,9 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
 
 	private void UpdateBossSpawnPoints()
 	{
-		for (int num = 0; num < _bossAnchors.Length; num++)
+		for (int i = 0; i < _bossAnchors.Length; i++)
 		{
-			OuterTrainSpawnPoint spawnPoint = _bossAnchors[num].SpawnPoint;
+			OuterTrainSpawnPoint spawnPoint = _bossAnchors[i].SpawnPoint;
 			spawnPoint.GetSpawnPointUI().gameObject.SetActive(spawnPoint.GetCharacterState() != null);
 		}
 	}
@@ -1600,8 +1599,8 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
         }
 
         Vector3 position = castCardVfxAnchor.position;
-        GameObject gameObject = vfxManager.SpawnVfx(vfxPrefabSingle, position);
-        return gameObject != null;
+        GameObject spawnedVfx = vfxManager.SpawnVfx(vfxPrefabSingle, position);
+        return spawnedVfx != null;
     }
 
     /// <summary>
@@ -1640,16 +1639,16 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
     public int ShiftSpawnPoints(Team.Type team, int pivotIndex = -1)
     {
         SpawnPointGroup spawnPointGroup = ((team == Team.Type.Monsters) ? monsterSpawnPointGroup : heroSpawnPointGroup);
-        bool flag = false;
-        int num = 0;
+        bool movedAny = false;
+        int pivotShift = 0;
         int numSpawnPointsPerFloor = saveManager.GetNumSpawnPointsPerFloor();
-        int num2 = 0;
+        int passCount = 0;
         // Compacts occupants toward index 0: an empty, dead or zero-HP slot pulls the occupant of
         // the next slot into it. Repeats until a pass moves nothing, capped at 12 passes to match
         // MAX_PREVIEW_SHIFT_LOOPS.
         do
         {
-            flag = false;
+            movedAny = false;
             // Stops one short of the end because each step reads slot i + 1.
             for (int i = 0; i < numSpawnPointsPerFloor - 1; i++)
             {
@@ -1663,46 +1662,46 @@ public class RoomState : MonoBehaviour, IGameUISubComponent
                     {
                         characterState.SetLastKnownSpawnPoint();
                         characterState.SetSpawnPoint(null);
-                        flag = true;
+                        movedAny = true;
                     }
-                    spawnPointGroup.GetAtIndex(i + 1, out var point2, out var _);
-                    CharacterState characterState2 = point2.GetCharacterState();
-                    if (characterState2 != null)
+                    spawnPointGroup.GetAtIndex(i + 1, out var nextPoint, out var _);
+                    CharacterState nextCharacter = nextPoint.GetCharacterState();
+                    if (nextCharacter != null)
                     {
-                        characterState2.SetSpawnPoint(point);
-                        point2.SetCharacterState(null);
-                        flag = true;
+                        nextCharacter.SetSpawnPoint(point);
+                        nextPoint.SetCharacterState(null);
+                        movedAny = true;
                         // Each time a unit crosses the pivot from above, the pivot moves down one.
                         // The returned count tells the caller how far its own slot index moved.
                         // Example: pivot 3, and a hole at index 1 shifts the unit from 2 to 1, so
                         // the pivot becomes 2 and the result is 1.
                         if (pivotIndex > i)
                         {
-                            num++;
+                            pivotShift++;
                             pivotIndex--;
                         }
                     }
                 }
             }
-            num2++;
+            passCount++;
         }
-        while (flag && num2 < 12);
+        while (movedAny && passCount < MAX_PREVIEW_SHIFT_LOOPS);
         // After compacting, every in-train occupant is placed again directly at its final slot,
         // animating only outside preview. Outer-train points are skipped because the boss anchors
         // own their positions.
         spawnPointGroup.GetAll(out var spawnPoints, out var _);
-        foreach (SpawnPoint item in spawnPoints)
+        foreach (SpawnPoint spawnPoint in spawnPoints)
         {
-            if (item.IsOutsideTrain)
+            if (spawnPoint.IsOutsideTrain)
             {
                 continue;
             }
-            CharacterState characterState3 = item.GetCharacterState();
-            if (characterState3 != null)
+            CharacterState occupant = spawnPoint.GetCharacterState();
+            if (occupant != null)
             {
-                characterState3.SetSpawnPoint(item, !PreviewMode, setPosition: true);
+                occupant.SetSpawnPoint(spawnPoint, !PreviewMode, setPosition: true);
             }
         }
-        return num;
+        return pivotShift;
     }
 }
