@@ -17,11 +17,11 @@ public sealed class RelicEffectChanceBackToFrontOnTrigger : RelicEffectBase, IPo
 	{
 		// The roll is drawn before the count check, so it is used up even with fewer than two
 		// heroes.
-		int num = RandomManager.Range(0, 100, RngId.Battle);
+		int roll = RandomManager.Range(0, 100, RngId.Battle);
 		RoomState room = relicEffectParams.roomManager.GetRoom(0);
 		System.Collections.Generic.List<CharacterState> list = new System.Collections.Generic.List<CharacterState>();
 		room.AddMovableCharactersToList(list, Team.Type.Heroes);
-		if (num < percentChance)
+		if (roll < percentChance)
 		{
 			return list.Count > 1;
 		}
@@ -35,21 +35,21 @@ public sealed class RelicEffectChanceBackToFrontOnTrigger : RelicEffectBase, IPo
 		room.AddMovableCharactersToList(list, Team.Type.Heroes);
 		// Relies on the test having found at least two heroes. With three heroes the middle one
 		// stays in place.
-		CharacterState characterState = list[0];
-		CharacterState characterState2 = list[list.Count - 1];
-		SpawnPoint spawnPoint = characterState.GetSpawnPoint();
-		characterState.SetSpawnPoint(characterState2.GetSpawnPoint());
-		characterState2.SetSpawnPoint(spawnPoint);
+		CharacterState firstHero = list[0];
+		CharacterState lastHero = list[list.Count - 1];
+		SpawnPoint spawnPoint = firstHero.GetSpawnPoint();
+		firstHero.SetSpawnPoint(lastHero.GetSpawnPoint());
+		lastHero.SetSpawnPoint(spawnPoint);
 		VfxAtLoc appliedVfx = _srcRelicEffectData.GetAppliedVfx();
 		if (appliedVfx != null)
 		{
-			characterState.GetCharacterUI().ShowEffectVFX(characterState, appliedVfx);
-			characterState2.GetCharacterUI().ShowEffectVFX(characterState2, appliedVfx);
+			firstHero.GetCharacterUI().ShowEffectVFX(firstHero, appliedVfx);
+			lastHero.GetCharacterUI().ShowEffectVFX(lastHero, appliedVfx);
 		}
 		// Positions are refreshed for both teams. The notice goes on the hero that took the first
 		// hero's old spot.
 		room.UpdateSpawnPointPositions(Team.Type.Heroes | Team.Type.Monsters);
-		NotifyRelicTriggered(relicEffectParams.relicManager, characterState2);
+		NotifyRelicTriggered(relicEffectParams.relicManager, lastHero);
 		yield return new UnityEngine.WaitForSeconds(relicEffectParams.saveManager.GetActiveTiming().MovementTime);
 	}
 }

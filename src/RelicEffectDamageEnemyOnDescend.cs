@@ -22,10 +22,10 @@ public sealed class RelicEffectDamageEnemyOnDescend : RelicEffectBase, ICharacte
 
 	public bool TestCharacterTriggerEffect(CharacterTriggerRelicEffectParams relicEffectParams)
 	{
-	    bool flag = relicEffectParams.trigger == CharacterTriggerData.Trigger.PostDescension;
+	    bool isPostDescension = relicEffectParams.trigger == CharacterTriggerData.Trigger.PostDescension;
 	    CharacterState characterState = relicEffectParams.characterState;
 	    // Destroyed units are skipped so no damage is applied to a unit already removed.
-	    return flag && !characterState.IsDestroyed;
+	    return isPostDescension && !characterState.IsDestroyed;
 	}
 
 	public IEnumerator ApplyCharacterTriggerEffect(CharacterTriggerRelicEffectParams relicEffectParams)
