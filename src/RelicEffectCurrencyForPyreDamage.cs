@@ -18,12 +18,12 @@ public sealed class RelicEffectCurrencyForPyreDamage : RelicEffectBase, ITowerDa
 
     public int ApplyModifiedDamage(int previousDamage, RelicEffectParams relicEffectParams)
     {
-        int num = previousDamage;
+        int modifiedDamage = previousDamage;
         // Zero or negative damage passes through untouched, so nothing is spent when there is
         // nothing to block.
-        if (num <= 0)
+        if (modifiedDamage <= 0)
         {
-            return num;
+            return modifiedDamage;
         }
         SaveManager saveManager = relicEffectParams.saveManager;
         switch (this.Currency)
@@ -35,7 +35,7 @@ public sealed class RelicEffectCurrencyForPyreDamage : RelicEffectBase, ITowerDa
                 {
                     saveManager.AdjustGold(-this.amountToBlockDamage, false);
                     base.NotifyRelicTriggered(relicEffectParams.relicManager, relicEffectParams.roomManager.GetPyreRoom());
-                    num = 0;
+                    modifiedDamage = 0;
                 }
                 break;
             case MerchantData.Currency.Crystals:
@@ -45,19 +45,19 @@ public sealed class RelicEffectCurrencyForPyreDamage : RelicEffectBase, ITowerDa
                 {
                     // Crystals absorb one point each: 7 damage against 4 crystals spends 4 and
                     // lets 3 through; against 10 crystals it spends 7 and blocks all.
-                    int num2 = Mathf.Min(previousDamage, dlcSaveData.GetCrystals());
+                    int crystalsSpent = Mathf.Min(previousDamage, dlcSaveData.GetCrystals());
                     // Kept so the activated text can report how many crystals were spent on this
                     // hit.
-                    this.lastDamageAmount = num2;
-                    dlcSaveData.RemoveCrystals(num2);
+                    this.lastDamageAmount = crystalsSpent;
+                    dlcSaveData.RemoveCrystals(crystalsSpent);
                     saveManager.pactCrystalsChangedSignal?.Dispatch(dlcSaveData.GetCrystals());
                     base.NotifyRelicTriggered(relicEffectParams.relicManager, relicEffectParams.roomManager.GetPyreRoom());
-                    num = Mathf.Max(previousDamage - num2, 0);
+                    modifiedDamage = Mathf.Max(previousDamage - crystalsSpent, 0);
                 }
                 break;
             }
         }
-        return num;
+        return modifiedDamage;
     }
 
     public override string GetActivatedDescription()
