@@ -38,15 +38,15 @@ public class RelicPoolHelper
 		// list throws on the first relic that reaches the Contains test.
 		foreach (CollectableRelicData collectableRelicData in relicPool.GetAllChoices())
 		{
-			bool flag = true;
+			bool isRelicPresent = true;
 			if (collectableRelicData == null)
 			{
 				
 				Log.Warning(LogGroups.Gameplay, "[RelicPoolHelper.GetNonStartingRelicsForClass]: relic is null");
-				flag = false;
+				isRelicPresent = false;
 			}
 			// The null relic check comes first so the && chain never calls into a null entry.
-			if (flag && collectableRelicData.GetLinkedClass() == classData && startingConditionsMainClassLevel >= collectableRelicData.GetUnlockLevel() && !excludeRelicsDataIds.Contains(collectableRelicData.GetID()) && CheckRelicForDLC(collectableRelicData, saveManager))
+			if (isRelicPresent && collectableRelicData.GetLinkedClass() == classData && startingConditionsMainClassLevel >= collectableRelicData.GetUnlockLevel() && !excludeRelicsDataIds.Contains(collectableRelicData.GetID()) && CheckRelicForDLC(collectableRelicData, saveManager))
 			{
 				list.Add(collectableRelicData);
 			}
