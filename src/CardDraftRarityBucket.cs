@@ -23,12 +23,12 @@ public sealed class CardDraftRarityBucket : IBucket<CardDraftRarityBucketData, C
 	{
 		get
 		{
-			bool flag = true;
+			bool allEmpty = true;
 			foreach (CardDraftRarityBucketState bucket in _buckets)
 			{
-				flag &= bucket.IsEmpty;
+				allEmpty &= bucket.IsEmpty;
 			}
-			return flag;
+			return allEmpty;
 		}
 	}
 
