@@ -17,9 +17,9 @@ public static class CombatFeederRules
 			return false;
 		}
 		List<CharacterTriggerState> triggers = charState.GetTriggers();
-		foreach (CharacterTriggerState item in triggers)
+		foreach (CharacterTriggerState trigger in triggers)
 		{
-			if (item.GetTrigger() == CharacterTriggerData.Trigger.OnEaten)
+			if (trigger.GetTrigger() == CharacterTriggerData.Trigger.OnEaten)
 			{
 				return true;
 			}
@@ -29,9 +29,9 @@ public static class CombatFeederRules
 
 	public static bool GetAnyFoodUnits(List<CharacterState> inList)
 	{
-		foreach (CharacterState item in inList)
+		foreach (CharacterState unit in inList)
 		{
-			if (item.IsAlive && GetIsFoodUnit(item))
+			if (unit.IsAlive && GetIsFoodUnit(unit))
 			{
 				return true;
 			}
@@ -41,10 +41,10 @@ public static class CombatFeederRules
 
 	public static bool GetAnyFeederUnits(List<CharacterState> inList)
 	{
-		foreach (CharacterState item in inList)
+		foreach (CharacterState unit in inList)
 		{
 			// A feeder is a living unit that is neither untouchable nor food.
-			if (!item.HasStatusEffect("untouchable") && item.IsAlive && !GetIsFoodUnit(item))
+			if (!unit.HasStatusEffect("untouchable") && unit.IsAlive && !GetIsFoodUnit(unit))
 			{
 				return true;
 			}
@@ -103,8 +103,7 @@ public static class CombatFeederRules
 		foreach (CharacterState foodCharState in foodUnits)
 		{
 			// Counts every food unit, whether or not it dies.
-			int num = foodUnitsEaten;
-			foodUnitsEaten = num + 1;
+			foodUnitsEaten++;
 			StatusEffectState.InputTriggerParams inputParams = new StatusEffectState.InputTriggerParams(combatManager)
 			{
 				associatedCharacter = foodCharState,
