@@ -49,10 +49,10 @@ public sealed class MapPresenceTrain : MapTrain
 
 	public void RemoveUser(string name, Action<MapPresenceTrain> callbackIfEmpty = null)
 	{
-		int num = trainUsers.FindIndex((TrainUser u) => u.Name == name);
-		if (num >= 0)
+		int userIndex = trainUsers.FindIndex((TrainUser u) => u.Name == name);
+		if (userIndex >= 0)
 		{
-			trainUsers.RemoveAt(num);
+			trainUsers.RemoveAt(userIndex);
 			// The last user leaving fades the train out rather than just refreshing, and the
 			// callback runs only once that fade completes.
 			if (trainUsers.Count == 0)
