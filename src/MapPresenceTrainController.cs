@@ -49,28 +49,28 @@ public class MapPresenceTrainController : MonoBehaviour
 	{
 		if (!(pubsubManager == null) && !(saveManager == null))
 		{
-			foreach (KeyValuePair<string, MapPresenceTrain> item in trainsByUser)
+			foreach (KeyValuePair<string, MapPresenceTrain> entry in trainsByUser)
 			{
-				item.Value.Stale = true;
+				entry.Value.Stale = true;
 			}
-			foreach (PresenceLeaderboard.PlayerPresence value in pubsubManager.PresenceLeaderboard.GetPlayerPresences().Values)
+			foreach (PresenceLeaderboard.PlayerPresence playerPresence in pubsubManager.PresenceLeaderboard.GetPlayerPresences().Values)
 			{
 				// The local player and players whose last event is GameOver or Leave get no train.
-				if (value.Visible && !value.Presence.IsCurrentPlayer && value.Presence.Event != PubSubPresence.PresenceEvent.GameOver && value.Presence.Event != PubSubPresence.PresenceEvent.Leave)
+				if (playerPresence.Visible && !playerPresence.Presence.IsCurrentPlayer && playerPresence.Presence.Event != PubSubPresence.PresenceEvent.GameOver && playerPresence.Presence.Event != PubSubPresence.PresenceEvent.Leave)
 				{
 					TrainUser trainUser = new TrainUser
 					{
-						Name = value.Presence.GetPlayerName(saveManager.GetPreferencesManager().StreamerModeEnabled),
-						ShowMultiplayerHighlight = AppManager.PlatformServices.ShouldHighlightPlayerInMultiplayer(value.Presence.PlayerId)
+						Name = playerPresence.Presence.GetPlayerName(saveManager.GetPreferencesManager().StreamerModeEnabled),
+						ShowMultiplayerHighlight = AppManager.PlatformServices.ShouldHighlightPlayerInMultiplayer(playerPresence.Presence.PlayerId)
 					};
-					MoveUser(trainUser, value.MapSectionPosition);
+					MoveUser(trainUser, playerPresence.MapSectionPosition);
 				}
 			}
 			// Walks backwards by index because RemoveUser removes entries from trainsByUser during
 			// the loop.
-			for (int num = trainsByUser.Count - 1; num >= 0; num--)
+			for (int i = trainsByUser.Count - 1; i >= 0; i--)
 			{
-				KeyValuePair<string, MapPresenceTrain> keyValuePair = trainsByUser.ElementAt(num);
+				KeyValuePair<string, MapPresenceTrain> keyValuePair = trainsByUser.ElementAt(i);
 				if (keyValuePair.Value.Stale)
 				{
 					RemoveUser(keyValuePair.Key);
@@ -87,13 +87,13 @@ public class MapPresenceTrainController : MonoBehaviour
 
 	private void MoveUser(TrainUser trainUser, MapPath.SectionPos targetPos)
 	{
-		if (trainsByUser.TryGetValue(trainUser.Name, out var value))
+		if (trainsByUser.TryGetValue(trainUser.Name, out var currentTrain))
 		{
-			if (!targetPos.Equals(value.sectionPos))
+			if (!targetPos.Equals(currentTrain.sectionPos))
 			{
 				// A player leaving a shared battle train gets its own train at the same spot, so
 				// the others stay put.
-				MapPresenceTrain trainToMove = SplitBattleTrainIfNeeded(value, trainUser);
+				MapPresenceTrain trainToMove = SplitBattleTrainIfNeeded(currentTrain, trainUser);
 				trainToMove.MoveToPosition(targetPos, delegate
 				{
 					// Runs only on arrival; a player reaching a battle that already has a train
@@ -101,17 +101,17 @@ public class MapPresenceTrainController : MonoBehaviour
 					MergeBattleTrainIfNeeded(trainToMove, trainUser);
 				});
 			}
-			value.Stale = false;
+			currentTrain.Stale = false;
 		}
 		else
 		{
-			MapPresenceTrain value2;
+			MapPresenceTrain battleTrain;
 			MapPresenceTrain mapPresenceTrain;
 			// A new player at a battle with an existing train joins it instead of spawning a
 			// second train.
-			if (targetPos.atBattle && battleTrains.TryGetValue(targetPos.section, out value2))
+			if (targetPos.atBattle && battleTrains.TryGetValue(targetPos.section, out battleTrain))
 			{
-				mapPresenceTrain = value2;
+				mapPresenceTrain = battleTrain;
 			}
 			else
 			{
@@ -144,9 +144,9 @@ public class MapPresenceTrainController : MonoBehaviour
 	{
 		if (train.sectionPos.atBattle)
 		{
-			if (battleTrains.TryGetValue(train.sectionPos.section, out var value))
+			if (battleTrains.TryGetValue(train.sectionPos.section, out var battleTrain))
 			{
-				AddUserToTrain(trainUser, value);
+				AddUserToTrain(trainUser, battleTrain);
 			}
 			else
 			{
@@ -166,14 +166,14 @@ public class MapPresenceTrainController : MonoBehaviour
 
 	private void RemoveUser(string name)
 	{
-		if (trainsByUser.TryGetValue(name, out var value))
+		if (trainsByUser.TryGetValue(name, out var train))
 		{
 			trainsByUser.Remove(name);
-			if (!trainsByUser.ContainsValue(value))
+			if (!trainsByUser.ContainsValue(train))
 			{
-				RemoveFromBattleTrains(value);
+				RemoveFromBattleTrains(train);
 			}
-			value.RemoveUser(name, ReleaseTrain);
+			train.RemoveUser(name, ReleaseTrain);
 		}
 	}
 
@@ -181,9 +181,9 @@ public class MapPresenceTrainController : MonoBehaviour
 	{
 		// Copied to a list before removing, since a dictionary cannot be changed while it is
 		// enumerated.
-		foreach (KeyValuePair<string, MapPresenceTrain> item in trainsByUser.Where((KeyValuePair<string, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
+		foreach (KeyValuePair<string, MapPresenceTrain> entry in trainsByUser.Where((KeyValuePair<string, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
 		{
-			trainsByUser.Remove(item.Key);
+			trainsByUser.Remove(entry.Key);
 		}
 		RemoveFromBattleTrains(train);
 		train.KillTweens();
@@ -192,9 +192,9 @@ public class MapPresenceTrainController : MonoBehaviour
 
 	private void RemoveFromBattleTrains(MapPresenceTrain train)
 	{
-		foreach (KeyValuePair<int, MapPresenceTrain> item in battleTrains.Where((KeyValuePair<int, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
+		foreach (KeyValuePair<int, MapPresenceTrain> entry in battleTrains.Where((KeyValuePair<int, MapPresenceTrain> kvp) => kvp.Value == train).ToList())
 		{
-			battleTrains.Remove(item.Key);
+			battleTrains.Remove(entry.Key);
 		}
 	}
 
