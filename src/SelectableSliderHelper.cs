@@ -68,8 +68,8 @@ public class SelectableSliderHelper : GameUISelectable, IGameUISelectableCommon,
 	private void HandleValueChanged(int value)
 	{
 		// The click sounds only on multiples of 5, to limit noise while dragging.
-		bool flag = value % 5 == 0;
-		if (valueChangeAudible & flag)
+		bool isMultipleOfFive = value % 5 == 0;
+		if (valueChangeAudible & isMultipleOfFive)
 		{
 			SoundManager.PlaySfxSignal.Dispatch("UI_ClickVeryLight");
 		}
@@ -207,8 +207,7 @@ public class SelectableSliderHelper : GameUISelectable, IGameUISelectableCommon,
 
 	public Navigation ClearCachedNavigation()
 	{
-		Navigation result = (_cachedNavigation = default(Navigation));
-		return result;
+		return _cachedNavigation = default(Navigation);
 	}
 
 	public void OnSelect(BaseEventData eventData)
