@@ -177,9 +177,9 @@ public sealed class MainMenuScreen : UIScreen
 		ResetButtons();
 		soundManager.PlayMusic("Wind", 0f);
 		soundManager.StopAllSfxByTag("TrainLoop");
-		bool flag = AppManager.PlatformServices.SupportsFeature(PlatformFeature.Mods);
-		modSettingsButton.OrNull()?.gameObject.SetActive(flag);
-		if (flag)
+		bool modsSupported = AppManager.PlatformServices.SupportsFeature(PlatformFeature.Mods);
+		modSettingsButton.OrNull()?.gameObject.SetActive(modsSupported);
+		if (modsSupported)
 		{
 			modSettingsIndicator.OrNull()?.SetAlternativeColor(AppManager.PlatformServices.IsModSupportEnabled());
 		}
@@ -245,21 +245,21 @@ public sealed class MainMenuScreen : UIScreen
 		// is always hidden.
 		if (AppManager.PlatformServices.SupportsFeature(PlatformFeature.UserLogin))
 		{
-			bool flag = AppManager.PlatformServices.HasPlayerID();
-			loggedInOptionsGroup.gameObject.SetActive(flag);
-			singleplayerButton.Button.interactable = flag;
-			multiplayerButton.Button.interactable = flag;
-			runHistoryButton.Button.interactable = flag;
-			compendiumButton.Button.interactable = flag;
-			singleplayerButton.Button.interactable = flag;
-			singleplayerButton.Button.interactable = flag;
-			creditsButton.Button.interactable = flag;
-			settingsButton.Button.interactable = flag;
-			hellforgedDlcToggle.SetVisible(flag);
-			hellforgedDlcBanner.SetVisible(flag);
-			loggedOutOptionsGroup.SetActive(!flag);
-			changeUserButton.gameObject.SetActive(flag);
-			if (flag)
+			bool hasPlayerId = AppManager.PlatformServices.HasPlayerID();
+			loggedInOptionsGroup.gameObject.SetActive(hasPlayerId);
+			singleplayerButton.Button.interactable = hasPlayerId;
+			multiplayerButton.Button.interactable = hasPlayerId;
+			runHistoryButton.Button.interactable = hasPlayerId;
+			compendiumButton.Button.interactable = hasPlayerId;
+			singleplayerButton.Button.interactable = hasPlayerId;
+			singleplayerButton.Button.interactable = hasPlayerId;
+			creditsButton.Button.interactable = hasPlayerId;
+			settingsButton.Button.interactable = hasPlayerId;
+			hellforgedDlcToggle.SetVisible(hasPlayerId);
+			hellforgedDlcBanner.SetVisible(hasPlayerId);
+			loggedOutOptionsGroup.SetActive(!hasPlayerId);
+			changeUserButton.gameObject.SetActive(hasPlayerId);
+			if (hasPlayerId)
 			{
 				TextMeshProHelper.SetTextSafe(usernameLabel, AppManager.PlatformServices.GetPlayerDisplayName());
 			}
@@ -580,8 +580,8 @@ public sealed class MainMenuScreen : UIScreen
 
 	private void HandleDlcStateChanged()
 	{
-		bool value = saveManager.IsDlcAvailableWhenStartingRun(DLC.Hellforged);
+		bool hellforgedAvailable = saveManager.IsDlcAvailableWhenStartingRun(DLC.Hellforged);
 		// The animator parameter name must match the one in the menu's animator controller.
-		animator.SetBool("Hellforged_Enabled", value);
+		animator.SetBool("Hellforged_Enabled", hellforgedAvailable);
 	}
 }
