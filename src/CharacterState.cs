@@ -108,15 +108,15 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
         this._temporaryStateInformation = this.PrimaryStateInformation.DeepCopy();
       this._temporaryPreviewsEnabled = value;
       this.PreviewMode = value;
-      SpawnPoint spawnPoint1 = this._primaryStateInformation.spawnPoint;
-      SpawnPoint spawnPoint2 = this._temporaryStateInformation.spawnPoint;
+      SpawnPoint primarySpawnPoint = this._primaryStateInformation.spawnPoint;
+      SpawnPoint temporarySpawnPoint = this._temporaryStateInformation.spawnPoint;
       // On the way out, only restore the spawn point if the temporary state moved the character.
       // The temporary state's spawn point is discarded along with it.
-      if (value || (object) spawnPoint1 == (object) spawnPoint2)
+      if (value || (object) primarySpawnPoint == (object) temporarySpawnPoint)
         return;
       // The position is not set here. It is animated only when the room has no character currently
       // spawning into it.
-      this.SetSpawnPoint(spawnPoint1, false, !spawnPoint1.GetRoomOwner().HasSpawningCharacterPoint());
+      this.SetSpawnPoint(primarySpawnPoint, false, !primarySpawnPoint.GetRoomOwner().HasSpawningCharacterPoint());
     }
   }
 
@@ -310,8 +310,8 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     // preview mode so the shared effect is not changed by a preview.
     if (this.GetHealerEffect() != null && !this.PreviewMode)
     {
-      int num = this.GetHealerEffect().GetParamInt() + cardUpgradeState.GetAttackDamage();
-      int paramInt = System.Math.Max(num, 0);
+      int healAmount = this.GetHealerEffect().GetParamInt() + cardUpgradeState.GetAttackDamage();
+      int paramInt = System.Math.Max(healAmount, 0);
       this.GetHealerEffect().SetParamInt(paramInt);
     }
     int additionalHp = cardUpgradeState.GetAdditionalHP();
@@ -480,7 +480,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
     if (statusEffectStacks == null)
       return;
-    CharacterState.AddStatusEffectParams addStatusEffectParams1 = new CharacterState.AddStatusEffectParams()
+    CharacterState.AddStatusEffectParams addStatusEffectParams = new CharacterState.AddStatusEffectParams()
     {
       spawnEffect = fromSpawn,
       sourceIsHero = this.GetTeamType() == Team.Type.Heroes
@@ -488,7 +488,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     foreach (StatusEffectStackData statusEffectStack in statusEffectStacks)
     {
       if (statusEffectStack.count > 0)
-        this.AddStatusEffect(statusEffectStack.statusId, statusEffectStack.count, addStatusEffectParams1);
+        this.AddStatusEffect(statusEffectStack.statusId, statusEffectStack.count, addStatusEffectParams);
       else if (statusEffectStack.count < 0)
         this.RemoveStatusEffect(statusEffectStack.statusId, false, System.Math.Abs(statusEffectStack.count));
     }
@@ -569,9 +569,9 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (setSpawnPoint != null)
       this.AssertNotDestroyed(CharacterState.DestroyedState.BeginDestroy);
     // Preview and temporary states never move the transform; only the stored spawn point changes.
-    bool flag = this.PreviewMode || this.TemporaryPreviewsEnabled;
-    animate = !flag && animate;
-    setPosition = !flag && setPosition;
+    bool isPreview = this.PreviewMode || this.TemporaryPreviewsEnabled;
+    animate = !isPreview && animate;
+    setPosition = !isPreview && setPosition;
     // A destroyed unit that was already detached is never reattached.
     if (this.IsDestroyed && this.PrimaryStateInformation.spawnPoint == null && setSpawnPoint != null)
       return;
@@ -812,10 +812,10 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   public int GetUnmodifiedAttackDamage(bool clampToZero = true)
   {
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
-    int num = this.PrimaryStateInformation.DamageBuff + this.PrimaryStateInformation.DamageBuffFromStatusEffects;
+    int totalDamageBuff = this.PrimaryStateInformation.DamageBuff + this.PrimaryStateInformation.DamageBuffFromStatusEffects;
     // With clamping off the result can be negative, which callers need when they sum it with other
     // bonuses.
-    return !clampToZero ? this.PrimaryStateInformation.AttackDamage + num : System.Math.Max(0, this.PrimaryStateInformation.AttackDamage + num);
+    return !clampToZero ? this.PrimaryStateInformation.AttackDamage + totalDamageBuff : System.Math.Max(0, this.PrimaryStateInformation.AttackDamage + totalDamageBuff);
   }
 
   public int GetUnbuffedAttackDamage()
@@ -851,15 +851,15 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
     if (attackCount > 0)
     {
-      StatusEffectState.InputTriggerParams inputParams1 = new StatusEffectState.InputTriggerParams(this.combatManager)
+      StatusEffectState.InputTriggerParams inputParams = new StatusEffectState.InputTriggerParams(this.combatManager)
       {
         associatedCharacter = this
       };
-      StatusEffectState.OutputTriggerParams outputParams1 = new StatusEffectState.OutputTriggerParams()
+      StatusEffectState.OutputTriggerParams outputParams = new StatusEffectState.OutputTriggerParams()
       {
         count = 1
       };
-      yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnMultistrike, this, inputParams1, outputParams1);
+      yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnMultistrike, this, inputParams, outputParams);
     }
   }
 
@@ -867,10 +867,10 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   {
     if (this.IsDestroyed || this.isOuterTrainBoss && !this.validBossAttackPhase.HasFlag((System.Enum) this.bossState.GetCurrentAttackPhase()))
       return false;
-    bool flag1 = this.GetAttackDamage() > 0;
-    bool flag2 = this.GetNumAttacks() > 0;
+    bool hasAttackDamage = this.GetAttackDamage() > 0;
+    bool hasAttacks = this.GetNumAttacks() > 0;
     // Non-short-circuit & is used, so every getter is evaluated even when an earlier one is false.
-    return (this.IsAlive & this.GetCanAttack()) & flag1 & flag2;
+    return (this.IsAlive & this.GetCanAttack()) & hasAttackDamage & hasAttacks;
   }
 
   public void SetPyreHeart()
@@ -998,9 +998,9 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     // again.
     if (!damageParams.fromAttractDamageTrigger && roomState.HasAttractDamageUnit(this.GetTeamType(), out attractDamageCharacter))
     {
-      CharacterState.ApplyDamageParams damageParams1 = damageParams;
-      damageParams1.fromAttractDamageTrigger = true;
-      yield return attractDamageCharacter.ApplyDamage(damage, damageParams1);
+      CharacterState.ApplyDamageParams redirectedParams = damageParams;
+      redirectedParams.fromAttractDamageTrigger = true;
+      yield return attractDamageCharacter.ApplyDamage(damage, redirectedParams);
     }
     else
     {
@@ -1015,8 +1015,8 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       {
         // The room damage modifier is added for attacker damage only; card or relic damage without
         // an attacker skips it.
-        int num = roomState.GetRoomStateModifiedDamage(damageParams.attacker, damageParams.damageType, false, this.combatManager?.GetHeroManager(), this.combatManager?.GetMonsterManager(), this.roomManager, this.relicManager);
-        damage += num;
+        int roomDamageModifier = roomState.GetRoomStateModifiedDamage(damageParams.attacker, damageParams.damageType, false, this.combatManager?.GetHeroManager(), this.combatManager?.GetMonsterManager(), this.roomManager, this.relicManager);
+        damage += roomDamageModifier;
       }
       // -1 marks "no visual override"; outside preview it falls back to the damage actually
       // applied.
@@ -1032,11 +1032,11 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       }));
       LansaLix.Logging.Log.Verbose(LansaLix.Logging.LogGroups.Gameplay, $"{(this.PreviewMode ? (object) "[PREVIEW] " : (object) string.Empty)}Attacker {((UnityEngine.Object) damageParams.attacker != (UnityEngine.Object) null ? damageParams.attacker.ToString() : (damageParams.damageSourceCard != null ? damageParams.damageSourceCard.GetAssetName() : "NONE"))} dealing {damageToApply} damage to {this} with damage type {damageParams.damageType}");
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
-      int num1 = this.PrimaryStateInformation.Hp - damageToApply;
-      // Sustained damage counts only what HP could absorb. Example: HP 3 and damage 5 give num1 -2
+      int hpAfterDamage = this.PrimaryStateInformation.Hp - damageToApply;
+      // Sustained damage counts only what HP could absorb. Example: HP 3 and damage 5 give hpAfterDamage -2
       // and 3 sustained.
-      int damageSustained = num1 < 0 ? damageToApply + num1 : damageToApply;
-      this.UpdateHp(System.Math.Max(0, num1));
+      int damageSustained = hpAfterDamage < 0 ? damageToApply + hpAfterDamage : damageToApply;
+      this.UpdateHp(System.Math.Max(0, hpAfterDamage));
       this.combatManager.characterDamageSignal?.Dispatch(damageToApply, damageParams);
       // Only default-type spell damage that visibly deals more than 0 marks the unit as damaged by
       // the last action.
@@ -1881,11 +1881,11 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   public CardEffectState GetHealerEffect()
   {
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
-    foreach (CharacterTriggerState trigger1 in this.triggers)
+    foreach (CharacterTriggerState trigger in this.triggers)
     {
-      if (trigger1.GetTrigger() == CharacterTriggerData.Trigger.PostCombatHealing)
+      if (trigger.GetTrigger() == CharacterTriggerData.Trigger.PostCombatHealing)
       {
-        foreach (CardEffectState effect in trigger1.GetEffects(true))
+        foreach (CardEffectState effect in trigger.GetEffects(true))
         {
           if (effect.GetCardEffect() is CardEffectHeal)
             return effect;
@@ -2767,10 +2767,10 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   /// </summary>
   public void HideUnit(System.Collections.Generic.List<CharacterState> removeList)
   {
-    bool flag = this.PrimaryStateInformation.despawned;
-    bool flag1 = this.HasEffectTrigger(CharacterTriggerData.Trigger.OnDeath) ? this.PrimaryStateInformation.firedDeathTrigger : true;
-    int num = flag ? 1 : (!flag1 ? 1 : 0);
-    this.SetVisible(num == 0);
+    bool despawned = this.PrimaryStateInformation.despawned;
+    bool deathTriggerDone = this.HasEffectTrigger(CharacterTriggerData.Trigger.OnDeath) ? this.PrimaryStateInformation.firedDeathTrigger : true;
+    int hide = despawned ? 1 : (!deathTriggerDone ? 1 : 0);
+    this.SetVisible(hide == 0);
     this.enabled = false;
     this.KillTweens();
     removeList.Add(this);
@@ -3250,8 +3250,8 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       float timeElapsed = 0.0f;
       for (((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 0.0f); (double) timeElapsed < (double) animationTime; timeElapsed += UnityEngine.Time.deltaTime)
       {
-        float num = UnityEngine.Mathf.Clamp(timeElapsed / animationTime, 0.0f, 1f);
-        ((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, UnityEngine.Mathf.SmoothStep(0.0f, 1f, num));
+        float progress = UnityEngine.Mathf.Clamp(timeElapsed / animationTime, 0.0f, 1f);
+        ((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, UnityEngine.Mathf.SmoothStep(0.0f, 1f, progress));
         yield return (object) null;
       }
       ((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 1f);
@@ -3371,11 +3371,11 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       overrideArmorColor = HealthBarUI.HealthColor.Damage;
     PrimaryAbilityDisplay.AttackColor attackColor = PrimaryAbilityDisplay.AttackColor.Normal;
     // Attack color compares total damage. Example: 3x2 against 5x1 reads as a decrease.
-    int num1 = before.attack * before.numAttacks;
-    int num2 = after.attack * after.numAttacks;
-    if (num2 > num1)
+    int totalAttackBefore = before.attack * before.numAttacks;
+    int totalAttackAfter = after.attack * after.numAttacks;
+    if (totalAttackAfter > totalAttackBefore)
       attackColor = PrimaryAbilityDisplay.AttackColor.Increase;
-    else if (num2 < num1)
+    else if (totalAttackAfter < totalAttackBefore)
       attackColor = PrimaryAbilityDisplay.AttackColor.Decrease;
     healthBarUi.SetModifiable(true);
     healthBarUi.SetShowMaxHp(showMaxHp);
@@ -3698,8 +3698,8 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       {
         string key = statusEffect.Key;
         CharacterState.StatusEffectStack statusEffectStack = statusEffect.Value;
-        CharacterState.StatusEffectStack statusEffectStack1 = new CharacterState.StatusEffectStack(statusEffectStack.State.ShallowCopy(statusEffectStack.State), statusEffectStack.Count);
-        primaryStateInformation.statusEffects.Add(key, statusEffectStack1);
+        CharacterState.StatusEffectStack stackCopy = new CharacterState.StatusEffectStack(statusEffectStack.State.ShallowCopy(statusEffectStack.State), statusEffectStack.Count);
+        primaryStateInformation.statusEffects.Add(key, stackCopy);
       }
       primaryStateInformation.spawnPoint = this.spawnPoint;
       primaryStateInformation.lastKnownSpawnPoint = this.lastKnownSpawnPoint;
