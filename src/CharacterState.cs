@@ -522,7 +522,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
   public UnityEngine.Vector3 GetWorldPosition()
   {
     this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
-    return ((UnityEngine.Component) this).transform.position;
+    return this.transform.position;
   }
 
   public bool GetFirstVFXPosition(VfxAtLoc.Location location, out UnityEngine.Vector3 vfxPos)
@@ -585,7 +585,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.PrimaryStateInformation.spawnPoint != null)
     {
       this.PrimaryStateInformation.spawnPoint.SetCharacterState(this);
-      ((UnityEngine.Component) this).transform.SetParent(this.PrimaryStateInformation.spawnPoint.GetParent());
+      this.transform.SetParent(this.PrimaryStateInformation.spawnPoint.GetParent());
       if (animate)
       {
         if (setPosition)
@@ -1649,7 +1649,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       yield return (object) this.PrimaryStateInformation.deathSignal.Invoke(deathParams);
       yield return (object) this.PrimaryStateInformation.characterRemovedSignal.Invoke();
       this.RemoveSignals();
-      DG.Tweening.ShortcutExtensions.DOKill(((UnityEngine.Component) this).transform);
+      DG.Tweening.ShortcutExtensions.DOKill(this.transform);
     }
   }
 
@@ -2255,7 +2255,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       }
       else
       {
-        ((UnityEngine.Component) this).transform.position = anchor.GetAnchorPosition();
+        this.transform.position = anchor.GetAnchorPosition();
         if (characterReachedAnchor != null)
           characterReachedAnchor();
       }
@@ -2740,7 +2740,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     float deathSlideDist = characterData.IsDeathSlidesBackwards() ? this.GetBalanceData().GetCharacterAnimationData().deathSlideDist : 0.0f;
     // The death VFX is placed behind the unit along its facing when the data says it slides
     // backwards.
-    UnityEngine.Vector3 position = ((UnityEngine.Component) charUI).transform.position + new UnityEngine.Vector3(-facing * deathSlideDist, 0.0f, 0.0f);
+    UnityEngine.Vector3 position = charUI.transform.position + new UnityEngine.Vector3(-facing * deathSlideDist, 0.0f, 0.0f);
     this.GetCharacterManager().SpawnVfxAtPosition(characterState, position);
     charUI.ShowEffectVFX(characterState, characterData.GetDeathVfx());
     charUI.DoDissolve(0.0f, this.GetBalanceData().GetAnimationTimingData().characterDeathDissolveDuration, (System.Action) (() => this.HideUnit(removeList)));
@@ -2828,7 +2828,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     }
   }
 
-  private void KillTweens() => DG.Tweening.ShortcutExtensions.DOKill(((UnityEngine.Component) this).transform);
+  private void KillTweens() => DG.Tweening.ShortcutExtensions.DOKill(this.transform);
 
   /// <summary>
   /// No-ops when the value is unchanged. In preview, the boss-dead flag and hp signal are skipped.
@@ -2935,7 +2935,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     }
     CharacterState.WorldMovementData worldMovementData = new CharacterState.WorldMovementData();
     worldMovementData.Reset();
-    worldMovementData.position = new UnityEngine.Vector3(destWorldX, ((UnityEngine.Component) this).transform.position.y, ((UnityEngine.Component) this).transform.position.z);
+    worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportTime;
     worldMovementData.animate = (double) teleportTime > 0.0;
     this.SetWorldPosition(worldMovementData, (System.Action) (() =>
@@ -2959,7 +2959,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.SetMovementState(CharacterState.MovementState.TeleportingOut);
     CharacterState.WorldMovementData worldMovementData = new CharacterState.WorldMovementData();
     worldMovementData.Reset();
-    worldMovementData.position = new UnityEngine.Vector3(destWorldX, ((UnityEngine.Component) this).transform.position.y, ((UnityEngine.Component) this).transform.position.z);
+    worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportBackTime;
     worldMovementData.animate = (double) teleportBackTime > 0.0;
     this.SetWorldPosition(worldMovementData, (System.Action) (() =>
@@ -3170,7 +3170,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     float speedMultiplier = fromCard ? 0.5f : 1f;
     CharacterState.WorldMovementData worldMovementData = new CharacterState.WorldMovementData()
     {
-      position = new UnityEngine.Vector3(exitDoorPosition.x, ((UnityEngine.Component) this).transform.position.y, ((UnityEngine.Component) this).transform.position.z),
+      position = new UnityEngine.Vector3(exitDoorPosition.x, this.transform.position.y, this.transform.position.z),
       animate = true,
       animationTime = this.AscensionMoveDuration * speedMultiplier,
       delay = delay
@@ -3246,20 +3246,20 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       yield return (object) CoreUtil.WaitForSecondsOrBreak(delay);
       // Epsilon keeps the division valid when the animation time is 0.
       float animationTime = animTime + float.Epsilon;
-      UnityEngine.Vector3 startPosition = ((UnityEngine.Component) this).transform.position;
+      UnityEngine.Vector3 startPosition = this.transform.position;
       float timeElapsed = 0.0f;
-      for (((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 0.0f); (double) timeElapsed < (double) animationTime; timeElapsed += UnityEngine.Time.deltaTime)
+      for (this.transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 0.0f); (double) timeElapsed < (double) animationTime; timeElapsed += UnityEngine.Time.deltaTime)
       {
         float progress = UnityEngine.Mathf.Clamp(timeElapsed / animationTime, 0.0f, 1f);
-        ((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, UnityEngine.Mathf.SmoothStep(0.0f, 1f, progress));
+        this.transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, UnityEngine.Mathf.SmoothStep(0.0f, 1f, progress));
         yield return (object) null;
       }
-      ((UnityEngine.Component) this).transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 1f);
+      this.transform.position = UnityEngine.Vector3.Lerp(startPosition, setPos, 1f);
       onReachedPoint?.Invoke();
     }
     else
     {
-      ((UnityEngine.Component) this).transform.position = setPos;
+      this.transform.position = setPos;
       onReachedPoint?.Invoke();
     }
     this.UpdateCharacterStateUI();
