@@ -592,7 +592,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
         {
           worldMovementData.position = this.PrimaryStateInformation.spawnPoint.GetPosition();
           worldMovementData.animationTime = this.ActiveTiming.MovementTime;
-          this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+          this.SetWorldPosition(worldMovementData, (() =>
           {
             System.Action action = onCharacterReachedPoint;
             if (action != null)
@@ -1023,7 +1023,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       int visualDamage = -1;
       int damageToApply = damage;
       int damageBlocked = 0;
-      yield return this.DoGetDamageToTarget(damage, damageParams.attacker, damageParams.damageSourceCard, damageParams.damageSourceCardFinishingResolution, damageParams.damageType, (System.Action<int, int, int>) ((vDmg, dmg, dmgBlocked) =>
+      yield return this.DoGetDamageToTarget(damage, damageParams.attacker, damageParams.damageSourceCard, damageParams.damageSourceCardFinishingResolution, damageParams.damageType, ((vDmg, dmg, dmgBlocked) =>
       {
         this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
         visualDamage = vDmg;
@@ -1239,7 +1239,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     resultingDamage = System.Math.Max(0, resultingDamage);
     int visualDamage = 0;
     int blockedDamage = 0;
-    yield return this.DoCalcAttackedDamage(resultingDamage, attacker, damageSourceCard, damageSourceCardFinishingResolution, damageType, (System.Action<int, int, int>) ((vDmg, dmg, dmgBlocked) =>
+    yield return this.DoCalcAttackedDamage(resultingDamage, attacker, damageSourceCard, damageSourceCardFinishingResolution, damageType, ((vDmg, dmg, dmgBlocked) =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       visualDamage = vDmg;
@@ -1332,7 +1332,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
         int triggerCount = this.GetTriggerFireCount(CardTriggerTypeMethods.GetAssociatedCharacterTrigger(CardTriggerType.OnMonsterDeath).Value);
         for (int i = 0; i < triggerCount; ++i)
         {
-          yield return this.combatManager.ApplyCardTriggers(CardTriggerType.OnMonsterDeath, selfPlayedCard, false, -1, true, (CharacterState) null, (System.Action) (() => triggersFired = true));
+          yield return this.combatManager.ApplyCardTriggers(CardTriggerType.OnMonsterDeath, selfPlayedCard, false, -1, true, (CharacterState) null, () => triggersFired = true);
           // triggersFired is never reset, so once set the notification is shown on every later
           // iteration too.
           if (triggersFired && !this.PreviewMode)
@@ -2109,7 +2109,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
             // The relic bonus is multiplied by the requested count. Example: a bonus of 1 and a
             // count of 2 fire 4 times.
             int fireCount = this.GetTriggerFireCount(trigger) * triggerCount;
-            if (!this.PreviewMode && this.GetTeamType() == Team.Type.Monsters && System.Array.Exists<CharacterTriggerData.Trigger>(this.runStatsTriggersTracked, (System.Predicate<CharacterTriggerData.Trigger>) (t => t == trigger)))
+            if (!this.PreviewMode && this.GetTeamType() == Team.Type.Monsters && System.Array.Exists<CharacterTriggerData.Trigger>(this.runStatsTriggersTracked, t => t == trigger))
               this.combatManager.GetSaveManager().IncrementRunStat(RunStat.StatType.TriggerFired, fireCount, trigger.ToString());
             for (int fireIndex = 0; fireIndex < fireCount; ++fireIndex)
             {
@@ -2743,7 +2743,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     UnityEngine.Vector3 position = charUI.transform.position + new UnityEngine.Vector3(-facing * deathSlideDist, 0.0f, 0.0f);
     this.GetCharacterManager().SpawnVfxAtPosition(characterState, position);
     charUI.ShowEffectVFX(characterState, characterData.GetDeathVfx());
-    charUI.DoDissolve(0.0f, this.GetBalanceData().GetAnimationTimingData().characterDeathDissolveDuration, (System.Action) (() => this.HideUnit(removeList)));
+    charUI.DoDissolve(0.0f, this.GetBalanceData().GetAnimationTimingData().characterDeathDissolveDuration, () => this.HideUnit(removeList));
     if (isLastDeathInSet)
       yield return (object) CoreUtil.WaitForSecondsOrBreak(this.ActiveTiming.UnitCombatDeathPause);
     if (this.GetSpawnPoint() != null && !doNotFullyRemove)
@@ -2881,7 +2881,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.BackgroundIn)
       return this.CreateMovementDoneToken(callback);
     this.SetMovementState(CharacterState.MovementState.BackgroundIn);
-    this.charUI.MoveToBackground(timeFade, fadeAlpha, fadeDetailsAlpha, fadeGrayscale, distFadeZ, (System.Action) (() =>
+    this.charUI.MoveToBackground(timeFade, fadeAlpha, fadeDetailsAlpha, fadeGrayscale, distFadeZ, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -2899,7 +2899,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.BackgroundOut)
       return this.CreateMovementDoneToken(callback);
     this.SetMovementState(CharacterState.MovementState.BackgroundOut);
-    this.charUI.MoveToForeground(timeFade, sortingOrder, (System.Action) (() =>
+    this.charUI.MoveToForeground(timeFade, sortingOrder, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -2938,7 +2938,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportTime;
     worldMovementData.animate = (double) teleportTime > 0.0;
-    this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+    this.SetWorldPosition(worldMovementData, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.charUI.OnAnimEvent(CharacterUI.AnimNote.VfxLinesStop);
@@ -2962,7 +2962,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportBackTime;
     worldMovementData.animate = (double) teleportBackTime > 0.0;
-    this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+    this.SetWorldPosition(worldMovementData, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -2981,7 +2981,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       return this._primaryStateInformation.linkedCharacterState.DoMovementAttacking(beforeStrikeTime, afterStrikeTime, callback, anim);
     this.CheckTransitionValidity(CharacterState.MovementState.Idle | CharacterState.MovementState.Teleported, CharacterState.MovementState.Attacking);
     this.SetMovementState(CharacterState.MovementState.Attacking);
-    this.charUI.DoAttackAnimation(this.GetFacing(), beforeStrikeTime, afterStrikeTime, (System.Action) (() =>
+    this.charUI.DoAttackAnimation(this.GetFacing(), beforeStrikeTime, afterStrikeTime, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -3011,7 +3011,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.Attacking)
       return this.CreateMovementDoneToken();
     this.SetMovementState(CharacterState.MovementState.HitReact);
-    this.charUI.DoDamageAnimation(this, this.GetFacing(), timeHitReact, pctTimeMoveBack, distHitReactBack, (System.Action) (() =>
+    this.charUI.DoDamageAnimation(this, this.GetFacing(), timeHitReact, pctTimeMoveBack, distHitReactBack, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -3045,7 +3045,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.SetMovementState(CharacterState.MovementState.Dying);
     float deathSlideTiming = this.GetDeathSlideTiming(this.ActiveTiming);
     float deathSlideDist = this.characterData.IsDeathSlidesBackwards() ? this.GetBalanceData().GetCharacterAnimationData().deathSlideDist : 0.0f;
-    this.charUI.DoDeathAnimation(this.GetFacing(), deathSlideTiming, deathSlideDist, (System.Action) (() =>
+    this.charUI.DoDeathAnimation(this.GetFacing(), deathSlideTiming, deathSlideDist, (() =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -3182,18 +3182,18 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       this.SetWorldPosition(worldMovementData, restartCoroutine: true);
     }
     else
-      this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+      this.SetWorldPosition(worldMovementData, (() =>
       {
         this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
         this.GetCharacterUI().DoSpriteFadeout(0.1f * speedMultiplier, true);
         this.soundManager.PlaySfx("Combat_Ascend");
         worldMovementData.position.z = exitDoorPosition.z;
         worldMovementData.delay = 0.0f;
-        this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+        this.SetWorldPosition(worldMovementData, (() =>
         {
           this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
           worldMovementData.position = new UnityEngine.Vector3(doorPosition.x, position.y, doorPosition.z);
-          this.SetWorldPosition(worldMovementData, (System.Action) (() =>
+          this.SetWorldPosition(worldMovementData, (() =>
           {
             this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
             this.GetCharacterUI().DoSpriteFadeout(0.1f * speedMultiplier, false);
