@@ -105,23 +105,23 @@ public class StoryChoiceData
 		string text = choice.optionalText.Substring(startingIndex);
 		// IndexOf returns -1 when a brace is absent, so a missing '{' gives 0 here and a missing
 		// '}' gives -1, which fails the check below.
-		int num = text.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
-		int num2 = text.IndexOf(REWARD_INFO_DELIMETERS[1]);
-		if (num2 <= num)
+		int contentStart = text.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
+		int closeIndex = text.IndexOf(REWARD_INFO_DELIMETERS[1]);
+		if (closeIndex <= contentStart)
 		{
 			return false;
 		}
-		string value = text.Substring(num, num2 - num);
-		int num3 = value.IndexOf(REWARD_TYPE_DELIMETER);
-		if (num3 == -1)
+		string placeholder = text.Substring(contentStart, closeIndex - contentStart);
+		int typeDelimiterIndex = placeholder.IndexOf(REWARD_TYPE_DELIMETER);
+		if (typeDelimiterIndex == -1)
 		{
 			return false;
 		}
 		// The type is the text before the first ':' and must match a PreviewType name exactly,
 		// e.g. "Card" in "{Card:Foo}".
-		string value2 = value.Substring(0, num3);
+		string typeName = placeholder.Substring(0, typeDelimiterIndex);
 		PreviewType result = PreviewType.None;
-		if (!Enum.TryParse<PreviewType>(value2, out result))
+		if (!Enum.TryParse<PreviewType>(typeName, out result))
 		{
 			return false;
 		}
@@ -130,21 +130,21 @@ public class StoryChoiceData
 
 	private void PopulateChoiceText()
 	{
-		string text = "CANNOT FIND LOCALIZATION";
-		string text2 = "";
+		string choiceText = "CANNOT FIND LOCALIZATION";
+		string optionalText = "";
 		// The knot-scoped key is tried first, and then the plain key, e.g.
 		// "EventChoice_Knot1_Leave" before "EventChoice_Leave".
-		string text3 = CHOICE_TEXT_PREFIX + currentKnotName + "_" + choice.text;
+		string choiceKey = CHOICE_TEXT_PREFIX + currentKnotName + "_" + choice.text;
 		// This is built from the knot-scoped key before any fallback, so the optional text does
 		// its own knot-then-plain lookup.
-		string key = text3 + OPTIONAL_CHOICE_TEXT_SUFFIX;
-		if (!text3.HasTranslation())
+		string key = choiceKey + OPTIONAL_CHOICE_TEXT_SUFFIX;
+		if (!choiceKey.HasTranslation())
 		{
-			text3 = CHOICE_TEXT_PREFIX + choice.text;
+			choiceKey = CHOICE_TEXT_PREFIX + choice.text;
 		}
-		if (text3.HasTranslation())
+		if (choiceKey.HasTranslation())
 		{
-			text = text3.Localize();
+			choiceText = choiceKey.Localize();
 		}
 		if (!key.HasTranslation())
 		{
@@ -152,12 +152,12 @@ public class StoryChoiceData
 		}
 		if (key.HasTranslation())
 		{
-			text2 = key.Localize();
+			optionalText = key.Localize();
 		}
 		// This overwrites the Ink choice text with its translation, so calling Set twice on the
 		// same Choice would build keys from already translated text.
-		choice.text = text;
-		choice.optionalText = text2;
+		choice.text = choiceText;
+		choice.optionalText = optionalText;
 	}
 
 	private void ReplaceRewardName(SaveManager saveManager, StatusEffectManager statusEffectManager)
@@ -175,8 +175,8 @@ public class StoryChoiceData
 		{
 			if (item != null && rewardNameGetters.ContainsKey(item.previewType))
 			{
-				string text = rewardNameGetters[item.previewType](item, saveManager, statusEffectManager);
-				choice.optionalText = choice.optionalText.Replace(item.sourceString, text);
+				string rewardName = rewardNameGetters[item.previewType](item, saveManager, statusEffectManager);
+				choice.optionalText = choice.optionalText.Replace(item.sourceString, rewardName);
 			}
 			else
 			{
@@ -192,29 +192,29 @@ public class StoryChoiceData
 			return rewards;
 		}
 		List<RewardInfo> list = new List<RewardInfo>();
-		int num = 0;
-		while (HasRewardInfo(num))
+		int searchStart = 0;
+		while (HasRewardInfo(searchStart))
 		{
-			string text = choice.optionalText.Substring(num);
-			int num2 = text.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
-			int num3 = text.IndexOf(REWARD_INFO_DELIMETERS[1]);
-			string text2 = text.Substring(num2, num3 - num2);
+			string remainingText = choice.optionalText.Substring(searchStart);
+			int contentStart = remainingText.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
+			int closeIndex = remainingText.IndexOf(REWARD_INFO_DELIMETERS[1]);
+			string placeholder = remainingText.Substring(contentStart, closeIndex - contentStart);
 			// The offset is relative to the current substring, so the next search starts just past
 			// this '}'. For "A {Card:X} B {Coin:5}", it moves from 0 to 10.
-			num += num3 + 1;
-			int num4 = text2.IndexOf(REWARD_TYPE_DELIMETER);
-			string value = text2.Substring(0, num4);
-			num4++;
+			searchStart += closeIndex + 1;
+			int typeDelimiterIndex = placeholder.IndexOf(REWARD_TYPE_DELIMETER);
+			string typeName = placeholder.Substring(0, typeDelimiterIndex);
+			typeDelimiterIndex++;
 			// The key is trimmed, so "{Card: Foo}" and "{Card:Foo}" resolve to the same key "Foo".
-			string dataKey = text2.Substring(num4, text2.Length - num4).Trim();
+			string dataKey = placeholder.Substring(typeDelimiterIndex, placeholder.Length - typeDelimiterIndex).Trim();
 			RewardInfo rewardInfo = new RewardInfo();
 			// HasRewardInfo has already confirmed that this parses, so previewType is never left
 			// as None here.
-			Enum.TryParse<PreviewType>(value, out rewardInfo.previewType);
+			Enum.TryParse<PreviewType>(typeName, out rewardInfo.previewType);
 			rewardInfo.dataKey = dataKey;
 			// The exact placeholder is rebuilt with its braces so that Replace swaps every
 			// identical occurrence in the optional text.
-			rewardInfo.sourceString = REWARD_INFO_DELIMETERS[0] + text2 + REWARD_INFO_DELIMETERS[1];
+			rewardInfo.sourceString = REWARD_INFO_DELIMETERS[0] + placeholder + REWARD_INFO_DELIMETERS[1];
 			list.Add(rewardInfo);
 		}
 		rewards = list;
