@@ -86,16 +86,16 @@ public abstract class DraftScreenBase : UIScreen
 
 	protected void SetUpSkipButton()
 	{
-		((Component)skipButton).gameObject.SetActive(canSkip);
+		skipButton.gameObject.SetActive(canSkip);
 		if (canSkip)
 		{
 			string text = skipButtonKey.Localize();
 			// The label uses the adjusted amount, the same conversion that SkipDraft uses for the
 			// floating reward. The suffix appears only when that amount is positive.
-			int num = saveManager.GetAdjustedGoldAmount(GetGoldForSkipping(saveManager.GetBalanceData().GetGoldForSkippingRewards()));
-			if (num > 0)
+			int skipGold = saveManager.GetAdjustedGoldAmount(GetGoldForSkipping(saveManager.GetBalanceData().GetGoldForSkippingRewards()));
+			if (skipGold > 0)
 			{
-				text += LocalizationUtil.LocalizeWithNumber(goldForSkipFormatKey, num);
+				text += LocalizationUtil.LocalizeWithNumber(goldForSkipFormatKey, skipGold);
 			}
 			TextMeshProHelper.SetTextSafe(skipButtonLabel, text);
 			skipButton.interactable = true;
@@ -149,42 +149,42 @@ public abstract class DraftScreenBase : UIScreen
 		List<float> sourceItemPosX = draftItems.Select((IDraftableUI c) => c.rootTransform.position.x).ToList();
 		// All items start stacked at the mean of their laid-out X positions and then spread back
 		// out to those recorded positions.
-		float num = sourceItemPosX.Sum() / (float)draftItems.Count;
+		float stackedPosX = sourceItemPosX.Sum() / (float)draftItems.Count;
 		foreach (IDraftableUI draftItem in draftItems)
 		{
 			GameObjectUtil.SetScale(draftItem.rootTransform, 1f, 1f, 1f);
-			GameObjectUtil.SetPosition(draftItem.rootTransform, num, float.NaN, float.NaN);
+			GameObjectUtil.SetPosition(draftItem.rootTransform, stackedPosX, float.NaN, float.NaN);
 			draftItem.EnableInteractivity(interactive: false);
 		}
-		float num2 = timing.draftCardSpreadDuration;
+		float spreadDuration = timing.draftCardSpreadDuration;
 		// The layout Y is recorded only once, so replaying the intro never takes an already-offset
 		// position as its rest point.
 		if (float.IsNaN(originalLayoutY))
 		{
-			originalLayoutY = ((Component)itemLayout).transform.localPosition.y;
+			originalLayoutY = itemLayout.transform.localPosition.y;
 		}
 		// The layout starts 50 units per large-UI scale step above rest (150 * scale / 3) and
 		// eases down over the spread delay plus the spread duration.
-		GameObjectUtil.SetLocalPosition(((Component)itemLayout).transform, float.NaN, originalLayoutY + 150f * (int)PreferencesManager.Instance.GetUIScaleMode() / 3f);
-		((Component)itemLayout).transform.DOLocalMoveY(originalLayoutY, num2 + timing.draftCardSpreadDelay).SetEase(Ease.OutSine);
+		GameObjectUtil.SetLocalPosition(itemLayout.transform, float.NaN, originalLayoutY + 150f * (int)PreferencesManager.Instance.GetUIScaleMode() / 3f);
+		itemLayout.transform.DOLocalMoveY(originalLayoutY, spreadDuration + timing.draftCardSpreadDelay).SetEase(Ease.OutSine);
 		yield return CoreUtil.WaitForSecondsOrBreak(timing.draftCardSpreadDelay);
 		if (draftItems.Count > 1)
 		{
 			for (int i = 0; i < draftItems.Count; i++)
 			{
-				draftItems[i].rootTransform.DOMoveX(sourceItemPosX[i], num2).SetEase(Ease.OutQuad);
-				float num3 = num2 * 0.8f;
+				draftItems[i].rootTransform.DOMoveX(sourceItemPosX[i], spreadDuration).SetEase(Ease.OutQuad);
+				float rotateInDuration = spreadDuration * 0.8f;
 				// Spreads rotation evenly from -0.5 to +0.5 of draftCardSpreadRotation; with 3
 				// items the factors are -0.5, 0, 0.5. The Count > 1 guard keeps this from dividing
 				// by zero.
-				float num4 = (float)i / ((float)draftItems.Count - 1f) - 0.5f;
-				draftItems[i].rootTransform.DORotate(new Vector3(0f, 0f, num4 * timing.draftCardSpreadRotation), num3).SetEase(Ease.InSine);
+				float rotationFactor = (float)i / ((float)draftItems.Count - 1f) - 0.5f;
+				draftItems[i].rootTransform.DORotate(new Vector3(0f, 0f, rotationFactor * timing.draftCardSpreadRotation), rotateInDuration).SetEase(Ease.InSine);
 				// The second rotation starts once the first ends at 80% of the duration and
 				// straightens the card in the remaining 20%.
-				draftItems[i].rootTransform.DORotate(Vector3.zero, num2 - num3).SetEase(Ease.InSine).SetDelay(num3);
+				draftItems[i].rootTransform.DORotate(Vector3.zero, spreadDuration - rotateInDuration).SetEase(Ease.InSine).SetDelay(rotateInDuration);
 			}
 			// Only 80% of the spread is waited out, so the reveals overlap the end of the spread.
-			yield return CoreUtil.WaitForSecondsOrBreak(num2 * 0.8f);
+			yield return CoreUtil.WaitForSecondsOrBreak(spreadDuration * 0.8f);
 		}
 		Tween firstItemRevealTween = null;
 		for (int j = 0; j < draftItems.Count; j++)
@@ -195,18 +195,18 @@ public abstract class DraftScreenBase : UIScreen
 			{
 				firstItemRevealTween = tween;
 			}
-			GameObject gameObject = gameVfxManager?.SpawnVfx(((Component)itemRevealFX).gameObject, draftableUI.rootTransform.position, playSfx: true);
-			if (!(gameObject == null))
+			GameObject revealVfx = gameVfxManager?.SpawnVfx(itemRevealFX.gameObject, draftableUI.rootTransform.position, playSfx: true);
+			if (!(revealVfx == null))
 			{
-				GameObjectUtil.SetParentKeepLocalScale(gameObject.transform, ((Component)this).transform);
+				GameObjectUtil.SetParentKeepLocalScale(revealVfx.transform, transform);
 			}
 			yield return CoreUtil.WaitForSecondsOrBreak(timing.draftCardFlipDelay);
 		}
 		// A short pause after the last flip, before the items accept input.
 		yield return CoreUtil.WaitForSecondsOrBreak(0.2f);
-		foreach (IDraftableUI draftItem2 in draftItems)
+		foreach (IDraftableUI draftItem in draftItems)
 		{
-			draftItem2.EnableInteractivity(interactive: true);
+			draftItem.EnableInteractivity(interactive: true);
 		}
 		animatingIn = false;
 		if (inputManager.currentInputModeUsesNavigation && AllowUINavigation())
@@ -264,27 +264,27 @@ public abstract class DraftScreenBase : UIScreen
 
 	protected void SpawnSelectVFX(Transform itemTransform, Transform parentTransform)
 	{
-		GameObject gameObject = gameVfxManager?.SpawnVfx(((Component)itemFocusFX).gameObject, itemTransform.position);
-		if (!(gameObject == null))
+		GameObject selectVfx = gameVfxManager?.SpawnVfx(itemFocusFX.gameObject, itemTransform.position);
+		if (!(selectVfx == null))
 		{
-			GameObjectUtil.SetParentKeepLocalScale(gameObject.transform, parentTransform);
+			GameObjectUtil.SetParentKeepLocalScale(selectVfx.transform, parentTransform);
 		}
 	}
 
 	protected virtual void SkipDraft()
 	{
-		int num = GetGoldForSkipping(saveManager.GetBalanceData().GetGoldForSkippingRewards());
+		int skipGold = GetGoldForSkipping(saveManager.GetBalanceData().GetGoldForSkippingRewards());
 		// What AdjustGold returns, not the requested amount, decides whether a reward floats, so a
 		// zero result closes at once.
-		int num2 = saveManager.AdjustGold(num);
-		if (num2 > 0)
+		int goldAdded = saveManager.AdjustGold(skipGold);
+		if (goldAdded > 0)
 		{
 			DisableInteraction();
 			floatingRewardManager.CreateFloatingReward(new FloatingRewardUI.Data
 			{
 				type = RewardType.Gold,
-				count = saveManager.GetAdjustedGoldAmount(num2),
-				startPos = ((Component)skipButton).transform.position,
+				count = saveManager.GetAdjustedGoldAmount(goldAdded),
+				startPos = skipButton.transform.position,
 				useAlternateYTween = true
 			}, Close);
 		}
@@ -296,7 +296,7 @@ public abstract class DraftScreenBase : UIScreen
 
 	protected virtual void DisableInteraction()
 	{
-		((Component)skipButton).gameObject.SetActive(value: false);
+		skipButton.gameObject.SetActive(value: false);
 		CancelAnimateIn();
 		foreach (IDraftableUI draftItem in draftItems)
 		{
@@ -329,8 +329,8 @@ public abstract class DraftScreenBase : UIScreen
 		if (provider.MapProvider(ref gameVfxManager))
 		{
 			// One pooled instance of each effect is prepared as soon as the VFX manager is mapped.
-			gameVfxManager.SetupVfxPool(((Component)itemRevealFX).gameObject, null, 1u, 1u);
-			gameVfxManager.SetupVfxPool(((Component)itemFocusFX).gameObject, null, 1u, 1u);
+			gameVfxManager.SetupVfxPool(itemRevealFX.gameObject, null, 1u, 1u);
+			gameVfxManager.SetupVfxPool(itemFocusFX.gameObject, null, 1u, 1u);
 		}
 	}
 
@@ -356,28 +356,28 @@ public abstract class DraftScreenBase : UIScreen
 			// regardless of the control, so it works even during the intro.
 			if (!animatingIn)
 			{
-				IDraftableUI componentInParent2 = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
-				if (componentInParent2 != null)
+				IDraftableUI submittedItem = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
+				if (submittedItem != null)
 				{
-					ChooseItem(componentInParent2);
+					ChooseItem(submittedItem);
 				}
 			}
 			break;
 		case InputManager.Controls.PointerEnter:
 			if (!animatingIn)
 			{
-				IDraftableUI componentInParent3 = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
-				if (componentInParent3 != null)
+				IDraftableUI enteredItem = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
+				if (enteredItem != null)
 				{
-					UpdateFocusedItem(componentInParent3);
+					UpdateFocusedItem(enteredItem);
 				}
 			}
 			break;
 		case InputManager.Controls.PointerExit:
 			if (!animatingIn)
 			{
-				IDraftableUI componentInParent = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
-				if (componentInParent != null)
+				IDraftableUI exitedItem = triggeredUI?.component.GetComponentInParent<IDraftableUI>();
+				if (exitedItem != null)
 				{
 					UpdateFocusedItem(null);
 				}
