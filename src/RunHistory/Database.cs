@@ -75,7 +75,7 @@ namespace RunHistory
 		{
 			CreateDatabase();
 			_hasDatabase = TryToOpenDatabase(_fileNameUri);
-			bool flag = UpdateSchema();
+			bool schemaUpdated = UpdateSchema();
 			if (AppManager.PlatformServices.SupportsFeature(PlatformFeature.BackupFiles) && TaskUtil.WaitForResult(SaveDataIO.FileExists(GetBackupDbPath())) && !IsDatabaseValid(logWarning: true))
 			{
 				Log.Warning(LogGroups.RunHistory, "RunHistory: Database.InitDatabase: We believe database is invalid, so we're replacing it with the backup.");
@@ -85,7 +85,7 @@ namespace RunHistory
 			_statusDbEntry = (HasDatabase() ? DbStatusDbEntry.ReadFromDb(_fileNameUri) : null);
 			// Must be set before SetDirty, which does nothing until initialized.
 			_initialized = true;
-			if (flag)
+			if (schemaUpdated)
 			{
 				SetDirty();
 			}
@@ -124,7 +124,7 @@ namespace RunHistory
 			{
 				return false;
 			}
-			bool flag = false;
+			bool anyStepCommitted = false;
 			while (true)
 			{
 				DbStatusDbEntry dbStatusDbEntry = DbStatusDbEntry.ReadFromDb(GetDatabaseUri());
@@ -137,8 +137,8 @@ namespace RunHistory
 				{
 					break;
 				}
-				int num = dbStatusDbEntry.version + 1;
-				bool flag2 = false;
+				int nextVersion = dbStatusDbEntry.version + 1;
+				bool stepSucceeded = false;
 				try
 				{
 					using (SqliteConnection sqliteConnection = new SqliteConnection(GetDatabaseUri()))
@@ -151,18 +151,18 @@ namespace RunHistory
 								SqlUtil.Connection connection = new SqlUtil.Connection(sqliteConnection);
 								// A step commits only if both the schema change and the version
 								// write succeed.
-								if (flag2 = UpdateSchema(connection, num))
+								if (stepSucceeded = UpdateSchema(connection, nextVersion))
 								{
-									dbStatusDbEntry.version = num;
-									flag2 = dbStatusDbEntry.WriteToDb(connection);
+									dbStatusDbEntry.version = nextVersion;
+									stepSucceeded = dbStatusDbEntry.WriteToDb(connection);
 								}
 							}
 							catch (Exception error)
 							{
-								flag2 = false;
+								stepSucceeded = false;
 								LastError.ReturnError<bool>(ErrorFile.Database, 1, 0, error, false);
 							}
-							if (flag2)
+							if (stepSucceeded)
 							{
 								// Disposing an uncommitted transaction rolls it back.
 								sqliteTransaction.Commit();
@@ -170,21 +170,21 @@ namespace RunHistory
 						}
 					}
 				}
-				catch (Exception error2)
+				catch (Exception connectionError)
 				{
-					flag2 = false;
-					LastError.ReturnError<bool>(ErrorFile.Database, 1, 0, error2, false);
+					stepSucceeded = false;
+					LastError.ReturnError<bool>(ErrorFile.Database, 1, 0, connectionError, false);
 				}
-				if (!flag2)
+				if (!stepSucceeded)
 				{
 					// Re-read so the logged version is the one on disk after rollback.
 					dbStatusDbEntry = DbStatusDbEntry.ReadFromDb(GetDatabaseUri());
-					Log.Error(LogGroups.RunHistory, $"Database.UpdateDatabaseSchema: Failed to update database schema from {dbStatusDbEntry.version} to {num}");
+					Log.Error(LogGroups.RunHistory, $"Database.UpdateDatabaseSchema: Failed to update database schema from {dbStatusDbEntry.version} to {nextVersion}");
 					break;
 				}
-				flag = true;
+				anyStepCommitted = true;
 			}
-			return flag;
+			return anyStepCommitted;
 		}
 
 		private string GetBackupDbPath()
