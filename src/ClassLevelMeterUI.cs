@@ -60,10 +60,10 @@ public sealed class ClassLevelMeterUI : GameUISelectable, ITooltipProvider {
 
 	public void Set(ClassData classData, SaveManager saveManager) {
 		// With no class the level is 0, which is still passed to the unlock preview lookup below.
-		int num = ((classData != null) ? saveManager.GetClassLevel(classData.GetID()) : 0);
+		int classLevel = ((classData != null) ? saveManager.GetClassLevel(classData.GetID()) : 0);
 		if (classData) {
 			int classXP = saveManager.GetClassXP(classData.GetID());
-			this.ShowXP(num, classXP, saveManager.GetBalanceData());
+			this.ShowXP(classLevel, classXP, saveManager.GetBalanceData());
 		} else {
 			this.ShowEmpty();
 		}
@@ -72,16 +72,16 @@ public sealed class ClassLevelMeterUI : GameUISelectable, ITooltipProvider {
 		if (this.informationalTooltipContentKey.HasTranslation()) {
 			this.tooltips.Add(new TooltipContent(this.tooltipTitleKey.Localize(), this.informationalTooltipContentKey.Localize(), TooltipDesigner.TooltipDesignType.Default, null));
 		}
-		string text = ((classData != null) ? classData.GetLocalizedClassUnlockPreview(num) : null);
+		string unlockPreviewKey = ((classData != null) ? classData.GetLocalizedClassUnlockPreview(classLevel) : null);
 		// The preview goes into the dedicated label when one exists. Only without that label does
 		// it become a second tooltip.
-		if (!string.IsNullOrEmpty(text)) {
-			string text2 = string.Format(this.nextLevelPreviewFormatKey.Localize(), text.Localize());
+		if (!string.IsNullOrEmpty(unlockPreviewKey)) {
+			string previewText = string.Format(this.nextLevelPreviewFormatKey.Localize(), unlockPreviewKey.Localize());
 			if (this.nextLevelPreviewLabel) {
-				this.nextLevelPreviewLabel.SetTextSafe(text2, true);
+				this.nextLevelPreviewLabel.SetTextSafe(previewText, true);
 				return;
 			}
-			this.tooltips.Add(new TooltipContent(this.tooltipTitleKey.Localize(), text2, TooltipDesigner.TooltipDesignType.Default, null));
+			this.tooltips.Add(new TooltipContent(this.tooltipTitleKey.Localize(), previewText, TooltipDesigner.TooltipDesignType.Default, null));
 			return;
 		} else {
 			this.nextLevelPreviewLabel?.SetTextSafe("", true);
@@ -119,8 +119,8 @@ public sealed class ClassLevelMeterUI : GameUISelectable, ITooltipProvider {
 			// Maps the level onto the sprite list proportionally. For example, 4 sprites at level
 			// 5 of 10 gives floor(4 * 0.5) = 2. The clamp keeps the maximum level, which yields
 			// Count, on the last sprite.
-			int num = Mathf.FloorToInt((float)this.levelIconSprites.Count * ((float)level / (float)maximumClassLevel));
-			this.levelIcon.sprite = this.levelIconSprites[Mathf.Clamp(num, 0, this.levelIconSprites.Count - 1)];
+			int spriteIndex = Mathf.FloorToInt((float)this.levelIconSprites.Count * ((float)level / (float)maximumClassLevel));
+			this.levelIcon.sprite = this.levelIconSprites[Mathf.Clamp(spriteIndex, 0, this.levelIconSprites.Count - 1)];
 		}
 		if (balanceData.HasNextClassLevel(level)) {
 			int maxXp = balanceData.GetXPRequiredForNextClassLevel(level);
