@@ -55,18 +55,18 @@ public class FilterOptionButton : MonoBehaviour, IDataView<OptionsFilter.OptionD
 	{
 		base.gameObject.SetActive(value: true);
 		// An empty label means the option is drawn as an icon, with the label hidden.
-		bool flag = string.IsNullOrEmpty(display.label);
-		ToggleIcon(flag, display.sprite);
-		bool flag2 = !flag;
-		label.gameObject.SetActive(flag2);
+		bool showIcon = string.IsNullOrEmpty(display.label);
+		ToggleIcon(showIcon, display.sprite);
+		bool showLabel = !showIcon;
+		label.gameObject.SetActive(showLabel);
 		// A null label is passed on as "?", so the text call never receives null.
 		TextMeshProHelper.SetTextOrLocKey(label, display.label ?? "?");
-		bool flag3 = !string.IsNullOrEmpty(display.tooltipContent);
-		tooltipsEnabled = flag3;
+		bool hasTooltip = !string.IsNullOrEmpty(display.tooltipContent);
+		tooltipsEnabled = hasTooltip;
 		// Tooltips are cleared first, so a reused button drops the tooltip from its previous
 		// option.
 		tooltips.Clear();
-		if (flag3)
+		if (hasTooltip)
 		{
 			tooltips.Add(new TooltipContent(null, display.tooltipContent));
 			// Buttons below the threshold index show their tooltip on top and the rest below it;
