@@ -82,7 +82,7 @@ public class BattleScoreUI : GameUISelectableWithNavigation, IDataView<Completed
 		List<ScoreEntryUI.Data> battleScoreEntries = scoringData.GetBattleScoreEntries(data);
 		// The score is rounded once and reused for the label, the tooltip header and the modifier
 		// display, so they always agree.
-		int num = Mathf.RoundToInt(scoringData.CalculateBattleScore(data));
+		int battleScore = Mathf.RoundToInt(scoringData.CalculateBattleScore(data));
 		StringBuilder stringBuilder = new StringBuilder();
 		foreach (ScoreEntryUI.Data item in battleScoreEntries)
 		{
@@ -103,10 +103,10 @@ public class BattleScoreUI : GameUISelectableWithNavigation, IDataView<Completed
 				trialIcon.sprite = sinsData.GetIcon();
 			}
 		}
-		SetUp(scoringData.GetData(data.scoreEvent), num, stringBuilder.ToString());
+		SetUp(scoringData.GetData(data.scoreEvent), battleScore, stringBuilder.ToString());
 		scoreModifierDisplay?.Set(new ScoreModifierData
 		{
-			scoreValue = num,
+			scoreValue = battleScore,
 			function = ScoreModifierData.Function.Add
 		});
 	}
@@ -132,13 +132,13 @@ public class BattleScoreUI : GameUISelectableWithNavigation, IDataView<Completed
 			scoreIcon.sprite = scoreData.icon;
 		}
 		string scoreEventKey = ScoringData.GetScoreEventKey(scoreData);
-		string text = LocalizationUtil.FormatNumberWithFunction(score, ScoreModifierData.Function.Add);
+		string scoreText = LocalizationUtil.FormatNumberWithFunction(score, ScoreModifierData.Function.Add);
 		tooltips.Clear();
 		if (enableTooltips)
 		{
 			// With no score label, the score goes in the tooltip header instead so it is still
 			// shown.
-			string header = (scoreLabel ? null : text);
+			string header = (scoreLabel ? null : scoreText);
 			tooltips.Add(new TooltipContent(header, tooltipText));
 		}
 		if (eventLabel != null)
@@ -147,7 +147,7 @@ public class BattleScoreUI : GameUISelectableWithNavigation, IDataView<Completed
 		}
 		if (scoreLabel != null)
 		{
-			TextMeshProHelper.SetTextSafe(scoreLabel, text);
+			TextMeshProHelper.SetTextSafe(scoreLabel, scoreText);
 		}
 	}
 }
