@@ -15,10 +15,9 @@ public struct CapacityInfo
 	/// </summary>
 	public override bool Equals(object obj)
 	{
-		object obj2;
-		if ((obj2 = obj) is CapacityInfo)
+		if (obj is CapacityInfo)
 		{
-			CapacityInfo capacityInfo = (CapacityInfo)obj2;
+			CapacityInfo capacityInfo = (CapacityInfo)obj;
 			return count == capacityInfo.count && max == capacityInfo.max && nextSpawn == capacityInfo.nextSpawn && upgradeDiffCount == capacityInfo.upgradeDiffCount && isAtMaxSpawnPoints == capacityInfo.isAtMaxSpawnPoints;
 		}
 		return false;
