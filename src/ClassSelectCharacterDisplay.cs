@@ -34,13 +34,13 @@ public class ClassSelectCharacterDisplay : MonoBehaviour {
 		for (int i = 0; i < this.characters.Count; i++) {
 			this.characters[i].gameObject.SetActive(i == characterIndex);
 		}
-		float num = (float)Screen.width / (float)Screen.height;
+		float aspectRatio = (float)Screen.width / (float)Screen.height;
 		// On narrow aspect ratios the subclan model slides right. Below 1.25 it sits at x = 3, at
 		// 1.51 or more it sits at 0. For example, 1.375 gives 0.5 and x = 1.5.
-		if (this.isSubClan && num <= 1.51f) {
-			float num2 = Mathf.Max(num - 1.25f, 0f);
-			num2 /= 0.25f;
-			base.transform.localPosition = Vector3.Lerp(Vector3.zero, new Vector3(3f, 0f), 1f - num2);
+		if (this.isSubClan && aspectRatio <= 1.51f) {
+			float wideFactor = Mathf.Max(aspectRatio - 1.25f, 0f);
+			wideFactor /= 0.25f;
+			base.transform.localPosition = Vector3.Lerp(Vector3.zero, new Vector3(3f, 0f), 1f - wideFactor);
 			return;
 		}
 		base.transform.localPosition = Vector3.zero;
