@@ -18,12 +18,12 @@ public sealed class MapNodeBucket : IBucket<MapNodeBucketData, MapNodeData>, IFr
 	{
 		get
 		{
-			bool flag = true;
+			bool allEmpty = true;
 			foreach (MapNodeBucketState bucket in buckets)
 			{
-				flag &= bucket.IsEmpty;
+				allEmpty &= bucket.IsEmpty;
 			}
-			return flag;
+			return allEmpty;
 		}
 	}
 
