@@ -127,14 +127,14 @@ public class LockedCardUI : MonoBehaviour, ITooltipProvider
 		if ((bool)cardBackground)
 		{
 			// Champion cards use the rare silhouette too.
-			bool flag = data.GetRarity() == CollectableRarity.Rare || data.GetRarity() == CollectableRarity.Champion;
+			bool useRareSilhouette = data.GetRarity() == CollectableRarity.Rare || data.GetRarity() == CollectableRarity.Champion;
 			if (data.GetCardType() == CardType.Spell)
 			{
-				cardBackground.sprite = (flag ? rareSpellSilhouette : commonSpellSilhouette);
+				cardBackground.sprite = (useRareSilhouette ? rareSpellSilhouette : commonSpellSilhouette);
 			}
 			else
 			{
-				cardBackground.sprite = (flag ? rareUnitSilhouette : commonUnitSilhouette);
+				cardBackground.sprite = (useRareSilhouette ? rareUnitSilhouette : commonUnitSilhouette);
 			}
 		}
 		// The class icon is hidden for classless cards.
