@@ -63,8 +63,8 @@ public class RunInfo : MonoBehaviour
 		// Optional fields are checked with OrNull so a panel missing any of them still
 		// initializes.
 		GameObjectUtil.OrNull(runTypeLabel)?.SetTextOrLocKey(GetRunTypeText(saveManager.GetRunType(), saveManager.GetChallengeOrShareId(), saveManager.GetSpChallengeData()));
-		bool flag = saveManager.GetRunType() == RunType.Share;
-		GameObjectUtil.OrNull(shareIcon)?.gameObject.SetActive(flag);
+		bool isShareRun = saveManager.GetRunType() == RunType.Share;
+		GameObjectUtil.OrNull(shareIcon)?.gameObject.SetActive(isShareRun);
 		GameObjectUtil.OrNull(classesUI)?.Initialize(saveManager);
 		GameObjectUtil.OrNull(covenantUI)?.Refresh(saveManager);
 		GameObjectUtil.OrNull(distanceUI)?.Refresh(saveManager);
