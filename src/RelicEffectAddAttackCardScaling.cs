@@ -16,9 +16,9 @@ public sealed class RelicEffectAddAttackCardScaling : RelicEffectBase, ICardModi
 
 	public bool ApplyCardStateModifiers(CardState cardState, SaveManager saveManager, CardManager cardManager, RelicManager relicManager)
 	{
-		int num = saveManager.GetCardCount(this.cardType) * this.statIncrease;
+		int additionalDamage = saveManager.GetCardCount(this.cardType) * this.statIncrease;
 		// Goes to temporary modifiers, so this has to be applied again after they reset.
-		cardState.GetTemporaryCardStateModifiers().IncrementAdditionalDamage(num);
+		cardState.GetTemporaryCardStateModifiers().IncrementAdditionalDamage(additionalDamage);
 		cardState.GetTemporaryCardStateModifiers().AddAdditionalStatTooltip(this._srcRelicEffectData.GetTooltipTitle(), this._srcRelicEffectData.GetTooltipBody());
 		cardState.UpdateDamageText();
 		cardState.UpdateCardBodyText(null);
