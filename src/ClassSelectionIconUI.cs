@@ -40,12 +40,12 @@ public class ClassSelectionIconUI : ClassSelectionUI
 
 	protected override IExplicitNavElement GetPriorityNavigationTarget()
 	{
-		ClassSelectionIcon valueOrDefault = IEnumerableUtility.GetValueOrDefault<ClassSelectionIcon>(this.classIcons, this.currentIndex);
-		if (valueOrDefault == null)
+		ClassSelectionIcon currentIcon = IEnumerableUtility.GetValueOrDefault<ClassSelectionIcon>(this.classIcons, this.currentIndex);
+		if (currentIcon == null)
 		{
 			return null;
 		}
-		return valueOrDefault.Button;
+		return currentIcon.Button;
 	}
 
 	protected override void RefreshSelectedClass()
@@ -110,8 +110,8 @@ public class ClassSelectionIconUI : ClassSelectionUI
 		ClassSelectionIcon classSelectionIcon = ((triggeredUI != null) ? triggeredUI.component.GetComponent<ClassSelectionIcon>() : null);
 		if (classSelectionIcon != null && classSelectionIcon.data != null && !classSelectionIcon.data.isLocked && this.classIcons != null)
 		{
-			int num = this.classIcons.IndexOf(classSelectionIcon);
-			if (num > -1 && num != this.currentIndex)
+			int iconIndex = this.classIcons.IndexOf(classSelectionIcon);
+			if (iconIndex > -1 && iconIndex != this.currentIndex)
 			{
 				this.SetIndex(this.classIcons.IndexOf(classSelectionIcon));
 				return true;
