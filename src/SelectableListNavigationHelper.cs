@@ -12,15 +12,15 @@ public class SelectableListNavigationHelper : MonoBehaviour
 	/// </summary>
 	public bool ApplyScreenInput(IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
 	{
-		Transform transform = ((triggeredUI != null) ? triggeredUI.component?.transform : null);
-		if (transform != null && transform.parent == base.transform)
+		Transform selectedTransform = ((triggeredUI != null) ? triggeredUI.component?.transform : null);
+		if (selectedTransform != null && selectedTransform.parent == base.transform)
 		{
 			switch (triggeredMappingID)
 			{
 			case InputManager.Controls.ScrollUp:
-				return TryJumpSelection(transform, -elementsPerPage);
+				return TryJumpSelection(selectedTransform, -elementsPerPage);
 			case InputManager.Controls.ScrollDown:
-				return TryJumpSelection(transform, elementsPerPage);
+				return TryJumpSelection(selectedTransform, elementsPerPage);
 			}
 		}
 		return false;
@@ -34,20 +34,20 @@ public class SelectableListNavigationHelper : MonoBehaviour
 	private bool TryJumpSelection(Transform child, int jump)
 	{
 		int siblingIndex = child.GetSiblingIndex();
-		int num = siblingIndex + jump;
-		if (num > siblingIndex)
+		int targetIndex = siblingIndex + jump;
+		if (targetIndex > siblingIndex)
 		{
-			for (int num2 = num; num2 > siblingIndex; num2--)
+			for (int i = targetIndex; i > siblingIndex; i--)
 			{
-				if (TrySelectChild(num2))
+				if (TrySelectChild(i))
 				{
 					return true;
 				}
 			}
 		}
-		else if (num < siblingIndex)
+		else if (targetIndex < siblingIndex)
 		{
-			for (int i = num; i < siblingIndex; i++)
+			for (int i = targetIndex; i < siblingIndex; i++)
 			{
 				if (TrySelectChild(i))
 				{
