@@ -27,9 +27,9 @@ public sealed class BattleTurnCounter : MonoBehaviour
 		TextMeshProHelper.SetTextSafe(countLabel, LocalizationUtil.FormatNumber(currentWave)); }
 
 	private void SetCountdown(int currentWave, int totalWaves)
-	{ int num=totalWaves-currentWave; bool flag=num>0&&totalWaves!=-1; gameObject.SetActive(flag); if(!flag) return;
+	{ int wavesRemaining=totalWaves-currentWave; bool showCountdown=wavesRemaining>0&&totalWaves!=-1; gameObject.SetActive(showCountdown); if(!showCountdown) return;
 		TextMeshProHelper.SetTextSafe(textLabel, wavesRemainingKey.Localize());
-		TextMeshProHelper.SetTextSafe(countLabel, LocalizationUtil.FormatNumber(num)); }
+		TextMeshProHelper.SetTextSafe(countLabel, LocalizationUtil.FormatNumber(wavesRemaining)); }
 
 
 	[SerializeField]

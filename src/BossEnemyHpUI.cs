@@ -42,21 +42,21 @@ public class BossEnemyHpUI : MonoBehaviour, IGameUISubComponent
 	protected void Refresh()
 	{
 		// Clamps display to the total, e.g. 12 HP of 10 shows "10" and a full bar.
-		int num = Mathf.Min(hpCount, hpTotal);
+		int shownHp = Mathf.Min(hpCount, hpTotal);
 		if (showTotal)
 		{
-			TextMeshProHelper.SetTextSafe(countLabel, "{0}/{1}", num, hpTotal);
+			TextMeshProHelper.SetTextSafe(countLabel, "{0}/{1}", shownHp, hpTotal);
 		}
 		else
 		{
-			TextMeshProHelper.SetTextSafe(countLabel, "{0}", num);
+			TextMeshProHelper.SetTextSafe(countLabel, "{0}", shownHp);
 		}
 		// Skips the fill when the total is zero or below, avoiding a division by zero.
 		if ((bool)fill && hpTotal > 0)
 		{
-			fill.fillAmount = (float)num / (float)hpTotal;
+			fill.fillAmount = (float)shownHp / (float)hpTotal;
 		}
 		// The glow shows only at full health, when the clamped value reaches the total.
-		glow?.gameObject.SetActive(num >= hpTotal);
+		glow?.gameObject.SetActive(shownHp >= hpTotal);
 	}
 }
