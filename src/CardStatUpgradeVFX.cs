@@ -50,9 +50,9 @@ public class CardStatUpgradeVFX : MonoBehaviour
         healStatUpgradeVFX.SetActive(false);
         cardTextUpgradeVFX.SetActive(false);
 
-        foreach (var obj in capacityUpgradeVFX)
+        foreach (var vfx in capacityUpgradeVFX)
         {
-            obj.SetActive(false);
+            vfx.SetActive(false);
         }
     }
 }

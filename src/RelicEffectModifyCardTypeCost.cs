@@ -12,15 +12,15 @@ public sealed class RelicEffectModifyCardTypeCost : RelicEffectBase, ICardModifi
 
 	public bool ApplyCardStateModifiers(CardState cardState, SaveManager saveManager, CardManager cardManager, RelicManager relicManager)
 	{
-		bool flag = false;
+		bool applied = false;
 		// Champion cards only ever get cheaper from this effect, e.g. a modifier of 1 skips them
 		// but -1 applies.
 		if (cardState.GetCardType() == this.cardType && (!cardState.IsChampionCard() || this.costModifier < 0))
 		{
 			cardState.GetTemporaryCardStateModifiers().IncrementAdditionalCost(this.costModifier);
-			flag = true;
+			applied = true;
 		}
-		return flag;
+		return applied;
 	}
 
 	public bool GetTooltip(out string title, out string body)
