@@ -55,21 +55,21 @@ public sealed class RelicEffectChanceAddEffectOnDamageCardPlayed : RelicEffectBa
 		}
 		// At 100 or more, no random number is drawn. Otherwise the roll is taken whenever targets
 		// exist, even if no target passes the test.
-		int num = ((percentChance >= 100) ? 0 : RandomManager.Range(0, 100, RngId.Battle));
+		int roll = ((percentChance >= 100) ? 0 : RandomManager.Range(0, 100, RngId.Battle));
 		int roomIndex = relicEffectParams.roomIndex;
-		bool flag = false;
+		bool anyTargetPasses = false;
 		// One living target that passes TestEffects is enough; the loop stops at the first.
 		foreach (CharacterState damageTarget in damageTargets)
 		{
-			flag |= damageTarget.IsAlive && relicEffectParams.combatManager.TestEffects(effects, roomIndex, null, damageTarget, null);
-			if (flag)
+			anyTargetPasses |= damageTarget.IsAlive && relicEffectParams.combatManager.TestEffects(effects, roomIndex, null, damageTarget, null);
+			if (anyTargetPasses)
 			{
 				break;
 			}
 		}
-		if (num < percentChance)
+		if (roll < percentChance)
 		{
-			return flag;
+			return anyTargetPasses;
 		}
 		return false;
 	}
