@@ -68,19 +68,18 @@ public sealed class RelicEffectChanceAddEffectOnSpawn : RelicEffectBase, ICharac
 		{
 			return false;
 		}
-		SubtypeData[] excludeCharacterSubtypes = _excludeCharacterSubtypes;
 		int roomIndex;
-		foreach (SubtypeData source in excludeCharacterSubtypes)
+		foreach (SubtypeData excludedSubtype in _excludeCharacterSubtypes)
 		{
-			if (characterState.GetHasSubtype(source))
+			if (characterState.GetHasSubtype(excludedSubtype))
 			{
 				return false;
 			}
 		}
-		int num = ((_percentChance != 100) ? RandomManager.Range(0, 100, RngId.Battle) : 0);
+		int roll = ((_percentChance != 100) ? RandomManager.Range(0, 100, RngId.Battle) : 0);
 		// A unit without a spawn point gets room index -1.
 		roomIndex = characterState.GetSpawnPoint()?.GetRoomOwner().GetRoomIndex() ?? (-1);
-		if (num < _percentChance)
+		if (roll < _percentChance)
 		{
 			return relicEffectParams.combatManager.TestEffects(_effects, roomIndex, null, characterState);
 		}
@@ -110,12 +109,12 @@ public sealed class RelicEffectChanceAddEffectOnSpawn : RelicEffectBase, ICharac
 	public StatusEffectStackData[] GetStatusEffects()
 	{
 		List<StatusEffectStackData> list = new List<StatusEffectStackData>();
-		foreach (CardEffectState item in _effects)
+		foreach (CardEffectState effect in _effects)
 		{
-			StatusEffectStackData[] paramStatusEffectStackData = item.GetParamStatusEffectStackData();
-			foreach (StatusEffectStackData item2 in paramStatusEffectStackData)
+			StatusEffectStackData[] paramStatusEffectStackData = effect.GetParamStatusEffectStackData();
+			foreach (StatusEffectStackData stackData in paramStatusEffectStackData)
 			{
-				list.Add(item2);
+				list.Add(stackData);
 			}
 		}
 		return list.ToArray();
