@@ -162,8 +162,8 @@ public abstract class RelicData : GameData, IAssetKey, ISpriteQueryable, ILocali
 
 	public int? GetLocalizationParameterPluralAmount(string param, RelicManager relicManager, SaveManager saveManager, CharacterState characterContext)
 	{
-		bool flag;
-		return CardTextReplacements.GetCardTextReplacementIntegerValue(this, relicManager, saveManager, characterContext, param, out flag);
+		bool powerModified;
+		return CardTextReplacements.GetCardTextReplacementIntegerValue(this, relicManager, saveManager, characterContext, param, out powerModified);
 	}
 
 	public int GetCardPlayedCostStatModifier()
