@@ -216,10 +216,10 @@ public sealed class PopupNotificationUI : MonoBehaviour
 
 	private void SetupNotification(Vector3 parentPosition)
 	{
-		Mapping value;
+		Mapping style;
 		// A source missing from the mapping leaves the pop-up unconfigured and runAnimation
 		// unchanged, so onCompleteAction is never invoked for that call.
-		if (!StyleMapping.TryGetValue(notificationData.source, out value))
+		if (!StyleMapping.TryGetValue(notificationData.source, out style))
 		{
 			return;
 		}
@@ -239,57 +239,57 @@ public sealed class PopupNotificationUI : MonoBehaviour
 			_icon.color = Color.white;
 			_icon.sprite = notificationData.sprite;
 		}
-		bool flag = !string.IsNullOrEmpty(notificationData.text);
+		bool hasText = !string.IsNullOrEmpty(notificationData.text);
 		_countLabel.enabled = false;
 		_messageLabel.enabled = false;
-		TMP_Text tMP_Text = null;
-		if (flag)
+		TMP_Text label = null;
+		if (hasText)
 		{
 			// forceUseCountLabel routes any source's text to the count label; IconOnly text
 			// without it gets no label at all.
 			if (notificationData.source == Source.DamageHeal || notificationData.forceUseCountLabel)
 			{
-				tMP_Text = _countLabel;
+				label = _countLabel;
 			}
 			else if (notificationData.source != Source.IconOnly)
 			{
-				tMP_Text = _messageLabel;
+				label = _messageLabel;
 			}
 		}
-		if (tMP_Text != null)
+		if (label != null)
 		{
-			tMP_Text.enabled = true;
-			TextMeshProHelper.SetTextSafe(tMP_Text, notificationData.text, true);
+			label.enabled = true;
+			TextMeshProHelper.SetTextSafe(label, notificationData.text, true);
 			// A colour fixed by the source's mapping (Trigger) overrides the colour carried in the
 			// data.
 			ColorDisplayData.ColorType color = notificationData.colorType;
-			if (value.colorType.HasValue)
+			if (style.colorType.HasValue)
 			{
-				color = value.colorType.Value;
+				color = style.colorType.Value;
 			}
-			tMP_Text.color = accessibilityColors.GetColor(color);
-			tMP_Text.fontSize = value.fontSize;
+			label.color = accessibilityColors.GetColor(color);
+			label.fontSize = style.fontSize;
 			if (notificationData.isNegative)
 			{
-				tMP_Text.fontSize *= _negativeFontSizeMultiplier;
+				label.fontSize *= _negativeFontSizeMultiplier;
 			}
 			// Shifts non-damage text one unit left and right-aligns it; the -1 applies to the
 			// captured start, so it lasts for the whole animation.
 			if (notificationData.outerTrainBoss && notificationData.source != Source.DamageHeal)
 			{
-				tMP_Text.alignment = TextAlignmentOptions.Right;
+				label.alignment = TextAlignmentOptions.Right;
 				startingLocalPosition.x -= 1f;
 			}
 			else
 			{
-				tMP_Text.alignment = TextAlignmentOptions.Center;
+				label.alignment = TextAlignmentOptions.Center;
 			}
 		}
 		updateTime = 0f;
-		moveDuration = value.duration;
+		moveDuration = style.duration;
 		// Negative pop-ups travel downward: with distance 1 and isNegative set, the pop-up sinks
 		// by up to 1 unit instead of rising.
-		moveDistance = value.distance * (float)((!notificationData.isNegative) ? 1 : (-1));
+		moveDistance = style.distance * (float)((!notificationData.isNegative) ? 1 : (-1));
 		runAnimation = true;
 		// Applies the time-0 pose at once so the pop-up does not show a frame at full scale and
 		// alpha before its delay runs out.
@@ -326,12 +326,12 @@ public sealed class PopupNotificationUI : MonoBehaviour
 	private void UpdatePropertiesAtTime()
 	{
 		float time = Mathf.Clamp(updateTime, 0f, 1f);
-		float num = _scaleCurve.Evaluate(time);
-		base.transform.localScale = new Vector3(num, num, num);
-		float a = Mathf.Clamp(_alphaCurve.Evaluate(time), 0f, 1f);
-		_icon.color = new Color(_icon.color.r, _icon.color.g, _icon.color.b, a);
-		_countLabel.alpha = a;
-		_messageLabel.alpha = a;
+		float scale = _scaleCurve.Evaluate(time);
+		base.transform.localScale = new Vector3(scale, scale, scale);
+		float alpha = Mathf.Clamp(_alphaCurve.Evaluate(time), 0f, 1f);
+		_icon.color = new Color(_icon.color.r, _icon.color.g, _icon.color.b, alpha);
+		_countLabel.alpha = alpha;
+		_messageLabel.alpha = alpha;
 		// Negative curve values are clamped to 0, so the pop-up never moves past its start in the
 		// direction opposite to moveDistance.
 		float y = startingLocalPosition.y + Mathf.Max(_yAbsolutePositionCurve.Evaluate(time), 0f) * moveDistance;
