@@ -406,11 +406,11 @@ public sealed class CardUpgradeMaskData : ScriptableObject
     {
         string itemID = item.statusId;
         int itemStacks = item.count;
-        foreach (var i in list)
+        foreach (var listedItem in list)
         {
-            string iID = i.statusId;
-            int iStacks = i.count;
-            if (itemID == iID && itemStacks >= iStacks)
+            string listedID = listedItem.statusId;
+            int listedStacks = listedItem.count;
+            if (itemID == listedID && itemStacks >= listedStacks)
                 return true;
         }
         return false;
