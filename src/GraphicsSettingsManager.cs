@@ -318,45 +318,43 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 			if (supportedWindowedResolutions.Count == 0)
 			{
 				Log.Verbose(LogGroups.Engine, "GraphicsSettingsManager Init: Adding workaround window resolutions");
-				float[] array = new float[2]
+				float[] windowedScales = new float[2]
 				{
 					0.75f,
 					0.5f
 				};
-				foreach (float num in array)
+				foreach (float scale in windowedScales)
 				{
-					ResolutionSetting resolution2 = ResolutionSetting.Create((int)((float)supportedFullScreenMax.width * num), (int)((float)supportedFullScreenMax.height * num), fullScreen: true);
-					AddSupportedResolution(resolution2, GetRefreshRate(supportedFullScreenMax, refreshRate));
+					ResolutionSetting windowedResolution = ResolutionSetting.Create((int)((float)supportedFullScreenMax.width * scale), (int)((float)supportedFullScreenMax.height * scale), fullScreen: true);
+					AddSupportedResolution(windowedResolution, GetRefreshRate(supportedFullScreenMax, refreshRate));
 				}
 			}
 			Log.Verbose(LogGroups.Engine, "GraphicsSettingsManager Init: Adding special resolutions:");
-			ResolutionSetting[] array2 = resolutionsSpecial;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < resolutionsSpecial.Length; i++)
 			{
-				ResolutionSetting resolution3 = array2[i];
-				AddSupportedResolution(resolution3, refreshRate);
+				ResolutionSetting specialResolution = resolutionsSpecial[i];
+				AddSupportedResolution(specialResolution, refreshRate);
 			}
 			// The maximum is computed again because the special resolutions may have added a wider
 			// entry.
 			supportedFullScreenMax = supportedFullScreenResolutions.OrderByDescending((ResolutionSetting res) => res.width).First();
 			// This throws if no windowed size qualified. The 75% fallback above normally prevents
 			// that, unless it failed the 320x200 minimum.
-			ResolutionSetting resolutionSetting = supportedWindowedResolutions.OrderByDescending((ResolutionSetting res) => res.width).First();
-			Log.Verbose(LogGroups.Engine, $"GraphicsSettingsManager Init: Max windowed resolution [{resolutionSetting}]");
+			ResolutionSetting maxWindowedResolution = supportedWindowedResolutions.OrderByDescending((ResolutionSetting res) => res.width).First();
+			Log.Verbose(LogGroups.Engine, $"GraphicsSettingsManager Init: Max windowed resolution [{maxWindowedResolution}]");
 			// Fullscreen sizes are sorted by ascending width and windowed sizes by descending
 			// width. FindBestWindowedResolution relies on the descending order to choose the
 			// largest match first.
 			supportedFullScreenResolutions.Sort((ResolutionSetting resA, ResolutionSetting resB) => resA.width.CompareTo(resB.width));
 			supportedWindowedResolutions.Sort((ResolutionSetting resA, ResolutionSetting resB) => resB.width.CompareTo(resA.width));
 			AddTargetFramerate(refreshRate);
-			int val = targetFramerates.Max();
-			int[] array3 = targetFrameratesSpecial;
+			int maxFramerate = targetFramerates.Max();
 			// Special frame rates are offered only below the highest detected rate, so a 60 Hz
 			// monitor gets 20 and 30 added, but not 75 or higher.
-			for (int j = 0; j < array3.Length; j++)
+			for (int j = 0; j < targetFrameratesSpecial.Length; j++)
 			{
-				int framerate = array3[j];
-				if (framerate < val)
+				int framerate = targetFrameratesSpecial[j];
+				if (framerate < maxFramerate)
 				{
 					AddTargetFramerate(framerate);
 				}
@@ -467,7 +465,7 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 			}
 		}
 		ScreenSettings screenSettings = currentScreenSettings;
-		screenSettings.version = 1;
+		screenSettings.version = ScreenSettings.CurrentVersion;
 		screenSettings.display = GetCurrentDisplay();
 		screenSettings.resolution = ResolutionSetting.Create(Screen.width, Screen.height, Screen.fullScreen);
 		// Screen.fullScreenMode only tells exclusive from borderless while in fullscreen. When
@@ -497,24 +495,24 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 
 	public ResolutionSetting GetToggledFullscreenResolution(bool fullScreenDesired)
 	{
-		ResolutionSetting resolutionSetting = ResolutionSetting.Create(currentScreenSettings.resolution, fullScreenDesired);
+		ResolutionSetting toggledResolution = ResolutionSetting.Create(currentScreenSettings.resolution, fullScreenDesired);
 		// Going from fullscreen to windowed may shrink the size to one that fits as a window.
 		// Going from windowed to fullscreen always picks the largest supported size, not the
 		// current one.
-		if (currentScreenSettings.resolution.fullScreen && !resolutionSetting.fullScreen)
+		if (currentScreenSettings.resolution.fullScreen && !toggledResolution.fullScreen)
 		{
-			ResolutionSetting resolutionSetting2 = FindBestWindowedResolution(resolutionSetting);
-			if (!resolutionSetting2.Equals(resolutionSetting))
+			ResolutionSetting windowedResolution = FindBestWindowedResolution(toggledResolution);
+			if (!windowedResolution.Equals(toggledResolution))
 			{
-				Log.Verbose(LogGroups.Engine, $"Shrinking screen resolution when going from full screen to windowed from [{resolutionSetting.DebugDesc}] to [{resolutionSetting2}]");
+				Log.Verbose(LogGroups.Engine, $"Shrinking screen resolution when going from full screen to windowed from [{toggledResolution.DebugDesc}] to [{windowedResolution}]");
 			}
-			return resolutionSetting2;
+			return windowedResolution;
 		}
-		if (!currentScreenSettings.resolution.fullScreen && resolutionSetting.fullScreen)
+		if (!currentScreenSettings.resolution.fullScreen && toggledResolution.fullScreen)
 		{
 			return supportedFullScreenMax;
 		}
-		return resolutionSetting;
+		return toggledResolution;
 	}
 
 	private void HandleScreenPreferencesChanged(ScreenSettings settingsPref)
@@ -526,10 +524,10 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 		// A version below 1 or a zero width means there are no usable saved settings, for example
 		// a default struct. The code writes defaults to preferences instead and returns; the
 		// preference change is expected to call back here with the new values.
-		if (settingsPref.version < 1 || settingsPref.resolution.width == 0)
+		if (settingsPref.version < ScreenSettings.CurrentVersion || settingsPref.resolution.width == 0)
 		{
 			ScreenSettings screenSettings = ScreenSettings.CreateDefault();
-			screenSettings.version = 1;
+			screenSettings.version = ScreenSettings.CurrentVersion;
 			screenSettings.display = 0;
 			screenSettings.resolution = supportedFullScreenMax;
 			screenSettings.resolution.fullScreen = true;
@@ -572,11 +570,11 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 		}
 		else if (!IsValidResolution(settingsPref.resolution.width, settingsPref.resolution.height))
 		{
-			ResolutionSetting resolutionSetting = FindNearestSupportedResolution(settingsPref.resolution);
-			Log.Verbose(LogGroups.Engine, "Screen resolution in preferences [" + settingsPref.DebugDesc + "] is too small, so setting it to the nearest supported resolution [" + resolutionSetting.DebugDesc + "]");
-			Screen.SetResolution(resolutionSetting.width, resolutionSetting.height, settingsPref.FullScreenMode);
+			ResolutionSetting nearestResolution = FindNearestSupportedResolution(settingsPref.resolution);
+			Log.Verbose(LogGroups.Engine, "Screen resolution in preferences [" + settingsPref.DebugDesc + "] is too small, so setting it to the nearest supported resolution [" + nearestResolution.DebugDesc + "]");
+			Screen.SetResolution(nearestResolution.width, nearestResolution.height, settingsPref.FullScreenMode);
 		}
-		int[] array = new int[5]
+		int[] validVSyncCounts = new int[5]
 		{
 			0,
 			1,
@@ -584,14 +582,14 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 			3,
 			4
 		};
-		if (array.Contains(settingsPref.vSyncCount))
+		if (validVSyncCounts.Contains(settingsPref.vSyncCount))
 		{
 			QualitySettings.vSyncCount = settingsPref.vSyncCount;
 			Log.Verbose(LogGroups.Engine, $"Setting VSync count to: {settingsPref.vSyncCount}");
 		}
 		else
 		{
-			Log.Warning(LogGroups.Engine, $"Did not set VSync to invalid value: {settingsPref.vSyncCount}.  Valid values: {string.Join(", ", array)}");
+			Log.Warning(LogGroups.Engine, $"Did not set VSync to invalid value: {settingsPref.vSyncCount}.  Valid values: {string.Join(", ", validVSyncCounts)}");
 		}
 		// Values below 5 are rejected. That includes -1, which Unity uses to mean the platform
 		// default rate.
@@ -631,12 +629,12 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 		{
 			currentScreenSettings.exclusiveWhenInFullScreen = resolutionPref.exclusiveWhenInFullScreen;
 		}
-		bool flag = currentScreenSettings.Equals(resolutionPref);
-		if (!flag)
+		bool resolutionMatches = currentScreenSettings.Equals(resolutionPref);
+		if (!resolutionMatches)
 		{
 			Log.Warning(LogGroups.Engine, "Screen resolution wasn't set to [" + resolutionPref.DebugDesc + "] it was set to [" + currentScreenSettings.DebugDesc + "]");
 		}
-		completedCallback?.Invoke(flag);
+		completedCallback?.Invoke(resolutionMatches);
 	}
 
 	private void StopResolutionChangeCoroutine()
@@ -750,11 +748,11 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 				return supportedWindowedResolution;
 			}
 		}
-		foreach (ResolutionSetting supportedWindowedResolution2 in supportedWindowedResolutions)
+		foreach (ResolutionSetting supportedWindowedResolution in supportedWindowedResolutions)
 		{
-			if (supportedWindowedResolution2.GetAspectRatio() == systemResolution.GetAspectRatio())
+			if (supportedWindowedResolution.GetAspectRatio() == systemResolution.GetAspectRatio())
 			{
-				return supportedWindowedResolution2;
+				return supportedWindowedResolution;
 			}
 		}
 		return supportedWindowedResolutions[0];
@@ -768,14 +766,14 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 	{
 		List<ResolutionSetting> list = (resolutionCurrent.fullScreen ? supportedFullScreenResolutions : supportedWindowedResolutions);
 		ResolutionSetting result = list[0];
-		int num = Math.Abs(result.height - resolutionCurrent.height);
-		foreach (ResolutionSetting item in list)
+		int nearestHeightDiff = Math.Abs(result.height - resolutionCurrent.height);
+		foreach (ResolutionSetting candidate in list)
 		{
-			int num2 = Math.Abs(item.height - resolutionCurrent.height);
-			if (num2 < num)
+			int heightDiff = Math.Abs(candidate.height - resolutionCurrent.height);
+			if (heightDiff < nearestHeightDiff)
 			{
-				num = num2;
-				result = item;
+				nearestHeightDiff = heightDiff;
+				result = candidate;
 			}
 		}
 		result.fullScreen = resolutionCurrent.fullScreen;
@@ -791,22 +789,22 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 	private int GetRefreshRate(ResolutionSetting resolution, int refreshRateFallback)
 	{
 		resolution.fullScreen = true;
-		if (!refreshRates.TryGetValue(resolution, out var value))
+		if (!refreshRates.TryGetValue(resolution, out var refreshRate))
 		{
 			return refreshRateFallback;
 		}
-		return value;
+		return refreshRate;
 	}
 
 	private void DebugPrintResolution()
 	{
 		Log.Debug(LogGroups.Engine, "current res: [" + currentScreenSettings.DebugDesc + "]");
-		int num = 0;
+		int displayIndex = 0;
 		Display[] displays = Display.displays;
 		foreach (Display display in displays)
 		{
-			Log.Debug(LogGroups.Engine, $"display {num}: active: {display.active}, rendering: [{display.renderingWidth} x {display.renderingHeight}], system: [{display.systemWidth} x {display.systemHeight}]");
-			num++;
+			Log.Debug(LogGroups.Engine, $"display {displayIndex}: active: {display.active}, rendering: [{display.renderingWidth} x {display.renderingHeight}], system: [{display.systemWidth} x {display.systemHeight}]");
+			displayIndex++;
 		}
 	}
 
@@ -842,21 +840,21 @@ public class GraphicsSettingsManager : MonoBehaviour, IProvider, IClient
 		{
 			return result;
 		}
-		UnityEngine.Resolution result2 = default(UnityEngine.Resolution);
-		bool flag = false;
+		UnityEngine.Resolution largestResolution = default(UnityEngine.Resolution);
+		bool foundLargest = false;
 		UnityEngine.Resolution[] resolutions = Screen.resolutions;
 		foreach (UnityEngine.Resolution resolution in resolutions)
 		{
-			if (IsValidResolution(resolution.width, resolution.height) && Math.Max(resolution.width, resolution.height) > Math.Max(result2.width, result2.height))
+			if (IsValidResolution(resolution.width, resolution.height) && Math.Max(resolution.width, resolution.height) > Math.Max(largestResolution.width, largestResolution.height))
 			{
-				result2 = resolution;
-				flag = true;
+				largestResolution = resolution;
+				foundLargest = true;
 			}
 		}
-		if (flag)
+		if (foundLargest)
 		{
-			Log.Verbose(LogGroups.Engine, $"The reported monitor resolution [{result}] seems too small or isn't in Screen.resolutions, so we're going to use Screen.resolutions entry [{result2}]");
-			return result2;
+			Log.Verbose(LogGroups.Engine, $"The reported monitor resolution [{result}] seems too small or isn't in Screen.resolutions, so we're going to use Screen.resolutions entry [{largestResolution}]");
+			return largestResolution;
 		}
 		Log.Verbose(LogGroups.Engine, $"The reported monitor resolution [{result}] seems too small or isn't in Screen.resolutions, but there weren't any valid Screen.resolutions, so we're keeping it");
 		return result;
