@@ -299,16 +299,16 @@ public sealed class DeckScreen : UIScreen
       CardUpgradeData previewUpgradeData = (CardUpgradeData) null;
       if (cardState.IsSpawnerCard())
       {
-        bool flag = true;
+        bool canPreviewSynthesis = true;
         foreach (CardUpgradeState cardUpgrade in cardState.GetCardStateModifiers().GetCardUpgrades())
         {
           if (cardUpgrade.IsUnitSynthesisUpgrade())
           {
-            flag = false;
+            canPreviewSynthesis = false;
             break;
           }
         }
-        if (flag)
+        if (canPreviewSynthesis)
         {
           CharacterData spawnCharacterData = cardState.GetSpawnCharacterData();
           previewUpgradeData = unitSynthesisMapping.GetUpgradeData(spawnCharacterData);
@@ -417,14 +417,14 @@ public sealed class DeckScreen : UIScreen
         }
         break;
       case InputManager.Controls.ScrollUp:
-        Vector3 localPosition1 = this.cardGrid.transform.localPosition;
-        localPosition1.y -= 400f;
-        this.cardGrid.transform.localPosition = localPosition1;
+        Vector3 scrolledUpPosition = this.cardGrid.transform.localPosition;
+        scrolledUpPosition.y -= 400f;
+        this.cardGrid.transform.localPosition = scrolledUpPosition;
         break;
       case InputManager.Controls.ScrollDown:
-        Vector3 localPosition2 = this.cardGrid.transform.localPosition;
-        localPosition2.y += 400f;
-        this.cardGrid.transform.localPosition = localPosition2;
+        Vector3 scrolledDownPosition = this.cardGrid.transform.localPosition;
+        scrolledDownPosition.y += 400f;
+        this.cardGrid.transform.localPosition = scrolledDownPosition;
         break;
       case InputManager.Controls.Deselect:
         this.ClearSelectedIndices();
@@ -449,10 +449,10 @@ public sealed class DeckScreen : UIScreen
           }
           if (triggeredUI.GetUISubComponent<CardUI>() != null)
           {
-            CardUI subComponent = triggeredUI.GetUISubComponent<CardUI>();
-            if (subComponent != null && this.cardUIs.Contains(subComponent))
+            CardUI clickedCard = triggeredUI.GetUISubComponent<CardUI>();
+            if (clickedCard != null && this.cardUIs.Contains(clickedCard))
             {
-              int index = this.cardUIs.IndexOf(subComponent);
+              int index = this.cardUIs.IndexOf(clickedCard);
               if (this._selectedIndices.Contains(index))
               {
                 this.RemoveSelectedIndex(index);
@@ -492,10 +492,10 @@ public sealed class DeckScreen : UIScreen
         }
         break;
       case InputManager.Controls.PointerEnter:
-        CardUI subComponent1 = triggeredUI.GetUISubComponent<CardUI>();
-        if (subComponent1 != null)
+        CardUI hoveredCard = triggeredUI.GetUISubComponent<CardUI>();
+        if (hoveredCard != null)
         {
-          int index = this.cardUIs.IndexOf(subComponent1);
+          int index = this.cardUIs.IndexOf(hoveredCard);
           if (index > -1 && index != this.GetFocusedCard())
           {
             this.HandleCardFocusInput(index);
@@ -595,12 +595,12 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void Cancel()
   {
-    int num = this.saveManager.AdjustGold(this.goldForSkip, true);
-    if (num > 0)
+    int goldRefunded = this.saveManager.AdjustGold(this.goldForSkip, true);
+    if (goldRefunded > 0)
       this.floatingRewardManager.CreateFloatingReward(new FloatingRewardUI.Data()
       {
         type = RewardType.Gold,
-        count = num,
+        count = goldRefunded,
         startPos = this.cancelButton.transform.position
       }, (Action) null);
     if (!this.showCancel)
@@ -681,8 +681,8 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   protected override bool CanInitialize()
   {
-    bool flag = this.ModeIsCombatCardPile() ? this.cardManager != null : this.saveManager != null && this.relicManager != null;
-    return base.CanInitialize() && flag && this.gameObject.activeSelf && this.setupParams != null && this.cardStatistics != null && this.saveManager != null;
+    bool hasModeManagers = this.ModeIsCombatCardPile() ? this.cardManager != null : this.saveManager != null && this.relicManager != null;
+    return base.CanInitialize() && hasModeManagers && this.gameObject.activeSelf && this.setupParams != null && this.cardStatistics != null && this.saveManager != null;
   }
 
   /// <summary>
@@ -808,8 +808,8 @@ public sealed class DeckScreen : UIScreen
       CardUI card = this.cardUIs[index];
       if ((UnityEngine.Object) card != (UnityEngine.Object) null && card.IsCardVisible())
       {
-        int num = index % this.columnCount;
-        float time = animationTimingData.deckScreenCardAnimateInDelay + (float) num * animationTimingData.deckScreenCardAnimateInInterval;
+        int column = index % this.columnCount;
+        float time = animationTimingData.deckScreenCardAnimateInDelay + (float) column * animationTimingData.deckScreenCardAnimateInInterval;
         card.SetCardVisible(false);
         this.cardAppearAnimationSequence.InsertCallback(time, (DG.Tweening.TweenCallback) (() => card.SetCardVisible(true)));
         this.cardAppearAnimationSequence.Join(card.transform.DOScale(0.8f, 0.0f));
@@ -894,26 +894,26 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void ApplyStateToCachedCards(List<CardState> cardStates, CardStatistics cardStatistics, MonsterManager monsterManager, HeroManager heroManager, CardUpgradeState cardUpgradeState = null)
   {
-    int num1 = this.cardUIs.Count - cardStates.Count;
-    for (int index = 0; index < num1; ++index)
+    int excessCount = this.cardUIs.Count - cardStates.Count;
+    for (int index = 0; index < excessCount; ++index)
     {
       CardUI cardUi = this.cardUIs.First<CardUI>();
       this.DespawnCardUI(cardUi);
     }
-    int num2 = cardStates.Count - this.cardUIs.Count;
-    for (int index = 0; index < num2; ++index)
+    int missingCount = cardStates.Count - this.cardUIs.Count;
+    for (int index = 0; index < missingCount; ++index)
       this.SpawnCardUI();
-    for (int index1 = 0; index1 < cardStates.Count; ++index1)
+    for (int index = 0; index < cardStates.Count; ++index)
     {
-      CardState cardState = cardStates[index1];
-      CardUI cardUi = this.cardUIs[index1];
+      CardState cardState = cardStates[index];
+      CardUI cardUi = this.cardUIs[index];
       cardUi.transform.SetAsLastSibling();
       cardUi.SetUIState(this.cardUIState);
       cardUi.ResetVFX();
       cardUi.ResetFocusedScale();
-      CardUpgradeState cardUpgradeState1 = this.IsCardSelected(index1) ? cardUpgradeState : (CardUpgradeState) null;
-      cardUi.ApplyStateToUI(cardStates[index1], cardStatistics, monsterManager, heroManager, this.relicManager, this.saveManager, this.saveManager.GetMastery(cardStates[index1]), true, cardUpgradeState1, (CardArtPool) null);
-      cardUi.EnableInteractivity(!cardStates[index1].IsCurrentlyDisabled());
+      CardUpgradeState previewUpgradeState = this.IsCardSelected(index) ? cardUpgradeState : (CardUpgradeState) null;
+      cardUi.ApplyStateToUI(cardStates[index], cardStatistics, monsterManager, heroManager, this.relicManager, this.saveManager, this.saveManager.GetMastery(cardStates[index]), true, previewUpgradeState, (CardArtPool) null);
+      cardUi.EnableInteractivity(!cardStates[index].IsCurrentlyDisabled());
       if ((bool) (UnityEngine.Object) cardUi.UISelectionIndicator)
         cardUi.UISelectionIndicator.enabled = !this.ModeAllowsSelect();
       // Synthesis purge skips waiting for the animation so refreshes caused by selection never
@@ -958,11 +958,11 @@ public sealed class DeckScreen : UIScreen
     if (this.mode == DeckScreen.Mode.Deck)
     {
       List<CardState> cardStateList = new List<CardState>();
-      foreach (CardState cardState1 in cards)
+      foreach (CardState deckCard in cards)
       {
-        CardState cardState2 = CardManager.CopyCardState(cardState1, this.relicManager, this.saveManager, this.allGameData, this.cardStatistics);
-        cardState2.ResetTemporaryCardModifierTraits(this.saveManager);
-        cardStateList.Add(cardState2);
+        CardState cardCopy = CardManager.CopyCardState(deckCard, this.relicManager, this.saveManager, this.allGameData, this.cardStatistics);
+        cardCopy.ResetTemporaryCardModifierTraits(this.saveManager);
+        cardStateList.Add(cardCopy);
       }
       cards = cardStateList;
     }
@@ -982,33 +982,33 @@ public sealed class DeckScreen : UIScreen
   {
     if (this.mode == DeckScreen.Mode.None || this.cardStates.Count > 0)
       return this.cardStates;
-    List<CardState> source = new List<CardState>();
+    List<CardState> candidates = new List<CardState>();
     List<CardUpgradeMaskData> filters = new List<CardUpgradeMaskData>();
     switch (this.mode)
     {
       case DeckScreen.Mode.DrawPile:
-        source = this.cardManager.GetDrawPile(true);
+        candidates = this.cardManager.GetDrawPile(true);
         break;
       case DeckScreen.Mode.DiscardPile:
-        source = this.cardManager.GetDiscardPile(true);
+        candidates = this.cardManager.GetDiscardPile(true);
         break;
       case DeckScreen.Mode.ExhaustedPile:
-        source = this.cardManager.GetExhaustedPile(true);
+        candidates = this.cardManager.GetExhaustedPile(true);
         break;
       case DeckScreen.Mode.CardEffectSelection:
       case DeckScreen.Mode.SpellMergeSelection:
-        source = this.GetCardsForSelection();
+        candidates = this.GetCardsForSelection();
         break;
       case DeckScreen.Mode.EatenPile:
-        source = this.cardManager.GetEatenPile(true);
+        candidates = this.cardManager.GetEatenPile(true);
         break;
       default:
         // While the run-opening screen is active, the start-of-run showcase cards are left out of
         // the deck view.
-        source = !this.screenManager.GetScreenActive(ScreenName.RunOpening) ? new List<CardState>((IEnumerable<CardState>) this.saveManager.GetDeckState()) : this.saveManager.GetDeckState().Where<CardState>((Func<CardState, bool>) (cs => !this.saveManager.StartOfRunShowcaseCards.Contains(this.allGameData.FindCardData(cs.GetID())))).ToList<CardState>();
+        candidates = !this.screenManager.GetScreenActive(ScreenName.RunOpening) ? new List<CardState>((IEnumerable<CardState>) this.saveManager.GetDeckState()) : this.saveManager.GetDeckState().Where<CardState>((Func<CardState, bool>) (cs => !this.saveManager.StartOfRunShowcaseCards.Contains(this.allGameData.FindCardData(cs.GetID())))).ToList<CardState>();
         if ((UnityEngine.Object) this.relicData != (UnityEngine.Object) null && this.relicEffectData != null)
         {
-          this.FilterCardStatesByRelicEffect(source, filters);
+          this.FilterCardStatesByRelicEffect(candidates, filters);
           break;
         }
         break;
@@ -1022,21 +1022,21 @@ public sealed class DeckScreen : UIScreen
       if (modeToMask.mode == this.mode)
         filters.AddRange((IEnumerable<CardUpgradeMaskData>) modeToMask.masks);
     }
-    this.FilterCards(source, filters, this.mode == DeckScreen.Mode.ApplyUpgrade || this.mode == DeckScreen.Mode.SpellMergeSelection, this.forceExcludeCard);
+    this.FilterCards(candidates, filters, this.mode == DeckScreen.Mode.ApplyUpgrade || this.mode == DeckScreen.Mode.SpellMergeSelection, this.forceExcludeCard);
     // An enhancer that limits the cards shown shuffles with the Rewards RNG stream and keeps the
     // first N. For example, N = 3 over 10 eligible cards shows 3; N = 5 over 2 shows 2.
     if ((UnityEngine.Object) this.relicData != (UnityEngine.Object) null && this.relicEffectData != null && this.relicData as EnhancerData is EnhancerData enhancerData && enhancerData.LimitCardsShownInUpgradeScreen)
     {
-      source.Shuffle<CardState>(RngId.Rewards);
-      int upgradeScreen = enhancerData.NumCardsToShowInUpgradeScreen;
-      int num = Mathf.Min(upgradeScreen, source.Count);
-      source = source.Take<CardState>(num).ToList<CardState>();
+      candidates.Shuffle<CardState>(RngId.Rewards);
+      int numCardsToShow = enhancerData.NumCardsToShowInUpgradeScreen;
+      int shownCount = Mathf.Min(numCardsToShow, candidates.Count);
+      candidates = candidates.Take<CardState>(shownCount).ToList<CardState>();
     }
     // Champion cards can never be the target of purge, upgrade, duplication or synthesis, even
     // when the filters would allow them.
     if (this.mode == DeckScreen.Mode.Purge || this.mode == DeckScreen.Mode.PurgeToExhaust || (this.mode == DeckScreen.Mode.ApplyUpgrade || this.mode == DeckScreen.Mode.CardDuplication) || this.mode == DeckScreen.Mode.SynthesisSelectionPurge || this.mode == DeckScreen.Mode.SynthesisSelectionUpgrade)
-      source = source.Where<CardState>((Func<CardState, bool>) (x => !x.IsChampionCard())).ToList<CardState>();
-    return source;
+      candidates = candidates.Where<CardState>((Func<CardState, bool>) (x => !x.IsChampionCard())).ToList<CardState>();
+    return candidates;
   }
 
   /// <summary>
@@ -1075,12 +1075,12 @@ public sealed class DeckScreen : UIScreen
     }
     for (int index = cardStateList.Count - 1; index >= 0; --index)
     {
-      bool flag = false;
+      bool filteredOut = false;
       if (this.filterFunc != null)
-        flag = this.filterFunc(cardStateList[index]);
+        filteredOut = this.filterFunc(cardStateList[index]);
       if (this.cardTypeFilter != CardType.Invalid)
-        flag = flag || cardStateList[index].GetCardType() != this.cardTypeFilter;
-      if (flag)
+        filteredOut = filteredOut || cardStateList[index].GetCardType() != this.cardTypeFilter;
+      if (filteredOut)
         cardStateList.RemoveAt(index);
     }
     return cardStateList;
@@ -1134,17 +1134,17 @@ public sealed class DeckScreen : UIScreen
       return;
     int index = this._selectedIndices[0];
     Log.Verbose(LogGroups.Gameplay, "Purging card " + this.cardStates[index].GetAssetName());
-    float num = 0.0f;
+    float purgeAnimationDelay = 0.0f;
     if (this.cardUIs.HasIndex<CardUI>(index))
     {
       CardAnimator.DoCardMovementAnimation.Dispatch(CardAnimator.CardAnimationParameters.FromExistingCardUI(this.cardUIs[index], (HandUI) null, false, HandUI.DiscardEffect.Purged, 0.0f, Vector3.zero, (Action) null));
-      num = 1.2f;
+      purgeAnimationDelay = 1.2f;
     }
     --this.remainingUses;
     this.RefreshUsesRemainingInstructions();
     this.ClearSelectedIndices();
     this.waitingForAnimation = true;
-    this.cardAnimationDelayTween = DG.Tweening.DOVirtual.DelayedCall(num, (DG.Tweening.TweenCallback) (() =>
+    this.cardAnimationDelayTween = DG.Tweening.DOVirtual.DelayedCall(purgeAnimationDelay, (DG.Tweening.TweenCallback) (() =>
     {
       // Only Purge takes the card out of the saved deck. SynthesisSelectionPurge leaves the
       // removal to the chosen-card delegates.
@@ -1225,7 +1225,7 @@ public sealed class DeckScreen : UIScreen
     this.ForEachSelectedCard(DeckScreen.Mode.CardDuplication, (DeckScreen.CardActionCallback) (index =>
     {
       CardState originalCard = this.cardStates[index];
-      int num1 = originalCard.GetCrystalsDupeCost(this.saveManager.GetBalanceData());
+      int crystalsDupeCost = originalCard.GetCrystalsDupeCost(this.saveManager.GetBalanceData());
       if (this.numberOfCopies > 0)
       {
         Log.Verbose(LogGroups.Gameplay, string.Format("Duplicating card {0} {1} times", (object) originalCard.GetAssetName(), (object) this.numberOfCopies));
@@ -1243,10 +1243,10 @@ public sealed class DeckScreen : UIScreen
           cardState.UpdateCardBodyText();
           this.saveManager.ShowCardAddedAnimation(cardState);
         }
-        if (this.rewardSource != GrantableRewardData.Source.Event && num1 > 0 && this.saveManager.IsDlcEnabledForCurrentRun(DLC.Hellforged))
+        if (this.rewardSource != GrantableRewardData.Source.Event && crystalsDupeCost > 0 && this.saveManager.IsDlcEnabledForCurrentRun(DLC.Hellforged))
         {
           HellforgedSaveData dlcSaveData = this.saveManager.GetDlcSaveData<HellforgedSaveData>(DLC.Hellforged);
-          dlcSaveData.AddCrystals(num1 * this.numberOfCopies);
+          dlcSaveData.AddCrystals(crystalsDupeCost * this.numberOfCopies);
           this.saveManager.pactCrystalsChangedSignal?.Dispatch(dlcSaveData.GetCrystals());
         }
         this.AnalyticsTrackCardDuplication(originalCard);
@@ -1318,9 +1318,9 @@ public sealed class DeckScreen : UIScreen
         {
           // The duplication label shows the crystal cost only when one will actually be charged,
           // using the same rule as DoCardDuplication.
-          int num = this.cardStates[index].GetCrystalsDupeCost(this.saveManager.GetBalanceData());
-          if (this.rewardSource != GrantableRewardData.Source.Event && num > 0)
-            this.selectionConfirmButtonLabel.SetText(string.Format(this.duplicateActionWithCrystalsCostKey.Localize(), (object) num));
+          int crystalsDupeCost = this.cardStates[index].GetCrystalsDupeCost(this.saveManager.GetBalanceData());
+          if (this.rewardSource != GrantableRewardData.Source.Event && crystalsDupeCost > 0)
+            this.selectionConfirmButtonLabel.SetText(string.Format(this.duplicateActionWithCrystalsCostKey.Localize(), (object) crystalsDupeCost));
           else
             this.selectionConfirmButtonLabel.SetLocKey(this.duplicateActionKey);
         }
@@ -1531,10 +1531,10 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void ScrollToRow(float targetRow, float duration)
   {
-    float num = Mathf.Ceil((float) this.cardUIs.Count / (float) this.columnCount) - 1f;
-    if ((double) num <= 0.0)
+    float scrollableRows = Mathf.Ceil((float) this.cardUIs.Count / (float) this.columnCount) - 1f;
+    if ((double) scrollableRows <= 0.0)
       return;
-    float t = Mathf.Clamp01(targetRow / num);
+    float t = Mathf.Clamp01(targetRow / scrollableRows);
     if (Mathf.Approximately(duration, 0.0f))
       this.scrollRect.verticalNormalizedPosition = 1f - t;
     else
