@@ -269,7 +269,7 @@ public sealed class DeckScreen : UIScreen
   private void ResetSynthesisOverlay()
   {
     this.showSynthesisOverlay = false;
-    this.cardUIs.ForEach((Action<CardUI>) (cardUI => cardUI.ResetSyntheisPreview()));
+    this.cardUIs.ForEach(cardUI => cardUI.ResetSyntheisPreview());
   }
 
   private void ToggleSynthesisOverlay()
@@ -576,14 +576,14 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void TryWarnCancel()
   {
-    bool a = true & this.cancelButton.gameObject.activeSelf && !this.saveManager.HasSeenOneTimeMessage(OneTimeMessage.SkipMerchantUpgrade) && this.prepaid;
+    bool showPrepaidWarning = true & this.cancelButton.gameObject.activeSelf && !this.saveManager.HasSeenOneTimeMessage(OneTimeMessage.SkipMerchantUpgrade) && this.prepaid;
     this.soundManager.PlaySfx("UI_Cancel", AudioSfxPriority.Normal, false);
-    if (a)
-      this.screenManager.ShowConfirmationDialog(this.deckScreenPrepaidWarningKey.Localize(), (Action) (() =>
+    if (showPrepaidWarning)
+      this.screenManager.ShowConfirmationDialog(this.deckScreenPrepaidWarningKey.Localize(), () =>
     {
       this.saveManager.MarkOneTimeMessageComplete(OneTimeMessage.SkipMerchantUpgrade);
       this.Cancel();
-    }), (Action) null, Dialog.Anchor.Center, false);
+    }, (Action) null, Dialog.Anchor.Center, false);
     else
       this.Cancel();
   }
@@ -811,7 +811,7 @@ public sealed class DeckScreen : UIScreen
         int column = index % this.columnCount;
         float time = animationTimingData.deckScreenCardAnimateInDelay + (float) column * animationTimingData.deckScreenCardAnimateInInterval;
         card.SetCardVisible(false);
-        this.cardAppearAnimationSequence.InsertCallback(time, (DG.Tweening.TweenCallback) (() => card.SetCardVisible(true)));
+        this.cardAppearAnimationSequence.InsertCallback(time, () => card.SetCardVisible(true));
         this.cardAppearAnimationSequence.Join(card.transform.DOScale(0.8f, 0.0f));
         this.cardAppearAnimationSequence.Join(card.transform.DOScale(1f, deckScreenCardAnimateInDuration).SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(Ease.OutBack));
       }
@@ -834,7 +834,7 @@ public sealed class DeckScreen : UIScreen
       if ((UnityEngine.Object) card != (UnityEngine.Object) null && card.IsCardVisible())
       {
         this.cardAppearAnimationSequence.Insert(0.0f, card.transform.DOScale(0.8f, animateOutDuration).SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(Ease.InBack));
-        this.cardAppearAnimationSequence.InsertCallback(animateOutDuration, (DG.Tweening.TweenCallback) (() => card.SetCardVisible(false)));
+        this.cardAppearAnimationSequence.InsertCallback(animateOutDuration, () => card.SetCardVisible(false));
       }
     }
   }
@@ -853,11 +853,11 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void InitCardPool()
   {
-    this._cardPool.InitCardPool(this.cardPrefab, (Action<CardUI>) (cardUI =>
+    this._cardPool.InitCardPool(this.cardPrefab, cardUI =>
     {
       cardUI.SetUIState(this.cardUIState);
       cardUI.gameObject.SetActive(false);
-    }), (Transform) this.cardGrid.transform, 20U, 5U);
+    }, (Transform) this.cardGrid.transform, 20U, 5U);
   }
 
   private void RefreshSynthesisPurgeInstructions()
@@ -1144,7 +1144,7 @@ public sealed class DeckScreen : UIScreen
     this.RefreshUsesRemainingInstructions();
     this.ClearSelectedIndices();
     this.waitingForAnimation = true;
-    this.cardAnimationDelayTween = DG.Tweening.DOVirtual.DelayedCall(purgeAnimationDelay, (DG.Tweening.TweenCallback) (() =>
+    this.cardAnimationDelayTween = DG.Tweening.DOVirtual.DelayedCall(purgeAnimationDelay, () =>
     {
       // Only Purge takes the card out of the saved deck. SynthesisSelectionPurge leaves the
       // removal to the chosen-card delegates.
@@ -1167,7 +1167,7 @@ public sealed class DeckScreen : UIScreen
           return;
         this.SelectNextCard(index);
       }
-    }), true);
+    }, true);
   }
 
   /// <summary>
@@ -1193,7 +1193,7 @@ public sealed class DeckScreen : UIScreen
     {
       this.selectionConfirmRoot.gameObject.SetActive(false);
       this.HideUnselectedCards();
-      this.ForEachSelectedCard(DeckScreen.Mode.ApplyUpgrade, (DeckScreen.CardActionCallback) (index =>
+      this.ForEachSelectedCard(DeckScreen.Mode.ApplyUpgrade, index =>
       {
         CardState cardState = this.cardStates[index];
         CardUI cardUi = this.cardUIs[index];
@@ -1208,7 +1208,7 @@ public sealed class DeckScreen : UIScreen
           this.AnalyticsTrackCardUpgrade(cardState, this.cardUpgradeData);
         }
         this.FireCardChosenDelegates(index, "CardUpgrade");
-      }));
+      });
       yield return (object) CoreUtil.WaitForSecondsOrBreak(this.saveManager.GetBalanceData().GetAnimationTimingData().deckScreenUpgradeVFXDuration);
       this.Close();
     }
@@ -1222,7 +1222,7 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void DoCardDuplication()
   {
-    this.ForEachSelectedCard(DeckScreen.Mode.CardDuplication, (DeckScreen.CardActionCallback) (index =>
+    this.ForEachSelectedCard(DeckScreen.Mode.CardDuplication, index =>
     {
       CardState originalCard = this.cardStates[index];
       int crystalsDupeCost = originalCard.GetCrystalsDupeCost(this.saveManager.GetBalanceData());
@@ -1254,7 +1254,7 @@ public sealed class DeckScreen : UIScreen
       if (this.removeOriginal)
         this.saveManager.RemoveCardFromDeck(originalCard);
       this.FireCardChosenDelegates(index, "CardDuplication");
-    }));
+    });
     this.Close();
   }
 
@@ -1264,19 +1264,19 @@ public sealed class DeckScreen : UIScreen
   /// </summary>
   private void DoPurgeToExhaust()
   {
-    this.ForEachSelectedCard(DeckScreen.Mode.PurgeToExhaust, (DeckScreen.CardActionCallback) (index =>
+    this.ForEachSelectedCard(DeckScreen.Mode.PurgeToExhaust, index =>
     {
       CardState cardState = this.cardStates[index];
       cardState.ConvertTraits(typeof (CardTraitSelfPurge), typeof (CardTraitExhaustState));
       cardState.UpdateCardBodyText();
       this.FireCardChosenDelegates(index, "CardPurgeToExhaust");
-    }));
+    });
     this.Close();
   }
 
   private void DoCardSelection(DeckScreen.Mode mode)
   {
-    this.ForEachSelectedCard(mode, (DeckScreen.CardActionCallback) (index => this.FireCardChosenDelegates(index, "CardSelected")));
+    this.ForEachSelectedCard(mode, index => this.FireCardChosenDelegates(index, "CardSelected"));
     this.Close();
   }
 
@@ -1518,10 +1518,10 @@ public sealed class DeckScreen : UIScreen
   {
     if ((double) Mathf.Ceil((float) this.cardUIs.Count / (float) this.columnCount) - 1.0 <= 0.0)
       return;
-    float b = Mathf.Floor((float) (index / this.columnCount));
-    if ((double) b == 0.0 && !this.ModeHasInstructions())
-      b = 0.25f;
-    this.ScrollToRow(b, 0.25f);
+    float targetRow = Mathf.Floor((float) (index / this.columnCount));
+    if ((double) targetRow == 0.0 && !this.ModeHasInstructions())
+      targetRow = 0.25f;
+    this.ScrollToRow(targetRow, 0.25f);
   }
 
   /// <summary>
