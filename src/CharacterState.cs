@@ -592,13 +592,13 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
         {
           worldMovementData.position = this.PrimaryStateInformation.spawnPoint.GetPosition();
           worldMovementData.animationTime = this.ActiveTiming.MovementTime;
-          this.SetWorldPosition(worldMovementData, (() =>
+          this.SetWorldPosition(worldMovementData, () =>
           {
             System.Action action = onCharacterReachedPoint;
             if (action != null)
               action();
             this.roomManager.UpdateEnchantments();
-          }), true);
+          }, true);
         }
       }
       else
@@ -1023,13 +1023,13 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       int visualDamage = -1;
       int damageToApply = damage;
       int damageBlocked = 0;
-      yield return this.DoGetDamageToTarget(damage, damageParams.attacker, damageParams.damageSourceCard, damageParams.damageSourceCardFinishingResolution, damageParams.damageType, ((vDmg, dmg, dmgBlocked) =>
+      yield return this.DoGetDamageToTarget(damage, damageParams.attacker, damageParams.damageSourceCard, damageParams.damageSourceCardFinishingResolution, damageParams.damageType, (vDmg, dmg, dmgBlocked) =>
       {
         this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
         visualDamage = vDmg;
         damageToApply = dmg;
         damageBlocked = dmgBlocked;
-      }));
+      });
       LansaLix.Logging.Log.Verbose(LansaLix.Logging.LogGroups.Gameplay, $"{(this.PreviewMode ? (object) "[PREVIEW] " : (object) string.Empty)}Attacker {((UnityEngine.Object) damageParams.attacker != (UnityEngine.Object) null ? damageParams.attacker.ToString() : (damageParams.damageSourceCard != null ? damageParams.damageSourceCard.GetAssetName() : "NONE"))} dealing {damageToApply} damage to {this} with damage type {damageParams.damageType}");
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       int hpAfterDamage = this.PrimaryStateInformation.Hp - damageToApply;
@@ -1239,13 +1239,13 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     resultingDamage = System.Math.Max(0, resultingDamage);
     int visualDamage = 0;
     int blockedDamage = 0;
-    yield return this.DoCalcAttackedDamage(resultingDamage, attacker, damageSourceCard, damageSourceCardFinishingResolution, damageType, ((vDmg, dmg, dmgBlocked) =>
+    yield return this.DoCalcAttackedDamage(resultingDamage, attacker, damageSourceCard, damageSourceCardFinishingResolution, damageType, (vDmg, dmg, dmgBlocked) =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       visualDamage = vDmg;
       resultingDamage = dmg;
       blockedDamage = dmgBlocked;
-    }));
+    });
     // Pyre heart damage passes through relic tower modifiers, and the visual number is replaced
     // with the final value.
     if (this.IsPyreHeart())
@@ -2881,12 +2881,12 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.BackgroundIn)
       return this.CreateMovementDoneToken(callback);
     this.SetMovementState(CharacterState.MovementState.BackgroundIn);
-    this.charUI.MoveToBackground(timeFade, fadeAlpha, fadeDetailsAlpha, fadeGrayscale, distFadeZ, (() =>
+    this.charUI.MoveToBackground(timeFade, fadeAlpha, fadeDetailsAlpha, fadeGrayscale, distFadeZ, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
       this.DoMovementBackground();
-    }));
+    });
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -2899,12 +2899,12 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.BackgroundOut)
       return this.CreateMovementDoneToken(callback);
     this.SetMovementState(CharacterState.MovementState.BackgroundOut);
-    this.charUI.MoveToForeground(timeFade, sortingOrder, (() =>
+    this.charUI.MoveToForeground(timeFade, sortingOrder, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
       this.DoMovementIdle();
-    }));
+    });
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -2938,13 +2938,13 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportTime;
     worldMovementData.animate = (double) teleportTime > 0.0;
-    this.SetWorldPosition(worldMovementData, (() =>
+    this.SetWorldPosition(worldMovementData, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.charUI.OnAnimEvent(CharacterUI.AnimNote.VfxLinesStop);
       this.movementStateCur.SetDone();
       this.DoMovementTeleported();
-    }), true);
+    }, true);
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -2962,12 +2962,12 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     worldMovementData.position = new UnityEngine.Vector3(destWorldX, this.transform.position.y, this.transform.position.z);
     worldMovementData.animationTime = teleportBackTime;
     worldMovementData.animate = (double) teleportBackTime > 0.0;
-    this.SetWorldPosition(worldMovementData, (() =>
+    this.SetWorldPosition(worldMovementData, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
       this.DoMovementIdle();
-    }), true);
+    }, true);
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -2981,7 +2981,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       return this._primaryStateInformation.linkedCharacterState.DoMovementAttacking(beforeStrikeTime, afterStrikeTime, callback, anim);
     this.CheckTransitionValidity(CharacterState.MovementState.Idle | CharacterState.MovementState.Teleported, CharacterState.MovementState.Attacking);
     this.SetMovementState(CharacterState.MovementState.Attacking);
-    this.charUI.DoAttackAnimation(this.GetFacing(), beforeStrikeTime, afterStrikeTime, (() =>
+    this.charUI.DoAttackAnimation(this.GetFacing(), beforeStrikeTime, afterStrikeTime, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -2994,7 +2994,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
           this.DoMovementTeleported();
           break;
       }
-    }), anim);
+    }, anim);
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -3011,7 +3011,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     if (this.movementStateCur.State == CharacterState.MovementState.Attacking)
       return this.CreateMovementDoneToken();
     this.SetMovementState(CharacterState.MovementState.HitReact);
-    this.charUI.DoDamageAnimation(this, this.GetFacing(), timeHitReact, pctTimeMoveBack, distHitReactBack, (() =>
+    this.charUI.DoDamageAnimation(this, this.GetFacing(), timeHitReact, pctTimeMoveBack, distHitReactBack, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
@@ -3030,7 +3030,7 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
           LansaLix.Logging.Log.Error(LansaLix.Logging.LogGroups.Animation, string.Format("DoMovementHitReact: Unexpected return state: [{0}]", (object) this.movementStateCur.StateHitReactReturn));
           break;
       }
-    }));
+    });
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -3045,11 +3045,11 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
     this.SetMovementState(CharacterState.MovementState.Dying);
     float deathSlideTiming = this.GetDeathSlideTiming(this.ActiveTiming);
     float deathSlideDist = this.characterData.IsDeathSlidesBackwards() ? this.GetBalanceData().GetCharacterAnimationData().deathSlideDist : 0.0f;
-    this.charUI.DoDeathAnimation(this.GetFacing(), deathSlideTiming, deathSlideDist, (() =>
+    this.charUI.DoDeathAnimation(this.GetFacing(), deathSlideTiming, deathSlideDist, () =>
     {
       this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
       this.movementStateCur.SetDone();
-    }));
+    });
     return this.CreateMovementDoneToken(callback);
   }
 
@@ -3182,26 +3182,26 @@ public sealed class CharacterState : UnityEngine.MonoBehaviour
       this.SetWorldPosition(worldMovementData, restartCoroutine: true);
     }
     else
-      this.SetWorldPosition(worldMovementData, (() =>
+      this.SetWorldPosition(worldMovementData, () =>
       {
         this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
         this.GetCharacterUI().DoSpriteFadeout(0.1f * speedMultiplier, true);
         this.soundManager.PlaySfx("Combat_Ascend");
         worldMovementData.position.z = exitDoorPosition.z;
         worldMovementData.delay = 0.0f;
-        this.SetWorldPosition(worldMovementData, (() =>
+        this.SetWorldPosition(worldMovementData, () =>
         {
           this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
           worldMovementData.position = new UnityEngine.Vector3(doorPosition.x, position.y, doorPosition.z);
-          this.SetWorldPosition(worldMovementData, (() =>
+          this.SetWorldPosition(worldMovementData, () =>
           {
             this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
             this.GetCharacterUI().DoSpriteFadeout(0.1f * speedMultiplier, false);
             worldMovementData.position = position;
             this.SetWorldPosition(worldMovementData, endAction, true);
-          }), true);
-        }), true);
-      }), true);
+          }, true);
+        }, true);
+      }, true);
   }
 
   public void SetWorldPosition(
