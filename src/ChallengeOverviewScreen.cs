@@ -114,10 +114,7 @@ public class ChallengeOverviewScreen : UIScreen
             }
             else
             {
-                var startingConditions = new StartingConditions();
-                startingConditions.SetAscensionLevel(1);
-                startingConditions.EnableAllInstalledDlc(saveManager);
-                ViewChallengeDetails(new ChallengeData(startingConditions), editable: true);
+                ShowChallengeCreationScreen(saveManager, screenManager);
             }
         }
         else if (submitSharecodeButton.button.TryTrigger(triggeredUI, triggeredMappingID))
