@@ -178,16 +178,6 @@ public sealed class ChatterExpression : MonoBehaviour
 			hideTween = null;
 		}
 
-		if (showTween != null)
-		{
-			showTween.Kill(complete: false);
-			showTween = null;
-		}
-
-		// Stops any running scale or fade so its completion cannot release the bubble again.
-		canvasGroup?.DOKill(false);
-		transform?.DOKill(false);
-
 		OnExpressingComplete();
 	}
 
