@@ -199,7 +199,6 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
         public void Clear()
         {
             _preferences = null;
-            _loading = false;
         }
 
         public void StartLoadingPreferences(Action doneCallback = null)
