@@ -67,10 +67,7 @@ public class VFXData : MonoBehaviour
     private void Awake()
     {
         // Falls back to this object's own ParticleSystem when no reference was serialized.
-        if (particleSystem == null)
-        {
-            particleSystem = GetComponent<ParticleSystem>();
-        }
+        GetParticleSystem();
     }
 
     public bool HasSoundData()
