@@ -126,11 +126,10 @@ public sealed class MerchantScreen : UIScreen
             // Runs after content is swapped, so the new content's character is the one
             // initialized.
             character.Initialize(data.GetCharacter(), allGameData.GetBalanceData().GetAnimationTimingData(), saveManager);
+            currency = data.GetCurrency();
         }
 
         sourceMerchantData = data;
-        // A null data keeps the currency already set.
-        currency = data?.GetCurrency() ?? currency;
         merchantLocation = location;
 
         // Initialization waits until CanInitialize sees all three managers mapped.
