@@ -82,9 +82,6 @@ public sealed class RelicEffectCondition {
         }
 
         int statValue = GetScalingStatValue(cardStats);
-        // Measured relative to the value at the last trigger; for example with paramInt 3 and a
-        // stat of 7 after a trigger at 4, the difference is 3 and Equal passes.
-        if (!paramTrackTriggerCount) statValue -= valueAtLastTrigger;
 
         // Only let it trigger up to X time per turn or per battle
         if (paramTrackTriggerCount) {
@@ -92,6 +89,10 @@ public sealed class RelicEffectCondition {
             // happened; paramInt 2 allows two triggers per duration.
             return statValue < paramInt;
         }
+
+        // Measured relative to the value at the last trigger; for example with paramInt 3 and a
+        // stat of 7 after a trigger at 4, the difference is 3 and Equal passes.
+        statValue -= valueAtLastTrigger;
 
         return Compare(statValue, paramInt);
     }
