@@ -314,8 +314,9 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Reads state computed in the last LateUpdate, where every pad was scanned; the first
-        /// signaled mapping in registration order decides.
+        /// Reads state computed in the last LateUpdate, where every pad was scanned, and keeps a
+        /// gamepad mapping only if pad playerIndex signals it; the first signaled mapping in
+        /// registration order decides.
         /// </summary>
         public bool IsSignaled(MappingID id, int playerIndex = 0)
         {
