@@ -70,10 +70,10 @@ public class MapPresenceTrainController : MonoBehaviour
 			// the loop.
 			for (int i = trainsByUser.Count - 1; i >= 0; i--)
 			{
-				KeyValuePair<string, MapPresenceTrain> keyValuePair = trainsByUser.ElementAt(i);
-				if (keyValuePair.Value.Stale)
+				KeyValuePair<string, MapPresenceTrain> entry = trainsByUser.ElementAt(i);
+				if (entry.Value.Stale)
 				{
-					RemoveUser(keyValuePair.Key);
+					RemoveUser(entry.Key);
 				}
 			}
 		}

@@ -116,13 +116,13 @@ public abstract class RoomStateModifierBase : IRoomStateModifier
             return null;
         }
         
-        int intValue = value.Value;
+        int val = value.Value;
         // Negative numbers are wrapped in nobr tags so the minus sign stays on the same line as
         // the digits.
-        var openBracket = intValue < 0 ? "<nobr>" : string.Empty;
-        var closeBracket = intValue < 0 ? "</nobr>" : string.Empty;
+        var openBracket = val < 0 ? "<nobr>" : string.Empty;
+        var closeBracket = val < 0 ? "</nobr>" : string.Empty;
 
-        return $"{openBracket}{intValue}{closeBracket}";
+        return $"{openBracket}{val}{closeBracket}";
     }
 
     /// <summary>

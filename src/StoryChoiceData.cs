@@ -102,16 +102,16 @@ public class StoryChoiceData
 		{
 			return false;
 		}
-		string text = choice.optionalText.Substring(startingIndex);
+		string remainingText = choice.optionalText.Substring(startingIndex);
 		// IndexOf returns -1 when a brace is absent, so a missing '{' gives 0 here and a missing
 		// '}' gives -1, which fails the check below.
-		int contentStart = text.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
-		int closeIndex = text.IndexOf(REWARD_INFO_DELIMETERS[1]);
+		int contentStart = remainingText.IndexOf(REWARD_INFO_DELIMETERS[0]) + 1;
+		int closeIndex = remainingText.IndexOf(REWARD_INFO_DELIMETERS[1]);
 		if (closeIndex <= contentStart)
 		{
 			return false;
 		}
-		string placeholder = text.Substring(contentStart, closeIndex - contentStart);
+		string placeholder = remainingText.Substring(contentStart, closeIndex - contentStart);
 		int typeDelimiterIndex = placeholder.IndexOf(REWARD_TYPE_DELIMETER);
 		if (typeDelimiterIndex == -1)
 		{
