@@ -532,9 +532,8 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 	}
 	
 	/// <summary>
-	/// Returns true as soon as any effect passes its conditions and the preview gate. An effect
-	/// that is not a character-action effect counts as a match without being tested against the
-	/// trigger.
+	/// Returns true as soon as any character-action effect passes its conditions, the preview gate
+	/// and its test against the trigger.
 	/// </summary>
 	public bool HasEffectTrigger(CharacterTriggerData.Trigger trigger, CharacterState characterState, int paramInt)
 	{
@@ -552,7 +551,7 @@ public sealed class RelicManager : MonoBehaviour, ICharacterNotifications, IProv
 				{
 					if ( !saveManager.PreviewMode || effect.CanApplyInPreviewMode )
 					{
-						if ( !( effect is ICharacterActionRelicEffect relicEffect ) || relicEffect.TestCharacterTriggerEffect( relicEffectParams ) )
+						if ( effect is ICharacterActionRelicEffect relicEffect && relicEffect.TestCharacterTriggerEffect( relicEffectParams ) )
 						{
 							return true;
 						}
