@@ -214,10 +214,10 @@ public sealed class RoomCorruptionIndicator : MonoBehaviour
                 var overflowPip = Instantiate(roomCorruptionObjectPrefab, Vector3.zero, Quaternion.identity,
                     overflowContainer.transform);
                 overflowPip.transform.localPosition = Vector3.zero;
+                overflowPip.SetUsePermanentSprite(false);
                 overflowPip.PipGraphic.sprite = overflowPipGraphic;
                 overflowPip.PipGraphic.color = overflowPipHighlightedColor;
                 overflowPip.BackgroundGraphic.color = overflowBackingColor;
-                overflowPip.SetUsePermanentSprite(false);
                 overflowPips.Add(overflowPip);
             }
 
