@@ -112,12 +112,10 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
     public void Setup(CardUpgradeTreeData upgradeTree, GrantableRewardData.Source source, Action<GrantResult> callback) {
         this.rewardSource = source;
         this.rewardGrantedCallback = callback;
-        // Initialization may run before upgradeTree is set below, in which case CanInitialize
-        // fails until the tree is assigned.
+        this.upgradeTree = upgradeTree;
         this.TryInitialize(true);
         
         Log.Verbose(LogGroups.Gameplay, "Running ChampionUpgradeScreen.Setup for " + upgradeTree?.name);
-        this.upgradeTree = upgradeTree;
         
     }
     

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using LansaLix.Loading;
 using UnityEngine;
@@ -199,6 +200,82 @@ namespace Game.Tests
                 }
                 Assert.True(c.expected == Save.GetAdjustedGoldAmount(c.amount, c.isReward), $"x{c.multiplier} {c.amount} reward={c.isReward}: expected {c.expected}, got {Save.GetAdjustedGoldAmount(c.amount, c.isReward)}");
             }
+        }
+
+        /// <summary>
+        /// Each champion upgrade reward hands its screen the tree of the champion in the deck at that time: after the
+        /// run's champion changes, the screen (still loaded from the first upgrade) offers the new champion's tree.
+        /// </summary>
+        [Fact]
+        public void ChampionUpgradeScreenOffersTheCurrentChampionsTree()
+        {
+            BootRun();
+            AllGameData all = Save.GetAllGameData();
+            BattleContent.Content = all;
+            var scene = new Dictionary<Type, Component>();
+            BattleContent.AddBootManagers(scene, BattleContent.Asset<StatusEffectsData>("StatusEffects"));
+            Set(Find<AssetLoadingManager>(), "_assetLoadingData", Make<AssetLoadingData>("AssetLoadingData", "allGameData", all, "balanceData", Save.GetBalanceData()));
+            // The champion subtype, as the subtype asset lists it (the list is read once a process, as a new game
+            // process would read it).
+            var subtype = new SubtypeData();
+            Set(subtype, "_subtype", "SubtypesData_Champion");
+            Set(subtype, "_isChampion", true);
+            ((IList<SubtypeData>)BattleContent.Get(Save.GetBalanceData().GetSubtypesData(), "subtypeDataList")).Add(subtype);
+            typeof(SubtypeManager).GetField("_allData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var champions = new List<ChampionData>();
+            (CardData card, CardUpgradeData upgrade) Champion(string name)
+            {
+                var spawn = new CardEffectData();
+                Start.SerializedDefaults.Fill(spawn);
+                Set(spawn, "effectStateName", "CardEffectSpawnMonster");
+                Set(spawn, "paramCharacterData", Make<CharacterData>(name, "subtypeKeys", new List<string> { "SubtypesData_Champion" }));
+                var card = Make<CardData>("Card_" + name, "cardType", CardType.Monster, "effects", new List<CardEffectData> { spawn });
+                ((List<CardData>)BattleContent.Get(all, "cardDatas")).Add(card);
+                var path = new CardUpgradeTreeData.UpgradeTree();
+                path.GetCardUpgrades().Add(Make<CardUpgradeData>(name + "_Upgrade"));
+                var tree = Make<CardUpgradeTreeData>(name + "Tree", "upgradeTrees", new List<CardUpgradeTreeData.UpgradeTree> { path });
+                champions.Add(Make<ChampionData>(name, "championCardData", card, "upgradeTree", tree));
+                return (card, path.GetCardUpgrades()[0]);
+            }
+            var (first, firstUpgrade) = Champion("Hero");
+            var (second, secondUpgrade) = Champion("Heir");
+            ((List<ClassData>)BattleContent.Get(Save.GetBalanceData(), "classDatas")).Add(Make<ClassData>("Clan", "champions", champions));
+
+            ChampionUpgradeScreen screen = null;
+            BattleContent.OnScreenSceneLoad(ScreenName.ChampionUpgrade, () =>
+            {
+                GameObject root = BattleContent.Objects("ChampionUpgrade", new[] { new[] { typeof(ChampionUpgradeScreen) } }, scene);
+                screen = (ChampionUpgradeScreen)scene[typeof(ChampionUpgradeScreen)];
+                var smith = BattleContent.NewObject("Smith", root.transform).gameObject.AddComponent<MerchantCharacterUI>();
+                BattleContent.Fill(smith, null, 1);
+                BattleContent.Set(screen, "characterUI", smith);
+                BattleContent.Set(screen, "characterData", Make<MerchantCharacterData>("Smith"));
+                // The options row holds one choice item, which the screen copies for each option.
+                var options = (Component)BattleContent.Get(screen, "optionsLayoutGroup");
+                BattleContent.Fill(BattleContent.NewObject("Option", options.transform).gameObject.AddComponent<UpgradeCardChoiceItem>(), scene, 0);
+                root.SetActive(true);
+            });
+            string[] Offered() => UnityEngine.Object.FindObjectsOfType<UpgradeCardChoiceItem>().Where(o => o.upgradeData != null)
+                .Select(o => o.upgradeData.upgradeState.GetCardUpgradeDataId()).ToArray();
+            void Upgrade()
+            {
+                var reward = new RewardState(Make<ChampionUpgradeRewardData>("ChampionUpgrade"), Save);
+                InFrame(() => reward.GrantReward(Save, null, Find<ScreenManager>(), null, null, GrantableRewardData.Source.Map));
+                Assert.True(WaitFor(() => screen != null && Find<ScreenManager>().GetScreenActive(ScreenName.ChampionUpgrade) && !LoadingScreen.IsWorking() && screen.GetDefaultGameUISelectable() != null));
+            }
+
+            CardState hero = Save.AddCardToDeck(first);
+            Upgrade();
+            Assert.Equal(new[] { firstUpgrade.GetID() }, Offered());
+            // The player takes the upgrade and the screen closes.
+            InFrame(() => screen.ApplyScreenInput(null, UnityEngine.Object.FindObjectOfType<UpgradeCardChoiceItem>().SelectableUI, InputManager.Controls.Submit));
+            Assert.True(WaitFor(() => !Find<ScreenManager>().GetScreenActive(ScreenName.ChampionUpgrade) && !LoadingScreen.IsWorking()));
+
+            // The champion is purged and another one joins the deck; the next upgrade is from its tree.
+            Save.RemoveCardFromDeck(hero);
+            Save.AddCardToDeck(second);
+            Upgrade();
+            Assert.Equal(new[] { secondUpgrade.GetID() }, Offered());
         }
 
         /// <summary>
