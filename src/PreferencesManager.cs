@@ -967,6 +967,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
         battleBackgroundStaticChanged?.Dispatch(_preferencesPrimary.Preferences.battleBackgroundStaticEnabled);
         streamerModeChanged?.Dispatch(_preferencesPrimary.Preferences.streamerMode);
         keyMappingsChanged.Dispatch(_preferencesPrimary.Preferences.keyMappings.Copy());
+        CoreSignals.ControlMappingChanged.Dispatch();
         languageChanged.Dispatch(_preferencesPrimary.Preferences.language);
         battlePreviewChanged?.Dispatch(_preferencesPrimary.Preferences.battlePreviewEnabled);
         scrollSensitivityChanged.Dispatch(_preferencesPrimary.Preferences.scrollSensitivity);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using I2.Loc;
 using LansaLix;
@@ -66,6 +67,23 @@ namespace Game.Tests
                 CoreSignals.LanguageChanged.RemoveListener(changed);
                 LocalizationManager.CurrentLanguage = "English";
             }
+        }
+
+        [Fact]
+        public void KeyTokensShowTheKeysTheLoadedPreferencesBind()
+        {
+            LanguageSourceData main = LocKit.Reset(("English", "en", 0));
+            LocKit.Term(main, "TextFormat_KeyMapping", "<{0}>");
+            LocKit.Term(main, "Tip_OpenMap", "Open the map with {[Key.Minimap]}");
+            Boot();
+            // The player bound the map to K in an earlier session; until the preferences load, the default key shows.
+            ISaveDir dir = AppManager.PlatformServices.SaveDir;
+            Directory.CreateDirectory(dir.GetPreferencesDirectory());
+            File.WriteAllText(Path.Combine(dir.GetPreferencesDirectory(), "preferences.json"),
+                "{\"keyMappings\": {\"keyMappings\": [{\"mappingDefName\": \"Minimap\", \"keyDefNames\": [\"K\"]}]}}");
+            Assert.Equal("Open the map with <M>", "Tip_OpenMap".Localize());
+            UiKit.BootWithPreferences();
+            Assert.Equal("Open the map with <K>", "Tip_OpenMap".Localize());
         }
 
         [Theory]
