@@ -398,11 +398,11 @@ public class StoryEventScreen : UIScreen, IInkReader
     protected void RevealContent(List<CanvasGroup> buttonsToReveal)
     {
         textAppearTween = RevealTextContent();
-        scribbleAudioHandle = soundManager.PlaySfx("UI_Event_WriteScribble", AudioSfxPriority.Normal);
 
         // If a text animation is playing, delay button reveals until text is done animating
         if (textAppearTween != null)
         {
+            scribbleAudioHandle = soundManager.PlaySfx("UI_Event_WriteScribble", AudioSfxPriority.Normal);
             HideButtons(buttonsToReveal);
             // The scribble sound is stopped here only when the tween completes. FastForward uses
             // Complete(true), which still fires OnComplete, so the sound stops and the buttons

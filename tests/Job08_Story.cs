@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
 using Ink.Runtime;
+using LansaLix;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +49,12 @@ namespace Game.Tests
     },
     ""Event_Shrine_Pray"": { ""content"": [ "">>>GIVE_REWARD: Gold30"", ""Coins fall."" ] },
     ""Event_Shrine_Pay"": { ""content"": [ "">>>TAKE_GOLD: 20"", { ""set"": { ""paid"": true } }, ""You pay."" ] },
+    ""Event_Fork"": {
+      ""content"": [ ""A fork in the road."" ],
+      ""choices"": [ { ""text"": ""Left"", ""divert"": ""Event_Fork_Left"" } ]
+    },
+    ""Event_Fork_Left"": { ""choices"": [ { ""text"": ""Walk on"", ""divert"": ""Event_Fork_End"" } ] },
+    ""Event_Fork_End"": { ""content"": [ ""You arrive."" ] },
     ""Event_Commands"": {
       ""content"": [
         ""Note: the floor is cold."",
@@ -75,10 +82,10 @@ namespace Game.Tests
 
         /// <summary>
         /// Sets up what the story event screen's scene holds: the authored story rewards, the story's characters,
-        /// the event screen being open, and the card animator resuming the story once a reward's card upgrades
-        /// have played (none here).
+        /// the event screen being open (unless the test opens it as the game does), and the card animator resuming
+        /// the story once a reward's card upgrades have played (none here).
         /// </summary>
-        private StoryManager OpenStoryEvent()
+        private StoryManager OpenStoryEvent(bool screenOpen = true)
         {
             BootRun(Story);
             AllGameData all = Save.GetAllGameData();
@@ -95,7 +102,10 @@ namespace Game.Tests
                 _texts.AddTerm(term).Languages = new[] { text };
             }
             LocalizationManager.Sources.Add(_texts);
-            Find<ScreenManager>().SetScreenActive(ScreenName.StoryEvent, true);
+            if (screenOpen)
+            {
+                Find<ScreenManager>().SetScreenActive(ScreenName.StoryEvent, true);
+            }
             CardAnimator.DoRecentCardUpgradeAnimations.AddListener(PlayNoUpgrades);
             return Find<StoryManager>();
         }
@@ -148,6 +158,62 @@ namespace Game.Tests
             story.SelectChoice(again.Choices[1].choice);
             Assert.Equal(110, Save.GetGold());
             Assert.True(story.InkWriter.GetVariable<bool>("paid"));
+        }
+
+        /// <summary>
+        /// The story event screen, opened as a map node opens it, plays the looping scribble sound only while text is
+        /// written: choices that follow a choice with no text between them are shown without it.
+        /// </summary>
+        [Fact]
+        public void TheScribblePlaysOnlyWhileTextIsWritten()
+        {
+            OpenStoryEvent(screenOpen: false);
+            var scribble = UiKit.Cue("UI_Event_WriteScribble", 1f);
+            scribble.Loop = true;
+            // The sound manager's object as the scene holds it, with its sound data.
+            UiKit.Set(Find<LansaLix.Audio.CoreAudioSystem>(), "AudioSystemData", null);
+            UiKit.GiveAudioContent(scribble);
+            BattleContent.Content = Save.GetAllGameData();
+            var scene = new Dictionary<Type, Component>();
+            BattleContent.AddBootManagers(scene, BattleContent.Asset<StatusEffectsData>("StatusEffects"));
+            StoryEventScreen screen = null;
+            BattleContent.OnScreenSceneLoad(ScreenName.StoryEvent, () =>
+            {
+                GameObject root = BattleContent.Objects("StoryEvent", new[] { new[] { typeof(StoryEventScreen), typeof(Animator) } }, scene);
+                screen = (StoryEventScreen)scene[typeof(StoryEventScreen)];
+                // The choice list holds one choice button that the screen copies for each choice.
+                var choices = (GameObject)BattleContent.Get(screen, "choiceButtonContainer");
+                GameObject choice = BattleContent.NewObject("Choice", choices.transform).gameObject;
+                choice.AddComponent<CanvasGroup>();
+                choice.AddComponent<GameUISelectableButton>();
+                BattleContent.Fill(choice.AddComponent<StoryChoiceItem>(), scene, 1);
+                root.SetActive(true);
+            });
+            InFrame(() => Find<ScreenManager>().ShowScreen(ScreenName.StoryEvent, s => ((StoryEventScreen)s).SetupStory(Event("Event_Fork"))));
+            Assert.True(WaitFor(() => screen != null && BattleContent.Get(screen, "initialized") is true), "the story event screen did not open");
+            int Scribbling() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Count(a => a.isPlaying && a.clip?.name == "UI_Event_WriteScribble");
+            void ChooseTheOnlyChoice()
+            {
+                StoryChoiceItem item = Assert.Single(screen.GetComponentsInChildren<StoryChoiceItem>());
+                InFrame(() => screen.ApplyScreenInput(null, item.GetComponent<GameUISelectableButton>(), InputManager.Controls.Submit));
+            }
+
+            // A click skips the arrival; the text is written to the scribble, which stops with it.
+            InFrame(() => screen.ApplyScreenInput(null, null, InputManager.Controls.Clicked));
+            Assert.Equal(1, Scribbling());
+            Assert.True(WaitFor(() => screen.GetComponentsInChildren<StoryChoiceItem>().Any()), "the choices were not shown");
+            Frames(120);
+            Assert.Equal(0, Scribbling());
+
+            // "Left" leads straight on to the next choice, with no text to write.
+            ChooseTheOnlyChoice();
+            Frames(120);
+            Assert.Equal("Walk on", Assert.Single(screen.GetComponentsInChildren<StoryChoiceItem>()).choice.choiceId);
+            Assert.Equal(0, Scribbling());
+
+            ChooseTheOnlyChoice();
+            Frames(120);
+            Assert.Equal(0, Scribbling());
         }
 
         /// <summary>
