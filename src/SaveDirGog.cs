@@ -1,8 +1,9 @@
 using System.IO;
 
 /// <summary>
-/// Saves, run history, preferences and metagame data go to the cloud-sync folder whatever the
-/// environment; cache, backup and user id paths still use the environment folder.
+/// In production, saves, run history, preferences and metagame data go to the cloud-sync folder;
+/// other environments keep them in their environment folder. Cache and user id paths always use
+/// the environment folder; run history backups stay inside run history.
 /// </summary>
 public sealed class SaveDirGog : SaveDirStandalone
 {
@@ -23,11 +24,11 @@ public sealed class SaveDirGog : SaveDirStandalone
 	}
 
 	/// <summary>
-	/// Ignores the environment, so test server saves share the sync folder with production.
+	/// Only production uses the sync folder, so test server saves never mix with the player's.
 	/// </summary>
 	private string GetEnvOrSyncDirectory()
 	{
-		return GetSyncDirectory();
+		return environment == EnvironmentConfig.NetworkEnvironment.Production ? GetSyncDirectory() : GetEnvironmentDirectory();
 	}
 
 	public override string GetGameSaveDirectory()
