@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using LansaLix;
+using LansaLix.Networking;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -91,6 +93,37 @@ namespace Game.Tests
             AddEnglishTerm("PatchNotes_None", "No patch notes");
             TMP_Text label = OpenPatchNotes();
             Assert.True(WaitFor(() => label.text == "No patch notes"), "patch notes shown: " + label.text);
+        }
+
+        /// <summary>
+        /// Files posted through NetworkCaller.Post go up as multipart also when the payload is a ready string (it travels
+        /// as the "content" section) or absent (the files go alone).
+        /// </summary>
+        [Fact]
+        public void FormFilesArePostedWithAStringOrNoPayload()
+        {
+            Boot();
+            Assert.True(WaitFor(() => BackendStandIn.Sessions.Any(s => s.Token == HadesNetworkCaller.AuthorizationToken)), "no backend session");
+            int before = BackendStandIn.Feedback.Count;
+            int requestsBefore = BackendStandIn.Requests.Count(r => r.Path == "/api/v1/feedback");
+            foreach (string payload in new[] { "{\"feedbackText\":\"cards vanish\"}", null })
+            {
+                NetworkCaller.Post(new NetworkCaller.NetworkRequest
+                {
+                    route = ApiNetworkRoute.Feedback,
+                    version = AppManager.EnvironmentConfig.ApiVersion,
+                    authorizationToken = HadesNetworkCaller.AuthorizationToken,
+                    toSend = payload,
+                    formDataFiles = new List<FormDataFile> { new FormDataFile { FileName = "capture.jpg", Bytes = new byte[] { 1, 2, 3 }, Key = MultipartFormDataKey.Screenshot } },
+                    runAsync = true,
+                });
+            }
+
+            Assert.True(WaitFor(() => BackendStandIn.Requests.Count(r => r.Path == "/api/v1/feedback") == requestsBefore + 2), "requests not sent");
+            BackendStandIn.Report report = Assert.Single(BackendStandIn.Feedback.Skip(before));
+            Assert.Contains("cards vanish", report.ContentJson);
+            Assert.Equal(new byte[] { 1, 2, 3 }, Assert.Single(report.Files).Bytes);
+            Assert.All(BackendStandIn.Requests.Where(r => r.Path == "/api/v1/feedback").Skip(requestsBefore), r => Assert.StartsWith("(multipart", r.Body));
         }
 
         /// <summary>The patch notes dialog as its prefab holds it: a scroll view with a text label.</summary>

@@ -54,12 +54,14 @@ namespace LansaLix.Networking
 
             UnityWebRequest request = default;
 
-            if (mimeType == MimeType.FormData && formDataFiles != null)
+            if (formDataFiles != null)
             {
-                var formData = new List<IMultipartFormSection>
+                var formData = new List<IMultipartFormSection>();
+
+                if (!string.IsNullOrEmpty(payload))
                 {
-                    new MultipartFormDataSection(MultipartFormDataKey.Content.GetName(), payload)
-                };
+                    formData.Add(new MultipartFormDataSection(MultipartFormDataKey.Content.GetName(), payload));
+                }
 
                 foreach (var formDataFile in formDataFiles)
                 {
@@ -79,8 +81,8 @@ namespace LansaLix.Networking
                 }
 
                 // UnityWebRequest.Post builds the multipart body and always uses POST, whatever
-                // requestMethod says. The payload travels as the "content" section, and files with
-                // null Bytes are left out.
+                // requestMethod says. A non-empty payload travels as the "content" section, and files
+                // with null Bytes are left out.
                 request = UnityWebRequest.Post(endpoint, formData);
             }
             else
@@ -310,9 +312,9 @@ namespace LansaLix.Networking
         }
 
         /// <summary>
-        /// A string is sent as is with text/plain, even when form files are given. Any other object
-        /// goes through JsonUtility: as multipart when files exist, otherwise as JSON. Null gives
-        /// an empty text/plain payload.
+        /// A string is sent as is with text/plain, or as the multipart content when form files are
+        /// given. Any other object goes through JsonUtility: as multipart when files exist,
+        /// otherwise as JSON. Null gives an empty text/plain payload, so files go alone.
         /// </summary>
         private static string CraftPayload(out MimeType mimeType, object toSend = null, List<FormDataFile> formDataFiles = null)
         {
